@@ -1,0 +1,33 @@
+using Valdelio.Core.Geometry;
+
+namespace Valdelio.Grasshopper.Types
+{
+    /// <summary>
+    /// Converts between the core RGBA colour and <see cref="System.Drawing.Color"/>.
+    /// </summary>
+    public static class ColorConvert
+    {
+        public static readonly System.Drawing.Color Default = System.Drawing.Color.FromArgb(255, 150, 170, 200);
+
+        public static RgbColor? ToCore(System.Drawing.Color? c)
+        {
+            if (!c.HasValue)
+                return null;
+
+            return new RgbColor(c.Value.R, c.Value.G, c.Value.B, c.Value.A);
+        }
+
+        public static System.Drawing.Color ToRhino(RgbColor c)
+        {
+            return System.Drawing.Color.FromArgb((int)c.A, (int)c.R, (int)c.G, (int)c.B);
+        }
+
+        public static System.Drawing.Color ToRhinoOrDefault(RgbColor? c)
+        {
+            if (!c.HasValue)
+                return Default;
+
+            return ToRhino(c.Value);
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Valdelio.Core
+{
+    public enum LicenseEdition
+    {
+        Commercial,
+        Beta,
+        Evaluation,
+    }
+}

@@ -1,0 +1,18 @@
+namespace Valdelio.Core.Loads
+{
+    /// <summary>
+    /// Jurisdiction a load definition's design-code reference is drawn from.
+    ///
+    ///     Asce7    – American (ASCE 7)
+    ///     Nbcc     – Canadian (NBCC)
+    ///     AsNzs1170 – Australian / New Zealand (AS/NZS 1170)
+    ///     Eurocode – European (EN 1990 / 1991)
+    /// </summary>
+    public enum DesignCode
+    {
+        Asce7 = 0,
+        Nbcc = 1,
+        AsNzs1170 = 2,
+        Eurocode = 3,
+    }
+}

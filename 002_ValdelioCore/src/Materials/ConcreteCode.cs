@@ -1,0 +1,13 @@
+namespace Valdelio.Core.Materials
+{
+    /// <summary>
+    /// Design/analysis standard a <see cref="ConcreteMaterial"/> is dimensioned under. The grade
+    /// identifier lives in the material's <c>"grade"</c> property.
+    /// </summary>
+    public enum ConcreteCode
+    {
+        Eurocode,
+        American,
+        AustralianNz,
+    }
+}

@@ -1,0 +1,351 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using Valdelio.Core.Geometry;
+using Valdelio.Core.Localization;
+using Valdelio.Core.Materials;
+using Valdelio.Core.Sap2000;
+using Valdelio.Core.Sections;
+using Valdelio.Core.StructuralModels;
+
+namespace Valdelio.Core.Connectors.Ifc
+{
+    /// <summary>
+    /// Writes a structural model as an IFC file in STEP physical file format. Line elements
+    /// become beams or columns with an extruded rectangular profile, area elements become
+    /// plates, walls or slabs with an extruded polygon profile. All elements are contained in
+    /// one storey below a project, site and building, and each element is associated with the
+    /// material of its section.
+    /// </summary>
+    /// <remarks>
+    /// Coordinates are converted to metres with <see cref="IfcWriteOptions.ModelLengthToMetres"/>.
+    /// Section sizes and shell thicknesses are read in millimetres.
+    /// </remarks>
+    public static class IfcWriter
+    {
+        private const double MillimetresToMetres = 0.001;
+
+        public static string Write(StructuralModel model, IfcWriteOptions options = null)
+        {
+            if (options == null)
+                options = new IfcWriteOptions();
+
+            MaterialAssignments assignments;
+            double toMetres = options.ModelLengthToMetres;
+            Writer writer = new Writer();
+
+            int person = writer.Add(StaticValues.None000());
+            int organization = writer.Add(StaticValues.None001());
+            int personAndOrganization = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.None002(), person, organization));
+            int application = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.None003(), organization));
+            int ownerHistory = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.None004(), personAndOrganization, application));
+            int lengthUnit = writer.Add(StaticValues.None006());
+            int areaUnit = writer.Add(StaticValues.None007());
+            int volumeUnit = writer.Add(StaticValues.None008());
+            int angleUnit = writer.Add(StaticValues.None009());
+            int units = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.None010(), lengthUnit, areaUnit, volumeUnit, angleUnit));
+            int worldPlacement = writer.Add(writer.Add(0.0, 0.0, 0.0), -1, -1);
+            int worldContext = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.None011(), worldPlacement));
+            int worldSubContext = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.None012(), worldContext));
+            int project = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.None013(), writer.Next(), ownerHistory, IfcLine(options.ProjectName),
+                                                     worldContext, units));
+            int sitePlacement = writer.Placement(writer.Add(writer.Add(0.0, 0.0, 0.0), -1, -1), -1);
+            int site = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.None014(), writer.Next(), ownerHistory, sitePlacement));
+            int buildingPlacement = writer.Placement(writer.Add(writer.Add(0.0, 0.0, 0.0), -1, -1), sitePlacement);
+            int building = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.None015(), writer.Next(), ownerHistory, buildingPlacement));
+            int storeyPlacement = writer.Placement(writer.Add(writer.Add(0.0, 0.0, 0.0), -1, -1), buildingPlacement);
+            int storey = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.None016(), writer.Next(), ownerHistory, storeyPlacement));
+            writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.None017(), writer.Next(), ownerHistory, project, site));
+            writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.None017(), writer.Next(), ownerHistory, site, building));
+            writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.None017(), writer.Next(), ownerHistory, building, storey));
+
+            // One material entity per model material, keyed by the material id.
+            Dictionary<int, int> materialInstance = new Dictionary<int, int>();
+            foreach (Material material in model.Materials)
+                materialInstance[material.Id] = writer.Add(StaticValues.None019() + IfcLine(material.Name) + StaticValues.None020());
+
+            List<int> memberInstances = new List<int>();
+            assignments.ElementsByMaterial = new Dictionary<int, List<int>>();
+
+            foreach (BeamElement element in model.LineElements.Cast<BeamElement>())
+            {
+                int representation = AddLineMember(writer, element, worldSubContext, toMetres);
+                int localPlacement = writer.Placement(writer.Add(writer.Add(0.0, 0.0, 0.0), -1, -1), storeyPlacement);
+                string type = IsVerticalLine(element) ? StaticValues.None022() : StaticValues.None021();
+                string predefined = IsVerticalLine(element) ? StaticValues.None023() : StaticValues.None024();
+                int instance = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.None025(), type, writer.Next(), ownerHistory,
+                                                        IfcLine(element.Name), localPlacement, Reference(representation), predefined));
+                memberInstances.Add(instance);
+                AssignMaterial(element.Property.Material.Id, instance, ref assignments);
+            }
+
+            foreach (ShellElement element in model.AreaElements.Cast<ShellElement>())
+            {
+                int representation = AddShellPlate(writer, element, worldSubContext, toMetres);
+                int localPlacement = writer.Placement(writer.Add(writer.Add(0.0, 0.0, 0.0), -1, -1), storeyPlacement);
+                bool shellOnly = element.Property is ShellSectionProperty && IsPlaneVertical(element);
+                string type = shellOnly ? StaticValues.None026() : StaticValues.None043();
+                string predefined = shellOnly ? StaticValues.None027() : StaticValues.None028();
+                int instance = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.None025(), type, writer.Next(), ownerHistory,
+                                                        IfcLine(element.Name), localPlacement, Reference(representation), predefined));
+                memberInstances.Add(instance);
+                AssignMaterial(element.Property.Material.Id, instance, ref assignments);
+            }
+
+            if (memberInstances.Count > 0)
+            {
+                // All elements are contained in the storey.
+                writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.None029(),
+                                         writer.Next(), ownerHistory, IfcList(memberInstances), storey));
+            }
+            foreach (KeyValuePair<int, List<int>> assigned in assignments.ElementsByMaterial)
+            {
+                if (materialInstance.TryGetValue(assigned.Key, out int materialRef))
+                {
+                    writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.None030(),
+                                             writer.Next(), ownerHistory, IfcList(assigned.Value), materialRef));
+                }
+            }
+
+            return writer.Build(options);
+        }
+
+        // ---- geometry -------------------------------------------------------------------
+
+        /// <summary>
+        /// A member along its node axis: a placement at the start node whose axis is the
+        /// element direction, a rectangular profile of the section size, and a solid extruded
+        /// over the element length. A zero-length element gets no body.
+        /// </summary>
+        private static int AddLineMember(Writer writer, BeamElement element, int context, double toMetres)
+        {
+            var section = Sap2000Writer.ResolveBeamSection((element.Property as BeamSectionProperty)?.Section);
+            double ySize = section.Item2;
+            double zSize = section.Item3;
+            double width = (zSize > 0 ? zSize : 100.0) * MillimetresToMetres;
+            double height = (ySize > 0 ? ySize : 100.0) * MillimetresToMetres;
+
+            Vector3 start = element.Start.Position;
+            Vector3 end = element.End.Position;
+            Vector3 unit = UnitVector(end - start);
+            double lengthMetres = Vector3.Distance(start, end) * toMetres;
+            if (lengthMetres < 1e-9)
+                return -1;
+
+            Vector3 xAxis = unit;
+            Vector3 up = Math.Abs(xAxis.Z) < 0.99 ? UnitVector(Cross(new Vector3(0, 0, 1), xAxis)) : new Vector3(1, 0, 0);
+            int profile = writer.Add(writer.Add(0.0, 0.0), -1);
+            int profileDefinition = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.None031(),
+                                                             profile, Format(width), Format(height)));
+            int position = writer.Add(writer.Add(start.X * toMetres, start.Y * toMetres, start.Z * toMetres),
+                                      writer.Add(xAxis), writer.Add(up));
+            int solidPosition = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.None032(),
+                                                         profileDefinition, position, writer.Add(new Vector3(0, 0, 1)),
+                                                         Format(lengthMetres)));
+            return writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.None033(),
+                                            writer.Add(context, StaticValues.None034(), solidPosition)));
+        }
+
+        /// <summary>
+        /// A plate from its corners: a placement anchored at the first corner with the element
+        /// normal as axis, a closed polygon profile of the corners in that plane, and a solid
+        /// extruded over the element thickness. A degenerate element gets no body.
+        /// </summary>
+        private static int AddShellPlate(Writer writer, ShellElement shell, int context, double toMetres)
+        {
+            LocalFrame frame = new LocalFrame();
+            frame.toMetres = toMetres;
+            frame.writer = writer;
+            List<Vector3> corners = shell.Nodes.Select(node => node.Position).ToList();
+            Vector3 normal = Normal(corners);
+            double thickness = ((shell.Property as ShellSectionProperty)?.Thickness ?? 0) * MillimetresToMetres;
+            if (thickness <= 0)
+                thickness = 0.2;
+            if (normal.Length < 1e-9)
+                return -1;
+
+            Vector3 zAxis = UnitVector(normal);
+            frame.origin = corners[0];
+            frame.xDirection = UnitVector(corners[1] - frame.origin);
+            frame.yDirection = UnitVector(Cross(zAxis, frame.xDirection));
+            frame.xDirection = Cross(frame.yDirection, zAxis);
+            List<(double x, double y)> outline = corners.Select(frame.ToLocal2D).ToList();
+            outline.Add(outline[0]);
+            string outlinePoints = string.Join(StaticValues.None005(), outline.Select(frame.PointReference));
+            int profile = frame.writer.Add(StaticValues.None035() + outlinePoints + StaticValues.None036());
+            int profileDefinition = frame.writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.None037(), profile));
+            int position = frame.writer.Add(frame.writer.Add(frame.origin.X * frame.toMetres, frame.origin.Y * frame.toMetres, frame.origin.Z * frame.toMetres),
+                                            frame.writer.Add(zAxis), frame.writer.Add(frame.xDirection));
+            int solidPosition = frame.writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.None032(),
+                                                               profileDefinition, position, frame.writer.Add(new Vector3(0, 0, 1)),
+                                                               Format(thickness)));
+            return frame.writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.None033(),
+                                                  frame.writer.Add(context, StaticValues.None034(), solidPosition)));
+        }
+
+        private static bool IsVerticalLine(BeamElement element)
+        {
+            Vector3 d = element.End.Position - element.Start.Position;
+            double horizontal = Math.Sqrt(d.X * d.X + d.Y * d.Y);
+            return Math.Abs(d.Z) > horizontal;
+        }
+
+        private static bool IsPlaneVertical(ShellElement shell)
+        {
+            Vector3 n = UnitVector(Normal(shell.Nodes.Select(node => node.Position).ToList()));
+            return n.Length > 0 && Math.Abs(n.Z) < 0.5;
+        }
+
+        private static Vector3 UnitVector(Vector3 value)
+        {
+            double length = value.Length;
+            return length > 1e-12 ? value * (1.0 / length) : value;
+        }
+
+        private static Vector3 Cross(Vector3 a, Vector3 b)
+            => new Vector3(a.Y * b.Z - a.Z * b.Y, a.Z * b.X - a.X * b.Z, a.X * b.Y - a.Y * b.X);
+
+        private static double Dot(Vector3 a, Vector3 b)
+            => a.X * b.X + a.Y * b.Y + a.Z * b.Z;
+
+        // Newell's formula: the normal of a (not strictly planar) polygon.
+        private static Vector3 Normal(List<Vector3> points)
+        {
+            double x = 0, y = 0, z = 0;
+            for (int i = 0; i < points.Count; i++)
+            {
+                Vector3 a = points[i];
+                Vector3 b = points[(i + 1) % points.Count];
+                x += (a.Y - b.Y) * (a.Z + b.Z);
+                y += (a.Z - b.Z) * (a.X + b.X);
+                z += (a.X - b.X) * (a.Y + b.Y);
+            }
+            return new Vector3(x, y, z);
+        }
+
+        private static string IfcLine(string value)
+            => StaticValues.None038() + (value ?? string.Empty).Replace(StaticValues.None038(), StaticValues.None039())
+                                        .Replace(StaticValues.None040(), StaticValues.None041()) + StaticValues.None038();
+
+        private static string Reference(int value)
+            => value <= 0 ? StaticValues.None044() : StaticValues.None042() + value.ToString();
+
+        private static string IfcList(IEnumerable<int> values)
+            => string.Join(StaticValues.None005(), values.Select((value) => StaticValues.None042() + value.ToString()));
+
+        private static void AssignMaterial(int materialId, int instance, ref MaterialAssignments assignments)
+        {
+            if (!assignments.ElementsByMaterial.TryGetValue(materialId, out List<int> bucket))
+                assignments.ElementsByMaterial[materialId] = bucket = new List<int>();
+            bucket.Add(instance);
+        }
+
+        // ---- formatting -----------------------------------------------------------------
+
+        private static string Format(double value)
+            => value.ToString(StaticValues.None048(), CultureInfo.InvariantCulture);
+
+        private static string EncodeId(int value)
+        {
+            char[] chars = new char[22];
+            ulong work = (ulong)value + (1UL << 48);
+            for (int i = 21; i >= 0; i--)
+            {
+                chars[i] = StaticValues.None049()[(int)(work % 64)];
+                work /= 64;
+            }
+            return new string(chars);
+        }
+
+        // ---- entity model ---------------------------------------------------------------
+
+        /// <summary>Accumulates numbered entity lines.</summary>
+        private sealed class Writer
+        {
+            private readonly List<string> lines = new List<string>();
+            private int id = 1;
+            private int idCounter;
+
+            public int Add(string body)
+            {
+                int number = id++;
+                lines.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.None050(), number, body));
+                return number;
+            }
+
+            public int Add(double x, double y, double z)
+                => Add(StaticValues.None051() + Format(x) + StaticValues.None005() + Format(y) + StaticValues.None005() + Format(z) + StaticValues.None036());
+
+            public int Add(double x, double y)
+                => Add(StaticValues.None051() + Format(x) + StaticValues.None005() + Format(y) + StaticValues.None036());
+
+            public int Add(Vector3 direction)
+                => Add(StaticValues.None052() + Format(direction.X) + StaticValues.None005() + Format(direction.Y) + StaticValues.None005() + Format(direction.Z) + StaticValues.None036());
+
+            public int Add(int location, int axis, int refDirection)
+                => Add(string.Format(CultureInfo.InvariantCulture, StaticValues.None053(), location, Reference(axis), Reference(refDirection)));
+
+            public int Add(int location, int refDirection)
+                => Add(string.Format(CultureInfo.InvariantCulture, StaticValues.None054(), location, Reference(refDirection)));
+
+            public int Placement(int relativePlacement, int placementRelTo)
+                => Add(string.Format(CultureInfo.InvariantCulture, StaticValues.None055(), Reference(placementRelTo), relativePlacement));
+
+            public int Add(int placementRelTo, string type, int relativeTo)
+                => Add(string.Format(CultureInfo.InvariantCulture, StaticValues.None056(), placementRelTo, type, relativeTo));
+
+            public string Next()
+            {
+                idCounter++;
+                return EncodeId(idCounter);
+            }
+
+            public string Build(IfcWriteOptions options)
+            {
+                StringBuilder file = new StringBuilder();
+                file.Append(StaticValues.None058());
+                file.Append(StaticValues.None059());
+                file.Append(StaticValues.None060());
+                file.Append(StaticValues.None061() + EscapeComment(options.ProjectName) + StaticValues.None062() + options.Timestamp + StaticValues.None063());
+                file.Append(StaticValues.None064());
+                file.Append(StaticValues.None065());
+                file.Append(StaticValues.None066());
+                foreach (string line in lines)
+                    file.Append(line).Append('\n');
+                file.Append(StaticValues.None065());
+                file.Append(StaticValues.None069());
+                return file.ToString();
+            }
+
+            private static string EscapeComment(string value)
+                => (value ?? string.Empty).Replace(StaticValues.None038(), StaticValues.None039());
+        }
+
+        /// <summary>A plane frame used to express plate corners in local 2D coordinates.</summary>
+        private sealed class LocalFrame
+        {
+            public Vector3 origin;
+            public Vector3 xDirection;
+            public double toMetres;
+            public Vector3 yDirection;
+            public Writer writer;
+
+            public (double x, double y) ToLocal2D(Vector3 point)
+            {
+                Vector3 offset = point - origin;
+                return (Dot(offset, xDirection) * toMetres, Dot(offset, yDirection) * toMetres);
+            }
+
+            public string PointReference((double x, double y) point)
+                => StaticValues.None042() + writer.Add(point.x, point.y).ToString();
+        }
+
+        /// <summary>Model material ids to the element entities assigned to them.</summary>
+        private struct MaterialAssignments
+        {
+            public Dictionary<int, List<int>> ElementsByMaterial;
+        }
+    }
+}
