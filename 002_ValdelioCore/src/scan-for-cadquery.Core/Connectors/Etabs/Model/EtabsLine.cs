@@ -1,20 +1,6 @@
 namespace Valdelio.Core.Connectors.Etabs
 {
     /// <summary>
-    /// What a line object is.
-    /// </summary>
-    public enum EtabsLineType
-    {
-        /// <summary>
-        /// A Beam, Column or Brace frame member.
-        /// </summary>
-        Frame,
-
-        /// <summary>A Tendon.</summary>
-        Tendon
-    }
-
-    /// <summary>
     /// A line object of the ETABS model, holding the line object's name and the names of its
     /// two end points.
     /// </summary>

@@ -1,25 +1,6 @@
 namespace Valdelio.Core.Connectors.Etabs
 {
     /// <summary>
-    /// Which kind of ETABS object a <see cref="EtabsObjectLoad"/> was assigned to.
-    /// </summary>
-    public enum EtabsLoadTarget
-    {
-        /// <summary>
-        /// A point object.
-        /// </summary>
-        Point,
-
-        /// <summary>
-        /// A frame (or tendon) line object.
-        /// </summary>
-        Frame,
-
-        /// <summary>An area object.</summary>
-        Area,
-    }
-
-    /// <summary>
     /// One load assigned directly to an object.
     /// </summary>
     /// <remarks>

@@ -1,6 +1,6 @@
 using System;
 
-namespace Valdelio.Core.Model
+namespace Valdelio.Core.Materials
 {
     /// <summary>Isotropic linear-elastic material.</summary>
     public sealed class Material

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace Valdelio.Core.Model
+namespace Valdelio.Core.Materials
 {
     /// <summary>Built-in starter factors that the analyst may edit freely.</summary>
     public static class LcaDefaults
@@ -51,9 +51,6 @@ namespace Valdelio.Core.Model
             return factors;
         }
     }
-
-    /// <summary>Life-cycle phases.</summary>
-    public enum LcaStage { A, B, C, D }
 
     /// <summary>The editable A1-D life-cycle module split.</summary>
     public enum LcaModule

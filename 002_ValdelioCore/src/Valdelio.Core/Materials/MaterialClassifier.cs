@@ -1,6 +1,6 @@
 using System;
 
-namespace Valdelio.Core.Model
+namespace Valdelio.Core.Materials
 {
     /// <summary>Derives a broad structural material type from its name and elastic data.</summary>
     /// <remarks>

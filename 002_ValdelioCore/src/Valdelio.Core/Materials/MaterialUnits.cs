@@ -1,4 +1,4 @@
-namespace Valdelio.Core.Model
+namespace Valdelio.Core.Materials
 {
     /// <summary>
     /// Converts material data between force and length unit systems: Young's modulus (force per
