@@ -125,7 +125,7 @@ internal static class Rhino3dmExporter
             };
             foreach (var kv in reasons.OrderByDescending(k => k.Value))
                 lines.Add($"  {kv.Value,6}  {kv.Key}");
-            File.WriteAllText(log, string.Join(Environment.NewLine, lines));
+            File.WriteAllText(log, string.Join(System.Environment.NewLine, lines));
             return log;
         }
         catch { return null; }
