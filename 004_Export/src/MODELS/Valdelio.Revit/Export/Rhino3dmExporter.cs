@@ -66,7 +66,7 @@ internal static class Rhino3dmExporter
         foreach (Field f in options.Hierarchy)
         {
             string? v = ElementInfo.Value(doc, it.Element, it.Source, f);
-            path.Add(string.IsNullOrWhiteSpace(v) ? "(none)" : Sanitize(v!));
+            path.Add(string.IsNullOrWhiteSpace(v) ? "<none>" : Sanitize(v!));
         }
         int layerIndex = tree.GetOrCreate(path);
 
@@ -138,5 +138,5 @@ internal static class Rhino3dmExporter
         _ => "",
     };
 
-    private static string Sanitize(string s) => string.IsNullOrWhiteSpace(s) ? "(none)" : s.Replace("::", "-").Trim();
+    private static string Sanitize(string s) => string.IsNullOrWhiteSpace(s) ? "<none>" : s.Replace("::", "-").Trim();
 }
