@@ -13,5 +13,9 @@ namespace Valdelio.Core.Geometry
         Average,
         /// <summary>The member whose <c>|value|</c> is largest.</summary>
         Dominant,
+        /// <summary>The oldest (first encountered) point wins.</summary>
+        Oldest = First,
+        /// <summary>Plain duplicate removal within the tolerance; the first point stands.</summary>
+        DuplicateWithinTolerance = First,
     }
 }

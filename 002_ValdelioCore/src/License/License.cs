@@ -5,5 +5,7 @@ namespace Valdelio.Core
         Commercial,
         Beta,
         Evaluation,
+        Maestria,
+        JALDALIA,
     }
 }

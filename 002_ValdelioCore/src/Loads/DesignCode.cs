@@ -7,6 +7,8 @@ namespace Valdelio.Core.Loads
     ///     Nbcc     – Canadian (NBCC)
     ///     AsNzs1170 – Australian / New Zealand (AS/NZS 1170)
     ///     Eurocode – European (EN 1990 / 1991)
+    ///     None     – no code preset chosen
+    ///     Eurocode0_336 / Eurocode0_NorwayNA – EN 1990 presets of the code-combination component
     /// </summary>
     public enum DesignCode
     {
@@ -14,5 +16,8 @@ namespace Valdelio.Core.Loads
         Nbcc = 1,
         AsNzs1170 = 2,
         Eurocode = 3,
+        None = 4,
+        Eurocode0_336 = 5,
+        Eurocode0_NorwayNA = 6,
     }
 }

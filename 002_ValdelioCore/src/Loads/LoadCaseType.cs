@@ -26,5 +26,6 @@ namespace Valdelio.Core.Loads
         MovingLoad = 7,
         StagedConstruction = 8,
         Other = 9,
+        Permanent = 10,
     }
 }

@@ -7,11 +7,13 @@ namespace Valdelio.Core.Loads
     ///     TwoWay  – load spread in both directions (default).
     ///     OneWayX – load spans one way, along X.
     ///     OneWayY – load spans one way, along Y.
+    ///     Uniform – load spread evenly over the patch.
     /// </summary>
     public enum LoadPatchDistribution
     {
         TwoWay,
         OneWayX,
         OneWayY,
+        Uniform,
     }
 }

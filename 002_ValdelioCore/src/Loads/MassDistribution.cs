@@ -16,5 +16,11 @@ namespace Valdelio.Core.Loads
         PerVolume,
         /// <summary>Use the host geometry's intrinsic mass.</summary>
         Auto,
+        /// <summary>No distribution given: the element it is added to decides.</summary>
+        None,
+        /// <summary>Spread over the whole element.</summary>
+        FullElement,
+        /// <summary>Spread over the element's surface.</summary>
+        Surface,
     }
 }

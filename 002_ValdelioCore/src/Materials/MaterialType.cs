@@ -20,5 +20,6 @@ namespace Valdelio.Core.Materials
         Timber,
         Aluminium,
         Masonry,
+        Generic,
     }
 }

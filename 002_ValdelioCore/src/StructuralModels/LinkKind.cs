@@ -7,10 +7,14 @@ namespace Valdelio.Core.StructuralModels
     ///     Rigid       – nodes rigidly tied together.
     ///     MasterSlave – first node is the master; each subsequent node is a
     ///                   slave that follows the master.
+    ///     Beam        – nodes joined by a beam member.
+    ///     Truss       – nodes joined by an axial-only member.
     /// </summary>
     public enum LinkKind
     {
         Rigid,
         MasterSlave,
+        Beam,
+        Truss,
     }
 }

@@ -76,6 +76,9 @@ namespace Valdelio.Core.Materials
         /// <summary>Gets the consistent mass density.</summary>
         public double Density => density;
 
+        /// <summary>Gets or sets the design strength fy in MPa, or null for the type's default.</summary>
+        public double? DesignStrength { get; set; }
+
         /// <summary>Gets the shear modulus G = E / (2 * (1 + nu)).</summary>
         public double ShearModulus => youngsModulus / (2.0 * (1.0 + poissonsRatio));
 

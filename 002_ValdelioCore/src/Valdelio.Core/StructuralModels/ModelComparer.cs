@@ -4,7 +4,6 @@ using System.Linq;
 using Valdelio.Core.Geometry;
 using Valdelio.Core.Loads;
 using Valdelio.Core.Materials;
-using Valdelio.Core.Resources;
 using Valdelio.Core.Sections;
 
 namespace Valdelio.Core.StructuralModels

@@ -1022,6 +1022,8 @@ namespace Valdelio.Core.StructuralModels
             return e.Properties.OfType<LevelProperties>().FirstOrDefault()?.Level;
         }
 
+        internal static bool MatchesLevel(string level, string wanted) => SameText(level, wanted);
+
         internal static IEnumerable<string> CategoriesOf(Element e)
         {
             return e.Properties.OfType<CategoriesProperties>().SelectMany(c => c.Categories);
@@ -2112,7 +2114,7 @@ namespace Valdelio.Core.StructuralModels
                 if (model == null || tolerance <= 0 || model.Nodes.Count == 0) return model;
 
                 var ordered = model.Nodes.OrderBy(n => n.Id).ToList();
-                var kept = PointCuller.Cull(ordered.Select(n => n.Position).ToList(), tolerance, mode, out var groups);
+                var kept = PointCuller.Cull(ordered.Select(n => n.Position).ToList(), tolerance, mode, out IReadOnlyList<IReadOnlyList<int>> groups);
                 if (kept.Count == ordered.Count) return model;
 
                 var map = new Dictionary<int, Node>();

@@ -59,7 +59,7 @@ namespace Valdelio.Core.Loads
                 }
                 case DesignCode.Eurocode:
                     return EurocodeSets(s, ec ?? new EurocodeOptions());
-                case DesignCode.Aci:
+                case DesignCode.Asce7:
                 default:
                 {
                     var list = AciSet(s, AciFalsework(version));
