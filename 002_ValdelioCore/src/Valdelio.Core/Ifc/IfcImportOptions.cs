@@ -25,6 +25,12 @@ namespace Valdelio.Core.Ifc
 
         public HashSet<string> DrapeNameKeywords { get; set; }
 
+        /// <summary>Name parts of the elements that form the ground, used when <see cref="GroundNameKeywords"/> is not set.</summary>
+        public static IEnumerable<string> DefaultGroundNameKeywords { get; } = new[] { "Terrain", "Topography", "Toposolid", "Landscape" };
+
+        /// <summary>Name parts of the elements draped onto the ground, used when <see cref="DrapeNameKeywords"/> is not set.</summary>
+        public static IEnumerable<string> DefaultDrapeNameKeywords { get; } = new[] { "Footing", "Foundation", "Fence", "Kerb", "Paving" };
+
         internal static readonly string[] DrapeSkipTypes = {
             f.kj.fkm(), f.kj.fkn(), f.kj.fko()
         };

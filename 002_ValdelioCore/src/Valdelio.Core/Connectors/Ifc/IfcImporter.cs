@@ -2738,7 +2738,7 @@ namespace Valdelio.Core.Ifc
                 {
                     Connectors.Ifc.IfcEntity property = file.Follow(valueArg);
                     string propertyName = property?.Arg(0)?.AsText;
-                    double? value = property == null ? null : property.Arg(1)?.AsNumber;
+                    double? value = property == null ? null : property.Arg(2)?.AsNumber;
                     if (propertyName == null || !value.HasValue)
                     {
                         continue;
