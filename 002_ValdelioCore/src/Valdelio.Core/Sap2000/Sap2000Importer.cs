@@ -139,7 +139,7 @@ public static class Sap2000Importer
 				secDef.FlangeThickness,
 				secDef.WebThickness,
 				null,
-				dimensionScaleToMm: lengthMm,
+				toMillimetres: lengthMm,
 				out cross) == false)
 			{
 				result.UnresolvedSections.Add(secDef.Name);

@@ -371,7 +371,7 @@ namespace Valdelio.Core.Sap2000
                     {
                         case LoadPatch patch:
                             force = patch.ForcePerArea;
-                            loadType = patch.Distribution == LoadDistribution.Uniform ? KeywordNames.LoadTypePressure() : KeywordNames.AreaLoadTypeForce();
+                            loadType = patch.Distribution == LoadPatchDistribution.Uniform ? KeywordNames.LoadTypePressure() : KeywordNames.AreaLoadTypeForce();
                             break;
                         case AreaVectorLoad vector:
                             force = vector.ForcePerArea;
