@@ -188,7 +188,7 @@ namespace Valdelio.Core.Sap2000
         public static string LoadCaseName() => "LoadPat";
         public static string LoadCaseType() => "DesignType";
         public static string SelfWtMultiplier() => "SelfWtMult";
-        public static string Dead() => "Dead";
+        public static string Dead() => "DEAD";
         public static string SuperDead() => "Super Dead";
         public static string Live() => "Live";
         public static string ReduceLive() => "Reduce Live";
