@@ -106,11 +106,12 @@ namespace Valdelio.Core.Sap2000
         public const string FrameSectAssign = "FRAME LOCAL AXES ASSIGNMENTS 1 - TYPICAL";
         public const string FrameProp__Angle = "Angle";
 
-        // Groups; the object type is compared in lower case.
+        // Groups, gathered per object (the importer looks them up by frame or area name): the object's
+        // label is the key, each group it belongs to an entry. The object type is compared in lower case.
         public const string ObjGroups = "GROUPS 2 - ASSIGNMENTS";
-        public const string ObjGroups__GroupName = "GroupName";
+        public const string ObjGroups__GroupName = "ObjectLabel";
         public const string ObjGroups__Type = "ObjectType";
-        public const string ObjGroups__Name = "ObjectLabel";
+        public const string ObjGroups__Name = "GroupName";
         public const string ObjGroup_Frame = "frame";
         public const string ObjGroup_Area = "area";
 
