@@ -660,7 +660,7 @@ namespace Valdelio.Core.Connectors.Etabs
 
             // Vertical areas span from the level below up to this story; explicit
             // level offsets per point take precedence when they are complete.
-            if (string.Equals(area.Kind, "VERTICAL", StringComparison.OrdinalIgnoreCase))
+            if (string.Equals(area.Kind, "PANEL", StringComparison.OrdinalIgnoreCase))
             {
                 IReadOnlyList<string> pts = area.Points;
                 IReadOnlyList<int> offsets = area.LevelOffsets;

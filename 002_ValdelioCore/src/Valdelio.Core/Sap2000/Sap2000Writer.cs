@@ -53,7 +53,7 @@ namespace Valdelio.Core.Sap2000
             b.Line(KeywordNames.FrameSectionsHeader());
             foreach (BeamSectionProperty p in beamSections)
             {
-                var (shape, section1, section2, flange, web) = DescribeCrossSection(p.Section);
+                var (shape, section1, section2, flange, web) = ResolveBeamSection(p.Section);
                 var fields = new List<(string, object)>
                 {
                     (KeywordNames.FrameSection(), p.Name),
@@ -491,7 +491,7 @@ namespace Valdelio.Core.Sap2000
         private static double ToUnbracedLength(double oneAxisLength, double clearLength)
             => oneAxisLength > 0 && clearLength > 0 ? oneAxisLength / clearLength : 0.0;
 
-        internal static (string ShapeType, double Section1, double Section2, double Flange, double Web) DescribeCrossSection(CrossSection section)
+        internal static (string ShapeType, double Section1, double Section2, double Flange, double Web) ResolveBeamSection(CrossSection section)
         {
             switch (section)
             {

@@ -346,7 +346,7 @@ public sealed class EtabsModel
                     System.Globalization.CultureInfo.InvariantCulture, out var v))
                 (m ??= new Dictionary<string, double>())[key.Substring(7)] = v;
         }
-        return m ?? EtabsLineAssign.NoModifiers;
+        return m ?? EtabsLineAssign.EmptyModifiers;
     }
 
     /// <summary>

@@ -164,7 +164,7 @@ public static class Strand7Writer
             int memberCount = 0, lineRigidCount = 0;
             foreach (LinkElement lk in linkElements)
             {
-                if (lk.Kind == LinkElementKind.Member)
+                if (lk.Kind == LinkKind.Rigid)
                 {
                     string supports = (lk.Dx ? Strand7Labels.LinkDx : Strand7Labels.Zero)
                                     + (lk.Dy ? Strand7Labels.LinkDy : Strand7Labels.Zero)

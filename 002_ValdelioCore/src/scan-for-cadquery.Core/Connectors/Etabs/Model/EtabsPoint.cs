@@ -5,7 +5,7 @@ namespace Valdelio.Core.Connectors.Etabs
     /// </summary>
     public sealed class EtabsPoint
     {
-        public EtabsPoint(string name, double x, double y, double? z)
+        public EtabsPoint(string name, double x, double y, double? z = null)
         {
             Name = name;
             X = x;
