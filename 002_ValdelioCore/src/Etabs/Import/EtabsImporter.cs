@@ -646,7 +646,7 @@ namespace Valdelio.Core.Connectors.Etabs
                 }
 
                 Material material = def.Material != null && materials.TryGetValue(def.Material, out Material m) ? m : Fallback();
-                shells[def.Name] = model.Add(new ShellSectionProperty(++id, def.Name, material, def.Thickness.Value,
+                shells[def.Name] = model.Add(new ShellSectionProperty(++id, def.Name, material, def.Thickness.Value * etabs.Units.LengthToMillimetres,
                     MapShellType(def.ModelingType)));
             }
 
