@@ -22,7 +22,6 @@ public static class Strand7Labels
     public const string Comma = ",";
     public const string CommaSpace = ", ";
     public const string SpaceMultSpace = " * ";
-    public const string SpaceSemicolonSpace = " ; ";
     public const string CrLf = "\r";
     public const string Zero = "";
     public const string Unit = "\"";
@@ -62,12 +61,13 @@ public static class Strand7Labels
     public const string OutputProxy = "ResultFile";
     public const string OutputMode = "Binary";
 
-    // Groups and stages.
+    // Groups (a path of categories under the root group \Model) and stages.
     public const string CategoryActivation = "Group";
     public const string Standard = "Standard";
     public const string F = "F";
     public const string A = "A";
     public const string DefaultCategory = "Model";
+    public const string SpaceSemicolonSpace = "\\";
     public const string StageCategoryPrefix = "Stages ";
     public const string StageCommand = "Stage";
     public const string Stage = "Stage ";

@@ -13,7 +13,7 @@ namespace Valdelio.Core.Connectors.Etabs
         public const string Separator = " ";
         public const string QuoteMark = "\"";
         public const string QuoteSubstitute = "";
-        public const string NumberFormat = "R";
+        public const string NumberFormat = "G15";
 
         // $ CONTROLS
         public const string FileHeader = "CONTROLS";
