@@ -646,7 +646,7 @@ namespace Valdelio.Core.Connectors.Etabs
                 }
 
                 Material material = def.Material != null && materials.TryGetValue(def.Material, out Material m) ? m : Fallback();
-                shells[def.Name] = model.Add(new ShellSectionProperty(++id, def.Name, material, def.Thickness.Value,
+                shells[def.Name] = model.Add(new ShellSectionProperty(++id, def.Name, material, def.Thickness.Value * etabs.Units.LengthToMillimetres,
                     MapShellType(def.ModelingType)));
             }
 
@@ -660,7 +660,7 @@ namespace Valdelio.Core.Connectors.Etabs
 
             // Vertical areas span from the level below up to this story; explicit
             // level offsets per point take precedence when they are complete.
-            if (string.Equals(area.Kind, "VERTICAL", StringComparison.OrdinalIgnoreCase))
+            if (string.Equals(area.Kind, "PANEL", StringComparison.OrdinalIgnoreCase))
             {
                 IReadOnlyList<string> pts = area.Points;
                 IReadOnlyList<int> offsets = area.LevelOffsets;
