@@ -77,7 +77,7 @@ END-ISO-10303-21;
             var solids = result.Model.Solids.ToDictionary(s => s.Name);
             Assert.Equal(new[] { "B1", "Bolt", "C1", "S1" }, solids.Keys.OrderBy(n => n, StringComparer.Ordinal));
             Assert.Empty(result.Warnings);
-            Assert.StartsWith("valdelio-storey.ifc: 4 solids, 2 materials.", result.Summary());
+            Assert.StartsWith("valdelio-storey.ifc: 4 solids, 2 materials, 1 deferred.", result.Summary());
 
             SolidProperty beam = Property(solids["B1"]);
             var ipe = Assert.IsType<ISection>(beam.Section);
@@ -88,11 +88,10 @@ END-ISO-10303-21;
             Assert.Equal(0.3, beam.Material.PoissonsRatio, 6);
             Assert.Equal("IfcBeam", beam.TypeLabel);
             Assert.Contains("Storey: Level 1", solids["B1"].Properties.OfType<CategoriesProperties>().Single().Categories);
-            var beamBody = Assert.IsType<ExtrudedGeometry>(solids["B1"].Geometry);
-            AssertClose(new Vector3(0, 0, 3000), beamBody.Origin);
-            AssertClose(new Vector3(6000, 0, 0), beamBody.Extrusion);
+            Assert.IsType<IfcDeferredGeometry>(solids["B1"].Geometry);
 
             SolidProperty column = Property(solids["C1"]);
+            AssertClose(new Vector3(0, 0, 3000), ((ExtrudedGeometry)solids["C1"].Geometry).Extrusion);
             var rectangle = Assert.IsType<SolidRectangleSection>(column.Section);
             Assert.Equal((400.0, 300.0), (rectangle.Height, rectangle.Width));
             Assert.Equal("C30/37", column.Material.Name);
