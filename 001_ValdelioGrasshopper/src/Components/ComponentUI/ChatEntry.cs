@@ -2,9 +2,6 @@ using System.Drawing;
 
 namespace Valdelio.Grasshopper.Components.ComponentUI;
 
-/// <summary>Role tag for a thread entry.</summary>
-public enum ChatRole { System, User, Assistant, Tool, Error }
-
 /// <summary>
 /// One entry in the chat thread. Mutable only via <see cref="Expanded"/>;
 /// everything else is fixed at construction.

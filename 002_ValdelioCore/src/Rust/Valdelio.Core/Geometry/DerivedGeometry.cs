@@ -144,6 +144,9 @@ namespace Valdelio.Core.Geometry
     /// </summary>
     public sealed class BrepGeometry : SolidGeometry
     {
+        /// <summary>Format name of a Brep serialized as a Grasshopper (GH_IO) chunk.</summary>
+        public const string GrasshopperExtension = "gh";
+
         private readonly byte[] data;
         private readonly string format;
 
