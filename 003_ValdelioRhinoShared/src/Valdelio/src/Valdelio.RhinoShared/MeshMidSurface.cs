@@ -60,6 +60,8 @@ public static class MeshMidSurface
 		Mesh,
 		/// <summary>The boundary of one side as planar trimmed surfaces on the mid-surface.</summary>
 		Surface,
+		/// <summary>The same planar trimmed surfaces, asked for as Breps.</summary>
+		Brep = Surface,
 	}
 
 	private sealed class Cluster
