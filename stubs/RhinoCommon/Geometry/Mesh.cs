@@ -205,6 +205,10 @@ namespace Rhino.Geometry
         public readonly List<List<int>> EdgeFaces = new List<List<int>>();
         public readonly List<int[]> FaceEdges = new List<int[]>();
         public readonly Mesh Mesh;
+        private readonly Dictionary<(int, int), int> edgeIndex = new Dictionary<(int, int), int>();
+
+        /// <summary>The topology edge between two topology vertices, or -1.</summary>
+        public int EdgeBetween(int a, int b) => edgeIndex.TryGetValue(a < b ? (a, b) : (b, a), out int e) ? e : -1;
 
         public MeshTopology(Mesh mesh)
         {
@@ -223,7 +227,6 @@ namespace Rhino.Geometry
                 VertexOf[i] = t;
                 MeshVertices[t].Add(i);
             }
-            var edgeIndex = new Dictionary<(int, int), int>();
             for (int f = 0; f < mesh.F.Count; f++)
             {
                 int[] c = MeshTools.Corners(mesh.F[f]);
@@ -342,7 +345,7 @@ namespace Rhino.Geometry
                     for (int k = 0; k < c.Length; k++)
                     {
                         int a = topo.VertexOf[c[k]], b = topo.VertexOf[c[(k + 1) % c.Length]];
-                        foreach (int g in topo.EdgeFaces[topo.FaceEdges[f][k]])
+                        foreach (int g in topo.EdgeFaces[topo.EdgeBetween(a, b)])
                         {
                             if (done[g]) continue;
                             int[] d = Corners(m.F[g]);
