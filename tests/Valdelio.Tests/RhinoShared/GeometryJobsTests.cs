@@ -55,17 +55,20 @@ public class GeometryJobsTests
         Assert.All(model.LineElements, e => Assert.Equal(10, Vector3.Distance(e.Nodes[0].Position, Vector3.Zero), 6));
     }
 
-    private static SurfaceMeshBuilder.Result MeshPlate(double tolerance) =>
+    private static SurfaceMeshBuilder.Result MeshPlate(double tolerance, bool quads = false) =>
         SurfaceMeshBuilder.MeshSurfaces(new[] { PlateWithHole() }, null, null,
-            new MesherOptions { TargetSize = 1000, Refinement = 2 }, tolerance);
+            new MesherOptions { TargetSize = 1000, Refinement = 2, Quads = quads }, tolerance);
 
-    [Fact]
-    public void PlanarSurfaceWithHoleIsMeshedAtTheTargetSize()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void PlanarSurfaceWithHoleIsMeshedAtTheTargetSize(bool quads)
     {
-        SurfaceMeshBuilder.Result result = MeshPlate(1.0);
+        SurfaceMeshBuilder.Result result = MeshPlate(1.0, quads);
 
         Assert.Equal(1, result.FacesMeshed);
         Assert.Empty(result.Warnings);
+        Assert.Equal(quads, result.QuadCount > 0);
         Mesh mesh = result.Mesh;
         Assert.InRange(mesh.Faces.Count, 56, 400);
         Assert.Equal(10000 * 6000 - 2000 * 2000, AreaMassProperties.Compute(mesh).Area, 0);
@@ -97,6 +100,24 @@ public class GeometryJobsTests
 
         Assert.Equal(0, result.Mesh.Faces.Count);
         Assert.Equal("No valid surfaces to mesh.", Assert.Single(result.Warnings));
+    }
+
+    [Fact]
+    public void CurveAcrossAFlatMeshBecomesMeshEdges()
+    {
+        var mesh = new Mesh();
+        for (int j = 0; j <= 2; j++)
+            for (int i = 0; i <= 2; i++) mesh.Vertices.Add(i * 500, j * 500, 0);
+        for (int j = 0; j < 2; j++)
+            for (int i = 0; i < 2; i++) mesh.Faces.AddFace(j * 3 + i, j * 3 + i + 1, j * 3 + i + 4, j * 3 + i + 3);
+        var cut = new LineCurve(P(-100, 250), P(1100, 250));
+
+        SurfaceMeshBuilder.ConstrainResult result = SurfaceMeshBuilder.ConstrainMesh(mesh, new[] { cut }, new Point3d[0], 2, 0.5, 0.001);
+
+        Assert.Equal(1, result.PatchesRemeshed);
+        Assert.Equal(1000 * 1000, AreaMassProperties.Compute(result.Mesh).Area, 3);
+        Assert.True(result.Mesh.Vertices.ToPoint3dArray().Count(p => Math.Abs(p.Y - 250) < 1e-6 && p.X > 1 && p.X < 999) >= 3);
+        Assert.Equal(result.Mesh.Faces.Count, result.FaceSourceFace.Count);
     }
 
     [Fact]
