@@ -202,7 +202,7 @@ namespace Valdelio.Core.Analysis
 		/// Converts supported beam loads to internal units, expressing each distributed load in local
 		/// axes to compute consistent fixed-end forces plus the internal-units self-weight each element adds.
 		/// </summary>
-		private static double[] GetBeamFixedEndForces(BeamElement beam, CrossSection section, Material material,
+		internal static double[] GetBeamFixedEndForces(BeamElement beam, CrossSection section, Material material,
 			double[,] axes, double length,
 			SolverUnits units, Vector3 gravity, string loadCaseName, double selfWeightMultiplier, List<string> warnings)
 		{
@@ -374,7 +374,7 @@ namespace Valdelio.Core.Analysis
 		/// Assembles a rigid link element as a penalty stiffness on one constraint row per active
 		/// component (Dx/Dy/Dz, Rx/Ry/Rz). Returns true if contributions were added.
 		/// </summary>
-		private static bool AssembleLink(LinkElement link, SolverUnits units, DofMap map,
+		internal static bool AssembleLink(LinkElement link, SolverUnits units, DofMap map,
 			SymmetricSparseBuilder builder, double penalty)
 		{
 			var k = new List<double[]>();
@@ -458,7 +458,7 @@ namespace Valdelio.Core.Analysis
 		/// <summary>
 		/// Records each load that has no meaning in this analysis.
 		/// </summary>
-		private static void WarnUnsupportedLoad(List<string> warnings, Load load)
+		internal static void WarnUnsupportedLoad(List<string> warnings, Load load)
 		{
 			string message = Messages.LinearAnalysis_UnsupportedLoadTypeNoEquivalentNodalLoadsGenerated
 				+ load.GetType().Name + Messages.LinearAnalysis_ForThisElement;
@@ -652,7 +652,7 @@ namespace Valdelio.Core.Analysis
 		/// <summary>
 		/// Adds tiny positive stiffness to rotational equations whose diagonal is practically zero.
 		/// </summary>
-		private static int StabilizeDrillingDofs(SymmetricSparseMatrix matrix, SymmetricSparseBuilder builder,
+		internal static int StabilizeDrillingDofs(SymmetricSparseMatrix matrix, SymmetricSparseBuilder builder,
 			double scale, DofMap map)
 		{
 			var diagonals = matrix.Diagonal();
@@ -680,7 +680,7 @@ namespace Valdelio.Core.Analysis
 		/// <summary>
 		/// Converts physical-unit vectors to work units before element assembly—this is the solver unit system boundary.
 		/// </summary>
-		private static Vector3 ToVector(Vector3 value, SolverUnits units)
+		internal static Vector3 ToVector(Vector3 value, SolverUnits units)
 		{
 			return new Vector3(units.LengthToInternal(value.X), units.LengthToInternal(value.Y),
 				units.LengthToInternal(value.Z));
@@ -702,7 +702,7 @@ namespace Valdelio.Core.Analysis
 		/// <summary>
 		/// Converts work-unit end forces to model units: forces for DOFs 0–2, moments for DOFs 3–5.
 		/// </summary>
-		private static double ToExternal(double value, int dof, SolverUnits units)
+		internal static double ToExternal(double value, int dof, SolverUnits units)
 		{
 			return dof >= 3 ? units.MomentToModel(value) : units.ForceToModel(value);
 		}
@@ -743,7 +743,7 @@ namespace Valdelio.Core.Analysis
 		/// <summary>
 		/// Names the node and degree of freedom at which the factorization found the stiffness singular.
 		/// </summary>
-		private static string FormatSingularity(SingularMatrixException exception, DofMap map)
+		internal static string FormatSingularity(SingularMatrixException exception, DofMap map)
 		{
 			foreach (int nodeId in map.NodeIds)
 				for (int dof = 0; dof < 6; dof++)
