@@ -19,8 +19,8 @@ public class ModelFileTests
         var model = new StructuralModel("frame \"A\"");
         var steel = model.AddMaterial("S355", MaterialType.Steel, 210000, 0.3, 7850);
         steel.DesignStrength = 275;
-        var beam = model.BeamSec("300x150", 300, 150, "S355");
-        var slab = model.ShellSec("slab", 200, ShellType.Shell, "S355");
+        var beam = model.BeamSec("RS300x150", 300, 150, "S355");
+        var slab = model.ShellSec("slab", 200, ShellType.ShellKL, "S355");
         model.AddBeam(new Vector3(0, 0, 0), new Vector3(0, 0, 3), beam, "L0", "column");
         model.AddBeam(new Vector3(0, 0, 3), new Vector3(5, 0, 3), beam, "L1", "girder");
         model.AddCable(new Vector3(5, 0, 3), new Vector3(5, 0, 0), beam, null, "tie");

@@ -115,7 +115,7 @@ namespace Valdelio.Core.Analysis
             }
 
             y += 70;
-            Text(svg, x, y, "Cross-section resistance (EN 1993-1-1 §6.2)", 11);
+            Text(svg, x, y, "Cross-section resistance (EN 1993-1-1, 6.2)", 11);
             Text(svg, x, y + 14, "U = |N|/(A·fy) + |My|/(Wy·fy) + |Mz|/(Wz·fy)", 9, Muted);
             y += 32;
             UtilisationBar(svg, x, y, "Axial", member.Axial);
@@ -125,7 +125,7 @@ namespace Valdelio.Core.Analysis
             Text(svg, x, y + 72, "Governing: " + member.Governing, 9, Muted);
 
             y += 100;
-            Text(svg, x, y, "Flexural buckling (EN 1993-1-1 §6.3.1)", 11);
+            Text(svg, x, y, "Flexural buckling (EN 1993-1-1, 6.3.1)", 11);
             var b = member.Buckling;
             if (b.Relevant)
             {
@@ -165,7 +165,7 @@ namespace Valdelio.Core.Analysis
             }
 
             SectionView(svg, rx, 360, rw, 190, section);
-            Footer(svg, "Forces in kN and kNm, lengths in model units, stresses in MPa. Tension is positive.");
+            Footer(svg, "Forces in kN and kNm, lengths in model units, stresses in MPa.");
             return svg.ToString();
         }
 

@@ -6,6 +6,7 @@ using Valdelio.Core.Analysis.LinearAlgebra;
 using Valdelio.Core.Geometry;
 using Valdelio.Core.Loads;
 using Valdelio.Core.Properties;
+using Valdelio.Core.Sections;
 using Valdelio.Core.StructuralModels;
 
 namespace Valdelio.Core.Analysis
