@@ -20,7 +20,7 @@ namespace Valdelio.Core.Analysis
         /// <param name="caseName">The load case to run, or null for the model's default loads.</param>
         /// <param name="freedomCase">Freedom numbering option passed to the backend.</param>
         /// <exception cref="AnalysisException">The analysis was refused for this model or case.</exception>
-        public abstract AnalysisResult SolveCase(StructuralModel model, SolverUnits units, string caseName, int freedomCase = 1);
+        public abstract AnalysisResult SolveCase(StructuralModel model, SolverUnits units, string caseName = null, int freedomCase = 1);
 
         /// <summary>
         /// Finds the load case of the first point load or element load whose case name matches

@@ -1,0 +1,40 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using Valdelio.Core.Chat;
+using Valdelio.Core.StructuralModels;
+using Xunit;
+
+namespace Valdelio.Tests.Core;
+
+public class ChatToolsTests
+{
+    [Fact]
+    public void ChatToolsBuildAnalyseAndRenderAModel()
+    {
+        var model = new StructuralModel("chat");
+        var tools = ModelChatTools.Create(() => model, m => model = m).ToDictionary(t => t.Name);
+        string Run(string name, params (string Key, object Value)[] args) => tools[name].Execute(args.ToDictionary(a => a.Key, a => a.Value));
+
+        // A 6 m cantilever in millimetres (default 500×300 concrete beam) with 10 kN at its tip.
+        Assert.Equal("Beam added.", Run("add_beam", ("x0", 0.0), ("y0", 0.0), ("z0", 0.0), ("x1", 6000.0), ("y1", 0.0), ("z1", 0.0)));
+        Run("add_support", ("x", 0.0), ("y", 0.0), ("z", 0.0));
+        Run("add_point_load", ("x", 6000.0), ("y", 0.0), ("z", 0.0), ("fz", -10.0));
+        Assert.Single(model.LineElements);
+
+        string overview = Run("get_model_overview");
+        string linear = Run("run_analysis", ("units", 1.0));
+        string formFound = Run("run_analysis", ("units", 1.0), ("formFinding", true));
+        string image = Run("render_model", ("view", "iso"));
+
+        Assert.Equal(model.Describe(), overview);
+        double tip = 10e3 * Math.Pow(6000, 3) / (3 * model.Materials.Single().YoungsModulus * 300 * Math.Pow(500, 3) / 12); // P·L³/(3·E·I), mm
+        Assert.Contains(tip.ToString("0.00"), linear);
+        Assert.Contains(tip.ToString("0.00"), formFound);
+        Assert.True(ChatImageResult.TryDecode(image, out string type, out string? base64, out _));
+        Assert.Equal("image/png", type);
+        using var bitmap = new Bitmap(new MemoryStream(Convert.FromBase64String(base64!)));
+        Assert.Equal(new Size(760, 560), bitmap.Size);
+    }
+}
