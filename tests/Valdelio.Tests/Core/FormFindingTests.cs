@@ -105,9 +105,12 @@ public class FormFindingTests
         Assert.Equal(-q * Math.Pow(length, 3) / (48 * ei), linear.Displacements[mid][2], 0.01 * exact);
     }
 
-    [Fact]
-    public void PrestressedMembraneCarriesItsAreaLoadToTheSupports()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void PrestressedMembraneCarriesItsAreaLoadToTheSupports(bool asPressure)
     {
+        // 1 kN/m² downwards on 2 m × 2 m, as a vector load (kN/m²) or as a pressure along the +z normal (N/mm²).
         var model = new StructuralModel("membrane");
         model.AddMaterial("PVC", MaterialType.Other, 600, 0.3, 0);
         var section = model.ShellSec("fabric", 1, ShellType.Membrane, "PVC");
@@ -120,7 +123,7 @@ public class FormFindingTests
         foreach (var shell in model.AreaElements.OfType<ShellElement>())
         {
             shell.Prestress = MembranePrestress.Isotropic(2);
-            shell.Loads.Add(new AreaVectorLoad(wind, new Vector3(0, 0, -1)));
+            shell.Loads.Add(asPressure ? new AreaPressureLoad(wind, -0.001) : new AreaVectorLoad(wind, new Vector3(0, 0, -1)));
         }
 
         var result = new FormFinding().SolveCase(model, SolverUnits.Metres, "wind");

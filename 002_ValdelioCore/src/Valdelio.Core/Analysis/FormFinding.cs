@@ -270,7 +270,7 @@ namespace Valdelio.Core.Analysis
                                 force = new Vector3(units.AreaForceToInternal(vector.ForcePerArea.X), units.AreaForceToInternal(vector.ForcePerArea.Y),
                                     units.AreaForceToInternal(vector.ForcePerArea.Z)) * area;
                             else if (load is AreaPressureLoad pressure)
-                                force = normal * (units.AreaForceToInternal(pressure.Pressure) * area);
+                                force = normal * (pressure.Pressure * area); // pressure in N/mm², as LinearAnalysis reads it
                             else
                             {
                                 LinearAnalysis.WarnUnsupportedLoad(result.Warnings, load);
