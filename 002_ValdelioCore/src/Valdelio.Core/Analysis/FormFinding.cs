@@ -307,9 +307,30 @@ namespace Valdelio.Core.Analysis
 
                 AddConstant(elements);
                 int drilling = LinearAnalysis.StabilizeDrillingDofs(elements.Build(), fixedPart, scale, map);
+                constant = fixedPart.Build();
+
+                // A rotation held by nothing can also hide behind a non-zero diagonal (a strut twisting freely between
+                // cables) and shows as a zero pivot: it gets the same small stiffness. Other zero pivots are left to
+                // the first Newton step, which reports them.
+                var dofOf = new int[n];
+                for (int p = 0; p < equations.Length; p++)
+                    if (equations[p] >= 0) dofOf[equations[p]] = p % 6;
+                while (true)
+                {
+                    var trial = new SymmetricSparseBuilder(n);
+                    Evaluate(u, trial);
+                    AddConstant(trial);
+                    try { SparseLdl.Factorize(trial.Build(), 1e-12); break; }
+                    catch (SingularMatrixException ex)
+                    {
+                        if (dofOf[ex.Dof] < 3) break;
+                        fixedPart.Add(ex.Dof, ex.Dof, (scale > 0.0 ? scale : 1.0) * 1e-6);
+                        constant = fixedPart.Build();
+                        drilling++;
+                    }
+                }
                 if (drilling > 0)
                 {
-                    constant = fixedPart.Build();
                     result.Warnings.Add(string.Format(Messages.LinearAnalysis_AdvancedDrillingStabilization, drilling)
                         + Messages.LinearAnalysis_LargerValuesStiffenInPlaneRotation);
                 }
