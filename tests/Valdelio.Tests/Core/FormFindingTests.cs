@@ -132,4 +132,20 @@ public class FormFindingTests
         Assert.True(result.Displacements[model.NodeAt(new Vector3(1, 1, 0)).Id][2] < -0.01);
         Assert.DoesNotContain(result.Warnings, w => w.Contains("converge"));
     }
+
+    [Fact]
+    public void BuiltInCableRoofFindsItsPrestressedShape()
+    {
+        // Its struts can twist freely between cables: form finding holds that rotation instead of refusing the model.
+        var model = new StructuralModel("roof");
+        model.AddMaterial("S355", MaterialType.Steel, 210000, 0.3, 7850);
+        model.BuildCableRoof(Vector3.Zero, 30, 25, 10, 6, 1, true, 200, 2, 4, 5, 0, 0, 0.5, true, model.BeamSec("RS600x400", 600, 400, "S355"), "S355");
+
+        var result = new FormFinding().SolveCase(model, SolverUnits.Metres, null);
+
+        Assert.DoesNotContain(result.Warnings, w => w.Contains("converge"));
+        Assert.True(result.Displacements.Values.Max(d => Math.Abs(d[2])) > 1e-4);
+        for (int axis = 0; axis < 3; axis++)
+            Assert.Equal(0, result.Reactions.Values.Sum(r => r[axis]), 3); // the prestress balances itself
+    }
 }
