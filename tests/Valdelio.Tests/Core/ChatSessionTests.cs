@@ -7,12 +7,13 @@ using Xunit;
 
 namespace Valdelio.Tests.Core;
 
-// ClaudeChatSession against the stand-in Messages API server on this machine.
-public class ChatSessionTests : IDisposable
+// The stand-in Messages API server on a free loopback port, with the session's base address pointed at it;
+// shared by the test classes of its collection, which run one after another.
+public sealed class MessagesApiStandIn : IDisposable
 {
     private readonly MessagesServer server;
 
-    public ChatSessionTests()
+    public MessagesApiStandIn()
     {
         var probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();
@@ -23,7 +24,15 @@ public class ChatSessionTests : IDisposable
     }
 
     public void Dispose() => server.Dispose();
+}
 
+[CollectionDefinition("Messages API stand-in")]
+public sealed class MessagesApiCollection : ICollectionFixture<MessagesApiStandIn> { }
+
+// ClaudeChatSession against the stand-in Messages API server on this machine.
+[Collection("Messages API stand-in")]
+public class ChatSessionTests
+{
     [Fact]
     public void PromptRunsTheModelToolAndRepliesFromItsResult()
     {
