@@ -8,10 +8,6 @@ namespace Localization
     {
         // Numbered texts shared with components of other issues.
         public static string TextValue13() => " (";
-        public static string CachedText380() => "T";
-        public static string CachedText447() => "t";
-        public static string CachedText646() => " px)";
-        public static string CachedText656() => ".png";
 
         // GH_ModelChat: component, parameters and settings.
         public static string TextValue249() => "Model Chat";
@@ -60,7 +56,6 @@ namespace Localization
         public static string LookupString864() => "Attached: ";
         public static string LookupString865() => "Thinking";
         public static string LookupString866() => ". ";
-        public static string LookupString867() => "…";
         public static string LookupString868() => "Skipped ";
         public static string LookupString869() => ": larger than 24 MB.";
         public static string LookupString875() => ": files of type ";
@@ -89,7 +84,6 @@ namespace Localization
         public static string LookupString955() => ".tsv";
         public static string LookupString956() => ".json";
         public static string LookupString957() => ".xml";
-        public static string LookupString958() => ".yaml";
         public static string LookupString959() => ".yml";
         public static string LookupString960() => ".ini";
         public static string LookupString961() => ".log";
@@ -98,7 +92,7 @@ namespace Localization
         public static string LookupString964() => ".js";
         public static string LookupString965() => ".html";
         public static string LookupString966() => ".e2k";
-        public static string LookupString967() => ".s2k";
+        public static string LookupString967() => ".yaml";
         public static string LookupString968() => ".ifc";
         public static string LookupString969() => ".ghx";
         public static string MissingApiKeyText() => "No API key: connect one to the API Key input.";
@@ -153,8 +147,8 @@ namespace Localization
         public static string LookupString923() => "Large";
         public static string LookupString924() => "Extra large";
         public static string LookupString925() => " pt)";
-        public static string LookupString926() => "Panel height (";
-        public static string LookupString927() => "Panel width (";
+        public static string LookupString926() => "Panel height: ";
+        public static string LookupString927() => "Panel width: ";
         public static string LookupString974() => "height";
         public static string LookupString975() => "width";
         public static string LookupString929() => "Chat panel ";
@@ -163,7 +157,6 @@ namespace Localization
         public static string LookupString928() => "Clear conversation";
 
         // ChatComponentAttributes: fonts, placeholders and the panel's text.
-        public static string TextValue135() => "Segoe UI Variable Text";
         public static string TextValue258() => "Segoe UI Variable Display";
         public static string TextValue238() => "Arial";
         public static string TextValue259() => "Tahoma";
