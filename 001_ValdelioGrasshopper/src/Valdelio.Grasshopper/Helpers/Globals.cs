@@ -1,0 +1,8 @@
+namespace Valdelio.Grasshopper.Helpers
+{
+    internal static class Globals
+    {
+        /// <summary>Ribbon panel (sub-category) of the file connectors.</summary>
+        public const string RibbonCategoryName = "Connectors";
+    }
+}
