@@ -20,9 +20,9 @@ namespace Valdelio.Grasshopper.Components.ComponentUI
         double BarMax { get; }
         double BarMin { get; }
         string ChartTitle { get; }
-        IReadOnlyList<(string, Color)> Legend { get; }
-        IReadOnlyList<(string, double, Color)> References { get; }
-        IReadOnlyList<(string, double, Color)> PieSlices { get; }
+        IReadOnlyList<(string Name, Color Colour)> Legend { get; }
+        IReadOnlyList<(string Name, double Value, Color Colour)> References { get; }
+        IReadOnlyList<(string Name, double Value, Color Colour)> PieSlices { get; }
         string PieTitle { get; }
         bool ShowPie { get; }
         double ChartMaxWidth { get; }

@@ -18,7 +18,6 @@ using Rhino.Geometry.Intersect;
 using Rhino.UI;
 using Rhino.PlugIns;
 using Rhino.Input.Custom;
-using Valdelio.Core.FEM;
 
 using Localization;
 

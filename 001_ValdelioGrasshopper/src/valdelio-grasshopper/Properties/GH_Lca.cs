@@ -165,7 +165,7 @@ namespace Valdelio.Grasshopper.Components.Properties
         /// <summary>
         /// Fixed module color legend.
         /// </summary>
-        public IReadOnlyList<(string name, Color color)> Legend => new[]
+        public IReadOnlyList<(string Name, Color Colour)> Legend => new[]
         {
             (StringTable.CachedText631(), lcaModuleColors[0]),
             (StringTable.CachedText632(), lcaModuleColors[1]),
@@ -193,7 +193,7 @@ namespace Valdelio.Grasshopper.Components.Properties
         /// <summary>
         /// The attribution the donut currently breaks the embodied impact down along.
         /// </summary>
-        public IReadOnlyList<(string name, double value, Color color)> PieSlices => lcaPies;
+        public IReadOnlyList<(string Name, double Value, Color Colour)> PieSlices => lcaPies;
 
         /// <summary>
         /// Header text of the attribution donut: the name of its grouping attribute.
@@ -204,7 +204,7 @@ namespace Valdelio.Grasshopper.Components.Properties
         /// Reference values drawn as lines across the chart; only shown while the net
         /// tally is enabled.
         /// </summary>
-        public IReadOnlyList<(string name, double value, Color color)> References
+        public IReadOnlyList<(string Name, double Value, Color Colour)> References
         {
             get
             {

@@ -9,7 +9,7 @@ namespace Valdelio.Grasshopper.Types
     {
         public static readonly System.Drawing.Color Default = System.Drawing.Color.FromArgb(255, 150, 170, 200);
 
-        public static RgbColor? ToCore(System.Drawing.Color? c)
+        public static RgbColor? ToCore(this System.Drawing.Color? c)
         {
             if (!c.HasValue)
                 return null;
@@ -22,7 +22,7 @@ namespace Valdelio.Grasshopper.Types
             return System.Drawing.Color.FromArgb((int)c.A, (int)c.R, (int)c.G, (int)c.B);
         }
 
-        public static System.Drawing.Color ToRhinoOrDefault(RgbColor? c)
+        public static System.Drawing.Color ToRhinoOrDefault(this RgbColor? c)
         {
             if (!c.HasValue)
                 return Default;

@@ -61,4 +61,16 @@ public sealed class AddedMassLoad : Load
     public Vector3 Direction { get; }
 
     public override string Summary() => $"AddedMassLoad {Value} {Distribution} {Direction} '{CaseName}'";
+
+    /// <summary>
+    /// This load as the element it is added to carries it: a mass given for the whole element
+    /// (<see cref="MassDistribution.FullElement"/>) or with no distribution (<see cref="MassDistribution.None"/>)
+    /// takes the element's own <paramref name="distribution"/>; any other distribution is kept.
+    /// </summary>
+    public AddedMassLoad ResolveDistribution(MassDistribution distribution)
+    {
+        if (Distribution != MassDistribution.FullElement && Distribution != MassDistribution.None)
+            return this;
+        return new AddedMassLoad(Case, Value, distribution, Direction);
+    }
 }

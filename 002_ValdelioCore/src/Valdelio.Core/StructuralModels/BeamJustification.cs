@@ -16,5 +16,7 @@ namespace Valdelio.Core.StructuralModels
         BottomCenter,
         BottomRight,
         GeometryCenter,
+        /// <summary>At the section's centroid, loads applied on the analysis line; what an unknown justification name reads as.</summary>
+        ApplyLoadsToBeamCenter,
     }
 }

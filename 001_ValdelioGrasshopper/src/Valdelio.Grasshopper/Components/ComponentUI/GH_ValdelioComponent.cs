@@ -29,6 +29,9 @@ namespace Valdelio.Grasshopper.Components.ComponentUI
 
         private static readonly Color _previewTint = Color.FromArgb(0, 200, 80);
 
+        /// <summary>Sub-category of the utility-property components.</summary>
+        protected static string GROUP_UTILITY_PROPERTIES => StringTable.TextValue287();
+
         protected GH_ValdelioComponent(string name, string nickname, string description, string subCategory)
             : base(name, nickname, description, StringTable.TextValue1(), subCategory)
         {

@@ -487,7 +487,7 @@ namespace Valdelio.Grasshopper.Components.Properties
             }
 
             // Preview the Brep when there is one, else fall back to the curve.
-            GeometryBase previewGeom = beamBrep ?? curve;
+            GeometryBase previewGeom = (GeometryBase?)beamBrep ?? curve;
             AddPreview(previewGeom, ColorConvert.ToRhinoOrDefault(model.Color));
 
             // GH-only rendering extras: release symbols + load arrows

@@ -181,7 +181,7 @@ public sealed class GH_ElementByObjectAttributes : GH_ValdelioComponent
         {
             Section = ResolveSection(resolve),
             Material = ResolveMaterial(resolve),
-            Type = BeamType.Frame
+            Type = BeamType.Beam
         };
 
         ReleaseProperties? releases = ParseReleases(resolve(StringTable.CachedText530()));
@@ -413,7 +413,7 @@ public sealed class GH_ElementByObjectAttributes : GH_ValdelioComponent
         {
             return new Vector3(0, 0, 0);
         }
-        string[] parts = text!.Split(',', StringSplitOptions.None);
+        string[] parts = text!.Split(new[] { ',' }, StringSplitOptions.None);
         return new Vector3(
             parts.Length > 0 ? ToDouble(parts[0]) : 0,
             parts.Length > 1 ? ToDouble(parts[1]) : 0,

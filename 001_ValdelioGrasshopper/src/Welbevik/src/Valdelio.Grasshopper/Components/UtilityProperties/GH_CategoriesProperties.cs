@@ -3,6 +3,7 @@ using Valdelio.Grasshopper.Components.ComponentUI;
 using Valdelio.Grasshopper.Helpers;
 using Valdelio.Grasshopper.Types;
 using Grasshopper.Kernel;
+using System.Drawing;
 
 namespace Valdelio.Grasshopper.Components.UtilityProperties;
 
