@@ -2,7 +2,7 @@
 
 namespace Localization
 {
-    // Texts of the section, utility-property and element-property components, the bar chart and the LCA component.
+    // Texts of the section, utility-property, element-property and material components, the bar chart and the LCA component.
     internal partial class StringTable
     {
         public static string TextValue31() => "Load";
@@ -13,7 +13,7 @@ namespace Localization
         public static string TextValue62() => "";
         public static string TextValue63() => "ValdelioBrepIO";
         public static string TextValue64() => "gh";
-        public static string TextValue75() => "M";
+        public static string TextValue75() => "E";
         public static string TextValue78() => "Type";
         public static string TextValue79() => "Curve";
         public static string TextValue80() => "Type";
@@ -493,5 +493,19 @@ namespace Localization
         public static string LookupString713() => "Toggle per floor area";
         public static string LookupString714() => "Toggle benchmarks";
         public static string LookupString715() => "Toggle targets";
+        public static string TextValue76() => "Nu";
+        public static string TextValue77() => "Density";
+        public static string MaterialComponentName() => "Material";
+        public static string MaterialComponentNickname() => "Mat";
+        public static string MaterialComponentDescription() => "A material from its name, Young's modulus (MPa), Poisson's ratio, density (kg/m³) and type. A steel grade (S235 ... S460) or concrete class (C20/25, C30/37 ...) starts from the catalogue's values, which the given ones override.";
+        public static string MaterialComponentGuid() => "4846e0c8-e4c8-4366-b199-71a92a99fd50";
+        public static string MaterialComponentIcon() => "material.png";
+        public static string MaterialNameDescription() => "Name of the material, or a steel grade or concrete class of the catalogues";
+        public static string MaterialYoungsModulusDescription() => "Young's modulus (MPa); unset, the catalogue's";
+        public static string MaterialPoissonsRatioDescription() => "Poisson's ratio; unset, the catalogue's";
+        public static string MaterialDensityDescription() => "Density (kg/m³); unset, the catalogue's";
+        public static string MaterialTypeDescription() => "Material type (0 other, 1 concrete, 2 steel, 3 timber, 4 aluminium, 5 masonry, 6 generic); unset, the catalogue's or other";
+        public static string MaterialNameMissing() => "Give the material's name.";
+        public static string MaterialValuesMissing() => "The name is no catalogue grade: give Young's modulus, Poisson's ratio and density.";
     }
 }

@@ -24,7 +24,7 @@ namespace Valdelio.Grasshopper.Components.Sections
 
             pManager.AddNumberParameter(StringTable.CachedText446(), StringTable.CachedText447(), StringTable.CachedText448(), GH_ParamAccess.list);
 
-            // Optional material name
+            // Optional id
             pManager.AddTextParameter(StringTable.TextValue96(), StringTable.TextValue96(), StringTable.CachedText449(), GH_ParamAccess.item, StringTable.TextValue62());
             pManager[2].Optional = true;
         }
@@ -54,7 +54,7 @@ namespace Valdelio.Grasshopper.Components.Sections
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Remark, StringTable.CachedText452());
             }
 
-            var section = new ShellSection(thicknesses, name, material);
+            var section = new ShellSection(thicknesses, name, id: material);
             da.SetData(0, new Types.GH_ShellSection(section));
         }
     }
