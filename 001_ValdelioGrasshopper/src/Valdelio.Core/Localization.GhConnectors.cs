@@ -5,22 +5,16 @@ namespace Localization
     // Texts of the file connectors: Read/Write SAP2000, Read ETABS (its button attributes), Read IFC, Write IFC.
     internal partial class StringTable
     {
-        public static string TextValue62() => "";
-        public static string TextValue100() => "Model";
-        public static string TextValue137() => "0.##";
         public static string TextValue138() => "%";
-        public static string TextValue171() => "M";
         public static string TextValue262() => "Select File";
         public static string TextValue263() => "Read";
         public static string TextValue264() => "Read and Bake";
         public static string TextValue265() => "F";
 
-        public static string CachedText401() => "T";
-        public static string CachedText471() => "R";
-        public static string CachedText612() => "S";
+        public static string CachedText612() => "s";
 
         public static string LookupString785() => "Baking ";
-        public static string LookupString867() => "...";
+        public static string LookupString867() => "…";
         public static string LookupString958() => ".s2k";
 
         public static string Sap2000Category() => "Connectors";
