@@ -58,7 +58,16 @@ namespace Valdelio.Core.Loads
                     return list;
                 }
                 case DesignCode.Eurocode:
-                    return EurocodeSets(s, ec ?? new EurocodeOptions());
+                case DesignCode.None:
+                case DesignCode.Eurocode0_336:
+                case DesignCode.Eurocode0_NorwayNA:
+                    // EN 1990 presets: the Norwegian annex takes 6.10a/6.10b with xi = 0.89; a version naming 6.10a takes them too.
+                    return EurocodeSets(s, ec ?? new EurocodeOptions
+                    {
+                        UseSixTenAB = code == DesignCode.Eurocode0_NorwayNA || (version ?? "").Contains("6.10a"),
+                        Xi = code == DesignCode.Eurocode0_NorwayNA ? 0.89 : 0.85,
+                        IncludeSls = includeSls,
+                    });
                 case DesignCode.Asce7:
                 default:
                 {
