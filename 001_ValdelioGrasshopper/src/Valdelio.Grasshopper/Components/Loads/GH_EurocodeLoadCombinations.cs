@@ -151,7 +151,7 @@ public sealed class GH_EurocodeLoadCombinations : GH_ValdelioComponent
             "EC0 §6.4.3.2",
             loadCases,
             options,
-            includePartialFactors: false);
+            includeSls: false);
 
         LoadConverters.SetLoadOutputs(da, _forLoadCombinations, _forAlphaNumerical, _forEquationText3G,
             loadCases, combinations);

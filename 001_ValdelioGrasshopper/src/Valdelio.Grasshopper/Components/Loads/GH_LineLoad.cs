@@ -127,7 +127,7 @@ public sealed class GH_LineLoad : GH_ValdelioDropDownComponent
         da.GetData(_forMagnitudeEnd, ref endMag);
 
         ReadDropdownOverride(da, _forLoadAxes, LoadAxesDropdown);
-        var axes = (LoadAxes)GetDropdownSelectedIndex(LoadAxesDropdown);
+        var axes = GetDropdownSelectedIndex(LoadAxesDropdown) == 0 ? LoadAxes.Local : LoadAxes.Global;
 
         var load = new LineLoad(loadCase,
             new Vector3(start.X, start.Y, start.Z),

@@ -9,6 +9,7 @@ using Valdelio.Grasshopper.Components.ComponentUI;
 using Valdelio.Grasshopper.Helpers;
 using Valdelio.Grasshopper.Types;
 using Grasshopper.Kernel;
+using Grasshopper.Kernel.Types;
 using Rhino.Display;
 using Rhino.Geometry;
 using Color = System.Drawing.Color;

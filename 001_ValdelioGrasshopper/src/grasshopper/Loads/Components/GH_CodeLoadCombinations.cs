@@ -104,7 +104,7 @@ namespace Valdelio.Grasshopper.Components.Loads
                 GetDesignCode(SelectedItems[0]),
                 SelectedItems[1],
                 loadCases,
-                strictResultant: strictResultant);
+                includeSls: strictResultant);
             LoadConverters.SetLoadOutputs(da, combinationsOutputIndex, idsOutputIndex, tableOutputIndex, loadCases, combinations);
             Message = $"{combinations.Count} {StringLiterals.LoadCombinationsGenerated}";
         }

@@ -4,7 +4,6 @@ using Valdelio.Core.StructuralModels;
 using Valdelio.RhinoShared;
 using Valdelio.Grasshopper.Components.ComponentUI;
 using Valdelio.Grasshopper.Helpers;
-using Valdelio.Grasshopper.Properties;
 using Valdelio.Grasshopper.Types;
 using Grasshopper.Kernel;
 using GH_IO.Serialization;
