@@ -3,20 +3,17 @@
 namespace Localization
 {
     // Texts of the load components (issue gh-loads): GH_Support, GH_PointLoad, the default load case, the load viewer's legend.
+    // Those they share with other components (TextValue31/44/62/81/96/142/171/265, CachedText401/471/486/672, LookupString731/743-745)
+    // are in Localization.GhProperties.cs and Localization.GhConnectors.cs.
     internal partial class StringTable
     {
         public static string TextValue14() => ")";
-        public static string TextValue31() => "Load";
-        public static string TextValue44() => "Support";
-        public static string TextValue62() => "";
-        public static string TextValue81() => "Geometry";
         public static string TextValue87() => "Tx";
         public static string TextValue88() => "Ty";
         public static string TextValue89() => "Tz";
         public static string TextValue90() => "Rx";
         public static string TextValue91() => "Ry";
         public static string TextValue92() => "Rz";
-        public static string TextValue96() => "ID";
         public static string TextValue97() => "Force";
         public static string TextValue98() => "Moment";
         public static string TextValue122() => "Dead";
@@ -24,19 +21,7 @@ namespace Localization
         public static string TextValue124() => "Line loads";
         public static string TextValue125() => "Area loads";
         public static string TextValue126() => "(";
-        public static string TextValue142() => " ";
-        public static string TextValue171() => "M";
-        public static string TextValue265() => "F";
 
-        public static string CachedText401() => "T";
-        public static string CachedText471() => "R";
-        public static string CachedText486() => "L";
-        public static string CachedText672() => "Plane";
-
-        public static string LookupString731() => "XYZ";
-        public static string LookupString743() => "Colour";
-        public static string LookupString744() => "Col";
-        public static string LookupString745() => "Preview colour; the default colour when empty";
         public static string LookupString996() => "Loads";
         public static string LookupString999() => "point_load.png";
         public static string LookupString1143() => "Sym";

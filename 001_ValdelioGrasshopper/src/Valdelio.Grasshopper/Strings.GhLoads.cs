@@ -11,7 +11,7 @@ namespace Valdelio.Grasshopper
         public static string GH_PointLoad_Desc4 => "Arrow length per unit of force or moment";
         public static string GH_PointLoad_Desc5 => "Width of the arrow heads";
         public static string GH_PointLoad_Warning => "No valid node was supplied.";
-        public static string GH_ID_CompName => "ID";
+        public static string GH_ID_CompName => "Id";
         public static string GH_Node_CompName => "Node";
         public static string GH_Node_Desc1 => "Node the load acts on";
         public static string GH_Force_CompName => "Force";

@@ -75,7 +75,7 @@ internal static class StringLiterals
     public const string LoadCaseInputMissingWarning = "No load cases were supplied.";
     public const string LoadCombinationsGenerated = "combinations";
 
-    public const string GeometryAssignmentId = "ID";
+    public const string GeometryAssignmentId = "Id";
     public const string GeometryAssignmentIdOutputDescription = "ID of the assignment";
     public const string Name = "Name";
     public const string NameAcronym = "N";
