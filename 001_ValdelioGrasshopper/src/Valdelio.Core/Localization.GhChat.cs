@@ -177,5 +177,34 @@ namespace Localization
         public static string LineMeasureText() => "Ag";
         public static string CopyMenuText() => "Copy";
         public static string ClearSelectionMenuText() => "Clear selection";
+
+        // ModelConverter and CanvasBuilder: the model placed on the canvas as wired components.
+        public static string TextValue65() => "There is no Grasshopper document to place the components on.";
+        public static string TextValue66() => "There is no model to place.";
+        public static string TextValue67() => "Place model canvas";
+        public static string TextValue68() => "Beam curves";
+        public static string TextValue69() => "Shell meshes";
+        public static string TextValue70() => "Placed ";
+        public static string TextValue71() => " beam curve(s) and ";
+        public static string TextValue72() => " shell mesh(es)";
+        public static string TextValue73() => " wired into a model chat, the load viewer, the mesher and the ETABS, SAP2000, Strand7 and IFC writers.";
+        public static string TextValue83() => "Fixed";
+        public static string TextValue84() => "Free";
+        public static string TextValue85() => "Support points";
+        public static string TextValue93() => "the model has no supports";
+        public static string TextValue94() => "supports not placed (";
+        public static string TextValue95() => "Load points";
+        public static string TextValue99() => "point loads not placed (";
+        public static string TextValue102() => "Place model components";
+        public static string TextValue104() => "Placed ";
+        public static string TextValue105() => " material(s), ";
+        public static string TextValue106() => " beam(s) and ";
+        public static string TextValue107() => " shell(s) with their supports and loads";
+        public static string TextValue108() => ", assembled into a model wired into analysis, the load viewer and the ETABS, SAP2000, Strand7 and IFC writers";
+        public static string TextValue109() => "|";
+        public static string TextValue110() => ";";
+        public static string LookupString976() => "pressure:";
+        public static string LookupString977() => "area:";
+        public static string LookupString978() => "line:";
     }
 }
