@@ -397,9 +397,9 @@ namespace Localization
         public static string CachedText570() => "Colour: ";
         public static string CachedText571() => " = ";
         public static string CachedText572() => "Mark";
-        public static string CachedText602() => "Model";
-        public static string CachedText603() => "M";
-        public static string CachedText604() => "Structural model, or element assignments, to weigh";
+        public static string CachedText602() => "Total mass (t)";
+        public static string CachedText603() => "Tt";
+        public static string CachedText604() => "Total estimated mass in tonnes, to one decimal";
         public static string CachedText624() => "Life-cycle assessment of the embodied carbon of a model's elements (kg CO2e) by EN 15804 module: product A1-A3, transport and construction A4-A5, use B, end of life C and beyond the system D; drawn as a bar chart with an attribution donut.";
         public static string CachedText625() => "Sustainability";
         public static string TextValue27() => "LCA";
