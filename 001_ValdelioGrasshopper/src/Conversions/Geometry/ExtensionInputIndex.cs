@@ -27,7 +27,7 @@ namespace Valdelio.Grasshopper.Helpers
                 coordinates.Select(p => new Vector3(p.X, p.Y, p.Z)).ToList(),
                 tolerance,
                 default,
-                ref keptIndices).Select(p => new Point3d(p.X, p.Y, p.Z)).ToList();
+                out keptIndices).Select(p => new Point3d(p.X, p.Y, p.Z)).ToList();
         }
     }
 }

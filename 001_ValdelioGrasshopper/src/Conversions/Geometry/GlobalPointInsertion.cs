@@ -67,7 +67,7 @@ namespace Valdelio.Grasshopper.Helpers
             if (this.geometry != null)
             {
                 List<Point3d> localPoints = null;
-                var result = CurveNodes.Insert(this.geometry, this.NodePoints, radius, ref localPoints);
+                var result = CurveNodes.Insert(this.geometry, this.NodePoints, radius, out localPoints);
                 this.modified = localPoints != null && localPoints.Count > 0;
                 return new GH_Curve(result);
             }

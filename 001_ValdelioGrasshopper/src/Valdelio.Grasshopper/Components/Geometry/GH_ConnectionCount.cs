@@ -404,7 +404,7 @@ namespace Valdelio.Grasshopper.Components.Geometry
             for (var i = 0; i < finalPts.Count; i++)
             {
                 // map count to color, low counts blue ... high counts red
-                var t = Math.Clamp((double)(finalCounts[i] - minC) / (maxC - minC), 0.0, 1.0);
+                var t = Math.Max(0.0, Math.Min(1.0, (double)(finalCounts[i] - minC) / (maxC - minC)));
                 var c = ColorFromNormalized(t);
                 finalColors.Add(c);
 
@@ -463,7 +463,7 @@ namespace Valdelio.Grasshopper.Components.Geometry
 
         private static Color ColorFromNormalized(double t)
         {
-            t = Math.Clamp(t, 0.0, 1.0);
+            t = Math.Max(0.0, Math.Min(1.0, t));
             // interpolating through
             // blue  40 90 200
             // green 60 180 75

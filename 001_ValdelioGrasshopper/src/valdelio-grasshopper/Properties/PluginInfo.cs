@@ -1,0 +1,8 @@
+namespace Valdelio.Grasshopper.Properties
+{
+    /// <summary>Sub-category of the surface meshing components.</summary>
+    internal static class PluginInfo
+    {
+        public const string ParametricQuadMeshingCategory = "Meshing";
+    }
+}
