@@ -7,10 +7,7 @@ namespace Localization
     internal partial class StringTable
     {
         // Numbered texts shared with components of other issues.
-        public static string TextValue75() => "E";
-        public static string TextValue81() => "Geometry";
         public static string TextValue86() => "Position";
-        public static string TextValue96() => "Id";
         public static string TextValue117() => "0.##";
         public static string TextValue127() => "Assignment";
         public static string TextValue128() => "Mark";
@@ -20,20 +17,8 @@ namespace Localization
         public static string TextValue132() => " object(s) gave no mid-surface: they are not closed solids, or no pair of opposite faces lies within the maximum distance.";
         public static string TextValue133() => "0";
         public static string TextValue134() => " plates";
-        public static string TextValue137() => "0";
-        public static string TextValue170() => "0.#";
-        public static string TextValue171() => "M";
         public static string TextValue267() => "OK";
         public static string TextValue280() => " vertices, ";
-        public static string CachedText401() => "T";
-        public static string CachedText422() => "N0";
-        public static string CachedText459() => "B";
-        public static string CachedText471() => "R";
-        public static string CachedText496() => "G";
-        public static string CachedText533() => "Thickness";
-        public static string CachedText612() => "s";
-        public static string CachedText675() => "F";
-        public static string CachedText685() => "D";
         public static string LookupString1003() => "Direction";
         public static string LookupString1029() => "Pos";
 
