@@ -29,7 +29,7 @@ public sealed class GH_Analyze : GH_ValdelioComponent
     private int _oWarnings;
 
     public GH_Analyze()
-        : base(LocalizationHelper.GetCategoryName(), LocalizationHelper.GetCategoryName(), LocalizationHelper.GetComponentNameOrPrefixLabel("Analyze"), LocalizationHelper.GetComponentMenuNameOrLeafLabel("Analyze"))
+        : base(LocalizationHelper.GetComponentNameOrPrefixLabel("Analyze"), LocalizationHelper.GetComponentNameOrPrefixLabel("Analyze"), LocalizationHelper.GetComponentMenuNameOrLeafLabel("Analyze"), LocalizationHelper.GetCategoryName())
     {
     }
 

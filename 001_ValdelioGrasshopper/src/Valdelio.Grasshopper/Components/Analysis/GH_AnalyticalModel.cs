@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Valdelio.Core.Model;
 using Valdelio.Grasshopper.Components.ComponentUI;
 using Valdelio.Grasshopper.Helpers;
 using Valdelio.Grasshopper.Metadata;

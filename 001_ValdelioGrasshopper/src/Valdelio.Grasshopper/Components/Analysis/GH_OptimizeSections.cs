@@ -47,7 +47,7 @@ namespace Valdelio.Grasshopper.Components.Analysis
 
         public override Guid ComponentGuid => new Guid(Strings.GH_OptimizeSections_GUID);
 
-        protected override Bitmap Icon => new Bitmap(Properties.Resources.OptimizeStiffness);
+        protected override Bitmap Icon => new Bitmap(global::Valdelio.Grasshopper.Properties.Resources.OptimizeStiffness);
 
         public override GH_Exposure Exposure => GH_Exposure.hidden;
 

@@ -1,0 +1,50 @@
+namespace Valdelio.Grasshopper.Localisation
+{
+    /// <summary>Texts of the beam design component.</summary>
+    internal static class strings
+    {
+        public static string Category_Analysis => "Analysis";
+
+        public static string BeamDesign_Name => "Beam Design";
+        public static string BeamDesign_Nickname => "BeamDes";
+        public static string BeamDesign_Description => "Checks every beam member to EN 1993-1-1 for the given analysis results and colours it by its governing utilisation, with a legend; members that fail are drawn in magenta, members governed by buckling in the accent colour.";
+        public static string BeamDesign_ComponentGuid => "1714c0c3-6b5f-4733-b402-77c8a0a453d0";
+        public static string BeamDesign_Icon => "beam_design.png";
+
+        public static string BeamDesign_InputAnalysis => "Analysis";
+        public static string BeamDesign_InputAnalysisNickname => "A";
+        public static string BeamDesign_InputAnalysisDescription => "Analysis results, one per load case or combination; each member is designed for the one that governs";
+        public static string BeamDesign_InputLiftPercent => "Scale";
+        public static string BeamDesign_InputLiftPercentNickname => "Sc";
+        public static string BeamDesign_InputLiftPercentDescription => "Optional. The first Scale input, when positive, is the design strength (N/mm²) of every member; the second scales the drawn deflection (0: a twentieth of the model size).";
+        public static string BeamDesign_InputLabels => "Deflected";
+        public static string BeamDesign_InputLabelsNickname => "Def";
+        public static string BeamDesign_InputLabelsDescription => "Draw the members in their deflected shape. Default off.";
+        public static string Common_InputDeformed => "Solids";
+        public static string Common_InputDeformedNickname => "Sol";
+        public static string Common_InputDeformedDescription => "Draw the members as boxes of their section's outer size; off draws lines. Default on.";
+        public static string Common_InputSampling => "Sampling";
+        public static string Common_InputSamplingNickname => "n";
+        public static string Common_InputSamplingDescription => "Points along each member for the deflected shape (at least 5)";
+
+        public static string BeamDesign_OutputId => "Element Ids";
+        public static string BeamDesign_OutputIdNickname => "Id";
+        public static string BeamDesign_OutputIdDescription => "Ids of the designed beam members";
+        public static string BeamDesign_OutputUtilisation => "Utilisation";
+        public static string BeamDesign_OutputUtilisationNickname => "U";
+        public static string BeamDesign_OutputUtilisationDescription => "Governing utilisation of each member, sections and buckling (1.0: fully used)";
+        public static string BeamDesign_OutputGoverningCheck => "Governing Check";
+        public static string BeamDesign_OutputGoverningCheckNickname => "Gov";
+        public static string BeamDesign_OutputGoverningCheckDescription => "The check that governs each member";
+        public static string BeamDesign_OutputUnstableIds => "Failing Ids";
+        public static string BeamDesign_OutputUnstableIdsNickname => "F";
+        public static string BeamDesign_OutputUnstableIdsDescription => "Ids of the members whose utilisation is above 1.0";
+
+        public static string BeamDesign_LegendOverstressed => "1.0 (magenta: above)";
+        public static string BeamDesign_LegendFullyStressed => "0.5";
+        public static string BeamDesign_LegendUnstressed => "0.0";
+        public static string BeamDesign_LegendLTB => "Buckling governs";
+        public static string BeamDesign_UnstableMembers => " member(s) exceed utilisation 1.0.";
+        public static string Error_NoResultInputPlural => "No analysis results in the input.";
+    }
+}
