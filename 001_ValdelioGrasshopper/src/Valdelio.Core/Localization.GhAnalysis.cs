@@ -8,32 +8,17 @@ namespace Localization
     internal partial class StringTable
     {
         public static string TextValue14() => ")";
-        public static string TextValue31() => "Load";
-        public static string TextValue43() => "Beam";
-        public static string TextValue44() => "Support";
-        public static string TextValue62() => "";
-        public static string TextValue100() => "Model";
         public static string TextValue101() => "Items";
-        public static string TextValue112() => "Loads";
         public static string TextValue123() => "0.###";
-        public static string TextValue171() => "M";
         public static string TextValue226() => ", ";
         public static string TextValue253() => "\t";
         public static string TextValue272() => "No data";
         public static string TextValue273() => "–";
 
-        public static string CachedText401() => "T";
-        public static string CachedText468() => "O";
-        public static string CachedText473() => "Offset";
-        public static string CachedText496() => "G";
         public static string CachedText509() => "So";
         public static string CachedText619() => "Supports";
         public static string CachedText620() => "Sup";
         public static string CachedText622() => "L";
-        public static string CachedText625() => "Model";
-        public static string CachedText685() => "D";
-        public static string CachedText693() => "A";
-        public static string CachedText696() => "(no level)";
 
         // GH_DeconstructModel
         public static string LookupString751() => "Model";
@@ -47,7 +32,6 @@ namespace Localization
         public static string LookupString793() => "N";
         public static string LookupString794() => "Materials";
         public static string LookupString795() => "Mat";
-        public static string LookupString796() => "Sections";
         public static string LookupString797() => "Sec";
         public static string LookupString798() => "Section properties of the model's elements";
         public static string LookupString799() => "Line Elements";
