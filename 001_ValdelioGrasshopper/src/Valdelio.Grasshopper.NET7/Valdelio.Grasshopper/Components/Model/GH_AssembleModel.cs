@@ -204,7 +204,14 @@ public sealed class GH_AssembleModel : GH_ValdelioComponent
             MembranePrestress prestress = surface.Properties.OfType<MembranePrestressProperties>().Select(p => p.Prestress).FirstOrDefault();
             foreach (IReadOnlyList<Vector3> face in faces)
             {
-                var element = new ShellElement(++_lastElementId, face.Select(Model.NodeAt), property)
+                // A closed boundary repeats its first point: the same node.
+                List<Node> nodes = face.Select(Model.NodeAt).Distinct().ToList();
+                if (nodes.Count < 3)
+                {
+                    continue;
+                }
+
+                var element = new ShellElement(++_lastElementId, nodes, property)
                 {
                     Name = surface.Name,
                     Prestress = prestress,

@@ -1,0 +1,207 @@
+using Grasshopper.Kernel;
+using Grasshopper.Kernel.Parameters;
+using Grasshopper.Kernel.Types;
+using Rhino.Geometry;
+using Valdelio.Core.Properties;
+using Valdelio.Core.StructuralModels;
+using Valdelio.Grasshopper.Components.Analysis;
+using MaterialComponent = Valdelio.Grasshopper.Components.Materials.GH_Material;
+using Valdelio.Grasshopper.Components.Model;
+using Valdelio.Grasshopper.Components.Properties;
+using Valdelio.Grasshopper.Components.UtilityProperties;
+using Valdelio.Grasshopper.Components.Sections;
+using Valdelio.Grasshopper.Types;
+using Xunit;
+using V3 = Valdelio.Core.Geometry.Vector3;
+
+namespace Valdelio.Tests.Grasshopper;
+
+/// <summary>Model, analysis and design components wired on a document as a user wires them.</summary>
+public class AnalysisTests
+{
+    // ---- wiring -------------------------------------------------------------------------------
+
+    private readonly GH_Document _document = new();
+
+    private T Add<T>(T component) where T : IGH_DocumentObject
+    {
+        _document.AddObject(component, false);
+        return component;
+    }
+
+    private static IGH_Param In(GH_Component component, string name) => component.Params.Input.First(p => p.Name == name);
+
+    private static IGH_Param Out(GH_Component component, string name) => component.Params.Output.First(p => p.Name == name);
+
+    /// <summary>Values typed into an input, or outputs of other components wired into it.</summary>
+    private static void Set(GH_Component component, string input, params object[] values)
+    {
+        var param = In(component, input);
+        foreach (var source in values.OfType<IGH_Param>()) param.AddSource(source);
+        if (!values.OfType<IGH_Param>().Any()) param.SetPersistentData(values);
+    }
+
+    /// <summary>Data internalised in a generic parameter, as supports and loads are until their components join.</summary>
+    private Param_GenericObject Data(params IGH_Goo[] items)
+    {
+        var param = Add(new Param_GenericObject());
+        param.SetPersistentData(items);
+        return param;
+    }
+
+    private static List<IGH_Goo> Values(GH_Component component, string output) =>
+        Out(component, output).VolatileData.AllData(true).ToList();
+
+    private static GH_GeometryAssignment Support(double x, double y, double z, bool fixedRotations) =>
+        new(new PointAssignment(new SupportProperty { Tx = true, Ty = true, Tz = true, Rx = fixedRotations, Ry = fixedRotations, Rz = fixedRotations }) { Point = new V3(x, y, z) });
+
+    private static GH_GeometryAssignment PointLoad(double x, double y, double z, double fz) =>
+        new(new PointAssignment(new LoadProperty { Force = new V3(0, 0, fz) }) { Point = new V3(x, y, z) });
+
+    /// <summary>A beam on a line (model units: mm) with a section component's output and a material.</summary>
+    private GH_Beam Beam(IGH_Param section, IGH_Param material, params Point3d[] points)
+    {
+        var beam = Add(new GH_Beam());
+        Set(beam, "Curve", new PolylineCurve(points));
+        Set(beam, "Section", section);
+        Set(beam, "Material", material);
+        return beam;
+    }
+
+    private MaterialComponent Steel()
+    {
+        var steel = Add(new MaterialComponent());
+        Set(steel, "Name", "S355");
+        return steel;
+    }
+
+    // IPE 200-like plates: h 200, b 100, tw 5.6, tf 8.5 (no root radius).
+    private GH_ISection ISection()
+    {
+        var section = Add(new GH_ISection());
+        Set(section, "Name", "I200");
+        Set(section, "Height", 200.0);
+        Set(section, "Top Width", 100.0);
+        Set(section, "Web Thickness", 5.6);
+        Set(section, "Flange Thickness", 8.5);
+        return section;
+    }
+
+    private GH_AssembleModel Assemble(params IGH_Param[] items)
+    {
+        var assemble = Add(new GH_AssembleModel());
+        foreach (var item in items) Set(assemble, "Items", item);
+        return assemble;
+    }
+
+    /// <summary>A 2 m steel cantilever along x, fixed at the origin, 10 kN down at its tip.</summary>
+    private (GH_ISection Section, GH_AssembleModel Assemble) Cantilever()
+    {
+        var section = ISection();
+        var beam = Beam(Out(section, "Section"), Out(Steel(), "Material"), new Point3d(0, 0, 0), new Point3d(2000, 0, 0));
+        var assemble = Assemble(Out(beam, "Beam"), Data(Support(0, 0, 0, true), PointLoad(2000, 0, 0, -10)));
+        return (section, assemble);
+    }
+
+    private static double Number(GH_Component component, string output) => ((GH_Number)Values(component, output).Single()).Value;
+
+    // ---- model ----------------------------------------------------------------------------------
+
+    /// <summary>
+    /// A two-span beam on level L1 at z 3000, a steel tie from its end rising 50 to (6000, 3000, 3050) on
+    /// the same level, a 200 mm concrete slab on the first span, two supports and a load.
+    /// </summary>
+    private GH_AssembleModel Floor()
+    {
+        var level = Add(new GH_LevelProperties());
+        Set(level, "Level", "L1");
+        var steel = Out(Steel(), "Material");
+        var section = Out(ISection(), "Section");
+        var beam = Beam(section, steel, new Point3d(0, 0, 3000), new Point3d(3000, 0, 3000), new Point3d(6000, 0, 3000));
+        var tie = Beam(section, steel, new Point3d(6000, 0, 3000), new Point3d(6000, 3000, 3050));
+        Set(beam, "Properties", Out(level, "Properties"));
+        Set(tie, "Properties", Out(level, "Properties"));
+
+        var concrete = Add(new MaterialComponent());
+        Set(concrete, "Name", "C30/37");
+        var thickness = Add(new Valdelio.Grasshopper.Components.Sections.GH_ShellSection());
+        Set(thickness, "Name", "slab");
+        Set(thickness, "Thicknesses", 200.0);
+        var slab = Add(new GH_Shell());
+        Set(slab, "Name", "slab");
+        Set(slab, "Geometry", Brep.CreatePlanarBreps(new PolylineCurve(new[] { new Point3d(0, 0, 3000), new Point3d(3000, 0, 3000), new Point3d(3000, 3000, 3000), new Point3d(0, 3000, 3000), new Point3d(0, 0, 3000) }), 0.001)[0]);
+        Set(slab, "Section", Out(thickness, "Section"));
+        Set(slab, "Material", Out(concrete, "Material"));
+
+        return Assemble(Out(beam, "Beam"), Out(tie, "Beam"), Out(slab, "Shell"),
+            Data(Support(0, 0, 3000, false), Support(6000, 3000, 3050, false), PointLoad(3000, 3000, 3000, -5)));
+    }
+
+    [Fact]
+    public void BeamsShellSupportsAndLoadsAssembleIntoAModelThatDeconstructsIntoThem()
+    {
+        var assemble = Floor();
+        var deconstruct = Add(new GH_DeconstructModel());
+        Set(deconstruct, "Model", Out(assemble, "Model"));
+        _document.NewSolution(false);
+
+        Assert.Equal("4 elements, 6 nodes", assemble.Message);
+        var counts = deconstruct.Params.Output.ToDictionary(p => p.Name, p => p.VolatileData.DataCount);
+        Assert.Equal(new Dictionary<string, int>
+        {
+            ["Nodes"] = 6, ["Materials"] = 2, ["Sections"] = 2, ["Line Elements"] = 3, ["Area Elements"] = 1,
+            ["Solids"] = 0, ["Supports"] = 2, ["Loads"] = 1, ["Load Cases"] = 1,
+        }, counts);
+        var slab = (SurfaceAssignment)((GH_GeometryAssignment)Values(deconstruct, "Area Elements").Single()).Value;
+        Assert.Equal(4, slab.BoundaryPoints.Count);
+        Assert.Equal(200, ((ShellProperty)slab.Property).Thickness);
+        var tie = (CurveAssignment)((GH_GeometryAssignment)Values(deconstruct, "Line Elements").Last()).Value;
+        Assert.Equal(new V3(6000, 3000, 3050), tie.Points[1]);
+        Assert.Equal("L1", tie.Properties.OfType<LevelProperties>().Single().Level);
+    }
+
+    [Theory]
+    [InlineData(0, "6 nodes, 1 levels, 3 level-tagged geometries, 1 off their level.", "1 off level")]
+    [InlineData(40, "6 nodes, 1 levels, 3 level-tagged geometries, 0 off their level (offsets up to 40).", "All on level")]
+    [InlineData(60, "6 nodes, 1 levels, 3 level-tagged geometries, 1 off their level (offsets up to 60).", "1 off level")]
+    public void LevelAuditFindsTheMemberOffItsLevelWithinTheTolerance(double tolerance, string info, string message)
+    {
+        var deconstruct = Add(new GH_DeconstructModel());
+        Set(deconstruct, "Model", Out(Floor(), "Model"));
+        var audit = Add(new GH_LevelPlacementAudit());
+        Set(audit, "Geometry", Out(deconstruct, "Line Elements"));
+        Set(audit, "Tolerance", tolerance);
+        _document.NewSolution(false);
+
+        Assert.Equal(info, ((GH_String)Values(audit, "Info").Single()).Value);
+        Assert.Equal(message, audit.Message);
+        Assert.Equal(new[] { "Height\tLevels\tNodes", "3050\tL1\t1", "3000\tL1\t5\tlevel height" },
+            Values(audit, "Heights").Select(h => h.ToString()));
+        if (tolerance != 40)
+        {
+            Assert.Equal(50, ((GH_Number)Values(audit, "Offset").Single()).Value, 9);
+            Assert.Equal(new V3(6000, 3000, 3050), ((CurveAssignment)((GH_GeometryAssignment)Values(audit, "Offset Geometry").Single()).Value).Points[1]);
+        }
+    }
+
+    // ---- analysis -------------------------------------------------------------------------------
+
+    [Fact]
+    public void CantileverDeflectsAndIsHeldAsHandCalculationSays()
+    {
+        var (section, assemble) = Cantilever();
+        var analyze = Add(new GH_Analyze());
+        Set(analyze, "Model", Out(assemble, "Model"));
+        _document.NewSolution(false);
+
+        Assert.Empty(analyze.RuntimeMessages(GH_RuntimeMessageLevel.Error));
+        double iy = Number(section, "Iy");
+        double tip = 10_000 * Math.Pow(2000, 3) / (3 * 210_000 * iy); // P·L³ / (3·E·I), N and mm
+        var displacements = Values(analyze, "Nodal displacements").Cast<GH_Vector>().Select(v => v.Value).ToList();
+        var locations = Values(analyze, "Node locations").Cast<GH_Point>().Select(p => p.Value).ToList();
+        Assert.Equal(-tip, displacements[locations.FindIndex(p => p.X == 2000)].Z, 2);
+        Assert.Equal(10, ((GH_Vector)Values(analyze, "Nodal reactions").Single()).Value.Z, 6);
+        string forces = ((GH_String)Values(analyze, "Element forces").Single()).Value;
+        Assert.StartsWith("Element 1: F=[0E+0,0E+0,1E+1], M=[0E+0,-2E+1,0E+0]", forces); // shear P, fixed-end moment P·L = 20 kNm
+    }
+}
