@@ -1,8 +1,12 @@
+using System.Drawing;
+using System.Windows.Forms;
+using Grasshopper.GUI.Canvas;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
 using Grasshopper.Kernel.Types;
 using Rhino.Geometry;
 using Valdelio.Core.Properties;
+using Valdelio.Core.Sections;
 using Valdelio.Core.StructuralModels;
 using Valdelio.Grasshopper.Components.Analysis;
 using MaterialComponent = Valdelio.Grasshopper.Components.Materials.GH_Material;
@@ -94,12 +98,12 @@ public class AnalysisTests
         return assemble;
     }
 
-    /// <summary>A 2 m steel cantilever along x, fixed at the origin, 10 kN down at its tip.</summary>
-    private (GH_ISection Section, GH_AssembleModel Assemble) Cantilever()
+    /// <summary>A 2 m steel cantilever along x, fixed at the origin, with a load (kN) down at its tip.</summary>
+    private (GH_ISection Section, GH_AssembleModel Assemble) Cantilever(double load = 10)
     {
         var section = ISection();
         var beam = Beam(Out(section, "Section"), Out(Steel(), "Material"), new Point3d(0, 0, 0), new Point3d(2000, 0, 0));
-        var assemble = Assemble(Out(beam, "Beam"), Data(Support(0, 0, 0, true), PointLoad(2000, 0, 0, -10)));
+        var assemble = Assemble(Out(beam, "Beam"), Data(Support(0, 0, 0, true), PointLoad(2000, 0, 0, -load)));
         return (section, assemble);
     }
 
@@ -203,5 +207,187 @@ public class AnalysisTests
         Assert.Equal(10, ((GH_Vector)Values(analyze, "Nodal reactions").Single()).Value.Z, 6);
         string forces = ((GH_String)Values(analyze, "Element forces").Single()).Value;
         Assert.StartsWith("Element 1: F=[0E+0,0E+0,1E+1], M=[0E+0,-2E+1,0E+0]", forces); // shear P, fixed-end moment P·L = 20 kNm
+    }
+    [Fact]
+    public void PrestressedCableCrossFormFindsToTheStaticsOfItsSag()
+    {
+        // Four 10 m cables (Ø20, S355, 10 kN prestress) from pinned ends to a centre loaded with 20 kN.
+        var section = Add(new GH_CircularSection());
+        Set(section, "Name", "Ø20");
+        Set(section, "Diameter", 20.0);
+        Set(section, "Thickness", 0.0);
+        var prestress = Add(new GH_CablePrestress());
+        Set(prestress, "Nprestress", 10.0);
+        var ends = new[] { new Point3d(10000, 0, 0), new Point3d(-10000, 0, 0), new Point3d(0, 10000, 0), new Point3d(0, -10000, 0) };
+        var cables = Add(new GH_Beam());
+        Set(cables, "Curve", ends.Select(end => (object)new LineCurve(end, Point3d.Origin)).ToArray());
+        Set(cables, "Section", Out(section, "Section"));
+        Set(cables, "Material", Out(Steel(), "Material"));
+        Set(cables, "Type", (int)BeamType.Cable);
+        Set(cables, "Properties", Out(prestress, "AssignmentProperties"));
+        var assemble = Assemble(Out(cables, "Beam"),
+            Data(ends.Select(e => (IGH_Goo)Support(e.X, e.Y, e.Z, false)).Append(PointLoad(0, 0, 0, -20)).ToArray()));
+        var formFinding = Add(new GH_FormFinding());
+        Set(formFinding, "Model", Out(assemble, "Model"));
+        _document.NewSolution(false);
+
+        var result = ((GH_AnalysisResult)Values(formFinding, "Result").Single()).Value.Result;
+        var found = ((GH_Model)Values(formFinding, "Model").Single()).Value;
+        double sag = -found.Nodes.Min(n => n.Position.Z); // the centre, moved to the found form
+        double length = Math.Sqrt(10000.0 * 10000 + sag * sag);
+        Assert.InRange(sag, 300, 700);
+        Assert.All(result.MemberEndForces.Values, f => Assert.Equal(20, 4 * f[6] * sag / length, 0.02)); // 4·T·s/l = W
+        Assert.Equal(20, Values(formFinding, "Support Reactions").Sum(r => ((GH_Vector)r).Value.Z), 4);
+        Assert.Equal(4, Values(formFinding, "Member End Forces").Count);
+        Assert.DoesNotContain(Values(formFinding, "Warnings"), w => w.ToString().Contains("converge"));
+    }
+    [Theory]
+    [InlineData("IPE", false)]
+    [InlineData("no such shape", true)]
+    public void CantileverSectionIsOptimisedToTheSmallestCatalogueFit(string catalogue, bool noMatch)
+    {
+        var (_, assemble) = Cantilever();
+        var optimize = Add(new GH_OptimizeSections());
+        Set(optimize, "Model", Out(assemble, "Model"));
+        Set(optimize, "Catalogue", catalogue);
+        _document.NewSolution(false);
+
+        Assert.Equal(noMatch, optimize.RuntimeMessages(GH_RuntimeMessageLevel.Warning).Any(m => m.StartsWith("No catalogue section matches")));
+        string chosen = Values(optimize, "Section").Single().ToString();
+        double utilisation = Number(optimize, "Utilisation");
+        Assert.InRange(utilisation, 0.5, 0.9); // sized to 1 − margin 0.1
+        Assert.Equal("Beam", Values(optimize, "Category").Single().ToString());
+        var optimised = ((GH_Model)Values(optimize, "Model").Single()).Value;
+        var section = ((BeamSectionProperty)optimised.LineElements.Single().Property).Section;
+        Assert.Equal(chosen, section.StandardName);
+        Assert.Equal(chosen, Values(optimize, "Beam Sections").Single().ToString());
+        Assert.StartsWith("Converged in", optimize.Message);
+        if (!noMatch) Assert.StartsWith("IPE", section.Designation);
+    }
+    // ---- design ---------------------------------------------------------------------------------
+
+    private GH_Analyze Analyze(GH_AssembleModel assemble)
+    {
+        var analyze = Add(new GH_Analyze());
+        Set(analyze, "Model", Out(assemble, "Model"));
+        return analyze;
+    }
+
+    /// <summary>Lays the document out on a canvas in a window and renders it, as Grasshopper draws it.</summary>
+    private Bitmap Render(params GH_Component[] components)
+    {
+        using var form = new Form { Width = 900, Height = 700 };
+        var canvas = new GH_Canvas { Dock = DockStyle.Fill, Document = _document };
+        form.Controls.Add(canvas);
+        form.Show();
+        float x = 40;
+        foreach (var component in components)
+        {
+            component.Attributes.Pivot = new PointF(x, 200);
+            component.Attributes.PerformLayout();
+            x += 400;
+        }
+        var bitmap = new Bitmap(900, 700);
+        using (var graphics = Graphics.FromImage(bitmap))
+            canvas.RenderDocument(graphics);
+        return bitmap;
+    }
+
+    [Theory]
+    [InlineData(10, new int[0])]
+    [InlineData(70, new[] { 1 })]
+    public void CantileverUtilisationIsItsBendingStressOverYieldAndIsColouredWithALegend(double load, int[] failing)
+    {
+        var (section, assemble) = Cantilever(load);
+        var design = Add(new GH_BeamDesign());
+        Set(design, "Analysis", Out(Analyze(assemble), "Analysis"));
+        design.CreateAttributes();
+        design.Attributes.PerformLayout();
+        float plainHeight = design.Attributes.Bounds.Height;
+        _document.NewSolution(false);
+
+        double expected = load * 2000 * 1000 * 100 / (Number(section, "Iy") * 355); // M·(h/2) / (Iy·fy), S355
+        Assert.Equal(expected, Number(design, "Utilisation"), 6);
+        Assert.Equal("bendingY", Values(design, "Governing Check").Single().ToString());
+        Assert.Equal(failing, Values(design, "Failing Ids").Select(v => ((GH_Integer)v).Value));
+        Assert.Equal(failing.Length > 0, design.RuntimeMessages(GH_RuntimeMessageLevel.Warning).Contains("1 member(s) exceed utilisation 1.0."));
+
+        // The legend sits above the component: a bar from green (0) through yellow to red (1).
+        using var picture = Render(design);
+        var bounds = design.Attributes.Bounds;
+        Assert.Equal(plainHeight + 43, bounds.Height, 1);
+        int barY = (int)(bounds.Y + 5 + 12 + 3.5);
+        Color low = picture.GetPixel((int)bounds.X + 9, barY), high = picture.GetPixel((int)bounds.Right - 9, barY);
+        Assert.True(low.G > 150 && low.R < 100, low.ToString());
+        Assert.True(high.R > 180 && high.G < 60, high.ToString());
+    }
+    /// <summary>
+    /// Clicks a menu item of the component that opens a save dialog and answers the dialog as a user
+    /// does: picks the home folder among the places, types the file's path and presses Save.
+    /// </summary>
+    private static void SaveThroughMenu(GH_Component component, string itemStart, string path)
+    {
+        var menu = new ContextMenuStrip();
+        component.AppendMenuItems(menu);
+        var item = menu.Items.OfType<ToolStripMenuItem>().Single(i => i.Text.StartsWith(itemStart, StringComparison.Ordinal));
+        Assert.True(item.Enabled);
+        using var timer = new System.Windows.Forms.Timer { Interval = 200 };
+        timer.Tick += (_, _) =>
+        {
+            var dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "Save As");
+            if (dialog == null) return;
+            timer.Stop();
+            var controls = All(dialog).ToList();
+            var home = controls.First(c => c.GetType().Name == "PopupButton" && c.Text == "Personal");
+            typeof(Control).GetMethod("OnClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.Invoke(home, new object[] { EventArgs.Empty });
+            var label = controls.OfType<Label>().First(l => l.Text == "File name:");
+            controls.OfType<ComboBox>().First(c => Math.Abs(c.Top - label.Top) < 10).Text = path;
+            var save = controls.OfType<Button>().First(b => b.Text == "Save");
+            dialog.BeginInvoke(new Action(save.PerformClick));
+        };
+        timer.Start();
+        item.PerformClick();
+    }
+
+    private static IEnumerable<Control> All(Control control) => control.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
+
+    [Fact]
+    public void DesignBoardListsTheMembersWorstFirstAndWritesTheirReportAsPdf()
+    {
+        // The cantilever in two members: the one at the support carries twice the moment.
+        var beam = Beam(Out(ISection(), "Section"), Out(Steel(), "Material"), new Point3d(0, 0, 0), new Point3d(1000, 0, 0), new Point3d(2000, 0, 0));
+        var board = Add(new GH_BeamDesignBoard());
+        Set(board, "Results", Out(Analyze(Assemble(Out(beam, "Beam"), Data(Support(0, 0, 0, true), PointLoad(2000, 0, 0, -10)))), "Analysis"));
+        board.CreateAttributes();
+        _document.NewSolution(false);
+
+        Assert.Equal(new[] { 1, 2 }, Values(board, "Ids").Select(v => ((GH_Integer)v).Value));
+        var utilisations = Values(board, "Utilisation").Select(v => ((GH_Number)v).Value).ToList();
+        Assert.Equal(2 * utilisations[1], utilisations[0], 6);
+        Assert.Equal("2 members", board.Message);
+        using (Render(board))
+            Assert.True(board.Attributes.Bounds.Height > 4 * 18); // the board below the component: summary and two rows
+
+        string folder = Path.Combine(Path.GetTempPath(), "valdelio-board-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        try
+        {
+            SaveThroughMenu(board, "Export all beam design report (PDF)", Path.Combine(folder, "all.pdf"));
+            string all = System.Text.Encoding.GetEncoding("ISO-8859-1").GetString(File.ReadAllBytes(Path.Combine(folder, "all.pdf")));
+            Assert.StartsWith("%PDF-1.4", all);
+            Assert.Contains("/Count 3", all); // summary and a sheet per member
+            Assert.Contains("(Beam design summary ", all);
+
+            Set(board, "Ids", 2);
+            _document.NewSolution(true);
+            SaveThroughMenu(board, "Export selected design report (PDF, member 2)", Path.Combine(folder, "two.pdf"));
+            string two = System.Text.Encoding.GetEncoding("ISO-8859-1").GetString(File.ReadAllBytes(Path.Combine(folder, "two.pdf")));
+            Assert.Contains("/Count 1", two);
+            Assert.Contains("(#2\\)) Tj", two);
+        }
+        finally
+        {
+            Directory.Delete(folder, true);
+        }
     }
 }

@@ -21,7 +21,8 @@ namespace Valdelio.Grasshopper.Components.ComponentUI
         private const float RowHeight = 18f;
         private const float Gap = 4f;
         private const float Padding = 6f;
-        private const float BoardWidth = 320f;
+        private const float BoardWidth = 420f;
+        private const float LabelWidth = 110f;
         private const float BarWidth = 90f;
 
         private static readonly Color BoardFill = Color.FromArgb(245, 247, 249);
@@ -105,8 +106,9 @@ namespace Valdelio.Grasshopper.Components.ComponentUI
         // Label, utilisation bar with its value, and a note to the right of the bar.
         private void DrawRow(Graphics graphics, Brush text, float x, float y, string label, double utilisation, string note)
         {
-            graphics.DrawString(label, BoardFont, text, x, y + 2f);
-            float barX = x + 110f;
+            using var trimmed = new StringFormat { Trimming = StringTrimming.EllipsisCharacter, FormatFlags = StringFormatFlags.NoWrap };
+            graphics.DrawString(label, BoardFont, text, new RectangleF(x, y + 2f, LabelWidth - 6f, RowHeight), trimmed);
+            float barX = x + LabelWidth;
             var bar = new RectangleF(barX, y + 3f, BarWidth, RowHeight - 6f);
             var colour = utilisation > 1.0 ? FailColor : ColorScale.GetGradientColor(utilisation);
             using (var fill = new SolidBrush(colour))
@@ -114,7 +116,8 @@ namespace Valdelio.Grasshopper.Components.ComponentUI
             using (var outline = new Pen(BoardBorder, 1f))
                 graphics.DrawRectangle(outline, bar.X, bar.Y, bar.Width, bar.Height);
             graphics.DrawString(utilisation.ToString("0.00", CultureInfo.InvariantCulture), BoardFont, text, bar.Right + 4f, y + 2f);
-            graphics.DrawString(note, BoardFont, text, bar.Right + 36f, y + 2f);
+            float noteX = bar.Right + 36f;
+            graphics.DrawString(note, BoardFont, text, new RectangleF(noteX, y + 2f, _boardRect.Right - Padding - noteX, RowHeight), trimmed);
         }
 
         private static (string Label, double Utilisation)[] Checks(MemberDesignResult member) => new[]
