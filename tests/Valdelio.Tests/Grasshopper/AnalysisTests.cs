@@ -3,6 +3,7 @@ using System.Windows.Forms;
 using Grasshopper.GUI.Canvas;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
+using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Types;
 using Rhino.Geometry;
 using Valdelio.Core.Properties;
@@ -21,7 +22,7 @@ using V3 = Valdelio.Core.Geometry.Vector3;
 namespace Valdelio.Tests.Grasshopper;
 
 /// <summary>Model, analysis and design components wired on a document as a user wires them.</summary>
-public class AnalysisTests
+public class AnalysisTests : IDisposable
 {
     // ---- wiring -------------------------------------------------------------------------------
 
@@ -273,23 +274,36 @@ public class AnalysisTests
         return analyze;
     }
 
-    /// <summary>Lays the document out on a canvas in a window and renders it, as Grasshopper draws it.</summary>
+    private Form? _form;
+    private ClickableCanvas? _canvas;
+
+    public void Dispose() => _form?.Dispose();
+
+    private sealed class ClickableCanvas : GH_Canvas
+    {
+        public void MouseDownAt(PointF location) =>
+            OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, (int)location.X, (int)location.Y, 0));
+    }
+
+    /// <summary>Lays the document out on a canvas in a window, components side by side, and renders it as Grasshopper draws it.</summary>
     private Bitmap Render(params GH_Component[] components)
     {
-        using var form = new Form { Width = 900, Height = 700 };
-        var canvas = new GH_Canvas { Dock = DockStyle.Fill, Document = _document };
-        form.Controls.Add(canvas);
-        form.Show();
-        float x = 40;
-        foreach (var component in components)
+        if (_form == null)
         {
-            component.Attributes.Pivot = new PointF(x, 200);
-            component.Attributes.PerformLayout();
-            x += 400;
+            _form = new Form { Width = 900, Height = 700 };
+            _canvas = new ClickableCanvas { Dock = DockStyle.Fill, Document = _document };
+            _form.Controls.Add(_canvas);
+            _form.Show();
+            float x = 40;
+            foreach (var component in components)
+            {
+                component.Attributes.Pivot = new PointF(x, 200);
+                x += 400;
+            }
         }
         var bitmap = new Bitmap(900, 700);
         using (var graphics = Graphics.FromImage(bitmap))
-            canvas.RenderDocument(graphics);
+            _canvas!.RenderDocument(graphics);
         return bitmap;
     }
 
@@ -389,5 +403,45 @@ public class AnalysisTests
         {
             Directory.Delete(folder, true);
         }
+    }
+    // ---- table ----------------------------------------------------------------------------------
+
+    [Fact]
+    public void TableIsShownBelowItsComponentAndScrollsItsRows()
+    {
+        var data = Add(new Param_String());
+        for (int r = 0; r < 30; r++)
+            foreach (var cell in new[] { "row " + r, (r * 1.5).ToString(System.Globalization.CultureInfo.InvariantCulture), r % 2 == 0 ? "even" : "" })
+                data.PersistentData.Append(new GH_String(cell), new GH_Path(r));
+        var table = Add(new Valdelio.Grasshopper.Components.General.GH_Table());
+        Set(table, "Headers", "Row", "Value", "Note");
+        Set(table, "Data", data);
+        Set(table, "Row Titles", true);
+        table.CreateAttributes();
+        table.Attributes.Pivot = new PointF(40, 200);
+        table.Attributes.PerformLayout();
+        var body = table.Attributes.Bounds;
+        _document.NewSolution(false);
+
+        Assert.Equal("30 × 3", table.Message);
+        using var first = Render(table);
+        var bounds = table.Attributes.Bounds;
+        Assert.Equal(body.Bottom + 4 + 320, bounds.Bottom, 1); // 30 rows of 20 overflow the 320 high table: it scrolls
+        Color header = first.GetPixel((int)bounds.Right - 30, (int)body.Bottom + 4 + 11);
+        Assert.True(header.G > header.R + 40 && header.G > header.B + 40, header.ToString()); // green header row
+
+        var view = new Rectangle((int)bounds.X + 1, (int)body.Bottom + 30, (int)bounds.Width - 14, 280);
+        _canvas!.MouseDownAt(new PointF(bounds.Right - 5, bounds.Bottom - 8)); // the vertical track below its thumb
+        using var scrolled = Render(table);
+        Assert.NotEqual(Pixels(first, view), Pixels(scrolled, view));
+    }
+
+    private static string Pixels(Bitmap bitmap, Rectangle area)
+    {
+        var text = new System.Text.StringBuilder();
+        for (int y = area.Top; y < area.Bottom; y += 2)
+            for (int x = area.Left; x < area.Right; x += 2)
+                text.Append(bitmap.GetPixel(x, y).ToArgb().ToString("x8"));
+        return text.ToString();
     }
 }

@@ -243,7 +243,7 @@ public class TableComponentAttributes : GH_ComponentAttributes
     protected override void Render(GH_Canvas canvas, Graphics graphics, GH_CanvasChannel channel)
     {
         base.Render(canvas, graphics, channel);
-        if (channel != GH_CanvasChannel.Wires || _table.ColumnCount == 0)
+        if (channel != GH_CanvasChannel.Objects || _table.ColumnCount == 0)
             return;
 
         var previousSmoothing = graphics.SmoothingMode;
