@@ -6,6 +6,7 @@ using Grasshopper.Kernel.Parameters;
 using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Types;
 using Rhino.Geometry;
+using Valdelio.Core.Geometry;
 using Valdelio.Core.Properties;
 using Valdelio.Core.Sections;
 using Valdelio.Core.StructuralModels;
@@ -187,6 +188,59 @@ public class AnalysisTests : IDisposable
             Assert.Equal(50, ((GH_Number)Values(audit, "Offset").Single()).Value, 9);
             Assert.Equal(new V3(6000, 3000, 3050), ((CurveAssignment)((GH_GeometryAssignment)Values(audit, "Offset Geometry").Single()).Value).Points[1]);
         }
+    }
+
+    /// <summary>Two 3 m columns 5 m apart and the beam on them, as typed solids (an IFC model read in).</summary>
+    private static StructuralModel Frame()
+    {
+        var square = new[] { new ProfileVertex(-150, -150), new ProfileVertex(150, -150), new ProfileVertex(150, 150), new ProfileVertex(-150, 150) };
+        SolidAssignment Extruded(string type, V3 origin, V3 x, V3 y, V3 extrusion) =>
+            new(new SolidProperty(type, type) { TypeLabel = type }) { Name = type, Geometry = new ExtrudedGeometry(origin, x, y, extrusion, new[] { square }) };
+        var model = new StructuralModel("frame");
+        V3 ex = new(1, 0, 0), ey = new(0, 1, 0), ez = new(0, 0, 1);
+        model.AddSolid(Extruded("IfcColumn", new V3(0, 0, 0), ex, ey, new V3(0, 0, 3000)));
+        model.AddSolid(Extruded("IfcColumn", new V3(5000, 0, 0), ex, ey, new V3(0, 0, 3000)));
+        model.AddSolid(Extruded("IfcBeam", new V3(0, 0, 3000), ey, ez, new V3(5000, 0, 0)));
+        return model;
+    }
+
+    [Fact]
+    public void AnalyticalModelOfColumnsAndBeamSolidsIsTheirAxesUntilThePreviewEnds()
+    {
+        var analytical = Add(new GH_AnalyticalModel());
+        Set(analytical, "Model", Data(new GH_Model(Frame())));
+        _document.NewSolution(false);
+
+        if (Valdelio.Core.PreviewExpiry.Expired)
+        {
+            Assert.Equal(Valdelio.Core.PreviewExpiry.Message, analytical.RuntimeMessages(GH_RuntimeMessageLevel.Error).Single());
+            Assert.All(analytical.Params.Output, p => Assert.Equal(0, p.VolatileData.DataCount));
+            return;
+        }
+        Assert.Equal("3 beams, 0 shells", analytical.Message);
+        Assert.Equal(new[] { 3000.0, 3000.0 }, Values(analytical, "Column Axes").Select(c => ((GH_Curve)c).Value.GetLength()));
+        Assert.Equal(5000, ((GH_Curve)Values(analytical, "Beam Axes").Single()).Value.GetLength(), 6);
+        var model = ((GH_Model)Values(analytical, "Model").Single()).Value;
+        Assert.Equal(4, model.Nodes.Count);
+        Assert.Equal("frame_mesh", model.Name);
+    }
+
+    [Theory]
+    [InlineData(typeof(GH_DeconstructModel), GH_RuntimeMessageLevel.Error, "Input is not a Valdelio model.")]
+    [InlineData(typeof(GH_Analyze), GH_RuntimeMessageLevel.Warning, "A structural model must be provided.")]
+    [InlineData(typeof(GH_FormFinding), GH_RuntimeMessageLevel.Error, "A Valdelio model is required.")]
+    [InlineData(typeof(GH_OptimizeSections), GH_RuntimeMessageLevel.Warning, "A Valdelio model is required.")]
+    [InlineData(typeof(GH_AnalyticalModel), GH_RuntimeMessageLevel.Warning, "Provide a valid Valdelio model.")]
+    public void AnEmptyModelGivesTheComponentsOwnMessage(Type type, GH_RuntimeMessageLevel level, string message)
+    {
+        var component = Add((GH_Component)Activator.CreateInstance(type)!);
+        Set(component, "Model", Data(new GH_Model())); // a model parameter holding an empty model
+        _document.NewSolution(false);
+
+        if (type == typeof(GH_AnalyticalModel) && Valdelio.Core.PreviewExpiry.Expired)
+            (level, message) = (GH_RuntimeMessageLevel.Error, Valdelio.Core.PreviewExpiry.Message);
+        Assert.Equal(message, component.RuntimeMessages(level).Single());
+        Assert.All(component.Params.Output, p => Assert.Equal(0, p.VolatileData.DataCount));
     }
 
     // ---- analysis -------------------------------------------------------------------------------
