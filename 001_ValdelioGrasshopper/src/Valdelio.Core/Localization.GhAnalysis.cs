@@ -7,9 +7,7 @@ namespace Localization
     // and TableComponentAttributes use.
     internal partial class StringTable
     {
-        public static string TextValue14() => ")";
         public static string TextValue101() => "Items";
-        public static string TextValue123() => "0.###";
         public static string TextValue226() => ", ";
         public static string TextValue253() => "\t";
         public static string TextValue272() => "No data";
