@@ -12,6 +12,7 @@ using Valdelio.Core.Sections;
 using Valdelio.Core.StructuralModels;
 using Valdelio.Grasshopper.Components.Analysis;
 using MaterialComponent = Valdelio.Grasshopper.Components.Materials.GH_Material;
+using Valdelio.Grasshopper.Components.Loads;
 using Valdelio.Grasshopper.Components.Model;
 using Valdelio.Grasshopper.Components.Properties;
 using Valdelio.Grasshopper.Components.UtilityProperties;
@@ -47,7 +48,7 @@ public class AnalysisTests : IDisposable
         if (!values.OfType<IGH_Param>().Any()) param.SetPersistentData(values);
     }
 
-    /// <summary>Data internalised in a generic parameter, as supports and loads are until their components join.</summary>
+    /// <summary>Data internalised in a generic parameter.</summary>
     private Param_GenericObject Data(params IGH_Goo[] items)
     {
         var param = Add(new Param_GenericObject());
@@ -58,11 +59,33 @@ public class AnalysisTests : IDisposable
     private static List<IGH_Goo> Values(GH_Component component, string output) =>
         Out(component, output).VolatileData.AllData(true).ToList();
 
-    private static GH_GeometryAssignment Support(double x, double y, double z, bool fixedRotations) =>
-        new(new PointAssignment(new SupportProperty { Tx = true, Ty = true, Tz = true, Rx = fixedRotations, Ry = fixedRotations, Rz = fixedRotations }) { Point = new V3(x, y, z) });
+    private Param_Boolean Toggle(bool value)
+    {
+        var toggle = Add(new Param_Boolean());
+        toggle.SetPersistentData(value);
+        return toggle;
+    }
 
-    private static GH_GeometryAssignment PointLoad(double x, double y, double z, double fz) =>
-        new(new PointAssignment(new LoadProperty { Force = new V3(0, 0, fz) }) { Point = new V3(x, y, z) });
+    /// <summary>Supports at points: pinned, or with their rotations fixed too.</summary>
+    private IGH_Param Supports(bool fixedRotations, params Point3d[] at)
+    {
+        var support = Add(new GH_Support());
+        Set(support, "Node", at.Cast<object>().ToArray());
+        if (fixedRotations)
+            foreach (string rotation in new[] { "Rx", "Ry", "Rz" })
+                Set(support, rotation, Toggle(true));
+        return Out(support, "Support");
+    }
+
+    /// <summary>A vertical point load (kN) on the node at a point.</summary>
+    private IGH_Param PointLoad(Point3d at, double fz)
+    {
+        var load = Add(new GH_PointLoad());
+        Set(load, "Id", 1);
+        Set(load, "Node", at);
+        Set(load, "Force", new Vector3d(0, 0, fz));
+        return Out(load, "Load");
+    }
 
     /// <summary>A beam on a line (model units: mm) with a section component's output and a material.</summary>
     private GH_Beam Beam(IGH_Param section, IGH_Param material, params Point3d[] points)
@@ -105,7 +128,7 @@ public class AnalysisTests : IDisposable
     {
         var section = ISection();
         var beam = Beam(Out(section, "Section"), Out(Steel(), "Material"), new Point3d(0, 0, 0), new Point3d(2000, 0, 0));
-        var assemble = Assemble(Out(beam, "Beam"), Data(Support(0, 0, 0, true), PointLoad(2000, 0, 0, -load)));
+        var assemble = Assemble(Out(beam, "Beam"), Supports(true, Point3d.Origin), PointLoad(new Point3d(2000, 0, 0), -load));
         return (section, assemble);
     }
 
@@ -140,7 +163,7 @@ public class AnalysisTests : IDisposable
         Set(slab, "Material", Out(concrete, "Material"));
 
         return Assemble(Out(beam, "Beam"), Out(tie, "Beam"), Out(slab, "Shell"),
-            Data(Support(0, 0, 3000, false), Support(6000, 3000, 3050, false), PointLoad(3000, 3000, 3000, -5)));
+            Supports(false, new Point3d(0, 0, 3000), new Point3d(6000, 3000, 3050)), PointLoad(new Point3d(3000, 3000, 3000), -5));
     }
 
     [Fact]
@@ -280,8 +303,7 @@ public class AnalysisTests : IDisposable
         Set(cables, "Material", Out(Steel(), "Material"));
         Set(cables, "Type", (int)BeamType.Cable);
         Set(cables, "Properties", Out(prestress, "AssignmentProperties"));
-        var assemble = Assemble(Out(cables, "Beam"),
-            Data(ends.Select(e => (IGH_Goo)Support(e.X, e.Y, e.Z, false)).Append(PointLoad(0, 0, 0, -20)).ToArray()));
+        var assemble = Assemble(Out(cables, "Beam"), Supports(false, ends), PointLoad(Point3d.Origin, -20));
         var formFinding = Add(new GH_FormFinding());
         Set(formFinding, "Model", Out(assemble, "Model"));
         _document.NewSolution(false);
@@ -425,7 +447,7 @@ public class AnalysisTests : IDisposable
         // The cantilever in two members: the one at the support carries twice the moment.
         var beam = Beam(Out(ISection(), "Section"), Out(Steel(), "Material"), new Point3d(0, 0, 0), new Point3d(1000, 0, 0), new Point3d(2000, 0, 0));
         var board = Add(new GH_BeamDesignBoard());
-        Set(board, "Results", Out(Analyze(Assemble(Out(beam, "Beam"), Data(Support(0, 0, 0, true), PointLoad(2000, 0, 0, -10)))), "Analysis"));
+        Set(board, "Results", Out(Analyze(Assemble(Out(beam, "Beam"), Supports(true, Point3d.Origin), PointLoad(new Point3d(2000, 0, 0), -10))), "Analysis"));
         board.CreateAttributes();
         _document.NewSolution(false);
 
