@@ -111,8 +111,9 @@ public sealed class PluginHost
     }
 
     /// <summary>
-    /// Wires a small definition from the plug-in's components and solves it: the info card, and
-    /// points with a tolerance fed into the duplicate-point cull.
+    /// Wires a small definition from the plug-in's components and solves it: the info card, points
+    /// with a tolerance fed into the duplicate-point cull, and a 2 m steel cantilever (I section →
+    /// beam, support and tip load → assembled model → analysis).
     /// </summary>
     public GH_Document BuildDefinition()
     {
@@ -131,7 +132,45 @@ public sealed class PluginHost
         document.AddObject(points, false);
         document.AddObject(tolerance, false);
         document.AddObject(cull, false);
+
+        AddCantilever(document);
         return document;
+    }
+
+    /// <summary>
+    /// The section → beam → assembled model → analysis chain, in millimetres: an I 200 × 100 section
+    /// of S355 on a 2000 mm axis, fixed at the origin, 10 kN down at the tip.
+    /// </summary>
+    private void AddCantilever(GH_Document document)
+    {
+        GH_Component Component(string name, params (string Input, object Value)[] values)
+        {
+            var component = CreateComponent(name);
+            foreach (var (input, value) in values)
+            {
+                var param = component.Params.Input.First(p => p.Name == input);
+                if (value is IGH_Param source) param.AddSource(source);
+                else param.SetPersistentData(value);
+            }
+            document.AddObject(component, false);
+            return component;
+        }
+        IGH_Param Output(GH_Component component, string name) => component.Params.Output.First(p => p.Name == name);
+
+        var fixedRotation = new Param_Boolean { NickName = "Fixed" };
+        fixedRotation.SetPersistentData(true);
+        document.AddObject(fixedRotation, false);
+
+        var section = Component("I Section", ("Name", "I200"), ("Height", 200.0), ("Top Width", 100.0), ("Web Thickness", 5.6), ("Flange Thickness", 8.5));
+        var steel = Component("Material", ("Name", "S355"));
+        var beam = Component("Beam", ("Curve", new LineCurve(new Point3d(0, 0, 0), new Point3d(2000, 0, 0))),
+            ("Section", Output(section, "Section")), ("Material", Output(steel, "Material")));
+        var support = Component("Support", ("Node", new Point3d(0, 0, 0)), ("Rx", fixedRotation), ("Ry", fixedRotation), ("Rz", fixedRotation));
+        var load = Component("Point Load", ("Id", 1), ("Node", new Point3d(2000, 0, 0)), ("Force", new Vector3d(0, 0, -10)));
+        var assemble = Component("Assemble Model", ("Name", "Cantilever"));
+        foreach (var item in new[] { Output(beam, "Beam"), Output(support, "Support"), Output(load, "Load") })
+            assemble.Params.Input.First(p => p.Name == "Items").AddSource(item);
+        Component("Analyze", ("Model", Output(assemble, "Model")));
     }
 
     public GH_Document SolveDefinition(TextWriter output)

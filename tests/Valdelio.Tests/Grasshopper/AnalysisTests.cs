@@ -341,6 +341,19 @@ public class AnalysisTests : IDisposable
         Assert.StartsWith("Converged in", optimize.Message);
         if (!noMatch) Assert.StartsWith("IPE", section.Designation);
     }
+    [Fact]
+    public void StartSolvesAndPrintsItsSectionBeamModelAnalysisChain()
+    {
+        var output = new StringWriter();
+        var document = GrasshopperHost.PluginHost.Load(typeof(GH_Analyze).Assembly.Location).SolveDefinition(output);
+
+        double iy = Number(document.Objects.OfType<GH_ISection>().Single(), "Iy");
+        double tip = 10_000 * Math.Pow(2000, 3) / (3 * 210_000 * iy);
+        Assert.Equal(-tip, ((GH_Vector)Values(document.Objects.OfType<GH_Analyze>().Single(), "Nodal displacements").Last()).Value.Z, 6);
+        Assert.Contains("Assemble Model [1 elements, 2 nodes]", output.ToString());
+        Assert.Contains("    Nodal displacements:\n      {0, 0, 0}\n      {0, 0, -" + Math.Round(tip, 2).ToString(System.Globalization.CultureInfo.InvariantCulture) + "}", output.ToString().Replace("\r", ""));
+    }
+
     // ---- design ---------------------------------------------------------------------------------
 
     private GH_Analyze Analyze(GH_AssembleModel assemble)
