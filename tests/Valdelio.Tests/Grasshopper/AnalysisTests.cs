@@ -189,6 +189,21 @@ public class AnalysisTests : IDisposable
         Assert.Equal("L1", tie.Properties.OfType<LevelProperties>().Single().Level);
     }
 
+    [Fact]
+    public void ABeamWithoutSectionAndAShellWithoutThicknessAreLeftOutWithTheAssemblysWarning()
+    {
+        var beam = Add(new GH_Beam());
+        Set(beam, "Curve", new LineCurve(Point3d.Origin, new Point3d(1000, 0, 0)));
+        var shell = Add(new GH_Shell());
+        Set(shell, "Name", "slab");
+        Set(shell, "Geometry", Brep.CreatePlanarBreps(new PolylineCurve(new[] { Point3d.Origin, new Point3d(1000, 0, 0), new Point3d(1000, 1000, 0), Point3d.Origin }), 0.001)[0]);
+        var assemble = Assemble(Out(beam, "Beam"), Out(shell, "Shell"), Supports(false, Point3d.Origin));
+        _document.NewSolution(false);
+
+        Assert.Equal("Skipped 2 assignment(s) without a section, thickness or enough points.", assemble.RuntimeMessages(GH_RuntimeMessageLevel.Warning).Single());
+        Assert.Equal("0 elements, 1 nodes", assemble.Message);
+    }
+
     [Theory]
     [InlineData(0, "6 nodes, 1 levels, 3 level-tagged geometries, 1 off their level.", "1 off level")]
     [InlineData(40, "6 nodes, 1 levels, 3 level-tagged geometries, 0 off their level (offsets up to 40).", "All on level")]
