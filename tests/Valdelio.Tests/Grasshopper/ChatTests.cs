@@ -7,7 +7,13 @@ using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
 using Valdelio.Core;
 using Valdelio.Core.StructuralModels;
+using Valdelio.Grasshopper.Components.Analysis;
 using Valdelio.Grasshopper.Components.ComponentUI;
+using Valdelio.Grasshopper.Components.Connectors.Etabs;
+using Valdelio.Grasshopper.Components.Connectors.IFC;
+using Valdelio.Grasshopper.Components.Connectors.SAP2000;
+using Valdelio.Grasshopper.Components.Connectors.Strand7;
+using Valdelio.Grasshopper.Components.Loads;
 using Valdelio.Grasshopper.Components.Model;
 using Valdelio.Grasshopper.Types;
 using Valdelio.Tests.Core;
@@ -123,5 +129,44 @@ public class ChatTests
 
         Assert.Equal(panelMessage, chat.ChatEntries.Last(e => e.Role == ChatRole.System).Text);
         Assert.Equal(string.Empty, Assert.Single(Output(chat, 0)));
+    }
+
+    [Fact]
+    public void MenuItemsPlaceTheModelAsWiredComponentsThatSolve()
+    {
+        StructuralModel model = ModelTests.Cantilever(10);
+        var (document, chat) = Definition(model, "sk-ant-test");
+        var menu = new ContextMenuStrip();
+        chat.AppendMenuItems(menu);
+        var placeComponents = menu.Items.OfType<ToolStripMenuItem>().Single(i => i.Text == "Place model components");
+        var placeCanvas = menu.Items.OfType<ToolStripMenuItem>().Single(i => i.Text == "Place model canvas");
+        if (PreviewExpiry.Expired)
+        {
+            Assert.Contains(PreviewExpiry.Message, chat.RuntimeMessages(GH_RuntimeMessageLevel.Error));
+            Assert.False(placeComponents.Enabled || placeCanvas.Enabled);
+            return;
+        }
+
+        placeComponents.PerformClick();
+        Assert.Equal("Placed 1 material(s), 1 beam(s) and 0 shell(s) with their supports and loads, assembled into a model wired into analysis, "
+            + "the load viewer and the ETABS, SAP2000, Strand7 and IFC writers", chat.ChatEntries.Last().Text);
+        var assemble = document.Objects.OfType<GH_AssembleModel>().Single();
+        var assembled = ((GH_Model)assemble.Params.Output[0].VolatileData.AllData(true).Single()).Value;
+        Assert.Equal((1, 1, 1, 2), (assembled.LineElements.Count(), assembled.Supports.Count, assembled.Loads.Count, assembled.Nodes.Count));
+        var analyze = document.Objects.OfType<GH_Analyze>().Single();
+        Assert.Empty(analyze.RuntimeMessages(GH_RuntimeMessageLevel.Error));
+        Assert.Equal(2, analyze.Params.Output[2].VolatileData.DataCount);
+        Assert.All(new GH_Component[] { document.Objects.OfType<GH_WriteEtabs>().Single(), document.Objects.OfType<GH_WriteSap2000>().Single(),
+            document.Objects.OfType<GH_WriteStrand7>().Single(), document.Objects.OfType<GH_WriteIfc>().Single(), document.Objects.OfType<GH_LoadViewer>().Single() },
+            c => Assert.Same(assemble.Params.Output[0], c.Params.Input[0].Sources.Single()));
+
+        placeCanvas.PerformClick();
+        Assert.StartsWith("Placed 1 beam curve(s) and 0 shell mesh(es) wired into", chat.ChatEntries.Last().Text);
+        var placedChat = document.Objects.OfType<GH_ModelChat>().Single(c => c != chat);
+        placedChat.Params.Input[2].AddSource(chat.Params.Input[2].Sources[0]);
+        document.NewSolution(false);
+        var fromCurves = ((GH_Model)placedChat.Params.Output[1].VolatileData.AllData(true).Single()).Value;
+        Assert.Equal((1, 2), (fromCurves.LineElements.Count(), fromCurves.Nodes.Count));
+        Assert.Equal(5, document.Objects.OfType<GH_Component>().Count(c => c.Params.Input.Count > 0 && c.Params.Input[0].Sources.Contains(placedChat.Params.Output[1])));
     }
 }

@@ -23,6 +23,8 @@ using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
 using Grasshopper.Kernel.Types;
 using Rhino.Geometry;
+using GH_Material = Valdelio.Grasshopper.Components.Materials.GH_Material;
+using GH_Node = Valdelio.Grasshopper.Components.Geometry.GH_Node;
 
 namespace Valdelio.Grasshopper.Helpers
 {
