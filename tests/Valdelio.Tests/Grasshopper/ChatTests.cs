@@ -6,6 +6,8 @@ using Grasshopper.GUI.Canvas;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
 using Valdelio.Core;
+using Valdelio.Core.Geometry;
+using Valdelio.Core.Properties;
 using Valdelio.Core.StructuralModels;
 using Valdelio.Grasshopper.Components.Analysis;
 using Valdelio.Grasshopper.Components.ComponentUI;
@@ -135,6 +137,10 @@ public class ChatTests
     public void MenuItemsPlaceTheModelAsWiredComponentsThatSolve()
     {
         StructuralModel model = ModelTests.Cantilever(10);
+        model.AddShell(new[] { new Vector3(0, 0, 0), new Vector3(3, 0, 0), new Vector3(3, 2, 0), new Vector3(0, 2, 0) },
+            model.ShellSec("Plate20", 20, ShellType.ShellKL, "S355"), "L0", "S1");
+        model.AddSupportAt(new Vector3(0, 2, 0), true);
+        model.AddSupportAt(new Vector3(3, 2, 0), true);
         var (document, chat) = Definition(model, "sk-ant-test");
         var menu = new ContextMenuStrip();
         chat.AppendMenuItems(menu);
@@ -148,25 +154,26 @@ public class ChatTests
         }
 
         placeComponents.PerformClick();
-        Assert.Equal("Placed 1 material(s), 1 beam(s) and 0 shell(s) with their supports and loads, assembled into a model wired into analysis, "
+        Assert.Equal("Placed 1 material(s), 1 beam(s) and 1 shell(s) with their supports and loads, assembled into a model wired into analysis, "
             + "the load viewer and the ETABS, SAP2000, Strand7 and IFC writers", chat.ChatEntries.Last().Text);
         var assemble = document.Objects.OfType<GH_AssembleModel>().Single();
         var assembled = ((GH_Model)assemble.Params.Output[0].VolatileData.AllData(true).Single()).Value;
-        Assert.Equal((1, 1, 1, 2), (assembled.LineElements.Count(), assembled.Supports.Count, assembled.Loads.Count, assembled.Nodes.Count));
+        Assert.Equal((1, 1, 3, 1, 4), (assembled.LineElements.Count(), assembled.AreaElements.Count(), assembled.Supports.Count, assembled.Loads.Count, assembled.Nodes.Count));
+        Assert.Equal(20, ((ShellElement)assembled.AreaElements.Single()).Section.Thickness);
         var analyze = document.Objects.OfType<GH_Analyze>().Single();
         Assert.Empty(analyze.RuntimeMessages(GH_RuntimeMessageLevel.Error));
-        Assert.Equal(2, analyze.Params.Output[2].VolatileData.DataCount);
+        Assert.Equal(4, analyze.Params.Output[2].VolatileData.DataCount);
         Assert.All(new GH_Component[] { document.Objects.OfType<GH_WriteEtabs>().Single(), document.Objects.OfType<GH_WriteSap2000>().Single(),
             document.Objects.OfType<GH_WriteStrand7>().Single(), document.Objects.OfType<GH_WriteIfc>().Single(), document.Objects.OfType<GH_LoadViewer>().Single() },
             c => Assert.Same(assemble.Params.Output[0], c.Params.Input[0].Sources.Single()));
 
         placeCanvas.PerformClick();
-        Assert.StartsWith("Placed 1 beam curve(s) and 0 shell mesh(es) wired into", chat.ChatEntries.Last().Text);
+        Assert.StartsWith("Placed 1 beam curve(s) and 1 shell mesh(es) wired into", chat.ChatEntries.Last().Text);
         var placedChat = document.Objects.OfType<GH_ModelChat>().Single(c => c != chat);
         placedChat.Params.Input[2].AddSource(chat.Params.Input[2].Sources[0]);
         document.NewSolution(false);
         var fromCurves = ((GH_Model)placedChat.Params.Output[1].VolatileData.AllData(true).Single()).Value;
-        Assert.Equal((1, 2), (fromCurves.LineElements.Count(), fromCurves.Nodes.Count));
+        Assert.Equal((1, 1), (fromCurves.LineElements.Count(), fromCurves.AreaElements.Count()));
         Assert.Equal(5, document.Objects.OfType<GH_Component>().Count(c => c.Params.Input.Count > 0 && c.Params.Input[0].Sources.Contains(placedChat.Params.Output[1])));
     }
 }
