@@ -40,8 +40,9 @@ public sealed class ClaudeChatSession
         var content = new List<object>();
         foreach (ChatAttachment part in parts ?? new List<ChatAttachment>())
         {
-            content.Add(part.Kind == "image"
-                ? Block("image", "source", new Dictionary<string, object> { ["type"] = "base64", ["media_type"] = part.MediaType, ["data"] = part.Base64 })
+            // Images and PDF documents travel as base64 sources, text files inline.
+            content.Add(part.Kind == "image" || part.Kind == "document"
+                ? Block(part.Kind, "source", new Dictionary<string, object> { ["type"] = "base64", ["media_type"] = part.MediaType, ["data"] = part.Base64 })
                 : Block("text", "text", part.Name + "\n" + part.Text));
         }
         content.Add(Block("text", "text", prompt ?? string.Empty));
