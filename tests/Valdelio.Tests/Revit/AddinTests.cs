@@ -1,4 +1,5 @@
-using Rhino.FileIO;
+extern alias rhino3dm;
+using rhino3dm::Rhino.FileIO;
 using Valdelio.Revit;
 using Xunit;
 
@@ -31,7 +32,7 @@ public class AddinTests
         // Centerlines of the linear column, beam and pipe (the walls' only as solids), and the five solids.
         Assert.Equal("OK\nWritten=8\nSkipped=0", StandInRevit.Run(root, job));
         var file = File3dm.Read(Path.Combine(root, "model", "Tower.3dm"));
-        Assert.Equal(Rhino.UnitSystem.Millimeters, file.Settings.ModelUnitSystem);
+        Assert.Equal(rhino3dm::Rhino.UnitSystem.Millimeters, file.Settings.ModelUnitSystem);
         string LayerOf(File3dmObject o) => file.AllLayers.FindIndex(o.Attributes.LayerIndex).FullPath;
         var objects = new List<File3dmObject>();
         foreach (File3dmObject o in file.Objects) objects.Add(o);   // (its list indexer gives nulls)
@@ -45,7 +46,7 @@ public class AddinTests
         Assert.Equal("Level 1", wall.Attributes.GetUserString("Revit::Level"));
         Assert.Equal(6096, wall.Geometry.GetBoundingBox(true).Max.X, 3);
 
-        var beamAxis = objects.Single(o => LayerOf(o).EndsWith("W12x26") && o.Geometry is Rhino.Geometry.Curve);
+        var beamAxis = objects.Single(o => LayerOf(o).EndsWith("W12x26") && o.Geometry is rhino3dm::Rhino.Geometry.Curve);
         Assert.Equal("6096", beamAxis.Attributes.GetUserString("Revit::Length [mm]"));
         Assert.Equal("36.87", beamAxis.Attributes.GetUserString("Revit::Slope [deg]"));
         Assert.Equal(new[] { "Revit::Length [mm]", "Revit::Slope [deg]" }, beamAxis.Attributes.GetUserStrings().AllKeys);
