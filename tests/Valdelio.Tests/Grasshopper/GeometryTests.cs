@@ -352,6 +352,18 @@ public class GeometryTests
     }
 
     [Fact]
+    public void RegularityChangesTheLayout()
+    {
+        GH_MeshSurfaces Meshed(double regularity) =>
+            Solve(new GH_MeshSurfaces(), Brep.CreatePlanarBreps(Rectangle(0, 0, 6, 2), 0.001)[0], null, null, 0.5, null, regularity);
+        var loose = Meshed(0.0);
+        var even = Meshed(1.0);
+        if (!PreviewExpiry.Expired) { AwaitBackgroundRun(loose); AwaitBackgroundRun(even); }
+        Guarded(even, () => Assert.NotEqual(
+            Assert.Single(Out<Mesh>(loose, 0)).Vertices.ToPoint3dArray(), Assert.Single(Out<Mesh>(even, 0)).Vertices.ToPoint3dArray()));
+    }
+
+    [Fact]
     public void MeshIsConstrainedToACurveWithTheSliderValue()
     {
         var grid = new Mesh();

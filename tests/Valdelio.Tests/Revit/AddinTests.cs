@@ -68,10 +68,14 @@ public class AddinTests
     }
 
     [Fact]
-    public void ReportsAFailureAndEndsRevitWhenTheModelCannotBeOpened()
+    public void ReportsAFailureAndEndsRevitWhenTheModelCannotBeOpenedThenTheNextRunsResult()
     {
         var (layout, root, job) = Job(new ExportOptions(), model: null);
         using var _ = layout;
         Assert.StartsWith("Failed: FileNotFoundException: ", StandInRevit.Run(root, job));
+
+        // The same job again, once the model is there: its result replaces the earlier one.
+        File.WriteAllText(Path.Combine(root, "model", "Tower.rvt"), StandInRevit.Tower);
+        Assert.StartsWith(StandInRevit.Rhino3dmLoads ? "OK\n" : "Failed: DllNotFoundException: ", StandInRevit.Run(root, job));
     }
 }

@@ -73,7 +73,7 @@ namespace Valdelio.Core.Meshing
             var sizeField = new SizeField2(features, hMax, hMin, options.Grading);
 
             Refine(dt, sizeField, segments, options.MaxVertices, shouldCancel);
-            Smooth(dt, source);
+            Smooth(dt, source, (int)Math.Round(SmoothingPasses * (1 + 3 * options.Regularity)));
 
             var triangles = new List<int[]>();
             for (int t = 0; t < dt.TriangleCount; t++)
@@ -177,10 +177,10 @@ namespace Valdelio.Core.Meshing
             return offset.Length;
         }
 
-        /// <summary>Moves added interior vertices towards the mean of their neighbours where every incident triangle stays valid.</summary>
-        private static void Smooth(DelaunayTriangulation dt, Dictionary<int, int> source)
+        /// <summary>Moves added interior vertices towards the mean of their neighbours where every incident triangle stays valid, in as many passes as the regularity asks.</summary>
+        private static void Smooth(DelaunayTriangulation dt, Dictionary<int, int> source, int passes)
         {
-            for (int pass = 0; pass < SmoothingPasses; pass++)
+            for (int pass = 0; pass < passes; pass++)
             {
                 for (int v = 3; v < dt.Vertices.Count; v++)
                 {

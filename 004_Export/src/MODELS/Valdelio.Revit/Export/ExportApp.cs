@@ -36,6 +36,7 @@ public sealed class ExportApp : IExternalApplication
         // Written whole under another name, then renamed: the Converter reads the result as soon as it appears.
         string resultPath = jobPath + ".result", partial = resultPath + ".part";
         File.WriteAllText(partial, result);
+        File.Delete(resultPath);
         File.Move(partial, resultPath);
 
         new UIApplication(app).PostCommand(RevitCommandId.LookupPostableCommandId(PostableCommand.ExitRevit));
