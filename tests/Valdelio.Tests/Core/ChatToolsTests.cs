@@ -3,6 +3,8 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using Valdelio.Core.Chat;
+using Valdelio.Core.Geometry;
+using Valdelio.Core.Properties;
 using Valdelio.Core.StructuralModels;
 using Xunit;
 
@@ -36,5 +38,20 @@ public class ChatToolsTests
         Assert.Equal("image/png", type);
         using var bitmap = new Bitmap(new MemoryStream(Convert.FromBase64String(base64!)));
         Assert.Equal(new Size(760, 560), bitmap.Size);
+    }
+
+    private static string Run(StructuralModel model, string name, params (string Key, object Value)[] args) =>
+        ModelChatTools.Create(() => model, m => { }).Single(t => t.Name == name).Execute(args.ToDictionary(a => a.Key, a => a.Value));
+
+    [Fact]
+    public void FilterKeysTheToolsOfferSelectTheMatchingElements()
+    {
+        StructuralModel model = ModelTests.Cantilever(10);
+        model.AddShell(new[] { new Vector3(0, 0, 0), new Vector3(3, 0, 0), new Vector3(3, 2, 0), new Vector3(0, 2, 0) },
+            model.ShellSec("Slab200", 200, ShellType.ShellKL), "L0", "S1");
+        model.AreaElements.Single().Properties.Add(new CategoriesProperties(new[] { "core" }));
+
+        foreach (var filter in new[] { ("elementKind", "area"), ("group", "core"), ("elementName", "S1"), ("tag", "core") })
+            Assert.StartsWith("1 elementos", Run(model, "describe_elements", filter));
     }
 }

@@ -30,9 +30,9 @@ namespace Valdelio.Core.StructuralModels
                 Section = S("section"),
                 Material = S("material"),
                 MaterialKind = S("materialKind"),
-                Type = S("type"),
-                Category = S("category"),
-                NameContains = S("nameContains")
+                Type = S("elementKind"),
+                Category = S("tag") ?? S("group"),
+                NameContains = S("elementName")
             };
         }
 
@@ -77,8 +77,8 @@ namespace Valdelio.Core.StructuralModels
         {
             if (string.IsNullOrEmpty(t)) return true;
             var k = t.Trim().ToLowerInvariant();
-            return (k == "beam" && e.Type == ElementType.Beam) ||
-                   (k == "shell" && e.Type == ElementType.Shell);
+            return ((k == "beam" || k == "link") && e.Type == ElementType.Beam) ||
+                   ((k == "shell" || k == "area") && e.Type == ElementType.Shell);
         }
 
         internal static MaterialType ParseKind(string k)
