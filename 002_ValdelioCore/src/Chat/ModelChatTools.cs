@@ -1327,7 +1327,7 @@ namespace Valdelio.Core.Chat
                     a =>
                     {
                         StructuralModel model = Current();
-                        string result = model.TagElements(ElementFilter.From(a), Str(a, SetNameKey), Str(a, SetGroupKey), Str(a, SetTagKey), Str(a, SetLevelKey));
+                        string result = model.TagElements(ElementFilter.From(a), Str(a, SetLevelKey), Str(a, SetTagKey), null, Str(a, SetNameKey));
                         set(model);
                         return result;
                     }),
@@ -1413,7 +1413,7 @@ namespace Valdelio.Core.Chat
                         if (model == null) return NoModel();
                         bool formFinding = a != null && a.TryGetValue(FormFindingKey, out object value) && value is bool flag && flag;
                         string loadCase = Str(a, CaseKey);
-                        double units = Num(a, UnitsKey, 1000);
+                        double units = 1000 / Num(a, UnitsKey, 1000);
                         if (!formFinding) return new LinearAnalysis().RunAndSummarise(model, loadCase, units);
                         return new FormFinding(null).RunAndSummarise(model, loadCase, units);
                     }),
@@ -1426,7 +1426,7 @@ namespace Valdelio.Core.Chat
                         (IterationsKey, NumberType, "Number of iterations (default 1).", false),
                         (StepsKey, NumberType, "Number of steps (default 1).", false),
                         (UnitsKey, NumberType, "Model length units per metre (default 1000).", false)),
-                    a => OptimizeSections(get(), Str(a, CaseKey), Num(a, UnitsKey, 1000), Num(a, MarginKey, 0.1),
+                    a => OptimizeSections(get(), Str(a, CaseKey), 1000 / Num(a, UnitsKey, 1000), Num(a, MarginKey, 0.1),
                         (int)Num(a, IterationsKey, 1), (int)Num(a, StepsKey, 1))),
             };
 
@@ -1829,9 +1829,8 @@ namespace Valdelio.Core.Chat
             double bayWidthX = Num(args, BayWidthXKey, 6);
             double bayWidthY = Num(args, BayWidthYKey, 6);
             bool slabs = !string.Equals(Str(args, SlabsKey), FalseValue, StringComparison.OrdinalIgnoreCase);
-            bool fixedBase = !string.Equals(Str(args, FixedBaseKey), FalseValue, StringComparison.OrdinalIgnoreCase);
             bool bracing = !string.Equals(Str(args, BracingKey), NoneValue, StringComparison.OrdinalIgnoreCase);
-            string result = model.GenerateBuilding(storeys, storeyHeight, baysX, baysY, bayWidthX, bayWidthY, slabs, fixedBase, bracing);
+            string result = model.GenerateBuilding(storeys, storeyHeight, baysX, baysY, bayWidthX, bayWidthY, slabs, true, bracing);
             set(model);
             return result;
         }

@@ -26,8 +26,8 @@ public class ChatToolsTests
         Assert.Single(model.LineElements);
 
         string overview = Run("get_model_overview");
-        string linear = Run("run_analysis", ("units", 1.0));
-        string formFound = Run("run_analysis", ("units", 1.0), ("formFinding", true));
+        string linear = Run("run_analysis");
+        string formFound = Run("run_analysis", ("formFinding", true));
         string image = Run("render_model", ("view", "iso"));
 
         Assert.Equal(model.Describe(), overview);
@@ -53,5 +53,25 @@ public class ChatToolsTests
 
         foreach (var filter in new[] { ("elementKind", "area"), ("group", "core"), ("elementName", "S1"), ("tag", "core") })
             Assert.StartsWith("1 elementos", Run(model, "describe_elements", filter));
+    }
+
+    [Fact]
+    public void TagElementsSetsLevelNameAndCategory()
+    {
+        StructuralModel model = ModelTests.Cantilever(10);
+        Run(model, "tag_elements", ("setLevel", "L1"), ("setName", "Girder"), ("setTag", "primary"));
+
+        Element beam = model.LineElements.Single();
+        Assert.Equal(("L1", "Girder"), (beam.Properties.OfType<LevelProperties>().Single().Level, beam.Name));
+        Assert.Equal("primary", beam.Properties.OfType<CategoriesProperties>().Single().Categories.Single());
+    }
+
+    [Fact]
+    public void GeneratedBuildingHasBeamsWhateverItsBase()
+    {
+        var model = new StructuralModel("building");
+        string result = Run(model, "generate_building", ("storeys", 1.0), ("fixedBase", "false"), ("bracing", "none"));
+
+        Assert.StartsWith("Edificio de 1 plantas: 16 pilares, 24 vigas, 9 losas, 0 muros de núcleo", result);
     }
 }
