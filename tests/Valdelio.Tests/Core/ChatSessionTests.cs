@@ -59,6 +59,19 @@ public class ChatSessionTests
     }
 
     [Fact]
+    public void RenderedModelReachesTheServerAsAnImageBlock()
+    {
+        StructuralModel model = ModelTests.Cantilever(10);
+        var render = ModelChatTools.Create(() => model, m => model = m).Where(t => t.Name == "render_model").ToList();
+
+        string reply = new ClaudeChatSession().Send("Show me the model", null, render, new ChatOptions { ApiKey = "sk-ant-test" });
+
+        Assert.Contains("\"type\": \"image\"", reply);
+        Assert.Contains("\"media_type\": \"image/png\"", reply);
+        Assert.Contains("\"text\": \"cantilever (iso view): 2 nodes", reply);
+    }
+
+    [Fact]
     public void RefusedKeyRaisesTheServiceMessage()
     {
         var session = new ClaudeChatSession();

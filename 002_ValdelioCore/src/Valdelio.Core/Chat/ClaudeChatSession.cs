@@ -132,7 +132,11 @@ public sealed class ClaudeChatSession
             failed = true;
         }
         Log.Add(name + " result " + (output.Length > LoggedResultLength ? output.Substring(0, LoggedResultLength) + "…" : output));
-        var result = new Dictionary<string, object> { ["type"] = "tool_result", ["tool_use_id"] = call["id"], ["content"] = output };
+        // An image result (ChatImageResult) travels as an image block with its caption as text.
+        object content = ChatImageResult.TryDecode(output, out string mediaType, out string? base64, out string? caption)
+            ? new List<object> { Block("image", "source", new Dictionary<string, object> { ["type"] = "base64", ["media_type"] = mediaType, ["data"] = base64 }), Block("text", "text", caption) }
+            : output;
+        var result = new Dictionary<string, object> { ["type"] = "tool_result", ["tool_use_id"] = call["id"], ["content"] = content };
         if (failed) result["is_error"] = true;
         return result;
     }
