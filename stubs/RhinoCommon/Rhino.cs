@@ -1,4 +1,5 @@
-// Stand-in for RhinoCommon: document, application, math, UI and display members Valdelio calls (no Rhino, no window).
+// Stand-in for RhinoCommon: document, application, math, UI and display members Valdelio calls (no Rhino, no viewport);
+// Rhino.UI.Dialogs shows plain WinForms windows: a number or text box with OK/Cancel answering what was typed, and a message box.
 using System.Collections;
 using System.Collections.Specialized;
 using System.Drawing;
@@ -259,18 +260,41 @@ namespace Rhino.DocObjects.Tables
 
 namespace Rhino.UI
 {
-    /// <summary>Dialogs without a window: nothing is shown and each box reports a cancel.</summary>
+    using System.Globalization;
+    using System.Windows.Forms;
+
+    /// <summary>Dialogs as plain WinForms windows: a number or text box with OK and Cancel, and a message box.</summary>
     public static class Dialogs
     {
-        public static bool ShowNumberBox(string title, string message, ref double number) => false;
-
-        public static bool ShowEditBox(string title, string message, string defaultText, bool multiline, out string text)
+        public static bool ShowNumberBox(string title, string message, ref double number)
         {
-            text = defaultText;
-            return false;
+            if (!ShowBox(title, message, number.ToString(CultureInfo.CurrentCulture), false, out string text)
+                || !double.TryParse(text, NumberStyles.Float, CultureInfo.CurrentCulture, out double typed)) return false;
+            number = typed;
+            return true;
         }
 
-        public static void ShowMessage(string message, string title) { }
+        public static bool ShowEditBox(string title, string message, string defaultText, bool multiline, out string text) =>
+            ShowBox(title, message, defaultText, multiline, out text);
+
+        public static void ShowMessage(string message, string title) => MessageBox.Show(message, title);
+
+        // The message above a text box, OK and Cancel below; Enter presses OK unless the box takes several lines.
+        private static bool ShowBox(string title, string message, string value, bool multiline, out string text)
+        {
+            int boxHeight = multiline ? 100 : 20;
+            using var form = new Form { Text = title, FormBorderStyle = FormBorderStyle.FixedDialog, MinimizeBox = false, MaximizeBox = false,
+                StartPosition = FormStartPosition.CenterScreen, ClientSize = new Size(320, boxHeight + 75) };
+            var box = new TextBox { Text = value, Multiline = multiline, AcceptsReturn = multiline, Bounds = new Rectangle(10, 30, 300, boxHeight) };
+            var ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Bounds = new Rectangle(150, boxHeight + 40, 75, 25) };
+            var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel, Bounds = new Rectangle(235, boxHeight + 40, 75, 25) };
+            form.Controls.AddRange(new Control[] { new Label { Text = message, Bounds = new Rectangle(10, 8, 300, 20) }, box, ok, cancel });
+            form.AcceptButton = multiline ? null : ok;
+            form.CancelButton = cancel;
+            bool accepted = form.ShowDialog() == DialogResult.OK;
+            text = accepted ? box.Text : value;
+            return accepted;
+        }
     }
 }
 

@@ -275,6 +275,27 @@ public class PropertiesTests
         }
     }
 
+    [Fact]
+    public void LcaChartWidthMenuItemAsksForTheWidthInADialog()
+    {
+        var lca = new GH_Lca();
+        var menu = new ContextMenuStrip();
+        lca.AppendMenuItems(menu);
+        var item = menu.Items.OfType<ToolStripMenuItem>().Single(i => i.Text == "Chart width: 600 px");
+        using var timer = new System.Windows.Forms.Timer { Interval = 200 };
+        timer.Tick += (_, _) =>
+        {
+            var dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "LCA chart");
+            if (dialog == null) return;
+            timer.Stop();
+            dialog.Controls.OfType<TextBox>().Single().Text = "800";
+            dialog.BeginInvoke(new Action(dialog.Controls.OfType<Button>().Single(b => b.Text == "OK").PerformClick));
+        };
+        timer.Start();
+        item.PerformClick();
+        Assert.Equal(800, lca.ChartMaxWidth);
+    }
+
     public static IEnumerable<object[]> MissingInputs() => new[]
     {
         new object[] { "empty material name", (Func<GH_Component>)(() => Material(" ")), "Give the material's name." },
