@@ -100,12 +100,12 @@ namespace Valdelio.Grasshopper.Components.Properties {
 			}
 
 			da.SetDataList(weightsIndex, weights);
-			da.SetDataList(totalIndex, volumes);
-			da.SetData(concreteIndex, concreteKg);
-			da.SetData(steelIndex, steelKg);
-			da.SetData(otherIndex, otherKg);
-			da.SetData(totalKgIndex, totalVolume);
-			da.SetData(totalMassIndex, Math.Round(totalVolume / 1e9, 1));
+			da.SetDataList(totalIndex, weights);
+			da.SetData(concreteIndex, concreteKg / 1000.0);
+			da.SetData(steelIndex, steelKg / 1000.0);
+			da.SetData(otherIndex, otherKg / 1000.0);
+			da.SetData(totalKgIndex, totalMassKg);
+			da.SetData(totalMassIndex, Math.Round(totalMassKg / 1000.0, 1));
 			da.SetData(totalMassKgIndex, totalMassKg);
 			da.SetData(totalMassTonIndex, Math.Round(totalMassKg / 1000.0, 1));
 		}
