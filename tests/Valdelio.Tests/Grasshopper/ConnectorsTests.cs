@@ -4,6 +4,7 @@ using Grasshopper.GUI.Canvas;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
 using Rhino;
+using Rhino.Geometry;
 using Valdelio.Core;
 using Valdelio.Core.Connectors.Etabs;
 using Valdelio.Core.Connectors.Strand7;
@@ -18,6 +19,9 @@ using Valdelio.Grasshopper.Components.Connectors.Etabs;
 using Valdelio.Grasshopper.Components.Connectors.IFC;
 using Valdelio.Grasshopper.Components.Connectors.SAP2000;
 using Valdelio.Grasshopper.Components.Connectors.Strand7;
+using Valdelio.Grasshopper.Components.Model;
+using Valdelio.Grasshopper.Components.Properties;
+using Valdelio.Grasshopper.Components.UtilityProperties;
 using Valdelio.Grasshopper.Types;
 using Xunit;
 
@@ -201,6 +205,36 @@ END-ISO-10303-21;
         if (GuardStopped(component)) return;
         Assert.StartsWith(error, Assert.Single(component.RuntimeMessages(GH_RuntimeMessageLevel.Error)));
         Assert.Empty(component.Params.Output[0].VolatileData.AllData(true));
+    }
+
+    [Fact]
+    public void FrameStiffnessModifiersOnABeam_AreWrittenAsAModAndJModAndReadBack()
+    {
+        using var folder = new TempFolder();
+        var modifiers = new GH_FrameStiffnessModifiers();
+        modifiers.Params.Input[0].SetPersistentData(0.5); // Area
+        modifiers.Params.Input[3].SetPersistentData(0.1); // Torsion
+        var beam = new GH_Beam();
+        beam.Params.Input[3].SetPersistentData(new LineCurve(new Point3d(0, 0, 0), new Point3d(6000, 0, 0))); // Curve
+        beam.Params.Input[4].SetPersistentData("HEB 200"); // Section
+        beam.Params.Input[7].SetPersistentData("S355"); // Material
+        beam.Params.Input.Single(p => p.Name == "Properties").AddSource(modifiers.Params.Output[0]);
+        var assemble = new GH_AssembleModel();
+        assemble.Params.Input.Single(p => p.Name == "Items").AddSource(beam.Params.Output[0]);
+        var writer = new GH_WriteSap2000();
+        writer.Params.Input[0].AddSource(assemble.Params.Output[0]);
+        writer.Params.Input[1].SetPersistentData(folder.Path);
+        writer.Params.Input[2].SetPersistentData(true);
+        var document = new GH_Document();
+        foreach (var o in new IGH_DocumentObject[] { modifiers, beam, assemble, writer }) document.AddObject(o, false);
+        document.NewSolution(false);
+
+        if (GuardStopped(writer)) return;
+        string path = Output(writer, 0).ToString();
+        Assert.Matches(@"AMod=0\.5 .*JMod=0\.1 ", File.ReadAllText(path));
+        var given = (StiffnessModifierProperties)((GH_AssignmentProperties)Output(modifiers, 0)).Value;
+        var back = Sap2000Importer.ImportFile(path).Model.Elements.Single().Properties.OfType<StiffnessModifierProperties>().Single();
+        Assert.Equal(given.Factors.OrderBy(f => f.Key), back.Factors.OrderBy(f => f.Key));
     }
 
     private static GH_Component Writer(string extension) => extension switch

@@ -87,7 +87,7 @@ namespace Valdelio.Core.Sap2000
         public static string LineLabel() => "Frame";
         public static string AreaLabel() => "Area";
         public static string DefaultLineName() => "Frame";
-        public static string Area() => "Area";
+        public static string Area() => "A";
         public static string JointI() => "JointI";
         public static string JointJ() => "JointJ";
         public static string NumberJoints() => "NumJoints";
@@ -133,7 +133,7 @@ namespace Valdelio.Core.Sap2000
         public static string LineModShearArea3() => "A3Mod";
         public static string LineShearArea3() => "AS3";
         public static string LineModTorsConst() => "JMod";
-        public static string LineTorsConst() => "TorsConst";
+        public static string LineTorsConst() => "T";
         public static string LineModBendY() => "I2Mod";
         public static string LineBendY() => "I22";
         public static string LineModBendZ() => "I3Mod";

@@ -157,13 +157,13 @@ namespace Valdelio.Core.Sap2000
         // Stiffness modifiers: each pair is the key stored in StiffnessModifierProperties.Factors
         // (the section property it scales, as Sap2000Writer names it) and the modifier field.
         public const string FrameModifiers = "FRAME PROPERTY MODIFIERS";
-        public const string Modifier__Area = "Area";
+        public const string Modifier__Area = "A";
         public const string Modifier__AACoef = "AMod";
         public const string Modifier__As2 = "AS2";
         public const string Modifier__As2Coef = "A2Mod";
         public const string Modifier__As3 = "AS3";
         public const string Modifier__As3Coef = "A3Mod";
-        public const string Modifier__Torsion = "TorsConst";
+        public const string Modifier__Torsion = "T";
         public const string Modifier__TorsionCoef = "JMod";
         public const string Modifier__Mass = "I22";
         public const string Modifier__Mass__All = "I2Mod";
