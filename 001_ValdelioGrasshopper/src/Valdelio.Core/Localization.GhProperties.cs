@@ -111,7 +111,7 @@ namespace Localization
         public static string InvalidSectionItemPrefix() => "Item ";
         public static string InvalidSectionItemSuffix() => " is not a cross-section and is skipped.";
         public static string CompositeSectionNoValidSections() => "None of the given items is a cross-section.";
-        public static string GenericSectionDescription() => "A cross-section from a section value or a standard designation (e.g. IPE300, HEB200, RHS200x100x8), with its area and second moments of area.";
+        public static string GenericSectionDescription() => "A cross-section from a section value or a standard designation (e.g. HEB 200, HEM 300, RHS200x100x8), with its area and second moments of area.";
         public static string GenericSectionGuid() => "27c7719c-5963-4727-b6a3-85d7170f2977";
         public static string GenericSectionInputName() => "Designation";
         public static string GenericSectionInputDescription() => "A cross-section, or the text of a standard section designation";

@@ -1,4 +1,5 @@
 using System.Drawing;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using Grasshopper;
@@ -199,6 +200,25 @@ public class PropertiesTests
         Assert.Equal(ConcreteKg, weights[1], 6);
         Assert.Equal(SteelKg + ConcreteKg, Number(weight, "Total mass (kg)"), 6);
         Assert.Equal(Math.Round((SteelKg + ConcreteKg) / 1000, 1), Number(weight, "Total mass (t)"), 9);
+        Assert.Equal(new[] { SteelKg, ConcreteKg }, Data(weight, "Mass").Cast<GH_Number>().Select(n => n.Value), new Tolerance(1e-9));
+        Assert.Equal(ConcreteKg / 1000, Number(weight, "Concrete (met.t)"), 9);
+        Assert.Equal(SteelKg / 1000, Number(weight, "Steel (met.t)"), 9);
+        Assert.Equal(0, Number(weight, "Other (met.t)"));
+        Assert.Equal(SteelKg + ConcreteKg, Number(weight, "Total weight (kg)"), 6);
+        Assert.Equal(Math.Round((SteelKg + ConcreteKg) / 1000, 1), Number(weight, "Mass (met.t)"), 9);
+    }
+
+    [Fact]
+    public void EachExampleInTheSectionDescriptionGivesASection()
+    {
+        string examples = Regex.Match(new GH_GenericSection().Description, @"\(e\.g\. ([^)]+)\)").Groups[1].Value;
+        foreach (string example in examples.Split(new[] { ", " }, StringSplitOptions.None))
+        {
+            var section = new GH_GenericSection();
+            In(section, "Designation").SetPersistentData(example);
+            Solve(section);
+            Assert.True(Number(section, "Area") > 0, example);
+        }
     }
 
     [Fact]
