@@ -248,6 +248,23 @@ public class LoadsTests
         Assert.Empty(combinations.Params.Output[0].VolatileData.AllData(true));
     }
 
+    [Fact]
+    public void LoadCasesTypedAsTextGetTheirNatureAndEurocodeCombinesThem()
+    {
+        var line = With(new GH_LineLoad(), (1, new Vector3d(0, 0, -1)));
+        line.Params.Input[0].SetPersistentData("DL", "LL", "Wind", "SDL roof", "G", "Q");
+        Solve(new[] { line });
+        var loads = OutList(line, 0).Cast<LineLoad>().ToList();
+        Assert.Equal(new[] { LoadNature.Dead, LoadNature.Live, LoadNature.Wind, LoadNature.SuperimposedDead }, loads.Take(4).Select(l => l.Case.Nature).ToArray());
+
+        var model = ModelWithBeamAndShell();
+        model.LineElements.Single().Loads.AddRange(loads.Skip(4));
+        var combinations = new GH_EurocodeLoadCombinations();
+        combinations.Params.Input[0].SetPersistentData(new GH_Model(model));
+        Solve(new[] { combinations });
+        Assert.Equal((1.35, 1.5, 0.0), Factors(combinations).Single().Value);   // ULS1: 1.35 G + 1.5 Q
+    }
+
     private static StructuralModel ModelWithBeamAndShell()
     {
         var model = new StructuralModel("loads");
