@@ -302,6 +302,27 @@ public class AnalysisTests : IDisposable
         Assert.StartsWith("Element 1: F=[0E+0,0E+0,1E+1], M=[0E+0,-2E+1,0E+0]", forces); // shear P, fixed-end moment P·L = 20 kNm
     }
     [Fact]
+    public void TrapezoidOnTheSecondHalfOfATwoSegmentBeamIsHeldAsHandStaticsSays()
+    {
+        // 2 → 6 kN/m on t 0.5–1 of a 6 m beam, vertex at mid-span: 6 kN at 4.5 m and 6 kN at 5 m, so R = 57/6 = 9.5 and 12 − 9.5 = 2.5 kN.
+        var line = Add(new GH_LineLoad());
+        Set(line, "Start Load", new Vector3d(0, 0, -2));
+        Set(line, "End Load", new Vector3d(0, 0, -6));
+        Set(line, "Start Position", 0.5);
+        Set(line, "End Position", 1.0);
+        var beam = Beam(Out(ISection(), "Section"), Out(Steel(), "Material"), new Point3d(0, 0, 0), new Point3d(3000, 0, 0), new Point3d(6000, 0, 0));
+        Set(beam, "Loads", Out(line, "Load"));
+        var pins = Add(new GH_Support());   // pinned ends, held against twisting
+        Set(pins, "Node", new Point3d(0, 0, 0), new Point3d(6000, 0, 0));
+        Set(pins, "Rx", Toggle(true));
+        var analyze = Add(new GH_Analyze());
+        Set(analyze, "Model", Out(Assemble(Out(beam, "Beam"), Out(pins, "Support")), "Model"));
+        _document.NewSolution(false);
+
+        Assert.Equal(new[] { 2.5, 9.5 }, Values(analyze, "Nodal reactions").Select(r => Math.Round(((GH_Vector)r).Value.Z, 6)));
+    }
+
+    [Fact]
     public void PrestressedCableCrossFormFindsToTheStaticsOfItsSag()
     {
         // Four 10 m cables (Ø20, S355, 10 kN prestress) from pinned ends to a centre loaded with 20 kN.

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using Valdelio.Core.Geometry;
+using Valdelio.Core.Loads;
 using Valdelio.Core.Materials;
 using Valdelio.Core.Properties;
 using Valdelio.Core.Sections;
@@ -156,8 +157,10 @@ public sealed class GH_AssembleModel : GH_ValdelioComponent
             BeamSectionProperty property = BeamSection(beam);
             double prestress = curve.Properties.OfType<CablePrestressProperties>().Select(p => p.AxialForce).FirstOrDefault();
             int last = curve.Points.Count - 2;
+            double total = Enumerable.Range(0, last + 1).Sum(i => Vector3.Distance(curve.Points[i], curve.Points[i + 1])), done = 0;
             for (int i = 0; i <= last; i++)
             {
+                double from = done / total, to = (done += Vector3.Distance(curve.Points[i], curve.Points[i + 1])) / total;
                 if (Vector3.Distance(curve.Points[i], curve.Points[i + 1]) < 1e-9)
                 {
                     continue;
@@ -177,9 +180,17 @@ public sealed class GH_AssembleModel : GH_ValdelioComponent
                     Color = curve.Color
                 };
                 element.Properties.AddRange(curve.Properties);
-                element.Loads.AddRange(curve.Loads);
+                element.Loads.AddRange(curve.Loads.Select(load => load is LineLoad line ? Part(line, from, to) : load).Where(load => load != null)!);
                 Model.Add(element);
             }
+        }
+
+        // The part of a line load (positions along the whole beam) on its stretch from..to, re-mapped to that stretch; null off it.
+        private static Load? Part(LineLoad load, double from, double to)
+        {
+            double start = Math.Max(load.StartPosition, from), end = Math.Min(load.EndPosition, to);
+            Vector3 At(double t) => load.ForcePerLengthStart + (load.ForcePerLengthEnd - load.ForcePerLengthStart) * ((t - load.StartPosition) / (load.EndPosition - load.StartPosition));
+            return end <= start ? null : new LineLoad(load.Case, At(start), At(end), (start - from) / (to - from), (end - from) / (to - from), load.Axes) { DisplayDivisions = load.DisplayDivisions };
         }
 
         // One shell element on the boundary points, or one per face of the surface's mesh.
