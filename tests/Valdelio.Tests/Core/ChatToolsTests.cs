@@ -16,8 +16,7 @@ public class ChatToolsTests
     public void ChatToolsBuildAnalyseAndRenderAModel()
     {
         var model = new StructuralModel("chat");
-        var tools = ModelChatTools.Create(() => model, m => model = m).ToDictionary(t => t.Name);
-        string Run(string name, params (string Key, object Value)[] args) => tools[name].Execute(args.ToDictionary(a => a.Key, a => a.Value));
+        string Run(string name, params (string Key, object Value)[] args) => ChatToolsTests.Run(model, name, args);
 
         // A 6 m cantilever in millimetres (default 500×300 concrete beam) with 10 kN at its tip.
         Assert.Equal("Beam added.", Run("add_beam", ("x0", 0.0), ("y0", 0.0), ("z0", 0.0), ("x1", 6000.0), ("y1", 0.0), ("z1", 0.0)));

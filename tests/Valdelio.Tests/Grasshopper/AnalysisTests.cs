@@ -301,6 +301,7 @@ public class AnalysisTests : IDisposable
         string forces = ((GH_String)Values(analyze, "Element forces").Single()).Value;
         Assert.StartsWith("Element 1: F=[0E+0,0E+0,1E+1], M=[0E+0,-2E+1,0E+0]", forces); // shear P, fixed-end moment P·L = 20 kNm
     }
+
     [Fact]
     public void TrapezoidOnTheSecondHalfOfATwoSegmentBeamIsHeldAsHandStaticsSays()
     {

@@ -42,7 +42,7 @@ public sealed class ClaudeChatSession
         {
             // Images and PDF documents travel as base64 sources, text files inline.
             content.Add(part.Kind == "image" || part.Kind == "document"
-                ? Block(part.Kind, "source", new Dictionary<string, object> { ["type"] = "base64", ["media_type"] = part.MediaType, ["data"] = part.Base64 })
+                ? Base64Block(part.Kind, part.MediaType, part.Base64)
                 : Block("text", "text", part.Name + "\n" + part.Text));
         }
         content.Add(Block("text", "text", prompt ?? string.Empty));
@@ -134,7 +134,7 @@ public sealed class ClaudeChatSession
         Log.Add(name + " result " + (output.Length > LoggedResultLength ? output.Substring(0, LoggedResultLength) + "…" : output));
         // An image result (ChatImageResult) travels as an image block with its caption as text.
         object content = ChatImageResult.TryDecode(output, out string mediaType, out string? base64, out string? caption)
-            ? new List<object> { Block("image", "source", new Dictionary<string, object> { ["type"] = "base64", ["media_type"] = mediaType, ["data"] = base64 }), Block("text", "text", caption) }
+            ? new List<object> { Base64Block("image", mediaType, base64), Block("text", "text", caption) }
             : output;
         var result = new Dictionary<string, object> { ["type"] = "tool_result", ["tool_use_id"] = call["id"], ["content"] = content };
         if (failed) result["is_error"] = true;
@@ -209,6 +209,9 @@ public sealed class ClaudeChatSession
 
     private static Dictionary<string, object> Block(string type, string key, object value) =>
         new Dictionary<string, object> { ["type"] = type, [key] = value };
+
+    private static Dictionary<string, object> Base64Block(string type, string mediaType, string? data) =>
+        Block(type, "source", new Dictionary<string, object> { ["type"] = "base64", ["media_type"] = mediaType, ["data"] = data! });
 
     private static Dictionary<string, object> Message(string role, List<object> content) =>
         new Dictionary<string, object> { ["role"] = role, ["content"] = content };
