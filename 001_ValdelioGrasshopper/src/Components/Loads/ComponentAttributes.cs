@@ -83,7 +83,7 @@ namespace Valdelio.Grasshopper.Helpers
         protected override void Render(GH_Canvas canvas, Graphics graphics, GH_CanvasChannel channel)
         {
             base.Render(canvas, graphics, channel);
-            if (channel != GH_CanvasChannel.Wires || this.headerBounds.IsEmpty)
+            if (channel != GH_CanvasChannel.Objects || this.headerBounds.IsEmpty)
             {
                 return;
             }
