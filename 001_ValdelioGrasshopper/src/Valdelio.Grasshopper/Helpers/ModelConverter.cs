@@ -77,7 +77,7 @@ namespace Valdelio.Grasshopper.Helpers
             foreach (var lineGroup in model.LineElements
                 .OfType<BeamElement>()
                 .Where(element => element.Property is BeamSectionProperty)
-                .GroupBy(element => (((BeamSectionProperty)element.Property)!, PayloadKey(element.Loads))))
+                .GroupBy(element => (((BeamSectionProperty)element.Property)!, PayloadKey(element.Loads), element.BeamType)))
             {
                 var beamProperty = lineGroup.Key.Item1;
 
@@ -106,7 +106,7 @@ namespace Valdelio.Grasshopper.Helpers
                     SetParameter(itemBeam, Localization.StringTable.TextValue51(), new GH_CrossSection(beamProperty.Section));
                 }
 
-                SetParameter(itemBeam, Localization.StringTable.TextValue80(), (int)lineGroup.First().BeamType);
+                itemBeam.SetSelected(0, (int)lineGroup.Key.BeamType); // GH_Beam reads an unwired Type from its dropdown
 
                 if (beamProperty.Material != null && materialMap.TryGetValue(beamProperty.Material, out var beamMaterial))
                 {
