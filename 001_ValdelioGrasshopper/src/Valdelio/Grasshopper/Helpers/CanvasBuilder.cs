@@ -36,8 +36,6 @@ namespace Valdelio.Grasshopper.Helpers
             var beamCurves = ModelToGeometry.BeamCurves(model);
             var shellMeshes = ModelToGeometry.ShellMeshes(model);
 
-            doc.UndoUtil.RecordAddObjectEvent(StringTable.TextValue67(), new List<IGH_DocumentObject>());
-
             var x = start.X;
             var y = start.Y;
 
@@ -90,6 +88,8 @@ namespace Valdelio.Grasshopper.Helpers
 
             var shellViewer = new GH_MeshSurfaces();
             PlaceObject(doc, shellViewer, x + 240f, y + 340f);
+
+            doc.UndoUtil.RecordAddObjectEvent(StringTable.TextValue67(), new List<IGH_DocumentObject> { curveParam, meshParam, info, chat, viewer, etabs, sap2000, strand7, ifc, shellViewer });
 
             chat.Params.Input[1].AddSource(curveParam);
             chat.Params.Input[1].AddSource(meshParam);
