@@ -1609,6 +1609,9 @@ namespace Valdelio.Grasshopper.Components.ComponentUI
                             try
                             {
                                 Controls.Remove(item.ImageBox);
+                                var image = item.ImageBox.Image;
+                                item.ImageBox.Image = null;
+                                image?.Dispose();
                                 item.ImageBox.Dispose();
                             }
                             catch { }
