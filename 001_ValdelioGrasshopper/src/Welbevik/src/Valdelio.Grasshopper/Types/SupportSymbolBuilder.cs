@@ -87,7 +87,7 @@ public static class SupportSymbolBuilder
                 // Cone base sits beyond the rotation marker, if any.
                 double capOffset = markerOffset;
 
-                Brep? coneBrep = new Cone(new Plane(origin + worldDir * capOffset, worldDir), coneSize, coneHeight).ToBrep(true);
+                Brep? coneBrep = new Cone(new Plane(origin + worldDir * capOffset, worldDir), coneHeight, coneSize).ToBrep(true);
                 if (coneBrep != null)
                 {
                     breps.Add(coneBrep);
