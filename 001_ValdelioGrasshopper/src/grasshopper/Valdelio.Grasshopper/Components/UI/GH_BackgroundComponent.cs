@@ -95,6 +95,7 @@ namespace Valdelio.Grasshopper.Components.ComponentUI
             {
                 _lastGood = _pending;
                 _pending = null;
+                _cancelRequested = false;
                 EmitResult(da, _lastGood);
                 return;
             }
@@ -145,6 +146,8 @@ namespace Valdelio.Grasshopper.Components.ComponentUI
                         if (error != null)
                         {
                             Message = "error";
+                            _cacheKey = null;
+                            _cancelRequested = false;
                             AddRuntimeMessage(GH_RuntimeMessageLevel.Error, error);
                             OnDisplayExpired(true);
                             return;
