@@ -54,6 +54,11 @@ namespace Valdelio.Grasshopper.Components.ComponentUI
 			var width = Math.Max(bounds.Width, MinWidth);
 			var sliders = Sliders;
 			Bounds = new RectangleF(bounds.X, bounds.Y, width, bounds.Height + sliders.Count * RowHeight + Pad);
+			foreach (var output in _component.Params.Output)
+			{
+				var pb = output.Attributes.Bounds;
+				output.Attributes.Bounds = new RectangleF(pb.X + (width - bounds.Width), pb.Y, pb.Width, pb.Height);
+			}
 
 			var y = bounds.Bottom + Pad;
 			for (var i = 0; i < sliders.Count; i++)
