@@ -225,7 +225,7 @@ namespace Valdelio.Grasshopper.Components.Properties
             if (brep is not null)
             {
                 // Planar Brep: dump edges to find a closed boundary.
-                var edges = Curve.JoinCurves(brep.DuplicateNakedEdgeCurves(nakedOuter: true, nakedInner: true));
+                var edges = Curve.JoinCurves(brep.DuplicateNakedEdgeCurves(nakedOuter: true, nakedInner: false));
                 if (edges is not null && edges.Length > 0 && edges[0].TryGetPolyline(out Polyline pl))
                 {
                     foreach (var p in pl)
