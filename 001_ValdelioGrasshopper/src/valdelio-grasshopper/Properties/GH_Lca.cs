@@ -578,7 +578,7 @@ namespace Valdelio.Grasshopper.Components.Properties
         }
 
         static string LevelKey(GeometryAssignment g)
-            => g.Properties.OfType<LevelProperties>().FirstOrDefault()?.Level ?? StringTable.CachedText696();
+            => g.Properties.OfType<LevelProperties>().FirstOrDefault()?.Level is string l && l.Length > 0 ? l : StringTable.CachedText696();
 
         // True for a polygon whose own plane is near-horizontal, i.e. a floor or ceiling.
         static bool IsHorizontal(IReadOnlyList<Vector3> p)
