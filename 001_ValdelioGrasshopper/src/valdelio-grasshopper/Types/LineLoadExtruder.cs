@@ -103,7 +103,7 @@ namespace Valdelio.Grasshopper.Types
                 double t = (c - startArc) / (endArc - startArc);
                 Valdelio.Core.Geometry.Vector3 f = Lerp(fStart, fEnd, t);
                 Vector3d push = local
-                    ? (f.X * tangent + f.Y * sectionUp + f.Z * sectionRight)
+                    ? (f.X * tangent - f.Y * sectionRight + f.Z * sectionUp)
                     : new Vector3d(f.X, f.Y, f.Z);
                 Point3d top = baseline + push * scale;
                 mesh.Vertices.Add(baseline);
