@@ -659,7 +659,13 @@ namespace Valdelio.Core.Chat
                     Schema(
                         (LevelsKey, ArrayType, "Level elevations in millimetres.", true),
                         (ToleranceKey, NumberType, "Snap tolerance in millimetres: any node within this distance above or below a level plane snaps exactly onto it. Use ~150 mm for typical floor builds.", true)),
-                    a => SnapToLevels(Current(), Numbers(a, LevelsKey), Num(a, ToleranceKey, 0))),
+                    a =>
+                    {
+                        StructuralModel model = Current();
+                        string result = SnapToLevels(model, Numbers(a, LevelsKey), Num(a, ToleranceKey, 0));
+                        set(model);
+                        return result;
+                    }),
                 new ChatTool(
                     "replace_section",
                     "Assign a section to every element matching the filter (empty filter = all elements).",
@@ -1327,7 +1333,7 @@ namespace Valdelio.Core.Chat
                     a =>
                     {
                         StructuralModel model = Current();
-                        string result = model.TagElements(ElementFilter.From(a), Str(a, SetLevelKey), Str(a, SetTagKey), null, Str(a, SetNameKey));
+                        string result = model.TagElements(ElementFilter.From(a), Str(a, SetLevelKey), Str(a, SetTagKey) ?? Str(a, SetGroupKey), null, Str(a, SetNameKey));
                         set(model);
                         return result;
                     }),
