@@ -370,7 +370,9 @@ namespace Valdelio.Core.Connectors.Strand7
         private static Vector3 Direction(string axis, double magnitude)
         {
             string code = (axis ?? Strand7Keywords.AxisZ).Trim().ToUpperInvariant();
-            double signed = axis.StartsWith(Strand7Keywords.NegativePrefix, StringComparison.OrdinalIgnoreCase) ? -magnitude : magnitude;
+            bool negative = code.StartsWith(Strand7Keywords.NegativePrefix, StringComparison.OrdinalIgnoreCase);
+            if (negative) code = code.Substring(Strand7Keywords.NegativePrefix.Length);
+            double signed = negative ? -magnitude : magnitude;
             if (code == Strand7Keywords.AxisX || code == Strand7Keywords.AxisXAlternate || code == Strand7Keywords.Code1) return new Vector3(signed, 0, 0);
             if (code == Strand7Keywords.AxisY || code == Strand7Keywords.AxisYAlternate || code == Strand7Keywords.Code2) return new Vector3(0, signed, 0);
             return new Vector3(0, 0, signed);
