@@ -354,15 +354,15 @@ namespace Valdelio.Core.Connectors.Etabs
             string d = (direction ?? string.Empty).Trim().ToLowerInvariant();
             if (d == "x" || d == "-x")
             {
-                return new Vector3(value, 0, 0);
+                return new Vector3(d == "-x" ? -value : value, 0, 0);
             }
             if (d == "y" || d == "-y")
             {
-                return new Vector3(0, value, 0);
+                return new Vector3(0, d == "-y" ? -value : value, 0);
             }
             if (d == "z" || d == "-z")
             {
-                return new Vector3(0, 0, value);
+                return new Vector3(0, 0, d == "-z" ? -value : value);
             }
 
             return new Vector3(0, 0, -value);
