@@ -180,7 +180,7 @@ namespace Valdelio.Core.Analysis.Elements
             double[] hyXi = { t6 * a + (t5 - t6) * eta, 1 + r6 * a - (r5 + r6) * eta,
                 -q6 * a + eta * (q5 + q6),
                 -t6 * a + eta * (t4 + t6), -1 + r6 * a + eta * (r4 - r6),
-                -q6 * a + eta * (q4 - q6),
+                -q6 * a - eta * (q4 - q6),
                 -eta * (t5 + t4), eta * (r4 - r5), -eta * (q4 - q5) };
             double[] hxEta = { -p5 * c - (p6 - p5) * xi, q5 * c - (q5 + q6) * xi,
                 -4 + 6 * (xi + eta) + r5 * c - xi * (r5 + r6),
@@ -189,7 +189,7 @@ namespace Valdelio.Core.Analysis.Elements
                 -2 + 6 * eta + r5 * c + xi * (r4 - r5) };
             double[] hyEta = { -t5 * c - (t6 - t5) * xi, 1 + r5 * c - (r5 + r6) * xi,
                 -q5 * c + xi * (q5 + q6),
-                xi * (t4 + t6), xi * (r4 - r6), xi * (q4 - q6),
+                xi * (t4 + t6), xi * (r4 - r6), -xi * (q4 - q6),
                 t5 * c - xi * (t4 + t5), -1 + r5 * c + xi * (r4 - r5),
                 -q5 * c - xi * (q4 - q5) };
 
