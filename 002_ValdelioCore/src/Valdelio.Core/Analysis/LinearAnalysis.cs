@@ -261,8 +261,7 @@ namespace Valdelio.Core.Analysis
 			}
 			if (shellProperty.Type == ShellType.Null || (shellProperty.Thickness <= 0.0 && shellProperty.BendingThickness <= 0.0))
 				yield break;
-			bool plateBending = shellProperty.Type != ShellType.Plate; // membrane/shell have bending stiffness
-			bool shear = false;
+			bool plateBending = shellProperty.Type != ShellType.Membrane; // plate/shell have bending stiffness
 			if (shellProperty.Type != ShellType.Membrane)
 				warnings.Add(string.Format(Messages.LinearAnalysis_PlateShellIsCurrentlyTreatedAsAMembraneInPlaneBendingStiffnessIsTheNext, shell.Id));
 			double youngsModulus = shellProperty.Material.YoungsModulus;
@@ -278,7 +277,7 @@ namespace Valdelio.Core.Analysis
 				// Local in-plane node coordinates.
 				ShellStiffness.ToLocal2D(points, axes, normal, out double[] lx, out double[] ly);
 				var local = ShellStiffness.TriangleLocal(lx, ly, youngsModulus, poissonsRatio, shellProperty.Thickness,
-					shellProperty.BendingThickness, plateBending, shear);
+					shellProperty.BendingThickness, true, plateBending);
 				double[] local3 = null;
 				var prestress = shell.Prestress;
 				if (prestress.Any)
