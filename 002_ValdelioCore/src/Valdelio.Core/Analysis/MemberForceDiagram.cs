@@ -110,8 +110,8 @@ namespace Valdelio.Core.Analysis
             double length = units.LengthToModel(internalLength);
 
             // Member end forces arrive in model units; scale them to the internal units the loads use.
-            var start = new Vector3(end[0], end[1], end[2]) * 1000;
-            var moment = new Vector3(end[3], end[4], end[5]) * 1e6;
+            var start = new Vector3(units.ForceToInternal(end[0]), units.ForceToInternal(end[1]), units.ForceToInternal(end[2]));
+            var moment = new Vector3(units.MomentToInternal(end[3]), units.MomentToInternal(end[4]), units.MomentToInternal(end[5]));
 
             List<(Vector3 A, Vector3 B, double S, double E)> distributed = beam.Loads
                 .OfType<LineLoad>()
@@ -187,9 +187,9 @@ namespace Valdelio.Core.Analysis
                 // Displacement is the cubic Hermite shape evaluated from the end DOF entries.
                 double t = (double)i / (stations - 1);
                 HermiteBeam.Local deflection = HermiteBeam.Evaluate(da, db, t, length);
-                diagram.DispX[i] = units.LengthToInternal(deflection.Ux);
-                diagram.DispY[i] = units.LengthToInternal(deflection.Uy);
-                diagram.DispZ[i] = units.LengthToInternal(deflection.Uz);
+                diagram.DispX[i] = deflection.Ux;
+                diagram.DispY[i] = deflection.Uy;
+                diagram.DispZ[i] = deflection.Uz;
                 diagram.RotX[i] = deflection.Rx;
                 diagram.RotY[i] = deflection.Ry;
                 diagram.RotZ[i] = deflection.Rz;
