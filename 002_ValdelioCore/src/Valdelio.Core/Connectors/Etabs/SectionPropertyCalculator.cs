@@ -42,6 +42,13 @@ public static class SectionPropertyCalculator
         {
             if (section.Depth.HasValue && section.Width.HasValue)
             {
+                double wallWeb = section.WebThickness ?? section.FlangeThickness ?? 0;
+                double wallTop = section.FlangeThickness ?? section.WebThickness ?? 0;
+                if ((shape.Contains("hollow") || shape.Contains("tube") || shape.Contains("box")) && wallWeb > 0 && wallTop > 0)
+                {
+                    return HollowRectangle(section.Depth.Value, section.Width.Value, wallWeb, wallTop);
+                }
+
                 return Rectangle(section.Depth.Value, section.Width.Value);
             }
         }
@@ -59,6 +66,12 @@ public static class SectionPropertyCalculator
             double? diameter = section.Diameter ?? section.Depth;
             if (diameter.HasValue)
             {
+                double wall = section.WebThickness ?? section.FlangeThickness ?? 0;
+                if (shape.Contains("pipe") && wall > 0)
+                {
+                    return Pipe(diameter.Value, wall);
+                }
+
                 return Circle(diameter.Value);
             }
         }
@@ -159,7 +172,10 @@ public static class SectionPropertyCalculator
             double? dia = diameter ?? depth;
             if (dia.HasValue)
             {
-                cross = new SolidCircleSection(name, dia.Value * scale);
+                double wall = webThickness ?? flangeThickness ?? 0;
+                cross = shape.Contains("pipe") && wall > 0
+                    ? new HollowCircleSection(name, dia.Value * scale, wall * scale)
+                    : new SolidCircleSection(name, dia.Value * scale);
                 return true;
             }
         }
@@ -205,6 +221,28 @@ public static class SectionPropertyCalculator
         double i = Math.PI * Math.Pow(radius, 4.0) / 4.0;
         double j = 2.0 * i;
         return new SectionProperties(area, i, i, j);
+    }
+
+    private static SectionProperties HollowRectangle(double depth, double width, double tw, double tf)
+    {
+        double innerDepth = Math.Max(0.0, depth - 2.0 * tf);
+        double innerWidth = Math.Max(0.0, width - 2.0 * tw);
+        double area = width * depth - innerWidth * innerDepth;
+        double izz = (width * Math.Pow(depth, 3.0) - innerWidth * Math.Pow(innerDepth, 3.0)) / 12.0;
+        double iyy = (depth * Math.Pow(width, 3.0) - innerDepth * Math.Pow(innerWidth, 3.0)) / 12.0;
+        double am = width - tw;
+        double bm = depth - tf;
+        double j = 2.0 * tw * tf * am * am * bm * bm / (am * tw + bm * tf);
+        return new SectionProperties(area, iyy, izz, j);
+    }
+
+    private static SectionProperties Pipe(double diameter, double wall)
+    {
+        double outer = diameter / 2.0;
+        double inner = Math.Max(0.0, outer - wall);
+        double area = Math.PI * (outer * outer - inner * inner);
+        double i = Math.PI * (Math.Pow(outer, 4.0) - Math.Pow(inner, 4.0)) / 4.0;
+        return new SectionProperties(area, i, i, 2.0 * i);
     }
 
     public static SectionProperties IWideFlange(double depth, double width, double tf, double tw)
