@@ -2282,7 +2282,7 @@ namespace Valdelio.Core.Ifc
             switch (definition.Type)
             {
                 case IfcName.IfcMaterialProfile:
-                    return file.Follow(definition.Arg(2));
+                    return file.Follow(definition.Arg(3));
                 case IfcName.IfcMaterialProfileSetUsage:
                     return ProfileOfMaterial(file, file.Follow(definition.Arg(0)), depth + 1);
                 case IfcName.IfcMaterialProfileSet:
@@ -2686,7 +2686,7 @@ namespace Valdelio.Core.Ifc
                 case IfcName.IfcMaterialProfileSetUsage:
                     return MaterialOf(file, file.Follow(definition.Arg(0)), depth + 1);
                 case IfcName.IfcMaterialProfile:
-                    return MaterialOf(file, file.Follow(definition.Arg(1)), depth + 1);
+                    return MaterialOf(file, file.Follow(definition.Arg(2)), depth + 1);
                 case IfcName.IfcMaterialConstituent:
                     return MaterialOf(file, file.Follow(definition.Arg(2)), depth + 1);
                 case IfcName.IfcMaterialList:
