@@ -147,7 +147,7 @@ namespace Valdelio.Core.Connectors.Strand7
             int pointLoadId = 0;
             foreach (var force in raw.NodeForces)
                 if (nodes.TryGetValue(force.Node, out var at))
-                    model.Add(new PointLoad(++pointLoadId, at, new Vector3(force.Force[0] * toModelForce, force.Force[1] * toModelForce, force.Force[2] * toModelForce), default));
+                    model.Add(new PointLoad(++pointLoadId, at, new Vector3(force.Force[0] * toModelForce, force.Force[1] * toModelForce, force.Force[2] * toModelForce), default, Case(force.LoadCase)));
 
             foreach (var b in raw.BeamLoads)
                 if (beams.TryGetValue(b.Beam, out var member))

@@ -250,6 +250,11 @@ public static class Strand7Writer
                     cases.Add(load.Case);
             }
         }
+        foreach (PointLoad load in model.Loads)
+        {
+            if (!cases.Any(c => string.Equals(c.Name, load.Case.Name, StringComparison.OrdinalIgnoreCase)))
+                cases.Add(load.Case);
+        }
         foreach (LoadCombination combination in options.Combinations)
         {
             foreach (string caseName in combination.Factors.Keys)
@@ -284,7 +289,7 @@ public static class Strand7Writer
         }
         Heading(Strand7Labels.NodalLoadsProxy);
         foreach (PointLoad load in model.Loads)
-            Line(Strand7Labels.ForceUnitProxy, Strand7Labels.CaseCommand, load.Node.Id.ToString(CultureInfo.InvariantCulture), Strand7Labels.CommaSpace, Num(load.Force.X), Num(load.Force.Y), Num(load.Force.Z));
+            Line(Strand7Labels.ForceUnitProxy, CaseIndex(load.Case).ToString(CultureInfo.InvariantCulture), load.Node.Id.ToString(CultureInfo.InvariantCulture), Strand7Labels.CommaSpace, Num(load.Force.X), Num(load.Force.Y), Num(load.Force.Z));
         foreach (BeamElement beam in beamElements)
             foreach (LineLoad line in beam.Loads.OfType<LineLoad>())
                 foreach ((string prefix, double start, double end) in DecomposeDirections(line.ForcePerLengthStart, line.ForcePerLengthEnd))
@@ -421,7 +426,7 @@ public static class Strand7Writer
     {
         if (string.IsNullOrWhiteSpace(csv))
             return null;
-        var rows = csv.Replace(Strand7Labels.CrLf, Strand7Labels.Zero).Split('\n').Where(line => line.Trim().Length > 0).Select(ParseCsvLine).ToList();
+        var rows = csv.Replace(Strand7Labels.CrLf, "\n").Split('\n').Where(line => line.Trim().Length > 0).Select(ParseCsvLine).ToList();
         if (rows.Count == 0 || rows[0].Count < 2)
             return null;
         List<(string Name, List<string> Members)> stages = rows[0].Skip(1).Select(name => ((name ?? string.Empty).Trim(), new List<string>())).ToList();
