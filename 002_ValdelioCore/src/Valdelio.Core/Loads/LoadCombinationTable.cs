@@ -66,7 +66,7 @@ public sealed class LoadCombinationTable
                 // FactorOf returns exactly 0 when the case isn't in the combination — check the
                 // double directly rather than going through a string and comparing text
                 double f = combo.FactorOf(c.Name);
-                row.Add(f == 0 ? string.Empty : f.ToString("0.##", CultureInfo.InvariantCulture));
+                row.Add(f == 0 ? string.Empty : f.ToString("R", CultureInfo.InvariantCulture));
             }
             AppendRow(sb, row);
         }
@@ -101,8 +101,8 @@ public sealed class LoadCombinationTable
         if (rows.Count == 0 || rows[0].Count < 2)
             return new LoadCombinationTable(Array.Empty<LoadCase>(), Array.Empty<LoadCombination>());
 
-        var cases = rows[0].Skip(1).Where(n => !string.IsNullOrWhiteSpace(n))
-            .Select(n => new LoadCase(n.Trim(), LoadCaseNaming.Infer(n))).ToList();
+        var cases = rows[0].Skip(1)
+            .Select(n => string.IsNullOrWhiteSpace(n) ? (LoadCase?)null : new LoadCase(n.Trim(), LoadCaseNaming.Infer(n))).ToList();
         var combos = new List<LoadCombination>();
         foreach (List<string> r in rows.Skip(1))
         {
@@ -111,14 +111,14 @@ public sealed class LoadCombinationTable
             var factors = new Dictionary<string, double>(StringComparer.OrdinalIgnoreCase);
             for (int i = 1; i < r.Count && i <= cases.Count; i++)
             {
-                if (double.TryParse(r[i], NumberStyles.Float, CultureInfo.InvariantCulture, out double f) && f != 0)
-                    factors[cases[i - 1].Name] = f;
+                if (cases[i - 1] != null && double.TryParse(r[i], NumberStyles.Float, CultureInfo.InvariantCulture, out double f) && f != 0)
+                    factors[cases[i - 1]!.Value.Name] = f;
             }
 
             combos.Add(new LoadCombination(r[0].Trim(), factors));
         }
 
-        return new LoadCombinationTable(cases, combos);
+        return new LoadCombinationTable(cases.OfType<LoadCase>(), combos);
     }
 
     /// <summary>A CSV line back into its fields, honouring the quoting <see cref="Field"/> emits.</summary>
