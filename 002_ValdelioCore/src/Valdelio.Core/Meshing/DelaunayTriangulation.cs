@@ -513,7 +513,7 @@ namespace Valdelio.Core.Meshing
                     if (c != b && Math.Abs(Orient(pa, pb, Vertices[c])) <= epsOrient && OnSegment(pa, pb, Vertices[c]))
                         return EnforceEdge(a, c, depth + 1) && EnforceEdge(c, b, depth + 1);
                 }
-                if (Orient(pa, pb, Vertices[u]) > epsOrient && Orient(pa, pb, Vertices[x]) < -epsOrient)
+                if (Orient(pa, pb, Vertices[u]) < -epsOrient && Orient(pa, pb, Vertices[x]) > epsOrient)
                 {
                     startT = t;
                     startK = ka;
