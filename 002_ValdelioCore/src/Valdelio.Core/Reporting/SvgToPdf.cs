@@ -107,10 +107,13 @@ namespace Valdelio.Core.Reporting
                     break;
                 case "polygon":
                     var pg = PointsList(el.Attribute("points")?.Value); if (pg.Count < 2) break;
-                    SetStroke(sb, el.Attribute("stroke")?.Value ?? "#000000", Num(el, "stroke-width", 1), null);
+                    var pgFill = el.Attribute("fill")?.Value; var pgStroke = el.Attribute("stroke")?.Value ?? "#000000";
+                    if (HasPaint(pgFill)) { SetFill(sb, pgFill, FillOpacity(el)); AppendPath(pg, true); sb.Append("f\n"); }
+                    if (!HasPaint(pgStroke)) break;
+                    SetStroke(sb, pgStroke, Num(el, "stroke-width", 1), null);
                     sb.Append($"{N(pg[0].X)} {N(Fy(pg[0].Y))} m ");
                     for (int i = 1; i < pg.Count; i++) sb.Append($"{N(pg[i].X)} {N(Fy(pg[i].Y))} l ");
-                    sb.Append("S\n");
+                    sb.Append("h S\n");
                     break;
                 case "path":
                     var (pathPoints, closed) = ParsePath(el.Attribute("d")?.Value);
@@ -298,7 +301,7 @@ namespace Valdelio.Core.Reporting
                     break;
                 case '…': yield return ("...", 0.9); break;
                 default:
-                    if (c <= '~') yield return (c.ToString(), TextGlyphWidth(c)); else yield return ("", 0.5);
+                    if (c <= '~' || (c >= '\u00A0' && c <= '\u00FF')) yield return (c.ToString(), TextGlyphWidth(c)); else yield return ("", 0.5);
                     break;
             }
         }
