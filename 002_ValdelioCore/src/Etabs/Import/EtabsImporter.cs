@@ -312,7 +312,7 @@ namespace Valdelio.Core.Connectors.Etabs
 
                 Node node = NodeFor(load.Object, load.Story);
                 model.Add(new PointLoad(++loadId, node, GlobalVector(load.Direction, load.Value * forceScale),
-                    new Vector3()));
+                    new Vector3(), CaseFor(load.LoadPattern)));
             }
 
             if (result.UnresolvedSections.Count > 0)

@@ -382,7 +382,7 @@ public static class Sap2000Importer
 
 			var forces = new Vector3(force.F1, force.F2, force.F3) * forceScale;
 
-			model.Add(new PointLoad(++nextLoadId, node, forces, default));
+			model.Add(new PointLoad(++nextLoadId, node, forces, default, LoadCaseFor(force.LoadPat)));
 		}
 
 		// ---- combinations ----

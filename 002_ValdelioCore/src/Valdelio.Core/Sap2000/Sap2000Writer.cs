@@ -312,14 +312,15 @@ namespace Valdelio.Core.Sap2000
             }
 
             // JOINT LOADS — point loads.
-            var pointLoads = model.Loads.Where(l => l.Force.X != 0 || l.Force.Y != 0 || l.Force.Z != 0).ToList();
+            var pointLoads = model.Loads.Where(l => l.Force.X != 0 || l.Force.Y != 0 || l.Force.Z != 0
+                || l.Moment.X != 0 || l.Moment.Y != 0 || l.Moment.Z != 0).ToList();
             if (pointLoads.Count > 0)
             {
                 b.Line(KeywordNames.JointLoadsHeader());
                 foreach (PointLoad load in pointLoads)
                 {
                     b.Line((KeywordNames.JointLabel(), load.Node.Id),
-                        (KeywordNames.LoadCaseName(), KeywordNames.Dead()),
+                        (KeywordNames.LoadCaseName(), load.CaseName),
                         (KeywordNames.LoadForceX(), load.Force.X),
                         (KeywordNames.LoadForceY(), load.Force.Y),
                         (KeywordNames.LoadForceZ(), load.Force.Z),
@@ -518,7 +519,7 @@ namespace Valdelio.Core.Sap2000
             }
         }
 
-        // Every load case the model's element loads name, after the dead case; a repeated name
+        // Every load case the model's element and point loads name, after the dead case; a repeated name
         // keeps its first definition.
         private static List<LoadCase> InferLoadCases(StructuralModel model)
         {
@@ -529,6 +530,7 @@ namespace Valdelio.Core.Sap2000
             {
                 foreach (var load in element.Loads) Remember(load.Case);
             }
+            foreach (var load in model.Loads) Remember(load.Case);
 
             return seen.Values.ToList();
 

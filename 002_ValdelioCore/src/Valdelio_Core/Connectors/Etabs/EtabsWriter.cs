@@ -502,7 +502,7 @@ namespace Valdelio.Core.Connectors.Etabs
                     {
                         Keywords.PointLoad, Quote(load.Node.Id.ToString()), Quote(stack.StoryOf(load.Node)),
                         Keywords.Direction, Quote(direction),
-                        Keywords.Pattern, Quote(Keywords.Dead),
+                        Keywords.Pattern, Quote(load.CaseName),
                         Keywords.Value, Number(Force(value))
                     });
             }
@@ -612,7 +612,7 @@ namespace Valdelio.Core.Connectors.Etabs
         }
 
         /// <summary>
-        /// The dead load case followed by every distinct load case an element load refers to.
+        /// The dead load case followed by every distinct load case an element or point load refers to.
         /// </summary>
         private static List<LoadCase> CollectLoadCases(StructuralModel model)
         {
@@ -622,6 +622,8 @@ namespace Valdelio.Core.Connectors.Etabs
             foreach (var element in model.Elements)
                 foreach (var load in element.Loads)
                     Add(load.Case);
+            foreach (var load in model.Loads)
+                Add(load.Case);
 
             return map.Values.ToList();
 
