@@ -995,10 +995,10 @@ namespace Valdelio.Core.StructuralModels
             var beams = onLevel.OfType<BeamElement>().ToList();
             var shells = onLevel.OfType<ShellElement>().ToList();
             double length = beams.Sum(b => b.Length);
-            var sections = onLevel.GroupBy(e => e.Property.Name)
+            var sections = onLevel.GroupBy(e => e.Property?.Name ?? Local.NoneText)
                                   .Select(g => string.Format(Local.KeyCountFormat, g.Key, g.Count()))
                                   .ToList();
-            var mats = onLevel.Select(e => e.Property.Material.Name).Distinct().ToList();
+            var mats = onLevel.Select(e => e.Property?.Material?.Name ?? Local.NoneText).Distinct().ToList();
             int loadCount = onLevel.Sum(e => e.Loads.Count);
 
             return string.Format(Local.DescribeLevel_Beams, level, beams.Count, length.ToString(Local.NumberFormat, CultureInfo.InvariantCulture))
@@ -1782,7 +1782,8 @@ namespace Valdelio.Core.StructuralModels
                         if (adjacency[c].Contains(a))
                             AddFace(new List<int> { a, b, c });
                         foreach (int d in adjacency[c])
-                            if (d != a && d != b && adjacency[d].Contains(a))
+                            if (d != a && d != b && adjacency[d].Contains(a)
+                                && !adjacency[a].Contains(c) && !adjacency[b].Contains(d))
                                 AddFace(new List<int> { a, b, c, d });
                     }
             return faces;
