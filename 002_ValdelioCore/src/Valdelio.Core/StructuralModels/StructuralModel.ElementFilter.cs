@@ -78,6 +78,7 @@ namespace Valdelio.Core.StructuralModels
             if (string.IsNullOrEmpty(t)) return true;
             var k = t.Trim().ToLowerInvariant();
             return ((k == "beam" || k == "link") && e.Type == ElementType.Beam) ||
+                   (k == "link" && e.Type == ElementType.Link) ||
                    ((k == "shell" || k == "area") && e.Type == ElementType.Shell);
         }
 
