@@ -425,7 +425,7 @@ namespace Valdelio.Core.StructuralModels
         /// <param name="a">Property of the listed section.</param>
         /// <param name="b">Value carried in the JSON row.</param>
         /// <returns>True when both agree within a relative tolerance of 1e-6.</returns>
-        private static bool Close(double a, double b) => Math.Abs(a - b) <= 1e-6 * Math.Max(1.0, Math.Abs(b));
+        private static bool Close(double a, double b) => Math.Abs(a - b) <= 1e-6 * Math.Max(Math.Abs(a), Math.Abs(b));
 
         // --- MiniJson navigation ---
 
