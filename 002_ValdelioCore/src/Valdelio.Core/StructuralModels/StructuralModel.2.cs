@@ -256,7 +256,7 @@ namespace Valdelio.Core.StructuralModels
         /// </summary>
         public StructuralModel ShallowClone()
         {
-            var copy = new StructuralModel(Name);
+            var copy = new StructuralModel(Name) { Gravity = Gravity };
             foreach (var kv in nodes) copy.nodes.Add(kv.Key, kv.Value);
             foreach (var kv in materials) copy.materials.Add(kv.Key, kv.Value);
             foreach (var kv in properties) copy.properties.Add(kv.Key, kv.Value);
@@ -1951,7 +1951,7 @@ namespace Valdelio.Core.StructuralModels
         /// </summary>
         public StructuralModel WithMovedNodes(IReadOnlyDictionary<int, double[]> displacements, double scale = 1.0)
         {
-            var copy = new StructuralModel(Name);
+            var copy = new StructuralModel(Name) { Gravity = Gravity };
             foreach (var m in Materials) copy.Add(m);
             foreach (var p in Properties) copy.Add(p);
 

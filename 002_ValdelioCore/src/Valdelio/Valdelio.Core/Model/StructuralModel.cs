@@ -96,6 +96,7 @@ namespace Valdelio.Core.Model
             }
 
             clone._solids.AddRange(_solids);
+            clone._gravity = _gravity;
             return clone;
         }
 
