@@ -29,6 +29,11 @@ namespace Valdelio.Core.Loads
         public bool IncludeSls { get; set; }
         public double Psi1Imposed { get; set; } = 0.5;
         public double Psi2Imposed { get; set; } = 0.3;
+        // EN 1990 Table A1.1: wind, and snow at sites up to 1000 m.
+        public double Psi1Wind { get; set; } = 0.2;
+        public double Psi2Wind { get; set; } = 0.0;
+        public double Psi1Snow { get; set; } = 0.2;
+        public double Psi2Snow { get; set; } = 0.0;
     }
 
     /// <summary>
@@ -243,18 +248,18 @@ namespace Valdelio.Core.Loads
         }
 
         // Characteristic, frequent and quasi-permanent combinations with the
-        // first present of imposed, wind and snow actions.
+        // first present of imposed, wind and snow actions, at its own psi factors.
         private static List<LoadCombination> EurocodeSlsSet(List<LoadCombination> list, CaseSets s, EurocodeOptions ec)
         {
             if (!ec.IncludeSls)
                 return list;
-            var lead = s.Imposed.Count > 0 ? (s.Imposed, "_Q")
-                : s.Wind.Count > 0 ? (s.Wind, "_WIND")
-                : s.Snow.Count > 0 ? (s.Snow, "_SNOW")
-                : (new List<LoadCase>(), "");
+            var lead = s.Imposed.Count > 0 ? (s.Imposed, "_Q", ec.Psi1Imposed, ec.Psi2Imposed)
+                : s.Wind.Count > 0 ? (s.Wind, "_WIND", ec.Psi1Wind, ec.Psi2Wind)
+                : s.Snow.Count > 0 ? (s.Snow, "_SNOW", ec.Psi1Snow, ec.Psi2Snow)
+                : (new List<LoadCase>(), "", 0.0, 0.0);
             Add(list, "SLS characteristic", T(1, s.Perm, "_GGS"), T(1, lead.Item1, lead.Item2));
-            Add(list, "SLS frequent", T(1, s.Perm, "_GGS"), T(ec.Psi1Imposed, lead.Item1, lead.Item2));
-            Add(list, "SLS quasi-permanent", T(1, s.Perm, "_GGS"), T(ec.Psi2Imposed, lead.Item1, lead.Item2));
+            Add(list, "SLS frequent", T(1, s.Perm, "_GGS"), T(lead.Item3, lead.Item1, lead.Item2));
+            Add(list, "SLS quasi-permanent", T(1, s.Perm, "_GGS"), T(lead.Item4, lead.Item1, lead.Item2));
             return list;
         }
 
