@@ -90,6 +90,9 @@ public static class GeometryModelConverter
 
         for (int i = 0; i < ts.Length - 1; i++)
             beams.Add((ToVector(crv.PointAt(ts[i])), ToVector(crv.PointAt(ts[i + 1]))));
+
+        if (crv.IsClosed)
+            beams.Add((ToVector(crv.PointAt(ts[ts.Length - 1])), ToVector(crv.PointAt(ts[0]))));
     }
 
     private static void AddBrep(Brep brep, List<IReadOnlyList<Vector3>> surfaces, double tol)

@@ -550,6 +550,8 @@ namespace Valdelio.Grasshopper.Components.Properties
                             var p = curve.PointAt(t);
                             result.Add(new Vector3(p.X, p.Y, p.Z));
                         }
+                        if (curve.IsClosed)
+                            result.Add(result[0]);
                     }
                     else
                     {

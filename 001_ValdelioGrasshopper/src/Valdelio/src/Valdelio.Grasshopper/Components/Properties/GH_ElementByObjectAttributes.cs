@@ -516,6 +516,10 @@ public sealed class GH_ElementByObjectAttributes : GH_ValdelioComponent
                     Point3d p = curve.PointAt(t);
                     points.Add(new Vector3(p.X, p.Y, p.Z));
                 }
+                if (curve.IsClosed && points.Count > 0)
+                {
+                    points.Add(points[0]);
+                }
             }
         }
         return points;
