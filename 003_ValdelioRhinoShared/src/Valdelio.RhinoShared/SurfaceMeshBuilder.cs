@@ -1017,6 +1017,8 @@ public static class SurfaceMeshBuilder
         double h1 = (surface.PointAt(midU, domainV.Max) - origin) * axis;
         if (Math.Abs(h1 - h0) <= 10.0 * tolerance)
             return brep;
+        if (!surface.IsClosed(0))
+            return brep;
         cylinder.Height1 = Math.Min(h0, h1);
         cylinder.Height2 = Math.Max(h0, h1);
         Brep rebuilt = cylinder.ToBrep(false, false);
@@ -1153,7 +1155,14 @@ public static class SurfaceMeshBuilder
                     continue;
                 foreach ((int vertex, Vec2 uv) in trimSamples)
                 {
-                    int index = FindOrAddVertex(vertex, uv);
+                    Vec2 onSurface = projectPoint(vertexIndex.GetPoint(vertex));
+                    if (surface.IsAtSingularity(onSurface.X / scaleU, onSurface.Y / scaleV, false))
+                        onSurface = uv;
+                    if (periodU > 0)
+                        onSurface = new Vec2(onSurface.X + periodU * Math.Round((uv.X - onSurface.X) / periodU), onSurface.Y);
+                    if (periodV > 0)
+                        onSurface = new Vec2(onSurface.X, onSurface.Y + periodV * Math.Round((uv.Y - onSurface.Y) / periodV));
+                    int index = FindOrAddVertex(vertex, onSurface);
                     if (ring.Count == 0 || ring[ring.Count - 1] != index)
                         ring.Add(index);
                 }

@@ -113,6 +113,17 @@ namespace Rhino.Geometry
             return true;
         }
 
+        /// <summary>True when (u, v) lies on a side of the domain that the surface collapses to a point (a pole), or near one unless exact.</summary>
+        public bool IsAtSingularity(double u, double v, bool exact)
+        {
+            Interval du = Domain(0), dv = Domain(1);
+            double size = Math.Max(1.0, GetBoundingBox(false).Diagonal.Length);
+            bool At(double t, double end, Interval d) => exact ? t == end : Math.Abs(t - end) <= 1e-6 * d.Length;
+            bool Collapsed(int direction, double constant) => IsoCurve(direction, constant).GetLength() <= 1e-9 * size;
+            return (At(v, dv.T0, dv) && Collapsed(0, dv.T0)) || (At(v, dv.T1, dv) && Collapsed(0, dv.T1))
+                || (At(u, du.T0, du) && Collapsed(1, du.T0)) || (At(u, du.T1, du) && Collapsed(1, du.T1));
+        }
+
         public bool TryGetPlane(out Plane plane) => TryGetPlane(out plane, RhinoMath.ZeroTolerance);
 
         public virtual bool TryGetPlane(out Plane plane, double tolerance)
