@@ -99,7 +99,7 @@ namespace Valdelio.RhinoShared
                         foreach (var ev in cs)
                         {
                             var o = brep.ClosestPoint(ev.PointB);
-                            if (o.DistanceTo(ev.PointB) > maxLen)
+                            if (o.DistanceTo(ev.PointB) > tolerance)
                             {
                                 continue;
                             }
