@@ -162,7 +162,7 @@ public static class IfcBrepBuilder
                     if (object.Equals(sweptDisk, null))
                     {
                         sweptDisk = candidate;
-                        return;
+                        continue;
                     }
                     sweptDisk = null;
                     return;
@@ -731,7 +731,7 @@ public static class IfcBrepBuilder
         {
             return null;
         }
-        bool keepOrder = !Bool(trimmed.Arg(3));
+        bool keepOrder = Bool(trimmed.Arg(3));
         if (ifcEntity.Type == global::Localization.StringTable.GetString101())
         {
             (global::Rhino.Geometry.Point3d origin, global::Rhino.Geometry.Vector3d direction) = LineOriginAndDirection(f, ifcEntity);
@@ -761,7 +761,13 @@ public static class IfcBrepBuilder
                 {
                     return null;
                 }
-                global::Rhino.Geometry.Arc arc = new global::Rhino.Geometry.Arc(new global::Rhino.Geometry.Circle(plane, radius), new global::Rhino.Geometry.Interval(keepOrder ? t : t2, keepOrder ? t2 : t));
+                double a0 = keepOrder ? t : t2;
+                double a1 = keepOrder ? t2 : t;
+                if (a1 < a0)
+                {
+                    a1 += 2.0 * global::System.Math.PI;
+                }
+                global::Rhino.Geometry.Arc arc = new global::Rhino.Geometry.Arc(new global::Rhino.Geometry.Circle(plane, radius), new global::Rhino.Geometry.Interval(a0, a1));
                 if (arc.IsValid)
                 {
                     return new global::Rhino.Geometry.ArcCurve(arc);
@@ -1022,8 +1028,14 @@ public static class IfcBrepBuilder
             double num = Arg(ifcEntity.Arg(1));
             if (TryAngle2(f, trimmed.Arg(1), placementPlane, num, out var t) && TryAngle2(f, trimmed.Arg(2), placementPlane, num, out var t2))
             {
-                bool flag = !Bool(trimmed.Arg(3));
-                global::Rhino.Geometry.Arc arc2 = new global::Rhino.Geometry.Arc(new global::Rhino.Geometry.Circle(placementPlane, num), new global::Rhino.Geometry.Interval(flag ? t : t2, flag ? t2 : t));
+                bool flag = Bool(trimmed.Arg(3));
+                double a0 = flag ? t : t2;
+                double a1 = flag ? t2 : t;
+                if (a1 < a0)
+                {
+                    a1 += 2.0 * global::System.Math.PI;
+                }
+                global::Rhino.Geometry.Arc arc2 = new global::Rhino.Geometry.Arc(new global::Rhino.Geometry.Circle(placementPlane, num), new global::Rhino.Geometry.Interval(a0, a1));
                 if (arc2.IsValid)
                 {
                     return new global::Rhino.Geometry.ArcCurve(arc2);
