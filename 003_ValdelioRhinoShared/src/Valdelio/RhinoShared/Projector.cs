@@ -153,7 +153,18 @@ public static class Projector
         }
 
         var joined = Brep.JoinBreps(faces, 1e-6);
-        return joined is { Length: 1 } ? joined[0] : faces[0];
+        if (joined is { Length: 1 })
+        {
+            return joined[0];
+        }
+
+        var merged = new Brep();
+        foreach (var piece in (IEnumerable<Brep>?)joined ?? faces)
+        {
+            merged.Append(piece);
+        }
+
+        return merged;
     }
 
     private static Mesh ProjectMesh(Mesh m, ProjectionIndex index, Vector3d? direction, double tolerance, ref bool changed)
