@@ -101,6 +101,13 @@ namespace Rhino.Geometry
 
         public override BoundingBox GetBoundingBox(bool accurate) => new BoundingBox(V);
 
+        /// <summary>The box aligned to <paramref name="plane"/>, in the plane's own coordinates.</summary>
+        public BoundingBox GetBoundingBox(Plane plane)
+        {
+            Transform toPlane = Geometry.Transform.ChangeBasisTo(plane);
+            return new BoundingBox(V.Select(p => toPlane * p));
+        }
+
         public bool RebuildNormals()
         {
             MeshTools.ComputeFaceNormals(this);

@@ -115,7 +115,7 @@ public static class MeshMidSurface
 		double[] area = new double[src.Faces.Count];
 		List<Vector3d> normals = new();
 		List<List<Cluster>> clusters = new();
-		double offTol = Math.Max(tol, 1);
+		double offTol = tol;
 
 		for (int fi = 0; fi < src.Faces.Count; fi++)
 		{
@@ -262,10 +262,10 @@ public static class MeshMidSurface
 			a.Normals.ComputeNormals();
 			a.Compact();
 
-			BoundingBox box = a.GetBoundingBox(true);
+			BoundingBox box = a.GetBoundingBox(new Plane(Point3d.Origin, normal));
 			if (!box.IsValid)
 				return null;
-			double span = Math.Abs(box.Diagonal * normal);
+			double span = Math.Abs(box.Max.Z - box.Min.Z);
 			double ratio = gap > 1e-9 ? span / gap : double.MaxValue;
 			if (ratio > MaxLayerDepthRatio)
 			{
