@@ -44,7 +44,7 @@ internal static class ElementInfo
     private static string? Text(Parameter? p, double scale) =>
         p == null || !p.HasValue ? null
         : p.StorageType == StorageType.Double ? Number(p.AsDouble() * scale)
-        : p.AsString();
+        : p.AsString() ?? p.AsValueString();
 
     private static string Number(double v) => Math.Round(v, 3).ToString(CultureInfo.InvariantCulture);
 }
