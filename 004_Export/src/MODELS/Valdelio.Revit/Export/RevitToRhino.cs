@@ -89,8 +89,8 @@ internal static class RevitToRhino
         return null;
     }
 
-    /// <summary>Recognises a cylinder solid: exactly one cylindrical face plus flat faces, of which
-    /// those whose normals align with the cylinder's axis are taken as caps. Returns null for anything else.</summary>
+    /// <summary>Recognises a cylinder solid: exactly one cylindrical face plus flat faces, all of which
+    /// must have normals aligned with the cylinder's axis and are taken as caps. Returns null for anything else.</summary>
     private static Brep? TryCylinder(Solid solid)
     {
         CylindricalFace? cyl = null;
@@ -112,7 +112,7 @@ internal static class RevitToRhino
         double tMin = double.MaxValue, tMax = double.MinValue;
         foreach (var pf in planar)
         {
-            if (Math.Abs(pf.FaceNormal.Normalize().DotProduct(axis)) < 0.999) continue;   // side faces are perpendicular to the axis
+            if (Math.Abs(pf.FaceNormal.Normalize().DotProduct(axis)) < 0.999) return null;   // a flat face off the axis means this is not a plain cylinder
             double t = pf.Origin.Subtract(cyl.Origin).DotProduct(axis);
             if (t < tMin) tMin = t;
             if (t > tMax) tMax = t;
