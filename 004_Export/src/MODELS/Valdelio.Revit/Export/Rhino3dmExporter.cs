@@ -50,7 +50,8 @@ internal static class Rhino3dmExporter
             }
         }
 
-        file.Write(path, 7);
+        if (!file.Write(path, 7))
+            throw new IOException("Could not write the .3dm file: " + path);
 
         if (result.Skipped > 0)
             result.LogPath = WriteLog(path, result, reasons);
