@@ -105,6 +105,17 @@ public class BeamDesignTests
     }
 
     [Fact]
+    public void BeamDesignPdfKeepsAccentedLetters()
+    {
+        var (model, result) = SimpleBeam(10);
+        model.LineElements.First().Name = "señal";
+
+        string one = Latin1(BeamDesignPdf.Build(model, result, SolverUnits.Metres, null, new[] { 1 }));
+
+        Assert.Contains("(Member señal \\(#1\\)) Tj", one);
+    }
+
+    [Fact]
     public void OptimizerPicksTheLightestCatalogueSectionThatPasses()
     {
         var (model, result) = SimpleBeam(100); // M = 150 kN·m

@@ -55,6 +55,32 @@ public class ChatToolsTests
     }
 
     [Fact]
+    public void ALinkIsDescribedOnItsLevelAndSelectedByTheLinkKindWithTheBeams()
+    {
+        StructuralModel model = ModelTests.Cantilever(10);
+        var link = new LinkElement(100, model.NodeAt(new Vector3(3, 0, 0)), model.NodeAt(new Vector3(3, 0, 1)));
+        link.Properties.Add(new LevelProperties("L0"));
+        model.Add(link);
+
+        Assert.StartsWith("Nivel 'L0': 1 barras", Run(model, "describe_level", ("level", "L0")));
+        Assert.StartsWith("2 elementos", Run(model, "describe_elements", ("elementKind", "link")));
+    }
+
+    [Fact]
+    public void CladdingABracedPanelAddsItsTwoTrianglesOnly()
+    {
+        var model = new StructuralModel("braced");
+        var sec = model.BeamSec("R300x200", 300, 200);
+        var corners = new[] { new Vector3(0, 0, 0), new Vector3(3, 0, 0), new Vector3(3, 0, 3), new Vector3(0, 0, 3) };
+        for (int i = 0; i < 4; i++)
+            model.AddBeam(corners[i], corners[(i + 1) % 4], sec, "L0", "B" + i);
+        model.AddBeam(corners[0], corners[2], sec, "L0", "brace");
+
+        Assert.StartsWith("Revestimiento añadido: 0 paneles de cubierta y 2 de fachada", Run(model, "add_cladding"));
+        Assert.Equal(2, model.AreaElements.Count());
+    }
+
+    [Fact]
     public void TagElementsSetsLevelNameAndCategory()
     {
         StructuralModel model = ModelTests.Cantilever(10);
@@ -63,6 +89,16 @@ public class ChatToolsTests
         Element beam = model.LineElements.Single();
         Assert.Equal(("L1", "Girder"), (beam.Properties.OfType<LevelProperties>().Single().Level, beam.Name));
         Assert.Equal("primary", beam.Properties.OfType<CategoriesProperties>().Single().Categories.Single());
+    }
+
+    [Fact]
+    public void TagElementsRegroupsTheMatchingElements()
+    {
+        StructuralModel model = ModelTests.Cantilever(10);
+        Run(model, "tag_elements", ("setGroup", "primary"));
+
+        Assert.Equal("primary", model.LineElements.Single().Properties.OfType<CategoriesProperties>().Single().Categories.Single());
+        Assert.StartsWith("1 elementos", Run(model, "describe_elements", ("group", "primary")));
     }
 
     [Fact]

@@ -136,6 +136,18 @@ $ END OF MODEL FILE
         Assert.Equal(first.LoadCombinations.Combinations.Single().Factors, second.LoadCombinations.Combinations.Single().Factors);
     }
 
+    [Fact]
+    public void Import_OfAPipeSection_KeepsItsWall()
+    {
+        EtabsImportResult result = EtabsImporter.ImportText(Points + "$ MATERIAL PROPERTIES\n  MATERIAL \"M\" E 200000000 U 0.3\n"
+            + "$ FRAME SECTIONS\n  FRAMESECTION \"P\" MATERIAL \"M\" SHAPE \"Pipe\" D 0.3 TW 0.01\n"
+            + "$ LINE CONNECTIVITIES\n  LINE \"B1\" BEAM \"1\" \"2\" 0\n$ LINE ASSIGNS\n  LINEASSIGN \"B1\" \"S\" SECTION \"P\"\n");
+
+        var beam = result.Model.LineElements.Cast<BeamElement>().Single();
+        var pipe = Assert.IsType<HollowCircleSection>(((BeamSectionProperty)beam.Property).Section);
+        Assert.Equal((300.0, 10.0), (R(pipe.Diameter), R(pipe.Thickness)));
+    }
+
     [Theory]
     [InlineData("KN", "M", 1.0, 1.0)]
     [InlineData("N", "MM", 0.001, 0.001)]

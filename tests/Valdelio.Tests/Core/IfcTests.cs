@@ -102,6 +102,18 @@ END-ISO-10303-21;
             AssertClose(new Vector3(0, 0, 200), ((ExtrudedGeometry)solids["S1"].Geometry).Extrusion);
         }
 
+        [Fact]
+        public void MaterialGivenThroughAProfileSetUsageIsResolved()
+        {
+            string text = Storey.Replace("#63=IFCRELASSOCIATESMATERIAL('m',$,$,$,(#20,#50),#61);",
+                "#63=IFCRELASSOCIATESMATERIAL('m',$,$,$,(#20,#50),#70);\n#70=IFCMATERIALPROFILESETUSAGE(#71,8,$);\n"
+                + "#71=IFCMATERIALPROFILESET('IPE300',$,(#72),$);\n#72=IFCMATERIALPROFILE('IPE300',$,#61,#24,$,$);");
+
+            IfcImportResult result = IfcImporter.ImportText(text);
+
+            Assert.Equal("S355", Property(result.Model.Solids.Single(s => s.Name == "B1")).Material.Name);
+        }
+
         [Theory]
         [InlineData("Fasteners", false, "Bolt")]
         [InlineData("slab", false, "S1")]

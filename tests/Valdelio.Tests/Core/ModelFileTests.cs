@@ -49,6 +49,23 @@ public class ModelFileTests
     }
 
     [Fact]
+    public void EditedSmallSectionValuesOfAListedDesignationAreKept()
+    {
+        // A 50 mm square bar in metres: its inertia (5.2e-7 m⁴) is edited in the file to 1e-6.
+        var model = new StructuralModel("metres");
+        model.AddMaterial("S355", MaterialType.Steel, 210e9, 0.3, 7850);
+        var bar = model.BeamSec("RS0.05x0.05", 0.05, 0.05, "S355");
+        model.AddBeam(Vector3.Zero, new Vector3(3, 0, 0), bar, "L0", "B1");
+        string iy = "\"iy\":" + bar.Section.Iy.ToString("R", System.Globalization.CultureInfo.InvariantCulture);
+
+        string json = StructuralModelSerializer.Save(model, out _);
+        Assert.Contains(iy, json);
+        var loaded = StructuralModelSerializer.Load(json.Replace(iy, "\"iy\":1e-6"), out _);
+
+        Assert.Equal(1e-6, loaded.Properties.OfType<BeamSectionProperty>().Single().Section.Iy);
+    }
+
+    [Fact]
     public void MiniJsonReadsEveryValueKind()
     {
         var value = MiniJson.Parse(" {\"a\": [1, -2.5e3, true, false, null], \"s\": \"q\\\"\\\\\\n\\u00e9/\", \"o\": {}} ");

@@ -59,6 +59,39 @@ public class ModelTests
     }
 
     [Fact]
+    public void MemberDiagramOfTheCantileverShowsItsTipDeflectionInModelUnits()
+    {
+        var model = Cantilever(10);
+        var result = LinearAnalysis.Solve(model, SolverUnits.Metres);
+        var diagram = MemberForceDiagram.Sample(model, result, model.LineElements.Single().Id, SolverUnits.Metres)!;
+        var tip = model.NodeAt(new Vector3(3, 0, 0));
+        Assert.Equal(result.Displacements[tip.Id][2], diagram.DispZ.Last(), 9);  // m, as the node's displacement
+    }
+
+    [Fact]
+    public void CantileverSlabDeflectsLikeABeam()
+    {
+        // A 3 m × 1 m, 200 mm slab fixed along x = 0 with 10 kN along its free edge; with ν = 0 the strip bends as a beam.
+        var model = new StructuralModel("slab");
+        model.AddMaterial("C", MaterialType.Concrete, 30000, 0, 0);
+        var slab = model.ShellSec("S200", 200, ShellType.ShellKL, "C");
+        for (int i = 0; i < 6; i++)
+            for (int j = 0; j < 2; j++)
+                model.AddShell(new[] { new Vector3(0.5 * i, 0.5 * j, 0), new Vector3(0.5 * i + 0.5, 0.5 * j, 0),
+                    new Vector3(0.5 * i + 0.5, 0.5 * j + 0.5, 0), new Vector3(0.5 * i, 0.5 * j + 0.5, 0) }, slab, "L0", "S");
+        foreach (double y in new[] { 0, 0.5, 1 })
+        {
+            model.AddSupportAt(new Vector3(0, y, 0), true);
+            model.AddPointLoad(new Vector3(3, y, 0), new Vector3(0, 0, y == 0.5 ? -5 : -2.5), Vector3.Zero);
+        }
+
+        var result = LinearAnalysis.Solve(model, SolverUnits.Metres);
+
+        double expectedMm = 10000.0 * Math.Pow(3000, 3) / (3 * 30000 * 1000 * Math.Pow(200, 3) / 12); // P·L³/(3·E·I)
+        Assert.Equal(-expectedMm / 1000, result.Displacements[model.NodeAt(new Vector3(3, 0, 0)).Id][2], 0.01 * expectedMm / 1000);
+    }
+
+    [Fact]
     public void RunAndSummariseReportsAFailureAsText()
     {
         var model = new StructuralModel("empty");
@@ -89,6 +122,30 @@ public class ModelTests
     }
 
     [Fact]
+    public void EurocodeServiceabilityCombinationsUseThePsiFactorsOfTheWind()
+    {
+        var cases = new[] { new LoadCase("G", LoadNature.Dead), new LoadCase("W", LoadNature.Wind) };
+        var combos = LoadCombinationGenerator.Generate(DesignCode.Eurocode, "", cases, new EurocodeOptions { IncludeSls = true });
+        Assert.Equal(0.2, combos.Single(c => c.Name.StartsWith("SLS frequent")).FactorOf("W"), 9);           // EN 1990 Table A1.1: ψ1 = 0.2
+        Assert.Equal(0.0, combos.Single(c => c.Name.StartsWith("SLS quasi-permanent")).FactorOf("W"), 9);    // ψ2 = 0
+    }
+
+    [Fact]
+    public void ACopyOfAModelKeepsItsGravity()
+    {
+        // A model with Y up: the self-weight of the copy bends the cantilever along -Y, as in the model itself.
+        var model = Cantilever(0);
+        model.Gravity = new Vector3(0, -9.80665, 0);
+        var selfWeight = new LoadCase("SW", LoadNature.Dead, LoadCaseType.LinearStatic, 1.0);
+        int tip = model.NodeAt(new Vector3(3, 0, 0)).Id;
+
+        double[] original = LinearAnalysis.Solve(model, SolverUnits.Metres, selfWeight).Displacements[tip];
+        double[] copy = LinearAnalysis.Solve(model.ShallowClone(), SolverUnits.Metres, selfWeight).Displacements[tip];
+        Assert.True(original[1] < 0);
+        Assert.Equal(original, copy);
+    }
+
+    [Fact]
     public void CombinationSolverAddsFactoredCases()
     {
         var model = Cantilever(0);
@@ -116,6 +173,18 @@ public class ModelTests
         var back = LoadCombinationTable.FromCsv(table.ToCsv());
         Assert.Equal(table.Combinations.Count, back.Combinations.Count);
         Assert.Equal(table.FactorMatrix(), back.FactorMatrix());
+    }
+
+    [Fact]
+    public void CombinationTableCsvKeepsEveryDecimalAndTheColumnsAfterABlankHeader()
+    {
+        var table = new LoadCombinationTable(new[] { new LoadCase("G", LoadNature.Dead) },
+            new[] { new LoadCombination("SLS", new Dictionary<string, double> { ["G"] = 0.875 }) });
+        Assert.Equal(0.875, LoadCombinationTable.FromCsv(table.ToCsv()).Combinations.Single().FactorOf("G"));
+
+        var back = LoadCombinationTable.FromCsv("Combination,G,,Q\nULS,1.35,,1.5\n");
+        Assert.Equal(new[] { "G", "Q" }, back.LoadCases.Select(c => c.Name));
+        Assert.Equal(1.5, back.Combinations.Single().FactorOf("Q"));
     }
 
     [Fact]

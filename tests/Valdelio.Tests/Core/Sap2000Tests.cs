@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using Valdelio.Core.Geometry;
 using Valdelio.Core.Loads;
 using Valdelio.Core.Properties;
 using Valdelio.Core.Sap2000;
@@ -138,6 +139,19 @@ END TABLE DATA
         Assert.Equal(a.Loads.Single().Force, b.Loads.Single().Force);
         var combo = Assert.Single(second.LoadCombinations.Combinations);
         Assert.Equal(first.LoadCombinations.Combinations[0].Factors, combo.Factors);
+    }
+
+    [Fact]
+    public void JointLoads_KeepTheirLoadPatternAndAMomentWithoutForce()
+    {
+        StructuralModel a = Sap2000Importer.ImportText(Model).Model;
+        PointLoad live = a.Loads.Single();
+        a.Add(new PointLoad(2, live.Node, Vector3.Zero, new Vector3(0, 0, 7), live.Case));
+
+        string text = Sap2000Writer.Write(a, new Sap2000WriteOptions { ModelLengthToMetres = 0.001 });
+
+        Assert.Contains("   Joint=3   LoadPat=LIVE   F1=0   F2=0   F3=0   M1=0   M2=0   M3=7   \n", text);
+        Assert.Equal("LIVE", Sap2000Importer.ImportText(text).Model.Loads.First().CaseName);
     }
 
     [Theory]

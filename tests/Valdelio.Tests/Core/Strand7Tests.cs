@@ -129,6 +129,16 @@ public class Strand7Tests
         Assert.Equal(first.LoadCombinations.Combinations.Single().Factors, second.LoadCombinations.Combinations.Single().Factors);
     }
 
+    [Fact]
+    public void NodalLoad_KeepsItsLoadCaseThroughWriteAndImport()
+    {
+        Strand7ImportResult first = Strand7Importer.ImportText(Model);
+        string text = Strand7Writer.Write(first.Model, new Strand7WriteOptions { ModelLengthToMetres = 0.001 });
+
+        Assert.Equal("Live", Assert.Single(first.Model.Loads).CaseName);
+        Assert.Equal("Live", Assert.Single(Strand7Importer.ImportText(text).Model.Loads).CaseName);
+    }
+
     [Theory]
     [InlineData("m", "kN", "kPa", 1000.0, 1.0, 0.001)]
     [InlineData("mm", "N", "MPa", 1.0, 0.001, 1.0)]
