@@ -176,4 +176,19 @@ public class ChatTests
         Assert.Equal((1, 1), (fromCurves.LineElements.Count(), fromCurves.AreaElements.Count()));
         Assert.Equal(5, document.Objects.OfType<GH_Component>().Count(c => c.Params.Input.Count > 0 && c.Params.Input[0].Sources.Contains(placedChat.Params.Output[1])));
     }
+
+    [Fact]
+    public void PlacedComponentsKeepTheTypeOfEachBeamOfOneSection()
+    {
+        StructuralModel model = ModelTests.Cantilever(10);
+        model.AddBeam(new Vector3(3, 0, 0), new Vector3(3, 0, 3), model.BeamSec("R300x200", 300, 200, "S355"), "L0", "T1", type: BeamType.Truss);
+        var (document, chat) = Definition(model, "sk-ant-test");
+        var menu = new ContextMenuStrip();
+        chat.AppendMenuItems(menu);
+        if (PreviewExpiry.Expired) return;
+
+        menu.Items.OfType<ToolStripMenuItem>().Single(i => i.Text == "Place model components").PerformClick();
+        var assembled = ((GH_Model)document.Objects.OfType<GH_AssembleModel>().Single().Params.Output[0].VolatileData.AllData(true).Single()).Value;
+        Assert.Equal("Beam Truss", string.Join(" ", assembled.LineElements.OfType<BeamElement>().Select(b => b.BeamType).OrderBy(t => t)));
+    }
 }

@@ -296,6 +296,48 @@ public class PropertiesTests
     }
 
     [Fact]
+    public void LcaPerFloorAreaByLevelDividesEachLevelByItsOwnSlabArea()
+    {
+        var document = new GH_Document();
+        var shells = new[] { Shell(document), Shell(document) };
+        var lca = new GH_Lca();
+        foreach (var (shell, name) in shells.Zip(new[] { "", "L1" }, (s, n) => (s, n)))
+        {
+            var level = new GH_LevelProperties();   // left unwired, the level name is empty
+            if (name.Length > 0) In(level, "Level").SetPersistentData(name);
+            In(shell, "Properties").AddSource(level.Params.Output[0]);
+            In(lca, "Model").AddSource(shell.Params.Output[0]);
+            document.AddObject(level, false);
+        }
+        document.AddObject(lca, false);
+        var menu = new ContextMenuStrip();
+        lca.AppendMenuItems(menu);
+        menu.Items.OfType<ToolStripMenuItem>().Single(i => i.Text == "Group bars by").DropDownItems.OfType<ToolStripMenuItem>().Single(i => i.Text == "Level").PerformClick();
+        menu.Items.OfType<ToolStripMenuItem>().Single(i => i.Text == "Per floor area").PerformClick();
+        document.NewSolution(false);
+
+        // Two equal slabs, one per level: both bars show the same impact per m² of their own level.
+        Assert.Equal(new[] { "(no level)", "L1" }, lca.Bars.Select(b => b.Label).OrderBy(l => l));
+        Assert.Equal(lca.Bars[0].Segments.Sum(), lca.Bars[1].Segments.Sum(), 6);
+    }
+
+    [Fact]
+    public void LocalLineLoadArrowsFollowTheBeamsLocalYAndZ()
+    {
+        var load = new Valdelio.Grasshopper.Components.Loads.GH_LineLoad();   // local axes by default
+        load.Params.Input[1].SetPersistentData(new Vector3d(0, 1, -2));
+        load.Params.Input[2].SetPersistentData(new Vector3d(0, 1, -2));
+        var (beam, document) = Beam(startRelease: null, extra: new IGH_DocumentObject[] { load });
+        In(beam, "Loads").AddSource(load.Params.Output[0]);
+        document.NewSolution(false);
+
+        // Beam along X with the default orientation Z: local y is global Y, local z is global Z (arrow scale 0.5).
+        var box = Assert.IsType<GH_Mesh>(Assert.Single(Data(beam, "Load Arrows"))).Value.GetBoundingBox(true);
+        Assert.Equal(new Point3d(0, 0, -1), box.Min);
+        Assert.Equal(new Point3d(BeamLength, 0.5, 0), box.Max);
+    }
+
+    [Fact]
     public void LcaChartWidthMenuItemAsksForTheWidthInADialog()
     {
         var lca = new GH_Lca();
