@@ -58,6 +58,16 @@ public class ExtendProjectTests
         Assert.False(SurfaceExtender.TryExtendEnd(P(1000, 0), -Vector3d.XAxis, new[] { wall }, planes, 0.01, 0, out _));
     }
 
+    [Fact]
+    public void EndPassesThroughAnOpeningToTheWallBehind()
+    {
+        Brep wall = Brep.CreatePlanarBreps(new[] { Rectangle(-500, -500, 500, 500, 1100), Rectangle(-100, -100, 100, 100, 1100) }, 0.001)[0];
+        Brep back = Brep.CreatePlanarBreps(Rectangle(-500, -500, 500, 500, 1500), 0.001)[0];
+
+        Assert.True(SurfaceExtender.TryExtendEnd(P(0, 0), Vector3d.ZAxis, new[] { wall, back }, new Plane[0], 0.01, 0, out Point3d hit));
+        Near(P(0, 0, 1500), hit);
+    }
+
     [Theory]
     [InlineData(5, true, 1)]
     [InlineData(2, false, 0)]
@@ -94,6 +104,24 @@ public class ExtendProjectTests
 
         Near(P(30, 0, 0), Projector.ProjectPoint(P(0, 0, 30), index, new Vector3d(1, 0, -1), 50));
         Near(P(0, 0, 300), Projector.ProjectPoint(P(0, 0, 300), index, null, 50));
+    }
+
+    [Fact]
+    public void ProjectorKeepsEveryFaceOfABrepWhoseFacesDoNotJoin()
+    {
+        Brep twoPads = Brep.MergeBreps(new[]
+        {
+            Brep.CreateFromCornerPoints(P(0, 0, 3), P(100, 0, 3), P(100, 100, 3), P(0, 100, 3), 0.001),
+            Brep.CreateFromCornerPoints(P(300, 0, 3), P(400, 0, 3), P(400, 100, 3), P(300, 100, 3), 0.001),
+        }, 0.001);
+        var index = new ProjectionIndex(new[] { ProjectionTarget.Level(0) }, 5);
+
+        var projected = (Brep)Projector.ProjectControlPoints(twoPads, index, null, 5, out bool changed);
+
+        Assert.True(changed);
+        Assert.Equal(2, projected.Faces.Count);
+        Assert.Equal(2 * 100 * 100, AreaMassProperties.Compute(projected).Area, 6);
+        Assert.Equal(0, projected.GetBoundingBox(true).Max.Z, 6);
     }
 
     [Fact]

@@ -55,6 +55,30 @@ public class GeometryJobsTests
         Assert.All(model.LineElements, e => Assert.Equal(10, Vector3.Distance(e.Nodes[0].Position, Vector3.Zero), 6));
     }
 
+    [Fact]
+    public void ClosedCurveKeepsItsClosingChord()
+    {
+        var circle = new ArcCurve(new Circle(Plane.WorldXY, 10));
+
+        StructuralModel model = GeometryModelConverter.ToModel(new GeometryBase[] { circle }, null, 0.001);
+
+        Assert.Equal(21, model.LineElements.Count());
+        Assert.Equal(21 * 20 * Math.Sin(Math.PI / 21), ModelToGeometry.BeamCurves(model).Sum(c => c.GetLength()), 6);
+    }
+
+    [Fact]
+    public void CylinderMeshClosesAtItsSeamAndStaysInsideTheSurface()
+    {
+        Brep cylinder = new Cylinder(new Circle(Plane.WorldXY, 1000), 3000).ToBrep(false, false);
+
+        SurfaceMeshBuilder.Result result = SurfaceMeshBuilder.MeshSurfaces(new[] { cylinder }, null, null,
+            new MesherOptions { TargetSize = 500, Refinement = 1 }, 0.01);
+
+        Assert.Equal(1, result.FacesMeshed);
+        Assert.Equal(2, result.Mesh.GetNakedEdges().Length);
+        Assert.InRange(AreaMassProperties.Compute(result.Mesh).Area, 0.98 * 2 * Math.PI * 1000 * 3000, 2 * Math.PI * 1000 * 3000);
+    }
+
     private static SurfaceMeshBuilder.Result MeshPlate(double tolerance, bool quads = false) =>
         SurfaceMeshBuilder.MeshSurfaces(new[] { PlateWithHole() }, null, null,
             new MesherOptions { TargetSize = 1000, Refinement = 2, Quads = quads }, tolerance);
@@ -139,6 +163,21 @@ public class GeometryJobsTests
     }
 
     [Theory]
+    [InlineData(true, 1000, 500, 20, 1, 100)]
+    [InlineData(false, 1, 0.5, 0.02, 0.001, 0.1)]
+    public void ObliqueOrThinPlateMeshCollapsesToItsMidSurface(bool oblique, double x, double y, double t, double tol, double maxThickness)
+    {
+        var mesh = new Mesh();
+        Plane plane = oblique ? new Plane(Point3d.Origin, new Vector3d(1, -1, 0), Vector3d.ZAxis) : Plane.WorldXY;
+        foreach (Mesh part in Mesh.CreateFromBrep(new Box(plane, new Interval(0, x), new Interval(0, y), new Interval(0, t)).ToBrep(), MeshingParameters.Default))
+            mesh.Append(part);
+
+        MeshMidSurface.Plate plate = Assert.Single(MeshMidSurface.Extract(mesh, tol, maxThickness, MeshMidSurface.Output.Mesh));
+
+        Assert.Equal(t, plate.Thickness, 4);
+    }
+
+    [Theory]
     [InlineData(0, 6000 * (2 * 150 * 10.7 + (300 - 2 * 10.7) * 7.1))]
     [InlineData(45, 6000 * (2 * 150 * 10.7 + (300 - 2 * 10.7) * 7.1))]
     public void BeamExtruderSweepsAnISectionIntoAClosedSolid(double rotation, double volume)
@@ -163,5 +202,18 @@ public class GeometryJobsTests
         Mesh box = MemberSolids.Box(new Vector3(0, 0, 0), new Vector3(0, 0, 3000), new Vector3(1, 0, 0), 0, 150, 100);
 
         Assert.Equal(3000 * 300 * 200, VolumeMassProperties.Compute(box).Volume, 3);
+    }
+
+    [Fact]
+    public void ConstraintAcrossTheDelaunayDiagonalIsRecoveredWithoutExtraPoints()
+    {
+        var input = new PlanarMeshInput();
+        input.Points.AddRange(new[] { new Vec2(0, 0), new Vec2(5, -1), new Vec2(10, 0), new Vec2(5, 1) });
+        input.OuterLoops.Add(new[] { 0, 1, 2, 3 });
+        input.Constraints.Add(new[] { 0, 2 });
+
+        MeshResult result = SurfaceMesher.Mesh(input, new MesherOptions { TargetSize = 100 });
+
+        Assert.Equal((4, 2), (result.Vertices.Count, result.Faces.Count));
     }
 }

@@ -1,7 +1,9 @@
 using Rhino;
 using Rhino.DocObjects;
 using Rhino.Geometry;
+using Valdelio.Core.Connectors.Ifc;
 using Valdelio.Core.Geometry;
+using Valdelio.Core.Ifc;
 using Valdelio.Core.Materials;
 using Valdelio.Core.Properties;
 using Valdelio.Core.StructuralModels;
@@ -127,6 +129,39 @@ public class ModelJobsTests
         Assert.Equal(0, result.Count);
         Assert.Equal(1, result.SolidsExpected);
         Assert.False(result.Complete);
+    }
+
+    [Theory]
+    [InlineData("#17),(#16", ".T.", 0.5)]
+    [InlineData("#16),(#17", ".T.", 1.5)]
+    [InlineData("#16),(#17", ".F.", 0.5)]
+    public void SweptDiskAlongATrimmedCircleHasTheVolumeOfItsArc(string trims, string sense, double quarterTurns)
+    {
+        string ifc = @"ISO-10303-21;
+HEADER;FILE_DESCRIPTION((''),'2;1');FILE_NAME('t.ifc','',(''),(''),'','','');FILE_SCHEMA(('IFC4'));ENDSEC;
+DATA;
+#1=IFCSIUNIT(*,.LENGTHUNIT.,.MILLI.,.METRE.);
+#2=IFCUNITASSIGNMENT((#1));
+#3=IFCPROJECT('p',$,'P',$,$,$,$,$,#2);
+#4=IFCBUILDINGSTOREY('s',$,'Level 1',$,$,#5,$,$,.ELEMENT.,0.);
+#5=IFCLOCALPLACEMENT($,#6);
+#6=IFCAXIS2PLACEMENT3D(#7,$,$);
+#7=IFCCARTESIANPOINT((0.,0.,0.));
+#10=IFCMEMBER('m',$,'M1',$,$,#5,#11,$,.MEMBER.);
+#11=IFCPRODUCTDEFINITIONSHAPE($,$,(#12));
+#12=IFCSHAPEREPRESENTATION($,'Body','AdvancedSweptSolid',(#13));
+#13=IFCSWEPTDISKSOLID(#14,50.,$,$,$);
+#14=IFCTRIMMEDCURVE(#15,(" + trims + @")," + sense + @",.CARTESIAN.);
+#15=IFCCIRCLE(#6,1000.);
+#16=IFCCARTESIANPOINT((0.,1000.,0.));
+#17=IFCCARTESIANPOINT((1000.,0.,0.));
+#20=IFCRELCONTAINEDINSPATIALSTRUCTURE('r',$,$,$,(#10),#4);
+ENDSEC;
+END-ISO-10303-21;
+";
+        var pipe = (IfcDeferredGeometry)Assert.Single(IfcImporter.ImportText(ifc).Model.Solids).Geometry;
+
+        Assert.Equal(Math.PI * 50 * 50 * quarterTurns * Math.PI * 1000, IfcBrepBuilder.SweptDiskVolume(pipe, 0.001).GetValueOrDefault(), 3);
     }
 
     [Theory]
