@@ -57,7 +57,7 @@ public class PluginStartTests
     [Fact]
     public void StringAtTextsHaveTheByteLengthsOfTheTable()
     {
-        string source = File.ReadAllText(Path.Combine(RepositoryRoot(), "001_ValdelioGrasshopper", "src", "Valdelio.Core", "Localization.cs"));
+        string source = File.ReadAllText(Path.Combine(RepositoryRoot(), "001_ValdelioGrasshopper", "src", "Localization", "Localization.cs"));
         var table = typeof(Valdelio.Grasshopper.ValdelioGrasshopperInfo).Assembly.GetType("Localization.StringTable", true)!;
         var entries = Regex.Matches(source, @"StringAt(\d+)\(\)\s*\{\s*return Cache\[\d+\] \?\? DecodeAndCache\(\d+, \d+, (\d+)\);");
         Assert.Equal(151, entries.Count);
