@@ -18,41 +18,41 @@ namespace Valdelio.Core.Meshing {
 
     /// <summary>Register one constraint segment (do not cross).</summary>
     public void Add(Vec2 a, Vec2 b) {
-      int c = starts.Count;
+      int index = starts.Count;
       starts.Add(a);
       ends.Add(b);
 
       // Rasterise the segment's bounding rectangle into cells — conservative, O(1) per vertex query.
-      int l = Cell(Math.Min(a.X, b.X));
-      int d = Cell(Math.Max(a.X, b.X));
-      int e = Cell(Math.Min(a.Y, b.Y));
-      int g = Cell(Math.Max(a.Y, b.Y));
+      int minX = Cell(Math.Min(a.X, b.X));
+      int maxX = Cell(Math.Max(a.X, b.X));
+      int minY = Cell(Math.Min(a.Y, b.Y));
+      int maxY = Cell(Math.Max(a.Y, b.Y));
 
-      for (int h = l; h <= d; h++) {
-        for (int i = e; i <= g; i++) {
-          long j = Pack(h, i);
-          if (!grid.TryGetValue(j, out var list)) {
-            grid[j] = list = new List<int>();
+      for (int x = minX; x <= maxX; x++) {
+        for (int y = minY; y <= maxY; y++) {
+          long key = Pack(x, y);
+          if (!grid.TryGetValue(key, out var list)) {
+            grid[key] = list = new List<int>();
           }
-          list.Add(c);
+          list.Add(index);
         }
       }
     }
 
     /// <summary>True iff some constraint passes within radius of the point (2D distance).</summary>
-    public bool AnyWithin(Vec2 a, double b) {
-      int c = (int)Math.Ceiling(b / cellSize);
-      int d = Cell(a.X);
-      int e = Cell(a.Y);
-      double g = b * b;
+    public bool AnyWithin(Vec2 point, double radius) {
+      int reach = (int)Math.Ceiling(radius / cellSize);
+      int cx = Cell(point.X);
+      int cy = Cell(point.Y);
+      double radiusSq = radius * radius;
 
-      for (int h = d - c; h <= d + c; h++) {
-        for (int i = e - c; i <= e + c; i++) {
-          if (!grid.TryGetValue(Pack(h, i), out var j)) {
+      for (int x = cx - reach; x <= cx + reach; x++) {
+        for (int y = cy - reach; y <= cy + reach; y++) {
+          if (!grid.TryGetValue(Pack(x, y), out var list)) {
             continue;
           }
-          foreach (int l in j) {
-            if (DistanceSqToSegment(a, starts[l], ends[l]) <= g) {
+          foreach (int index in list) {
+            if (DistanceSqToSegment(point, starts[index], ends[index]) <= radiusSq) {
               return true;
             }
           }
@@ -62,23 +62,23 @@ namespace Valdelio.Core.Meshing {
     }
 
     /// <summary>Squared distance from a point to a segment (clamped).</summary>
-    internal static double DistanceSqToSegment(Vec2 a, Vec2 b, Vec2 c) {
-      Vec2 d = c - b;
-      double e = Vec2.Dot(d, d);
-      if (e <= 0) {
-        return Vec2.DistanceSq(a, b);
+    internal static double DistanceSqToSegment(Vec2 point, Vec2 start, Vec2 end) {
+      Vec2 direction = end - start;
+      double lengthSq = Vec2.Dot(direction, direction);
+      if (lengthSq <= 0) {
+        return Vec2.DistanceSq(point, start);
       }
-      double g = Vec2.Dot(a - b, d) / e;
-      if (g < 0) {
-        g = 0;
-      } else if (g > 1) {
-        g = 1;
+      double t = Vec2.Dot(point - start, direction) / lengthSq;
+      if (t < 0) {
+        t = 0;
+      } else if (t > 1) {
+        t = 1;
       }
-      return Vec2.DistanceSq(a, b + d * g);
+      return Vec2.DistanceSq(point, start + direction * t);
     }
 
     /// <summary>Cell index.</summary>
-    private int Cell(double a) => (int)Math.Floor(a / cellSize);
-    private static long Pack(int a, int b) => ((long)a << 32) ^ (uint)b;
+    private int Cell(double coordinate) => (int)Math.Floor(coordinate / cellSize);
+    private static long Pack(int x, int y) => ((long)x << 32) ^ (uint)y;
   }
 }

@@ -58,30 +58,30 @@ namespace Valdelio.Core.Meshing {
     }
 
     /// <summary>Nearest-neighbour distance.</summary>
-    private double NearestDistance(Vector3 a) {
-      int b = Cell(a.X);
-      int c = Cell(a.Y);
-      int d = Cell(a.Z);
-      double e = cutOff;
-      int f = (int)Math.Ceiling(cutOff / cellSize) + 1;
-      for (int ring = 0; ring <= f; ring++) {
-        double g = (ring - 1) * cellSize;        // distance floor of this shell
-        if (ring > 0 && g > e) {
+    private double NearestDistance(Vector3 p) {
+      int cx = Cell(p.X);
+      int cy = Cell(p.Y);
+      int cz = Cell(p.Z);
+      double best = cutOff;
+      int rings = (int)Math.Ceiling(cutOff / cellSize) + 1;
+      for (int ring = 0; ring <= rings; ring++) {
+        double ringMin = (ring - 1) * cellSize;        // distance floor of this shell
+        if (ring > 0 && ringMin > best) {
           break;
         }
-        for (int h = b - ring; h <= b + ring; h++) {
-          for (int i = c - ring; i <= c + ring; i++) {
-            for (int j = d - ring; j <= d + ring; j++) {
+        for (int x = cx - ring; x <= cx + ring; x++) {
+          for (int y = cy - ring; y <= cy + ring; y++) {
+            for (int z = cz - ring; z <= cz + ring; z++) {
               // Only the SHELL — inner cells were scanned in earlier rings.
-              if (ring > 0 && Math.Abs(h - b) != ring && Math.Abs(i - c) != ring
-                  && Math.Abs(j - d) != ring) {
+              if (ring > 0 && Math.Abs(x - cx) != ring && Math.Abs(y - cy) != ring
+                  && Math.Abs(z - cz) != ring) {
                 continue;
               }
-              if (grid.TryGetValue(Pack(h, i, j), out var list)) {
+              if (grid.TryGetValue(Pack(x, y, z), out var list)) {
                 foreach (int s in list) {
-                  double distance = Vector3.Distance(sources[s], a);
-                  if (distance < e) {
-                    e = distance;
+                  double distance = Vector3.Distance(sources[s], p);
+                  if (distance < best) {
+                    best = distance;
                   }
                 }
               }
@@ -89,7 +89,7 @@ namespace Valdelio.Core.Meshing {
           }
         }
       }
-      return e;
+      return best;
     }
 
     /// <summary>Cut-off beyond which the field is hMax — no need to go further.</summary>
@@ -99,11 +99,11 @@ namespace Valdelio.Core.Meshing {
     private readonly double cellSize;
 
     /// <summary>3D cell index.</summary>
-    private int Cell(double a) => (int)Math.Floor(a / cellSize);
-    private long Key(Vector3 a) => Pack(Cell(a.X), Cell(a.Y), Cell(a.Z));
+    private int Cell(double coordinate) => (int)Math.Floor(coordinate / cellSize);
+    private long Key(Vector3 p) => Pack(Cell(p.X), Cell(p.Y), Cell(p.Z));
 
     /// <summary>21 bits per axis.</summary>
-    private static long Pack(int a, int b, int c) =>
-        ((long)(a & 0x1FFFFF) << 42) | ((long)(b & 0x1FFFFF) << 21) | (c & 0x1FFFFF);
+    private static long Pack(int x, int y, int z) =>
+        ((long)(x & 0x1FFFFF) << 42) | ((long)(y & 0x1FFFFF) << 21) | (z & 0x1FFFFF);
   }
 }
