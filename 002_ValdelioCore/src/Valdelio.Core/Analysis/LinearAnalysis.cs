@@ -74,7 +74,7 @@ namespace Valdelio.Core.Analysis
 				if (data == null) continue;
 				beams.Add(data);
 				Assemble(data, map, builder);
-				scale = Math.Max(scale, Diagonal(data.GlobalStiffness));
+				scale = Math.Max(scale, LargestDiagonal(data.GlobalStiffness));
 			}
 
 			var shells = new List<ShellElementData>();
@@ -84,7 +84,7 @@ namespace Valdelio.Core.Analysis
 				{
 					shells.Add(data);
 					Assemble(data, map, builder);
-					scale = Math.Max(scale, Diagonal(data.GlobalStiffness));
+					scale = Math.Max(scale, LargestDiagonal(data.GlobalStiffness));
 				}
 			}
 
@@ -179,10 +179,10 @@ namespace Valdelio.Core.Analysis
 			double prestress = units.ForceToInternal(beam.PrestressForce);
 			if (prestress != 0.0)
 			{
-				var stress = GeometricStiffness.Bar(prestress, axes[0, 0], axes[0, 1], axes[0, 2], length);
+				var geometric = GeometricStiffness.Bar(prestress, axes[0, 0], axes[0, 1], axes[0, 2], length);
 				for (int i = 0; i < 12; i++)
 					for (int j = 0; j < 12; j++)
-						global[i, j] += stress[i, j];
+						global[i, j] += geometric[i, j];
 				fixedEndForces[0] += -prestress;
 				fixedEndForces[6] += prestress;
 			}
@@ -270,45 +270,45 @@ namespace Valdelio.Core.Analysis
 			var nodes = shell.Nodes;
 			for (int k = 1; k + 1 < nodes.Count; k++)
 			{
-				var element = new[] { nodes[0], nodes[k], nodes[k + 1] };
-				var points = new[] { ToVector(element[0].Position, units), ToVector(element[1].Position, units), ToVector(element[2].Position, units) };
-				Vector3 normal;
-				var axes = ShellStiffness.LocalPlane(points, out normal);
+				var triangle = new[] { nodes[0], nodes[k], nodes[k + 1] };
+				var points = new[] { ToVector(triangle[0].Position, units), ToVector(triangle[1].Position, units), ToVector(triangle[2].Position, units) };
+				Vector3 origin;
+				var axes = ShellStiffness.LocalPlane(points, out origin);
 				// Local in-plane node coordinates.
-				ShellStiffness.ToLocal2D(points, axes, normal, out double[] lx, out double[] ly);
+				ShellStiffness.ToLocal2D(points, axes, origin, out double[] lx, out double[] ly);
 				var local = ShellStiffness.TriangleLocal(lx, ly, youngsModulus, poissonsRatio, shellProperty.Thickness,
 					shellProperty.BendingThickness, true, plateBending);
-				double[] local3 = null;
+				double[] prestressForces = null;
 				var prestress = shell.Prestress;
 				if (prestress.Any)
 				{
-					var n0 = units.LineForceToInternal(prestress.Nx);
-					var n1 = units.LineForceToInternal(prestress.Ny);
-					var n01 = units.LineForceToInternal(prestress.Nxy);
-					var kg = GeometricStiffness.MembraneTriangleLocal(lx, ly, n0, n1, n01);
+					var nx = units.LineForceToInternal(prestress.Nx);
+					var ny = units.LineForceToInternal(prestress.Ny);
+					var nxy = units.LineForceToInternal(prestress.Nxy);
+					var kg = GeometricStiffness.MembraneTriangleLocal(lx, ly, nx, ny, nxy);
 					for (int i = 0; i < 18; i++)
 						for (int j = 0; j < 18; j++)
 							local[i, j] += kg[i, j];
 					// In-plane prestress forces at the three nodes, rotated from the element plane to global axes.
-					var sigma = GeometricStiffness.MembranePrestressForceLocal(lx, ly, n0, n1, n01);
-					local3 = new double[9];
+					var planeForces = GeometricStiffness.MembranePrestressForceLocal(lx, ly, nx, ny, nxy);
+					prestressForces = new double[9];
 					for (int i = 0; i < 3; i++)
 					{
-						double fu = sigma[2 * i];
-						double fv = sigma[2 * i + 1];
-						local3[i * 3] = fu * axes[0, 0] + fv * axes[1, 0];
-						local3[i * 3 + 1] = fu * axes[0, 1] + fv * axes[1, 1];
-						local3[i * 3 + 2] = fu * axes[0, 2] + fv * axes[1, 2];
+						double fu = planeForces[2 * i];
+						double fv = planeForces[2 * i + 1];
+						prestressForces[i * 3] = fu * axes[0, 0] + fv * axes[1, 0];
+						prestressForces[i * 3 + 1] = fu * axes[0, 1] + fv * axes[1, 1];
+						prestressForces[i * 3 + 2] = fu * axes[0, 2] + fv * axes[1, 2];
 					}
 				}
 				yield return new ShellElementData
 				{
 					Element = shell,
 					GlobalStiffness = ShellStiffness.ToGlobal(local, axes),
-					Nodes = new[] { element[0].Id, element[1].Id, element[2].Id },
+					Nodes = new[] { triangle[0].Id, triangle[1].Id, triangle[2].Id },
 					Area = ShellTriangleArea(points),
 					Normal = new Vector3(axes[2, 0], axes[2, 1], axes[2, 2]),
-					LocalPrestressForces = local3
+					PrestressForces = prestressForces
 				};
 			}
 		}
@@ -361,7 +361,7 @@ namespace Valdelio.Core.Analysis
 		/// <summary>
 		/// Largest absolute diagonal entry of a stiffness matrix—used to scale stabilization terms to the model.
 		/// </summary>
-		private static double Diagonal(double[,] matrix)
+		private static double LargestDiagonal(double[,] matrix)
 		{
 			double max = 0.0;
 			int n = matrix.GetLength(0);
@@ -376,7 +376,7 @@ namespace Valdelio.Core.Analysis
 		internal static bool AssembleLink(LinkElement link, SolverUnits units, DofMap map,
 			SymmetricSparseBuilder builder, double penalty)
 		{
-			var k = new List<double[]>();
+			var rows = new List<double[]>();
 			var pStart = ToVector(link.Start.Position, units);
 			var pEnd = ToVector(link.End.Position, units);
 			double dx = pEnd.X - pStart.X, dy = pEnd.Y - pStart.Y, dz = pEnd.Z - pStart.Z;
@@ -387,34 +387,34 @@ namespace Valdelio.Core.Analysis
 				var row = ConstraintRow(0, 6);
 				row[4] = -dz;
 				row[5] = dy;
-				k.Add(row);
+				rows.Add(row);
 			}
 			if (link.Dy)
 			{
 				var row = ConstraintRow(1, 7);
 				row[3] = dz;
 				row[5] = -dx;
-				k.Add(row);
+				rows.Add(row);
 			}
 			if (link.Dz)
 			{
 				var row = ConstraintRow(2, 8);
 				row[3] = -dy;
 				row[4] = dx;
-				k.Add(row);
+				rows.Add(row);
 			}
 
 			// Rotations: equal rotation at both ends.
-			if (link.Rx) k.Add(ConstraintRow(3, 9));
-			if (link.Ry) k.Add(ConstraintRow(4, 10));
-			if (link.Rz) k.Add(ConstraintRow(5, 11));
+			if (link.Rx) rows.Add(ConstraintRow(3, 9));
+			if (link.Ry) rows.Add(ConstraintRow(4, 10));
+			if (link.Rz) rows.Add(ConstraintRow(5, 11));
 
-			if (k.Count == 0) return false;
+			if (rows.Count == 0) return false;
 
 			var idx = new int[12];
 			for (int i = 0; i < 6; i++) { idx[i] = map.Equation(link.Start.Id, i); idx[6 + i] = map.Equation(link.End.Id, i); }
 
-			foreach (var r in k)
+			foreach (var r in rows)
 			{
 				double s = 0.0; for (int a = 0; a < 12; a++) s += r[a] * r[a];
 				s = Math.Sqrt(s);
@@ -506,14 +506,14 @@ namespace Valdelio.Core.Analysis
 			// Shell prestress forces.
 			foreach (var shell in shells)
 			{
-				if (shell.LocalPrestressForces == null)
+				if (shell.PrestressForces == null)
 					continue;
 				for (int node = 0; node < 3; node++)
 				{
 					if (!result.TryGetValue(shell.Nodes[node], out var values))
 						continue;
 					for (int dof = 0; dof < 3; dof++)
-						values[dof] += shell.LocalPrestressForces[node * 3 + dof];
+						values[dof] += shell.PrestressForces[node * 3 + dof];
 				}
 			}
 
@@ -571,18 +571,18 @@ namespace Valdelio.Core.Analysis
 			var byNode = new Dictionary<int, double[]>();
 			foreach (int nodeId in map.NodeIds)
 			{
-				var all = new double[6];
-				var model = new double[6];
+				var internalValues = new double[6];
+				var modelValues = new double[6];
 				for (int dof = 0; dof < 6; dof++)
 				{
 					int eq = map.Equation(nodeId, dof);
 					double value = eq >= 0 ? displacements[eq] : 0.0;
-					all[dof] = value;
-					model[dof] = dof < 3 ? units.LengthToModel(value) : value;
+					internalValues[dof] = value;
+					modelValues[dof] = dof < 3 ? units.LengthToModel(value) : value;
 				}
 
-				byNode[nodeId] = all;
-				result.Displacements[nodeId] = model;
+				byNode[nodeId] = internalValues;
+				result.Displacements[nodeId] = modelValues;
 			}
 
 			return byNode;
@@ -638,7 +638,7 @@ namespace Valdelio.Core.Analysis
 						continue;
 
 					double load;
-					load = nodalLoads.TryGetValue(nodeId, out var values0) ? values0[dof] : 0;
+					load = nodalLoads.TryGetValue(nodeId, out var nodeLoad) ? nodeLoad[dof] : 0;
 					values[dof] = ToExternal(internalForces[nodeId][dof] - load, dof, units);
 					restrained = true;
 				}
@@ -781,7 +781,7 @@ namespace Valdelio.Core.Analysis
 			/// <summary>
 			/// Prestress forces at the three nodes in global axes (three components each); null when unstressed.
 			/// </summary>
-			public double[] LocalPrestressForces;
+			public double[] PrestressForces;
 		}
 
 		#endregion
