@@ -110,20 +110,20 @@ namespace Valdelio.Core.Analysis
             double length = units.LengthToModel(internalLength);
 
             // Member end forces arrive in model units; scale them to the internal units the loads use.
-            var start = new Vector3(units.ForceToInternal(end[0]), units.ForceToInternal(end[1]), units.ForceToInternal(end[2]));
-            var moment = new Vector3(units.MomentToInternal(end[3]), units.MomentToInternal(end[4]), units.MomentToInternal(end[5]));
+            var startForce = new Vector3(units.ForceToInternal(end[0]), units.ForceToInternal(end[1]), units.ForceToInternal(end[2]));
+            var startMoment = new Vector3(units.MomentToInternal(end[3]), units.MomentToInternal(end[4]), units.MomentToInternal(end[5]));
 
             List<(Vector3 A, Vector3 B, double S, double E)> distributed = beam.Loads
                 .OfType<LineLoad>()
                 .Select(l => (
                     ToLocal(l.ForcePerLengthStart, l.Axes, axes, units),
                     ToLocal(l.ForcePerLengthEnd, l.Axes, axes, units),
-                    ToInternal(l.StartPosition) * internalLength,
-                    ToInternal(l.EndPosition) * internalLength))
+                    Clamp01(l.StartPosition) * internalLength,
+                    Clamp01(l.EndPosition) * internalLength))
                 .Where(l => l.Item4 > l.Item3)
                 .ToList();
 
-            Vector3 ReactionAt(double xi)
+            Vector3 IntensityAt(double xi)
             {
                 var intensity = Vector3.Zero;
                 foreach (var (la, lb, s, e) in distributed)
@@ -154,7 +154,7 @@ namespace Valdelio.Core.Analysis
             var axis = new Vector3(1, 0, 0);
             Vector3 runningForce = Vector3.Zero, runningSecond = Vector3.Zero;
             double previousX = 0;
-            Vector3 previousReaction = ReactionAt(0);
+            Vector3 previousIntensity = IntensityAt(0);
 
             for (int i = 0; i < stations; i++)
             {
@@ -162,19 +162,19 @@ namespace Valdelio.Core.Analysis
 
                 if (i > 0)
                 {
-                    Vector3 reaction = ReactionAt(xi);
+                    Vector3 intensity = IntensityAt(xi);
                     double step = xi - previousX;
-                    Vector3 force = (previousReaction + reaction) * (0.5 * step);
-                    Vector3 second = (previousReaction * previousX + reaction * xi) * (0.5 * step);
+                    Vector3 force = (previousIntensity + intensity) * (0.5 * step);
+                    Vector3 second = (previousIntensity * previousX + intensity * xi) * (0.5 * step);
                     runningForce += force;
                     runningSecond += second;
-                    previousReaction = reaction;
+                    previousIntensity = intensity;
                     previousX = xi;
                 }
 
                 // Section forces measured from the start node along local x.
-                Vector3 total = start + runningForce;
-                Vector3 localMoment = moment - Vector3.Cross(axis, start) * xi + Vector3.Cross(axis, runningSecond - runningForce * xi);
+                Vector3 total = startForce + runningForce;
+                Vector3 localMoment = startMoment - Vector3.Cross(axis, startForce) * xi + Vector3.Cross(axis, runningSecond - runningForce * xi);
 
                 diagram.X[i] = units.LengthToModel(xi);
                 diagram.N[i] = units.ForceToModel(total.X);
@@ -221,6 +221,6 @@ namespace Valdelio.Core.Analysis
             return axes == LoadAxes.Local ? internalValue : Apply(rotation, internalValue.X, internalValue.Y, internalValue.Z);
         }
 
-        private static double ToInternal(double value) => Math.Max(0, Math.Min(1, value));
+        private static double Clamp01(double value) => Math.Max(0, Math.Min(1, value));
     }
 }
