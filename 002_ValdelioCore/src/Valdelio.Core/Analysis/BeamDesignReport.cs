@@ -85,7 +85,7 @@ namespace Valdelio.Core.Analysis
         // which case drives this member's own combined ratio (its governing list is the one the report shows)
         BeamUtilisation? best = null;
         string governingCase = string.Empty;
-        AnalysisResult? anyResult = null;
+        AnalysisResult? governingResult = null;
 
         foreach (ValueTuple<string, AnalysisResult> c in results)
         {
@@ -94,13 +94,13 @@ namespace Valdelio.Core.Analysis
           if (!ar.MemberEndForces.TryGetValue(b.Id, out double[]? fEnd)) continue;
           BeamUtilisation? uCase = BeamUtilisationFor(model, ar, b, bp.Section, strength, axialOnly, units, fEnd);
           if (uCase == null) continue;
-          if (best == null || uCase.Combined > best.Combined) { best = uCase; governingCase = caseName ?? string.Empty; anyResult = ar; }
+          if (best == null || uCase.Combined > best.Combined) { best = uCase; governingCase = caseName ?? string.Empty; governingResult = ar; }
         }
         if (best == null) continue;
 
         // EC3 flexural buckling per member, gathered from the governing case's result, imperfection factor 0.49.
         double[] gov = best.GoverningForces ?? new double[6]; // governing case's design forces (its worst station)
-        BeamDesign.MemberBuckling eb = BeamDesign.GatherBuckling(b, anyResult ?? results[0].Item2, 1000.0);
+        BeamDesign.MemberBuckling eb = BeamDesign.GatherBuckling(b, governingResult ?? results[0].Item2, 1000.0);
         BucklingResult buck = BeamDesign.FlexuralBuckling(eb, bp.Section, strength, 0.49);
 
         members.Add(new MemberDesignResult

@@ -30,17 +30,17 @@ namespace Valdelio.Core.Reporting
                 throw new System.ArgumentNullException("Model required");
             }
 
-            var live = (cases ?? System.Array.Empty<(string, AnalysisResult)>())
+            var solvedCases = (cases ?? System.Array.Empty<(string, AnalysisResult)>())
                 .Where(c => c.Result is not null)
                 .ToList();
 
-            var report = BeamDesignReport.Build(model, live, strengthOf, units);
+            var report = BeamDesignReport.Build(model, solvedCases, strengthOf, units);
             var members = (onlyMembers != null && onlyMembers.Count > 0) ? report.Members.Where(m => onlyMembers.Contains(m.ElementId)).ToList() : report.Members.ToList();
             var beamsById = model.LineElements.OfType<BeamElement>().ToDictionary(b => b.Id, b => (b.Property as BeamSectionProperty)?.Section);
 
             // Pagination
             bool pageMode = members.Count > 1 || onlyMembers == null || onlyMembers.Count == 0;
-            int sum = pageMode ? Valdelio.Core.Analysis.BeamDesignSheet.SummaryPageCount(members.Count) : 0;
+            int summaryPageCount = pageMode ? Valdelio.Core.Analysis.BeamDesignSheet.SummaryPageCount(members.Count) : 0;
             var pageByMember = new Dictionary<int, int>();
 
             var memberSvgs = new List<string>();
@@ -48,10 +48,10 @@ namespace Valdelio.Core.Reporting
             {
                 var m = members[i];
                 beamsById.TryGetValue(m.ElementId, out CrossSection? section);
-                var govLive = GoverningLive(live, m.GoverningCase);
-                MemberForceDiagram? diagram = govLive != null ? MemberForceDiagram.Sample(model, govLive, m.ElementId, units, 33) : null;
+                var governingResult = GoverningResult(solvedCases, m.GoverningCase);
+                MemberForceDiagram? diagram = governingResult != null ? MemberForceDiagram.Sample(model, governingResult, m.ElementId, units, 33) : null;
                 memberSvgs.Add(Valdelio.Core.Analysis.BeamDesignSheet.BuildMemberSvg(m, diagram, section));
-                pageByMember[m.ElementId] = sum + i + 1;
+                pageByMember[m.ElementId] = summaryPageCount + i + 1;
             }
 
             var svgs = new List<string>();
@@ -73,18 +73,18 @@ namespace Valdelio.Core.Reporting
             return SvgToPdf.Convert(svgs);
         }
 
-        private static AnalysisResult? GoverningLive(
-            IReadOnlyList<(string Name, AnalysisResult Result)> live,
+        private static AnalysisResult? GoverningResult(
+            IReadOnlyList<(string Name, AnalysisResult Result)> solvedCases,
             string? name)
         {
-            if (live.Count == 0)
+            if (solvedCases.Count == 0)
             {
                 return null;
             }
 
             if (!string.IsNullOrEmpty(name))
             {
-                foreach (var (caseName, result) in live)
+                foreach (var (caseName, result) in solvedCases)
                 {
                     if (string.Equals(caseName, name, System.StringComparison.OrdinalIgnoreCase))
                     {
@@ -92,7 +92,7 @@ namespace Valdelio.Core.Reporting
                     }
                 }
             }
-            return live[0].Result;
+            return solvedCases[0].Result;
         }
     }
 }
