@@ -42,7 +42,7 @@ public static class LoadCaseChecker
             issues.Add("No dead/self-weight case — every combination needs a permanent load.");
 
         // Gravity-type loads that push upward (positive Z).
-        int openCrossings = 0;
+        int upwardLoads = 0;
         var gravity = new[] { LoadNature.Dead, LoadNature.SuperimposedDead, LoadNature.Live, LoadNature.LiveRoof, LoadNature.LiveReducible, LoadNature.Snow };
         foreach (Load l in loads)
         {
@@ -52,10 +52,10 @@ public static class LoadCaseChecker
                 : l is AreaVectorLoad av ? av.ForcePerArea
                 : l is LoadPatch lp ? lp.ForcePerArea
                 : Vector3.Zero;
-            if (f.Z > 1e-9) openCrossings++;
+            if (f.Z > 1e-9) upwardLoads++;
         }
-        if (openCrossings > 0)
-            issues.Add(openCrossings + " upward lateral pressure load(s) — check each has an enclosing element on the 'with' sign, or the combinations double-count.");
+        if (upwardLoads > 0)
+            issues.Add(upwardLoads + " upward lateral pressure load(s) — check each has an enclosing element on the 'with' sign, or the combinations double-count.");
 
         if (cases.Count(c => c.Nature == LoadNature.Wind) == 1) notes.Add("Only one wind case — FR2 needs winds from the opposite directions too.");
         if (cases.Count(c => c.Nature == LoadNature.Seismic) == 1) notes.Add("Only one seismic case — FR2 needs seismic from the opposite direction too (and rho).");

@@ -76,7 +76,7 @@ namespace Valdelio.Core.Loads
                 case DesignCode.Asce7:
                 default:
                 {
-                    var list = AciSet(s, AciFalsework(version));
+                    var list = AciSet(s, AciWindFactor(version));
                     if (includeSls) AciServiceSet(list, s);
                     return list;
                 }
@@ -85,7 +85,7 @@ namespace Valdelio.Core.Loads
 
         // Wind factor of the ACI set: 1.6 for versions carrying the marker,
         // 1.0 otherwise.
-        private static double AciFalsework(string version)
+        private static double AciWindFactor(string version)
         {
             var v = version ?? string.Empty;
             return v.Contains("ACI318-19") ? 1.6 : 1.0;
@@ -125,9 +125,9 @@ namespace Valdelio.Core.Loads
             return list;
         }
 
-        private static string NoDot(double v) => v.ToString("G", CultureInfo.InvariantCulture);
+        private static string FormatNumber(double v) => v.ToString("G", CultureInfo.InvariantCulture);
         private static string Factor(double f, string suffix) =>
-            (Math.Abs(f - 1.0) < 1e-9 ? "" : NoDot(f)) + suffix;
+            (Math.Abs(f - 1.0) < 1e-9 ? "" : FormatNumber(f)) + suffix;
 
         /// <summary>Adds the combination once per option term (lettered when
         /// there are several), or once without any option when there are none.</summary>
@@ -311,7 +311,7 @@ namespace Valdelio.Core.Loads
         // =================================================================
         // ACI - strength combinations; the wind factor depends on the version.
         // =================================================================
-        private static List<LoadCombination> AciSet(CaseSets s, double a)
+        private static List<LoadCombination> AciSet(CaseSets s, double windFactor)
         {
             var list = new List<LoadCombination>();
             Add(list, "ULS1", T(1.4, s.Perm, "_WEIGHT"));
@@ -323,11 +323,11 @@ namespace Valdelio.Core.Loads
                 WithOption(1.6, (s.RoofLive, "_ROOF"), (s.Snow, "_SNOW"), (s.Rain, "_RAIN")),
                 T(1, s.Imposed, "_IMPOSED"));
             var companion = WithOption(0.5, (s.Snow, "_SNOW"), (s.RoofLive, "_ROOF"), (s.Rain, "_RAIN")).FirstOrDefault();
-            AddPerCase(list, "ULS4", s.Wind, a, "_WIND",
+            AddPerCase(list, "ULS4", s.Wind, windFactor, "_WIND",
                 new[] { T(1.2, s.Perm, "_WEIGHT"), T(1, s.Imposed, "_IMPOSED"), companion });
             AddPerCase(list, "ULS5", s.Seismic, 1, "_EQ",
                 new[] { T(1.2, s.Perm, "_WEIGHT"), T(1, s.Imposed, "_IMPOSED"), T(0.2, s.Snow, "_SNOW") });
-            AddPerCase(list, "ULS6", s.Wind, a, "_WIND",
+            AddPerCase(list, "ULS6", s.Wind, windFactor, "_WIND",
                 new[] { T(0.9, s.Perm, "_WEIGHT") });
             AddPerCase(list, "ULS7", s.Seismic, 1, "_EQ",
                 new[] { T(0.9, s.Perm, "_WEIGHT") });

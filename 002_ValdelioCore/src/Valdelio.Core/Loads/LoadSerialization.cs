@@ -18,7 +18,7 @@ namespace Valdelio.Core.Loads
                     }
                     return serialized;
 
-                case AddedMassLoad mass when SameDirection(mass.Direction):
+                case AddedMassLoad mass when IsDefaultDirection(mass.Direction):
                     return $"mass;{mass.CaseName};{Serialize(mass.Value)}";
                 case AddedMassLoad mass:
                     return $"mass;{mass.CaseName};{Serialize(mass.Value)};{Serialize(mass.Direction)}";
@@ -59,14 +59,14 @@ namespace Valdelio.Core.Loads
         {
             load = null;
             if (parts.Length < 4 || !TryParseVector(parts[3], out var start)) return false;
-            var caseName = LoadCaseNaming.FromName(parts[1]);
+            var loadCase = LoadCaseNaming.FromName(parts[1]);
             var axes = ParseAxes(parts[2]);
             if (parts.Length >= 7 && TryParseVector(parts[4], out var end) && TryParseDouble(parts[5], out var from) && TryParseDouble(parts[6], out var to))
             {
-                load = new LineLoad(caseName, start, end, from, to, axes);
+                load = new LineLoad(loadCase, start, end, from, to, axes);
                 return true;
             }
-            load = new LineLoad(caseName, start, axes);
+            load = new LineLoad(loadCase, start, axes);
             return true;
         }
 
@@ -127,6 +127,6 @@ namespace Valdelio.Core.Loads
             return false;
         }
         private static LoadAxes ParseAxes(string text) => string.Equals(text?.Trim(), LoadAxes.Local.ToString(), StringComparison.OrdinalIgnoreCase) ? LoadAxes.Local : LoadAxes.Global;
-        private static bool SameDirection(Vector3 value) => Math.Abs(value.X) < 1e-9 && Math.Abs(value.Y) < 1e-9 && Math.Abs(value.Z + 1.0) < 1e-9;
+        private static bool IsDefaultDirection(Vector3 value) => Math.Abs(value.X) < 1e-9 && Math.Abs(value.Y) < 1e-9 && Math.Abs(value.Z + 1.0) < 1e-9;
     }
 }
