@@ -32,9 +32,9 @@ namespace Valdelio.Core.Sections
             CargarUPN(catalogo);
             CargarUPE(catalogo);
             CargarU(catalogo);
-            CargarL(catalogo);
-            CargarLD(catalogo);
-            CargarLLL(catalogo);
+            CargarSH(catalogo);
+            CargarRH(catalogo);
+            CargarCH(catalogo);
             CargarArchivos(catalogo);
             return catalogo;
         }
@@ -110,9 +110,9 @@ namespace Valdelio.Core.Sections
             catalogo[nombre] = new AngleSection(nombre, a, b, t);
         }
 
-        private static void AnadirT(Dictionary<string, CrossSection> catalogo, string nombre, double b, double h, double tw, double tf)
+        private static void AnadirT(Dictionary<string, CrossSection> catalogo, string nombre, double h, double b, double tw, double tf)
         {
-            catalogo[nombre] = new TSection(nombre, b, h, tw, tf);
+            catalogo[nombre] = new TSection(nombre, h, b, tw, tf);
         }
 
         private static void AnadirU(Dictionary<string, CrossSection> catalogo, string nombre, double h, double b, double tw, double tf)
@@ -671,7 +671,7 @@ namespace Valdelio.Core.Sections
         }
 
         // Square hollow sections: side, then 1 to 5 thicknesses.
-        private static void CargarL(Dictionary<string, CrossSection> catalogo)
+        private static void CargarSH(Dictionary<string, CrossSection> catalogo)
         {
             Anadir(catalogo, 40, new double[] { 3, 4, 5 });
             Anadir(catalogo, 50, new double[] { 3, 4, 5, 6.3 });
@@ -692,7 +692,7 @@ namespace Valdelio.Core.Sections
             Anadir(catalogo, 400, new double[] { 12.5, 16, 20 });
         }
 
-        private static void CargarLD(Dictionary<string, CrossSection> catalogo)
+        private static void CargarRH(Dictionary<string, CrossSection> catalogo)
         {
             // Longer side first, then shorter side, then the thicknesses.
             Anadir(catalogo, 50, 30, new double[] { 3, 4 });
@@ -714,7 +714,7 @@ namespace Valdelio.Core.Sections
             Anadir(catalogo, 500, 300, new double[] { 12.5, 16, 20 });
         }
 
-        private static void CargarLLL(Dictionary<string, CrossSection> catalogo)
+        private static void CargarCH(Dictionary<string, CrossSection> catalogo)
         {
             AnadirCircular(catalogo, 42.4, new double[] { 3.2, 4 });
             AnadirCircular(catalogo, 48.3, new double[] { 3.2, 4, 5 });
