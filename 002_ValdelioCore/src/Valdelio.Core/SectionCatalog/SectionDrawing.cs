@@ -52,17 +52,17 @@ namespace Valdelio.Core.Sections
 
         private void Apply(ISection s)
         {
-            double H = s.Height, top = s.TopWidth, bot = s.BottomWidth, wt = s.WebThickness, tft = s.TopFlangeThickness, fbb = s.BottomFlangeThickness;
+            double H = s.Height, top = s.TopWidth, bot = s.BottomWidth, wt = s.WebThickness, tft = s.TopFlangeThickness, bft = s.BottomFlangeThickness;
             double maxW = Math.Max(top, bot) / 2.0;
             // I-shape polygon vertices (ASCII_Z, ASCII_Y): bottom-left → bottom-right (up the right
             // side and web to the top), then top-right → top-left (down the left side and web back
             // to the bottom).
             var outline = new List<(double y, double z)>
             {
-                (-bot / 2.0, -H / 2.0), (bot / 2.0, -H / 2.0), (bot / 2.0, -H / 2.0 + fbb),
-                (wt / 2.0, -H / 2.0 + fbb), (wt / 2.0, H / 2.0 - tft), (top / 2.0, H / 2.0 - tft),
+                (-bot / 2.0, -H / 2.0), (bot / 2.0, -H / 2.0), (bot / 2.0, -H / 2.0 + bft),
+                (wt / 2.0, -H / 2.0 + bft), (wt / 2.0, H / 2.0 - tft), (top / 2.0, H / 2.0 - tft),
                 (top / 2.0, H / 2.0), (-top / 2.0, H / 2.0), (-top / 2.0, H / 2.0 - tft),
-                (-wt / 2.0, H / 2.0 - tft), (-wt / 2.0, -H / 2.0 + fbb), (-bot / 2.0, -H / 2.0 + fbb)
+                (-wt / 2.0, H / 2.0 - tft), (-wt / 2.0, -H / 2.0 + bft), (-bot / 2.0, -H / 2.0 + bft)
             };
             Apply(SectionShapeKind.IBeam, 2 * maxW, H, outline);
             Dimensions = new SectionDimension[]
@@ -126,16 +126,16 @@ namespace Valdelio.Core.Sections
 
         private void Apply(AngleSection a)
         {
-            double Lh = a.LegY, Lv = a.LegZ, t = a.Thickness;
+            double Lv = a.LegY, Lh = a.LegZ, t = a.Thickness;
             var outline = Centered(new List<(double y, double z)>
             {
-                (0, 0), (Lv, 0), (Lv, t), (t, t), (t, Lh), (0, Lh)
-            }, Lv, Lh);
-            Apply(SectionShapeKind.Angle, Lv, Lh, outline);
+                (0, 0), (Lh, 0), (Lh, t), (t, t), (t, Lv), (0, Lv)
+            }, Lh, Lv);
+            Apply(SectionShapeKind.Angle, Lh, Lv, outline);
             Dimensions = new SectionDimension[]
             {
-                new(Tr.Helpers.LegVertical, Lh, SectionDimPlacement.LegVertical),
-                new(Tr.Helpers.SizeZ, Lv, SectionDimPlacement.LegHorizontal),
+                new(Tr.Helpers.LegVertical, Lv, SectionDimPlacement.LegVertical),
+                new(Tr.Helpers.SizeZ, Lh, SectionDimPlacement.LegHorizontal),
                 new(Tr.Helpers.WallThickness, t, SectionDimPlacement.WallThickness)
             };
         }
