@@ -19,18 +19,18 @@ namespace Valdelio.Core.Sections
             if (Parts.Count == 0) throw new ArgumentException("At least one section part is required.", nameof(parts));
 
             double area = 0;
-            double first = 0;
-            double second = 0;
+            double firstMomentY = 0;
+            double firstMomentZ = 0;
             foreach (SectionPlacement placement in Parts)
             {
                 double a = placement.Section.Area;
                 area += a;
-                first += a * placement.OffsetY;
-                second += a * placement.OffsetZ;
+                firstMomentY += a * placement.OffsetY;
+                firstMomentZ += a * placement.OffsetZ;
             }
             Area = area;
-            _centroidY = area > 0 ? first / area : 0;
-            _centroidZ = area > 0 ? second / area : 0;
+            _centroidY = area > 0 ? firstMomentY / area : 0;
+            _centroidZ = area > 0 ? firstMomentZ / area : 0;
 
             double iy = 0, iz = 0, j = 0;
             foreach (SectionPlacement placement in Parts)
