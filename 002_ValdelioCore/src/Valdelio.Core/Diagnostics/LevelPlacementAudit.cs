@@ -128,7 +128,7 @@ public static class LevelPlacementAudit
         var binHeightSum = new Dictionary<long, double>();
         var binLevelNames = new Dictionary<long, HashSet<string>>();
         var nodeCountByLevel = new Dictionary<string, Dictionary<long, int>>(StringComparer.OrdinalIgnoreCase);
-        var geoPointBins = new List<(int Index, string Id, string Name, string Level, double[] Bins)>(geometries.Count);
+        var geoPointHeights = new List<(int Index, string Id, string Name, string Level, double[] Heights)>(geometries.Count);
         var totalNodes = 0;
         var taggedCount = 0;
 
@@ -137,17 +137,17 @@ public static class LevelPlacementAudit
             var g = geometries[i];
             if (g == null)
             {
-                geoPointBins.Add((i, "", "", "", Array.Empty<double>()));
+                geoPointHeights.Add((i, "", "", "", Array.Empty<double>()));
                 continue;
             }
 
             var level = GetLevel(g);
-            var bins = GetPointBins(g).ToArray();
-            geoPointBins.Add((i, g.Id ?? "", g.Name ?? "", level, bins));
+            var heights = GetPointHeights(g).ToArray();
+            geoPointHeights.Add((i, g.Id ?? "", g.Name ?? "", level, heights));
 
             if (level.Length > 0) taggedCount++;
 
-            foreach (var z in bins)
+            foreach (var z in heights)
             {
                 totalNodes++;
                 var bin = BinKey(z, snap);
@@ -190,18 +190,18 @@ public static class LevelPlacementAudit
 
         // --- offset geometries ------------------------------------------
         var offsets = new List<OffsetGeometry>();
-        foreach (var (index, id, name, level, bins) in geoPointBins)
+        foreach (var (index, id, name, level, heights) in geoPointHeights)
         {
             if (!levels.TryGetValue(level, out var levelHeight)) continue; // untagged → out of scope
-            var offsetHeights = bins
+            var offsetHeights = heights
                 .Select(z => Math.Abs(z - levelHeight))
                 .Where(d => d > snap)
                 .ToList();
             if (offsetHeights.Count == 0) continue;
-            var max = useOffsetFilter
+            var withinBound = useOffsetFilter
                 ? offsetHeights.Where(d => d <= maxOffset).ToList()
                 : offsetHeights;
-            if (max.Count == 0) continue;
+            if (withinBound.Count == 0) continue;
             offsets.Add(new OffsetGeometry
             {
                 Index = index,
@@ -209,7 +209,7 @@ public static class LevelPlacementAudit
                 Name = name,
                 Level = level,
                 LevelHeight = levelHeight,
-                MaxOffset = max.Max(),
+                MaxOffset = withinBound.Max(),
                 OffsetNodeCount = offsetHeights.Count
             });
         }
@@ -253,7 +253,7 @@ public static class LevelPlacementAudit
     /// (<see cref="Geometry.MeshGeometry"/> or <see cref="Geometry.PolyhedralBrepGeometry"/>),
     /// or its <see cref="SurfaceAssignment.BoundaryPoints"/> when it has no mesh
     /// vertices; a solid's mesh vertices.</summary>
-    private static IEnumerable<double> GetPointBins(GeometryAssignment g)
+    private static IEnumerable<double> GetPointHeights(GeometryAssignment g)
     {
         switch (g)
         {
