@@ -198,14 +198,14 @@ namespace Valdelio.Core.Meshing
                 if (!moved) { hint = current; return current; }
             }
 
-            for (int guard = 0; guard < TriangleCount; guard++)
+            for (int t = 0; t < TriangleCount; t++)
             {
-                if (!alive[guard]) continue;
+                if (!alive[t]) continue;
                 bool ok = true;
                 for (int k = 0; k < 3 && ok; k++)
-                    ok = Orient(Vertices[Tri(guard, (k + 1) % 3)],
-                                Vertices[Tri(guard, (k + 2) % 3)], p) >= -epsOrient;
-                if (ok) { hint = guard; return guard; }
+                    ok = Orient(Vertices[Tri(t, (k + 1) % 3)],
+                                Vertices[Tri(t, (k + 2) % 3)], p) >= -epsOrient;
+                if (ok) { hint = t; return t; }
             }
             return FirstAlive();
         }

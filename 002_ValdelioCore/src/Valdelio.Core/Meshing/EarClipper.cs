@@ -83,13 +83,13 @@ namespace Valdelio.Core.Meshing
             while (workingIndices.Count > 3 && loops++ < maxLoops)
             {
                 bool removed = false;
-                int head = workingIndices.Count;
+                int remaining = workingIndices.Count;
 
-                for (int i = 0; i < head; i++)
+                for (int i = 0; i < remaining; i++)
                 {
-                    int prevIdx = workingIndices[(i + head - 1) % head];
+                    int prevIdx = workingIndices[(i + remaining - 1) % remaining];
                     int currIdx = workingIndices[i];
-                    int nextIdx = workingIndices[(i + 1) % head];
+                    int nextIdx = workingIndices[(i + 1) % remaining];
 
                     double x1 = px[prevIdx], y1 = py[prevIdx];
                     double x2 = px[currIdx], y2 = py[currIdx];
@@ -105,7 +105,7 @@ namespace Valdelio.Core.Meshing
                     {
                         // Check if any remaining vertex lies inside triangle (prev, curr, next)
                         bool isTriangleEmpty = true;
-                        for (int j = 0; j < head; j++)
+                        for (int j = 0; j < remaining; j++)
                         {
                             int testIdx = workingIndices[j];
                             if (testIdx == prevIdx || testIdx == currIdx || testIdx == nextIdx) continue;
@@ -252,7 +252,7 @@ namespace Valdelio.Core.Meshing
 
             // 2. Ray intersection from hole rightmost vertex
             int n = v.Count;
-            double tStar = double.PositiveInfinity;
+            double nearestX = double.PositiveInfinity;
             int i0 = -1;
 
             for (int i = 0; i < n; i++)
@@ -263,9 +263,9 @@ namespace Valdelio.Core.Meshing
                 {
                     double t = (hpoint.Y - a.Y) / (b.Y - a.Y);
                     double x = a.X + t * (b.X - a.X);
-                    if (x >= (hpoint.X - 1e-12) && x < tStar)
+                    if (x >= (hpoint.X - 1e-12) && x < nearestX)
                     {
-                        tStar = x;
+                        nearestX = x;
                         i0 = i;
                     }
                 }
@@ -299,7 +299,7 @@ namespace Valdelio.Core.Meshing
             var vj = v[j];
 
             // 4. Visibility cone scan
-            double gx = tStar;
+            double gx = nearestX;
             double gy = ny;
             double mx = vj.X;
             double my = vj.Y;
@@ -479,12 +479,12 @@ namespace Valdelio.Core.Meshing
             while (changed && workingIndices.Count > 3)
             {
                 changed = false;
-                int head = workingIndices.Count;
-                for (int i = 0; i < head; i++)
+                int remaining = workingIndices.Count;
+                for (int i = 0; i < remaining; i++)
                 {
-                    int prevIdx = workingIndices[(i + head - 1) % head];
+                    int prevIdx = workingIndices[(i + remaining - 1) % remaining];
                     int currIdx = workingIndices[i];
-                    int nextIdx = workingIndices[(i + 1) % head];
+                    int nextIdx = workingIndices[(i + 1) % remaining];
 
                     double x1 = px[prevIdx], y1 = py[prevIdx];
                     double x2 = px[currIdx], y2 = py[currIdx];
