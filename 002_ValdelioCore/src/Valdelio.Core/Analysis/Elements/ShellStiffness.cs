@@ -17,11 +17,11 @@ namespace Valdelio.Core.Analysis.Elements
             bool membrane = true, bool bending = true)
         {
             double[,] k = new double[18, 18];
-            int[] md = { 0, 1 };
-            int[] bd = { 2, 3, 4 };
+            int[] membraneDofs = { 0, 1 };
+            int[] bendingDofs = { 2, 3, 4 };
 
-            if (membrane && membraneThickness > 0) AssembleMembrane(k, x, y, e, nu, membraneThickness, md);
-            if (bending && bendingThickness > 0) AssembleBending(k, x, y, e, nu, bendingThickness, bd);
+            if (membrane && membraneThickness > 0) AssembleMembrane(k, x, y, e, nu, membraneThickness, membraneDofs);
+            if (bending && bendingThickness > 0) AssembleBending(k, x, y, e, nu, bendingThickness, bendingDofs);
 
             // Small drilling stiffness keeps the matrix non-singular.
             double avg = AverageDiag(k);
@@ -108,7 +108,7 @@ namespace Valdelio.Core.Analysis.Elements
                     c[2] / (2 * area), b[2] / (2 * area) }
             };
             double[,] dm = PlaneStress(e, nu);
-            double[,] kCst = Mat(BtDB(bm, dm), t * area);
+            double[,] kCst = Scaled(BtDB(bm, dm), t * area);
             return kCst;
         }
 
@@ -237,7 +237,7 @@ namespace Valdelio.Core.Analysis.Elements
                             k[a * 6 + idx[i], bb * 6 + idx[j]] += kb[a * 3 + i, bb * 3 + j];
         }
 
-        static double[,] Mat(double[,] a, double k)
+        static double[,] Scaled(double[,] a, double k)
         {
             int n = a.GetLength(0), m = a.GetLength(1);
             var r = new double[n, m];
