@@ -41,7 +41,7 @@ public readonly struct SolverUnits
     }
 
     /// <summary>The model is in metres, the solver sees millimetres.</summary>
-    public static SolverUnits Metres => new SolverUnits(ForceKnToN);
+    public static SolverUnits Metres => new SolverUnits(1000.0);
 
     /// <summary>The model is already in solver millimetres.</summary>
     public static SolverUnits Millimetres => new SolverUnits(1.0);
