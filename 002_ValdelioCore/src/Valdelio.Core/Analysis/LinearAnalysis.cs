@@ -118,7 +118,7 @@ namespace Valdelio.Core.Analysis
 			var nodalLoads = ConvertNodalLoads(model, units, loadCaseName, beams, shells, map, result.Warnings);
 			var loadVector = new double[map.EquationCount];
 			foreach (int id in map.NodeIds)
-				for (int i = 0; i < 6; i++)
+				for (int i = 0; i < DofsPerNode; i++)
 				{
 					int eq = map.Equation(id, i);
 					if (eq >= 0 && nodalLoads.TryGetValue(id, out var nodeLoad)) loadVector[eq] += nodeLoad[i];
@@ -341,8 +341,8 @@ namespace Valdelio.Core.Analysis
 		{
 			var equations = new int[18];
 			for (int node = 0; node < 3; node++)
-				for (int dof = 0; dof < 6; dof++)
-					equations[node * 6 + dof] = map.Equation(data.Nodes[node], dof);
+				for (int dof = 0; dof < DofsPerNode; dof++)
+					equations[node * DofsPerNode + dof] = map.Equation(data.Nodes[node], dof);
 			for (int i = 0; i < 18; i++)
 			{
 				if (equations[i] < 0)
@@ -412,7 +412,7 @@ namespace Valdelio.Core.Analysis
 			if (rows.Count == 0) return false;
 
 			var idx = new int[12];
-			for (int i = 0; i < 6; i++) { idx[i] = map.Equation(link.Start.Id, i); idx[6 + i] = map.Equation(link.End.Id, i); }
+			for (int i = 0; i < DofsPerNode; i++) { idx[i] = map.Equation(link.Start.Id, i); idx[DofsPerNode + i] = map.Equation(link.End.Id, i); }
 
 			foreach (var r in rows)
 			{
@@ -438,8 +438,8 @@ namespace Valdelio.Core.Analysis
 		{
 			var equations = new int[12];
 			for (int node = 0; node < 2; node++)
-				for (int dof = 0; dof < 6; dof++)
-					equations[node * 6 + dof] = map.Equation(data.Nodes[node], dof);
+				for (int dof = 0; dof < DofsPerNode; dof++)
+					equations[node * DofsPerNode + dof] = map.Equation(data.Nodes[node], dof);
 			return equations;
 		}
 
@@ -473,7 +473,7 @@ namespace Valdelio.Core.Analysis
 			string loadCaseName, List<BeamElementData> beams, List<ShellElementData> shells, DofMap map,
 			List<string> warnings)
 		{
-			var result = map.NodeIds.ToDictionary(id => id, _ => new double[6]);
+			var result = map.NodeIds.ToDictionary(id => id, _ => new double[DofsPerNode]);
 
 			foreach (PointLoad pl in model.Loads)
 			{
@@ -498,8 +498,8 @@ namespace Valdelio.Core.Analysis
 				{
 					if (!result.TryGetValue(beam.Nodes[node], out var values))
 						continue;
-					for (int dof = 0; dof < 6; dof++)
-						values[dof] += forces[node * 6 + dof];
+					for (int dof = 0; dof < DofsPerNode; dof++)
+						values[dof] += forces[node * DofsPerNode + dof];
 				}
 			}
 
@@ -571,9 +571,9 @@ namespace Valdelio.Core.Analysis
 			var byNode = new Dictionary<int, double[]>();
 			foreach (int nodeId in map.NodeIds)
 			{
-				var internalValues = new double[6];
-				var modelValues = new double[6];
-				for (int dof = 0; dof < 6; dof++)
+				var internalValues = new double[DofsPerNode];
+				var modelValues = new double[DofsPerNode];
+				for (int dof = 0; dof < DofsPerNode; dof++)
 				{
 					int eq = map.Equation(nodeId, dof);
 					double value = eq >= 0 ? displacements[eq] : 0.0;
@@ -595,44 +595,44 @@ namespace Valdelio.Core.Analysis
 			List<ShellElementData> shells, Dictionary<int, double[]> displacements,
 			Dictionary<int, double[]> nodalLoads, AnalysisResult result)
 		{
-			var internalForces = map.NodeIds.ToDictionary(id => id, _ => new double[6]);
+			var internalForces = map.NodeIds.ToDictionary(id => id, _ => new double[DofsPerNode]);
 
 			foreach (var shell in shells)
 			{
 				var displacementValues = new double[18];
 				for (int node = 0; node < 3; node++)
-					Array.Copy(displacements[shell.Nodes[node]], 0, displacementValues, node * 6, 6);
+					Array.Copy(displacements[shell.Nodes[node]], 0, displacementValues, node * DofsPerNode, DofsPerNode);
 				var force = Multiply(shell.GlobalStiffness, displacementValues);
 				for (int node = 0; node < 3; node++)
-					for (int dof = 0; dof < 6; dof++)
-						internalForces[shell.Nodes[node]][dof] += force[node * 6 + dof];
+					for (int dof = 0; dof < DofsPerNode; dof++)
+						internalForces[shell.Nodes[node]][dof] += force[node * DofsPerNode + dof];
 			}
 
 			foreach (var beam in beams)
 			{
 				var displacementValues = new double[12];
 				for (int node = 0; node < 2; node++)
-					Array.Copy(displacements[beam.Nodes[node]], 0, displacementValues, node * 6, 6);
+					Array.Copy(displacements[beam.Nodes[node]], 0, displacementValues, node * DofsPerNode, DofsPerNode);
 
 				var local = BeamStiffness.ToLocalVector(displacementValues, beam.Axes);
 				var elastic = Multiply(beam.LocalStiffness, local);
 				var end = new double[12];
 				for (int i = 0; i < 12; i++)
-					end[i] = ToExternal(elastic[i] - beam.FixedEndForces[i], i % 6, units);
+					end[i] = ToExternal(elastic[i] - beam.FixedEndForces[i], i % DofsPerNode, units);
 
 				result.MemberEndForces[beam.Element.Id] = end;
 
 				var global = Multiply(beam.GlobalStiffness, displacementValues);
 				for (int node = 0; node < 2; node++)
-					for (int dof = 0; dof < 6; dof++)
-						internalForces[beam.Nodes[node]][dof] += global[node * 6 + dof];
+					for (int dof = 0; dof < DofsPerNode; dof++)
+						internalForces[beam.Nodes[node]][dof] += global[node * DofsPerNode + dof];
 			}
 
 			foreach (int nodeId in map.NodeIds)
 			{
-				var values = new double[6];
+				var values = new double[DofsPerNode];
 				bool restrained = false;
-				for (int dof = 0; dof < 6; dof++)
+				for (int dof = 0; dof < DofsPerNode; dof++)
 				{
 					if (!map.IsRestrained(nodeId, dof))
 						continue;
@@ -745,7 +745,7 @@ namespace Valdelio.Core.Analysis
 		internal static string FormatSingularity(SingularMatrixException exception, DofMap map)
 		{
 			foreach (int nodeId in map.NodeIds)
-				for (int dof = 0; dof < 6; dof++)
+				for (int dof = 0; dof < DofsPerNode; dof++)
 					if (map.Equation(nodeId, dof) == exception.Dof)
 					{
 						string[] names = { "X", "Y", "Z", "Rx", "Ry", "Rz" };
