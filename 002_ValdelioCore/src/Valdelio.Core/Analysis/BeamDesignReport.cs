@@ -131,7 +131,7 @@ namespace Valdelio.Core.Analysis
     {
       if (units.HasValue)
       {
-        MemberForceDiagram? d = MemberForceDiagram.Sample(model, r, b.Id, units.Value, 33);
+        MemberForceDiagram? d = MemberForceDiagram.Sample(model, r, b.Id, units.Value, BeamDesign.DefaultCheckStations);
         if (d != null) return BeamDesign.CheckMemberStations(b.Id, d.StationForces(), section, strength, axialOnly);
       }
       return BeamDesign.CheckMember(b.Id, endForces, section, strength, axialOnly);

@@ -156,7 +156,7 @@ public static class SectionOptimizer
                 // the forces along the member — a mid-span moment must not
                 // hide behind the ends
                 var stations = units is { } sampledUnits
-                    ? MemberForceDiagram.Sample(model, loadCase, beam.Id, sampledUnits, 33)?.StationForces()
+                    ? MemberForceDiagram.Sample(model, loadCase, beam.Id, sampledUnits, BeamDesign.DefaultCheckStations)?.StationForces()
                     : null;
                 demands.Add(new MemberDemand
                 {
