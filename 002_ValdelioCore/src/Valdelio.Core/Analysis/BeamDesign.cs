@@ -102,9 +102,9 @@ namespace Valdelio.Core.Analysis
                 var forces = stations[s];
                 if (forces == null || forces.Length < 6) { continue; }
 
-                double axial = area > 0 ? Math.Abs(forces[0]) * 1000 / area : 0;
-                double bY = axialOnly || zy <= 0 ? 0 : Math.Abs(forces[4]) * 1e6 / zy;
-                double bZ = axialOnly || zz <= 0 ? 0 : Math.Abs(forces[5]) * 1e6 / zz;
+                double axial = area > 0 ? Math.Abs(forces[0]) * SolverUnits.ForceKnToN / area : 0;
+                double bY = axialOnly || zy <= 0 ? 0 : Math.Abs(forces[4]) * SolverUnits.MomentKnmToNmm / zy;
+                double bZ = axialOnly || zz <= 0 ? 0 : Math.Abs(forces[5]) * SolverUnits.MomentKnmToNmm / zz;
 
                 double axialRatio = axial / designStrength;
                 double bendingYRatio = bY / designStrength;
@@ -183,7 +183,7 @@ namespace Valdelio.Core.Analysis
             }
 
             // N_b = χ·A·fy (kN); utilisation = N / N_b.
-            result.Resistance = result.Chi * area * fy / 1000;
+            result.Resistance = result.Chi * area * fy / SolverUnits.ForceKnToN;
             result.Utilisation = result.Resistance > 0 ? result.CompressionForce / result.Resistance : 0;
             result.Relevant = true;
             return result;
