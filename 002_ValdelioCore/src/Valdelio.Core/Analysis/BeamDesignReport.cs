@@ -45,7 +45,7 @@ namespace Valdelio.Core.Analysis
     public double MeanUtilisation => Members.Count == 0 ? 0 : Members.Average(m => m.Combined);
 
     /// <summary>The member with the worst utilisation, or <c>null</c>.</summary>
-    public MemberDesignResult? Worst => Members.Count == 0 ? (MemberDesignResult?)null : Members.Aggregate((a, b) => b.Combined > a.Combined ? b : a);
+    public MemberDesignResult? Worst => Members.Count == 0 ? null : Members.Aggregate((a, b) => b.Combined > a.Combined ? b : a);
 
     /// <summary>Distinct cross-section designations present in the report.</summary>
     public IReadOnlyList<string> Sections => Members.Select(m => m.Section).Where(s => !string.IsNullOrEmpty(s)).Distinct().OrderBy(s => s).ToList();

@@ -74,7 +74,7 @@ namespace Valdelio.Core.Loads
         {
             load = null;
             if (parts.Length < 3 || !TryParseDouble(parts[2], out var value)) return false;
-            Vector3? direction = parts.Length >= 4 && TryParseVector(parts[3], out var parsed) ? parsed : (Vector3?)null;
+            Vector3? direction = parts.Length >= 4 && TryParseVector(parts[3], out var parsed) ? parsed : null;
             load = new AddedMassLoad(LoadCaseNaming.FromName(parts[1]), value, MassDistribution.Auto, direction);
             return true;
         }
