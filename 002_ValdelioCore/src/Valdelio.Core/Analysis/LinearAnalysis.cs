@@ -637,8 +637,7 @@ namespace Valdelio.Core.Analysis
 					if (!map.IsRestrained(nodeId, dof))
 						continue;
 
-					double load;
-					load = nodalLoads.TryGetValue(nodeId, out var nodeLoad) ? nodeLoad[dof] : 0;
+					double load = nodalLoads.TryGetValue(nodeId, out var nodeLoad) ? nodeLoad[dof] : 0;
 					values[dof] = ToExternal(internalForces[nodeId][dof] - load, dof, units);
 					restrained = true;
 				}
