@@ -56,10 +56,10 @@ namespace Valdelio.Core.Analysis.Elements
 
             if (rollDegrees != 0.0)
             {
-                double a = Math.Cos(rollDegrees * Math.PI / 180.0);
-                double s = Math.Sin(rollDegrees * Math.PI / 180.0);
-                Vector3 yRolled = Add(Scale(y, a), Scale(z, s));
-                Vector3 zRolled = Add(Scale(y, -s), Scale(z, a));
+                double cos = Math.Cos(rollDegrees * Math.PI / 180.0);
+                double sin = Math.Sin(rollDegrees * Math.PI / 180.0);
+                Vector3 yRolled = Add(Scale(y, cos), Scale(z, sin));
+                Vector3 zRolled = Add(Scale(y, -sin), Scale(z, cos));
                 y = yRolled;
                 z = zRolled;
             }
