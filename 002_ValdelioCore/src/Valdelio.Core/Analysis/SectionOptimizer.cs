@@ -383,14 +383,14 @@ public static class SectionOptimizer
             group.Add(sorted[index]);
         }
         // the highest utilisation of the group's members
-        var limit = 0.0;
+        var highest = 0.0;
         foreach (var task in tasks)
         {
             // the member's section is the smallest group size at or above its
             // own floor
             var index = range.First(i => i >= task.FloorIndex);
             var utilisations = utilisationOf(task, sorted[index]);
-            limit = Math.Max(limit, utilisations.Combined);
+            highest = Math.Max(highest, utilisations.Combined);
             optimization.Choices.Add(new SectionChoice
             {
                 ElementId = task.Element.Id,
@@ -407,7 +407,7 @@ public static class SectionOptimizer
             category, tasks.Count, group.Count) +
             string.Format(" ({0}), highest utilisation {1}.",
             string.Join(", ", group.Select(s => s.StandardName)),
-            limit));
+            highest));
     }
 
     /// <summary>
@@ -427,10 +427,10 @@ public static class SectionOptimizer
         {
             var k = (int)Math.Ceiling(j * n / (double)count) - 1;
             k = Math.Min(n - 1, Math.Max(0, k));
-            var section = indices[k];
-            if (range.Count == 0 || section != range[range.Count - 1])
+            var index = indices[k];
+            if (range.Count == 0 || index != range[range.Count - 1])
             {
-                   range.Add(section);
+                   range.Add(index);
             }
         }
         if (range[range.Count - 1] != indices[n - 1])
