@@ -57,15 +57,15 @@ public static class E2kCommands
     public const string LineAssign = "LINEASSIGN";
     public const string AreaAssign = "AREAASSIGN";
     public const string AssignSection = "SECTION";
-    public const string AssignStory = "CARDINALPT";
-    public const string CardinalPoint = "ANG";
-    public const string BucklingOverride = "RELEASE";
+    public const string CardinalPoint = "CARDINALPT";
+    public const string Angle = "ANG";
+    public const string Release = "RELEASE";
     public const string ModifierPrefix = "PROPMOD";
 
     // $ POINT ASSIGNS and $ POINT SPRING PROPERTIES
     public const string PointAssign = "POINTASSIGN";
-    public const string PointAssignStory = "RESTRAINT";
-    public const string AssignInsertionPoint = "SPRINGPROP";
+    public const string Restraint = "RESTRAINT";
+    public const string SpringProperty = "SPRINGPROP";
     public const string PointSpring = "POINTSPRING";
     public const string Ux = "UX";
     public const string Uy = "UY";

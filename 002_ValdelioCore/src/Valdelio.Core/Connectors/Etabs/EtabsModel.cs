@@ -217,9 +217,9 @@ public sealed class EtabsModel
                 r.Tokens[0].Value,
                 r.Tokens[1].Value,
                 r.GetString(E2kCommands.AssignSection),
-                r.GetDouble(E2kCommands.AssignStory) is { } st ? (int)Math.Round(st) : (int?)null,
-                r.GetDouble(E2kCommands.CardinalPoint) ?? 0,
-                r.GetString(E2kCommands.BucklingOverride),
+                r.GetDouble(E2kCommands.CardinalPoint) is { } cardinalPoint ? (int)Math.Round(cardinalPoint) : (int?)null,
+                r.GetDouble(E2kCommands.Angle) ?? 0,
+                r.GetString(E2kCommands.Release),
                 ReadModifiers(r)))
             .ToList();
 
@@ -234,8 +234,8 @@ public sealed class EtabsModel
             .Where(r => r.Tokens.Count >= 2)
             .Select(r => new EtabsPointAssign(
                 r.Tokens[0].Value, r.Tokens[1].Value,
-                r.GetString(E2kCommands.PointAssignStory),
-                r.GetString(E2kCommands.AssignInsertionPoint)))
+                r.GetString(E2kCommands.Restraint),
+                r.GetString(E2kCommands.SpringProperty)))
             .ToList();
 
         // Point springs merge their cards per spring name, field by field —
