@@ -36,9 +36,9 @@ public static class E2kCommands
 
     // $ SLAB PROPERTIES, $ WALL PROPERTIES, $ DECK PROPERTIES
     public const string ShellProperty = "SHELLPROP";
-    public const string Thickness = "SLABTHICKNESS";
-    public const string MembraneThickness = "WALLTHICKNESS";
-    public const string BendingThickness = "DECKSLABDEPTH";
+    public const string SlabThickness = "SLABTHICKNESS";
+    public const string WallThickness = "WALLTHICKNESS";
+    public const string DeckSlabDepth = "DECKSLABDEPTH";
     public const string ShellType = "MODELINGTYPE";
     public const string ShellPropertyType = "PROPTYPE";
     public const string ShellWall = "Wall";
@@ -79,7 +79,7 @@ public static class E2kCommands
 
     // $ LOAD PATTERNS, $ STATIC LOADS (older files) and $ LOAD COMBINATIONS
     public const string LoadPattern = "LOADPATTERN";
-    public const string ComboCaseType = "LOADCASE";
+    public const string LoadCase = "LOADCASE";
     public const string Combo = "COMBO";
     public const string ComboLoadCase = "LOADCASE";
     public const string ComboCombo = "COMBO";
@@ -94,7 +94,7 @@ public static class E2kCommands
     public const string LoadValue = "FVAL";
     public const string LoadValueStart = "FSTART";
     public const string LoadValueEnd = "FEND";
-    public const string Value = "T";
+    public const string Temperature = "T";
     public const string ValueStart = "MSTART";
     public const string ValueEnd = "MEND";
     public const string LoadDistI = "RDSTART";

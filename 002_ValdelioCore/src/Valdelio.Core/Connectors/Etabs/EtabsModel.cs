@@ -164,9 +164,9 @@ public sealed class EtabsModel
             if (!shells.TryGetValue(name, out var p))
                 shells[name] = p = new EtabsShellProperty { Name = name };
             p.Material ??= r.GetString(E2kCommands.Material);
-            p.Thickness ??= r.GetDouble(E2kCommands.Thickness)
-                         ?? r.GetDouble(E2kCommands.MembraneThickness)
-                         ?? r.GetDouble(E2kCommands.BendingThickness);
+            p.Thickness ??= r.GetDouble(E2kCommands.SlabThickness)
+                         ?? r.GetDouble(E2kCommands.WallThickness)
+                         ?? r.GetDouble(E2kCommands.DeckSlabDepth);
             p.ModelingType ??= r.GetString(E2kCommands.ShellType);
             if (p.Kind == EtabsShellKind.Unknown)
             {
@@ -274,7 +274,7 @@ public sealed class EtabsModel
 
             var member = r.GetString(E2kCommands.ComboLoadCase)
                       ?? r.GetString(E2kCommands.ComboCombo)
-                      ?? r.GetString(E2kCommands.ComboCaseType);
+                      ?? r.GetString(E2kCommands.LoadCase);
             if (member is not null)
                 combo.Components.Add(new EtabsComboComponent(member, r.GetDouble(E2kCommands.ComboScaleFactor) ?? 1));
         }
@@ -307,7 +307,7 @@ public sealed class EtabsModel
 
         var patterns = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         foreach (var r in file.WithCommand(E2kCommands.LoadPattern)
-                              .Concat(file.WithCommand(E2kCommands.ComboCaseType)))
+                              .Concat(file.WithCommand(E2kCommands.LoadCase)))
         {
             var name = r.Name;
             if (name is null || patterns.ContainsKey(name)) continue;
@@ -362,7 +362,7 @@ public sealed class EtabsModel
     /// <summary>Read one load applied to an area, frame or point.</summary>
     internal static EtabsObjectLoad ReadLoad(E2kRecord rec, EtabsLoadTarget target)
     {
-        var uniform = rec.GetDouble(E2kCommands.LoadValue) ?? rec.GetDouble(E2kCommands.Value);
+        var uniform = rec.GetDouble(E2kCommands.LoadValue) ?? rec.GetDouble(E2kCommands.Temperature);
         var value = uniform ?? rec.GetDouble(E2kCommands.LoadValueStart) ?? rec.GetDouble(E2kCommands.ValueStart) ?? 0;
         var valueEnd = uniform ?? rec.GetDouble(E2kCommands.LoadValueEnd) ?? rec.GetDouble(E2kCommands.ValueEnd)
                     ?? value;
@@ -374,7 +374,7 @@ public sealed class EtabsModel
             Object = rec.Tokens.Count > 0 ? rec.Tokens[0].Value : string.Empty,
             Story = rec.Tokens.Count > 1 ? rec.Tokens[1].Value : string.Empty,
             LoadPattern = rec.GetString(E2kCommands.LoadPatternField)
-                       ?? rec.GetString(E2kCommands.ComboCaseType)
+                       ?? rec.GetString(E2kCommands.LoadCase)
                        ?? rec.GetString(E2kCommands.ComboLoadCase)
                        ?? string.Empty,
             Direction = rec.GetString(E2kCommands.LoadDirection),
