@@ -46,11 +46,11 @@ public sealed class EtabsModel
     /// <summary>COMBOS + COMBO DEFINITION.</summary>
     public IReadOnlyList<EtabsCombo> Combos { get; private set; } = Array.Empty<EtabsCombo>();
 
-    /// <summary>GROUPS ASSIGNS — Line group: Group → member lines.</summary>
+    /// <summary>GROUPS ASSIGNS — Line member → the groups it belongs to.</summary>
     public IReadOnlyDictionary<string, System.Collections.Generic.List<string>> LineGroups { get; private set; } =
         new Dictionary<string, System.Collections.Generic.List<string>>();
 
-    /// <summary>GROUPS ASSIGNS — Area group: Group → member areas.</summary>
+    /// <summary>GROUPS ASSIGNS — Area member → the groups it belongs to.</summary>
     public IReadOnlyDictionary<string, System.Collections.Generic.List<string>> AreaGroups { get; private set; } =
         new Dictionary<string, System.Collections.Generic.List<string>>();
 
@@ -191,8 +191,8 @@ public sealed class EtabsModel
             if (r.Tokens.Count < 4) continue;
             var name = r.Tokens[0].Value;
             var type = ParseLineType(r.Tokens[1].Value);
-            var cData = r.Tokens.Count > 4 && int.TryParse(r.Tokens[4].Value, out var cd) ? cd : 0;
-            lines[name] = new EtabsLine(name, type, r.Tokens[2].Value, r.Tokens[3].Value, cData);
+            var levelOffset = r.Tokens.Count > 4 && int.TryParse(r.Tokens[4].Value, out var offset) ? offset : 0;
+            lines[name] = new EtabsLine(name, type, r.Tokens[2].Value, r.Tokens[3].Value, levelOffset);
         }
         model.Lines = lines;
 
@@ -280,8 +280,9 @@ public sealed class EtabsModel
         }
         model.Combos = combos;
 
-        // Groups — the member object is the record's first token, its kind the
-        // second and the group's name the third. Line and area groups are kept in
+        // Groups — the group's name is the record's first token, the member
+        // object's kind the second and its name the third; each member keeps the
+        // groups it belongs to. Line and area members are kept in
         // separate maps because a Name-scoped selector on a line group must not
         // also select an area that happens to share the name.
         var lineGroups = new Dictionary<string, List<string>>(StringComparer.Ordinal);
@@ -289,7 +290,7 @@ public sealed class EtabsModel
         foreach (var r in file.WithCommand(E2kCommands.Group))
         {
             if (r.Tokens.Count < 3) continue;
-            var member = r.Tokens[0].Value;
+            var group = r.Tokens[0].Value;
             var dict = r.Tokens[1].Value.ToUpperInvariant() switch
             {
                 E2kCommands.Line => lineGroups,
@@ -297,10 +298,10 @@ public sealed class EtabsModel
                 _ => null,
             };
             if (dict is null) continue;
-            var group = r.Tokens[2].Value;
-            if (!dict.TryGetValue(group, out var members))
-                dict[group] = members = new List<string>();
-            if (!members.Contains(member)) members.Add(member);
+            var member = r.Tokens[2].Value;
+            if (!dict.TryGetValue(member, out var groups))
+                dict[member] = groups = new List<string>();
+            if (!groups.Contains(group)) groups.Add(group);
         }
         model.LineGroups = lineGroups;
         model.AreaGroups = areaGroups;
