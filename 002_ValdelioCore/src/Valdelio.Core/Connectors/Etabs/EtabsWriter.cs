@@ -65,11 +65,11 @@ namespace Valdelio.Core.Connectors.Etabs
             if (!string.IsNullOrWhiteSpace(options.Title2))
                 o.Row(Keywords.Title2, Quote(options.Title2));
 
-            o.Row(Keywords.Format, Keywords.ProgramName, Number(LengthFromMillimetres(options.MergeToleranceMm)));
+            o.Row(Keywords.Preference, Keywords.MergeTolerance, Number(LengthFromMillimetres(options.MergeToleranceMm)));
 
             if (!string.IsNullOrWhiteSpace(options.LiveLoadReductionMethod))
-                o.Row(Keywords.LiveLoad, Keywords.UserReductionCoefficient,
-                      Quote(options.LiveLoadReductionMethod), Keywords.ReductionOption, Quote(Keywords.ReductionOptionValue));
+                o.Row(Keywords.LiveLoadReduction, Keywords.ReductionMethod,
+                      Quote(options.LiveLoadReductionMethod), Keywords.UseDefaultMinimum, Quote(Keywords.Yes));
 
             var stack = LevelStack.Build(model, options, lengthToMetres);
 
@@ -112,17 +112,17 @@ namespace Valdelio.Core.Connectors.Etabs
             o.Table(Keywords.FrameSections);
             foreach (var group in model.Properties.OfType<BeamSectionProperty>().GroupBy(p => p.Name).Select(g => g.First()))
             {
-                var (shape, outer, inner, height, width) = Sap2000Writer.ResolveBeamSection(group.Section);
+                var (shape, depth, width, flangeThickness, webThickness) = Sap2000Writer.ResolveBeamSection(group.Section);
                 var record = new List<string>
                 {
                     Keywords.FrameSection, Quote(group.Name),
                     Keywords.Material, Quote(group.Material.Name),
                     Keywords.Shape, Quote(shape)
                 };
-                if (outer > 0.0)  { record.Add(Keywords.OuterDimension);  record.Add(Number(LengthFromMillimetres(outer))); }
-                if (inner > 0.0)  { record.Add(Keywords.InnerDimension);  record.Add(Number(LengthFromMillimetres(inner))); }
-                if (height > 0.0) { record.Add(Keywords.SectionDepth);    record.Add(Number(LengthFromMillimetres(height))); }
-                if (width > 0.0)  { record.Add(Keywords.SectionWidth);    record.Add(Number(LengthFromMillimetres(width))); }
+                if (depth > 0.0)           { record.Add(Keywords.Depth);           record.Add(Number(LengthFromMillimetres(depth))); }
+                if (width > 0.0)           { record.Add(Keywords.Width);           record.Add(Number(LengthFromMillimetres(width))); }
+                if (flangeThickness > 0.0) { record.Add(Keywords.FlangeThickness); record.Add(Number(LengthFromMillimetres(flangeThickness))); }
+                if (webThickness > 0.0)    { record.Add(Keywords.WebThickness);    record.Add(Number(LengthFromMillimetres(webThickness))); }
                 o.Row(record.ToArray());
             }
 
@@ -130,7 +130,7 @@ namespace Valdelio.Core.Connectors.Etabs
             foreach (var group in model.Properties.OfType<ShellSectionProperty>().GroupBy(p => p.Name).Select(g => g.First()))
                 o.Row(Keywords.ShellSection,
                     Quote(group.Name),
-                    Keywords.ModelByMaterial, Quote(Keywords.ModelByMaterialYes),
+                    Keywords.PropertyType, Quote(Keywords.Slab),
                     Keywords.Material, Quote(group.Material.Name),
                     Keywords.ShellType, Quote(ShellTypeName(group.Type)),
                     Keywords.Thickness, Number(LengthFromMillimetres(group.Thickness)));
@@ -286,7 +286,7 @@ namespace Valdelio.Core.Connectors.Etabs
                 => density * KilonewtonsPerKilogram * forceToEtabs / (lengthToEtabs * lengthToEtabs * lengthToEtabs);
 
             string FrameName(BeamElement element)
-                => frameNames.Allocate(Orientation(element) == Keywords.Column ? Keywords.TemperatureUnit : Keywords.InnerDimension);
+                => frameNames.Allocate(Orientation(element) == Keywords.Column ? Keywords.TemperatureUnit : Keywords.Width);
 
             string AreaName(ShellElement element) => areaNames.Allocate(Keywords.AreaPrefix);
 

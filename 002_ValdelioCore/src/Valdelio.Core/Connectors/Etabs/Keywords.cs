@@ -21,12 +21,12 @@ namespace Valdelio.Core.Connectors.Etabs
         public const string TemperatureUnit = "C";
         public const string Title1 = "TITLE1";
         public const string Title2 = "TITLE2";
-        public const string Format = "PREFERENCE";
-        public const string ProgramName = "MERGETOL";
-        public const string LiveLoad = "RLLF";
-        public const string UserReductionCoefficient = "METHOD";
-        public const string ReductionOption = "USEDEFAULTMIN";
-        public const string ReductionOptionValue = "YES";
+        public const string Preference = "PREFERENCE";
+        public const string MergeTolerance = "MERGETOL";
+        public const string LiveLoadReduction = "RLLF";
+        public const string ReductionMethod = "METHOD";
+        public const string UseDefaultMinimum = "USEDEFAULTMIN";
+        public const string Yes = "YES";
         public const string NewtonUnit = "N";
         public const string KilonewtonUnit = "KN";
         public const string PoundUnit = "LB";
@@ -68,16 +68,16 @@ namespace Valdelio.Core.Connectors.Etabs
         public const string FrameSections = "FRAME SECTIONS";
         public const string FrameSection = "FRAMESECTION";
         public const string Shape = "SHAPE";
-        public const string OuterDimension = "D";
-        public const string InnerDimension = "B";
-        public const string SectionDepth = "TF";
-        public const string SectionWidth = "TW";
+        public const string Depth = "D";
+        public const string Width = "B";
+        public const string FlangeThickness = "TF";
+        public const string WebThickness = "TW";
 
         // $ SLAB PROPERTIES
         public const string ShellSections = "SLAB PROPERTIES";
         public const string ShellSection = "SHELLPROP";
-        public const string ModelByMaterial = "PROPTYPE";
-        public const string ModelByMaterialYes = "Slab";
+        public const string PropertyType = "PROPTYPE";
+        public const string Slab = "Slab";
         public const string ShellType = "MODELINGTYPE";
         public const string Thickness = "SLABTHICKNESS";
         public const string Membrane = "Membrane";
