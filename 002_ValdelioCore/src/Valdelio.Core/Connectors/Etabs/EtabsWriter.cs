@@ -286,7 +286,7 @@ namespace Valdelio.Core.Connectors.Etabs
                 => density * KilonewtonsPerKilogram * forceToEtabs / (lengthToEtabs * lengthToEtabs * lengthToEtabs);
 
             string FrameName(BeamElement element)
-                => frameNames.Allocate(Orientation(element) == Keywords.Column ? Keywords.TemperatureUnit : Keywords.Width);
+                => frameNames.Allocate(Orientation(element) == Keywords.Column ? Keywords.ColumnPrefix : Keywords.BeamPrefix);
 
             string AreaName(ShellElement element) => areaNames.Allocate(Keywords.AreaPrefix);
 

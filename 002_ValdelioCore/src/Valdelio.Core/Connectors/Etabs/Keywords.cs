@@ -96,6 +96,8 @@ namespace Valdelio.Core.Connectors.Etabs
         public const string Area = "AREA";
         public const string AreaWithOffsets = "PANEL";
         public const string AreaWithoutOffsets = "FLOOR";
+        public const string ColumnPrefix = "C";
+        public const string BeamPrefix = "B";
         public const string AreaPrefix = "F";
 
         // $ LINE ASSIGNS and $ AREA ASSIGNS
