@@ -14,7 +14,7 @@ using Valdelio.Core.StructuralModels;
 namespace Valdelio.Core.Connectors.Etabs
 {
     /// <summary>
-    /// Writes a <see cref="StructuralModel"/> as an ETABS text file (.F2K).
+    /// Writes a <see cref="StructuralModel"/> as an ETABS text file (.e2k).
     /// </summary>
     public static class EtabsWriter
     {
@@ -28,7 +28,7 @@ namespace Valdelio.Core.Connectors.Etabs
         private const double MetresPerMillimetre = 0.001;
 
         /// <summary>
-        /// Serialises <paramref name="model"/> to an F2K string.
+        /// Serialises <paramref name="model"/> to an e2k string.
         /// </summary>
         public static string Write(StructuralModel model, EtabsWriteOptions options = null)
         {
@@ -37,7 +37,7 @@ namespace Valdelio.Core.Connectors.Etabs
         }
 
         /// <summary>
-        /// Serialises <paramref name="model"/> to an F2K string, also returning the complete
+        /// Serialises <paramref name="model"/> to an e2k string, also returning the complete
         /// storey table that was written.
         /// </summary>
         /// <remarks>
@@ -929,7 +929,7 @@ namespace Valdelio.Core.Connectors.Etabs
         }
 
         /// <summary>
-        /// Collects the lines of one F2K file, grouping consecutive rows under each keyword.
+        /// Collects the lines of one e2k file, grouping consecutive rows under each keyword.
         /// </summary>
         private sealed class OutputBuilder
         {
