@@ -250,7 +250,7 @@ namespace Valdelio.Core.Connectors.Etabs
             foreach (var combination in options.Combinations)
                 foreach (var caseName in combination.Factors.Keys)
                     if (!loadCases.Any(lc => string.Equals(lc.Name, caseName, StringComparison.OrdinalIgnoreCase)))
-                        loadCases.Add(new LoadCase(caseName, LoadCaseNaming.Infer(caseName), LoadCaseType.LinearStatic, 0.0, Keywords.QuoteSubstitute));
+                        loadCases.Add(new LoadCase(caseName, LoadCaseNaming.Infer(caseName), LoadCaseType.LinearStatic, 0.0, string.Empty));
 
             if (loadCases.Count > 0)
             {
@@ -617,7 +617,7 @@ namespace Valdelio.Core.Connectors.Etabs
         private static List<LoadCase> CollectLoadCases(StructuralModel model)
         {
             var map = new Dictionary<string, LoadCase>(StringComparer.Ordinal);
-            Add(new LoadCase(Keywords.Dead, LoadNature.Dead, LoadCaseType.LinearStatic, 0.0, Keywords.QuoteSubstitute));
+            Add(new LoadCase(Keywords.Dead, LoadNature.Dead, LoadCaseType.LinearStatic, 0.0, string.Empty));
 
             foreach (var element in model.Elements)
                 foreach (var load in element.Loads)
