@@ -26,17 +26,17 @@ namespace Valdelio.Core.Connectors.Etabs
 
         public string Summary()
         {
-            var B = new StringBuilder();
-            B.Append($"Imported {Model.Name}: {Model.Nodes.Count} nodes, {Model.Elements.Count} elements.\n");
-            B.Append($"{Model.Materials.Count} materials, {Model.Properties.Count} sections.\n");
-            B.Append($"{Model.Supports.Count} support conditions.\n");
+            var text = new StringBuilder();
+            text.Append($"Imported {Model.Name}: {Model.Nodes.Count} nodes, {Model.Elements.Count} elements.\n");
+            text.Append($"{Model.Materials.Count} materials, {Model.Properties.Count} sections.\n");
+            text.Append($"{Model.Supports.Count} support conditions.\n");
             if (LoadCombinations.Combinations.Count > 0)
-                B.Append($"{LoadCombinations.Combinations.Count} load combinations.\n");
+                text.Append($"{LoadCombinations.Combinations.Count} load combinations.\n");
             if (SkippedElements > 0)
-                B.Append($"{SkippedElements} unsupported elements skipped.\n");
+                text.Append($"{SkippedElements} unsupported elements skipped.\n");
             if (UnresolvedSections.Count > 0)
-                B.Append($"{UnresolvedSections.Count} unresolved section references.\n");
-            return B.ToString().Trim();
+                text.Append($"{UnresolvedSections.Count} unresolved section references.\n");
+            return text.ToString().Trim();
         }
     }
 }
