@@ -17,13 +17,13 @@ namespace Valdelio.Core.Sap2000
         public static string NameSuffixSeparator() => "_";
 
         // PROGRAM CONTROL: program, version and the units every figure is written in.
-        public static string HeaderType() => "PROGRAM CONTROL";
-        public static string SystemName() => "ProgramName";
-        public static string LocalCoordinateSystem() => "SAP2000";
-        public static string SystemType() => "Version";
-        public static string Cartesian() => "20.0.0";
-        public static string Active() => "CurrUnits";
-        public static string ActiveValue() => "KN, m, C";
+        public static string ProgramControlHeader() => "PROGRAM CONTROL";
+        public static string ProgramName() => "ProgramName";
+        public static string ProgramNameValue() => "SAP2000";
+        public static string Version() => "Version";
+        public static string VersionValue() => "20.0.0";
+        public static string CurrentUnits() => "CurrUnits";
+        public static string CurrentUnitsValue() => "KN, m, C";
 
         // Materials.
         public static string MaterialPropertiesHeader() => "MATERIAL PROPERTIES 01 - GENERAL";
@@ -32,7 +32,7 @@ namespace Valdelio.Core.Sap2000
         public static string Type() => "Type";
         public static string MaterialElasticity() => "E1";
         public static string MaterialPoisson() => "U12";
-        public static string MaterialDensity() => "UnitWeight";
+        public static string MaterialUnitWeight() => "UnitWeight";
         public static string MaterialTypeSteel() => "Steel";
         public static string MaterialTypeConcrete() => "Concrete";
         public static string MaterialTypeAluminium() => "Aluminum";
@@ -63,7 +63,7 @@ namespace Valdelio.Core.Sap2000
         public static string ShellSection() => "Section";
         public static string Thickness() => "Thickness";
         public static string ShellThin() => "Shell-Thin";
-        public static string ShellUnion() => "Shell-Thick";
+        public static string ShellThick() => "Shell-Thick";
         public static string Plate() => "Plate-Thin";
         public static string Membrane() => "Membrane";
         public static string Shell3D() => "Shell-Layered";
@@ -87,7 +87,7 @@ namespace Valdelio.Core.Sap2000
         public static string LineLabel() => "Frame";
         public static string AreaLabel() => "Area";
         public static string DefaultLineName() => "Frame";
-        public static string Area() => "A";
+        public static string DefaultAreaName() => "A";
         public static string JointI() => "JointI";
         public static string JointJ() => "JointJ";
         public static string NumberJoints() => "NumJoints";
@@ -128,6 +128,7 @@ namespace Valdelio.Core.Sap2000
         // Stiffness modifiers: the modifier field, then the key it has in StiffnessModifierProperties.Factors.
         public static string LinePropertyModifiersHeader() => "FRAME PROPERTY MODIFIERS";
         public static string LineModCrossSectionArea() => "AMod";
+        public static string LineCrossSectionArea() => "A";
         public static string LineModShearArea2() => "A2Mod";
         public static string LineShearArea2() => "AS2";
         public static string LineModShearArea3() => "A3Mod";
@@ -161,12 +162,12 @@ namespace Valdelio.Core.Sap2000
         public static string AreaShearF23() => "V23";
 
         // Buckling: unbraced length ratios and effective length factors of the steel design overwrites.
-        public static string CompressionMemberCorrectionHeader() => "OVERWRITES - STEEL DESIGN - EUROCODE 3-2005";
+        public static string SteelDesignOverwritesHeader() => "OVERWRITES - STEEL DESIGN - EUROCODE 3-2005";
         public static string UnsupportedLengthY() => "XLMinor";
         public static string UnsupportedLengthZ() => "XLMajor";
         public static string UnsupportedLengthLateralTorsional() => "XLLTB";
-        public static string CurvatureFactorY() => "K1Minor";
-        public static string CurvatureFactorZ() => "K1Major";
+        public static string EffectiveLengthFactorY() => "K1Minor";
+        public static string EffectiveLengthFactorZ() => "K1Major";
 
         // Restraints.
         public static string JointRestraintsHeader() => "JOINT RESTRAINT ASSIGNMENTS";
@@ -179,9 +180,9 @@ namespace Valdelio.Core.Sap2000
 
         // Groups.
         public static string GroupsHeader() => "GROUPS 2 - ASSIGNMENTS";
-        public static string Group() => "GroupName";
+        public static string GroupName() => "GroupName";
         public static string ObjectType() => "ObjectType";
-        public static string Name() => "ObjectLabel";
+        public static string ObjectLabel() => "ObjectLabel";
 
         // Load patterns and their design types.
         public static string LoadCasesHeader() => "LOAD PATTERN DEFINITIONS";
@@ -211,12 +212,12 @@ namespace Valdelio.Core.Sap2000
         public static string FrameLoadsDistributedHeader() => "FRAME LOADS - DISTRIBUTED";
         public static string LoadTypeForce() => "Force";
         public static string LoadDirection() => "Dir";
-        public static string LoadDirApproachGlobal1() => "X";
-        public static string LoadDirApproachGlobal2() => "Y";
-        public static string LoadDirApproachGlobal3() => "Z";
-        public static string LoadDirApproachLocal1() => "1";
-        public static string LoadDirApproachLocal2() => "2";
-        public static string LoadDirApproachLocal3() => "3";
+        public static string LoadDirectionGlobal1() => "X";
+        public static string LoadDirectionGlobal2() => "Y";
+        public static string LoadDirectionGlobal3() => "Z";
+        public static string LoadDirectionLocal1() => "1";
+        public static string LoadDirectionLocal2() => "2";
+        public static string LoadDirectionLocal3() => "3";
         public static string LoadValueStart() => "FOverLA";
         public static string LoadValueEnd() => "FOverLB";
         public static string LoadPositionStart() => "RelDistA";
@@ -225,8 +226,8 @@ namespace Valdelio.Core.Sap2000
         public static string LoadValue() => "UnifLoad";
         public static string PressureDirection() => "Gravity";
         public static string AreaLoadType() => "DistType";
-        public static string AreaLoadTypeForce() => "Two way";
-        public static string LoadTypePressure() => "One way";
+        public static string TwoWay() => "Two way";
+        public static string OneWay() => "One way";
         public static string FrameLoadsTemperatureHeader() => "FRAME LOADS - TEMPERATURE";
         public static string AreaLoadsTemperatureHeader() => "AREA LOADS - TEMPERATURE";
         public static string LoadTemperature() => "Temp";

@@ -23,10 +23,10 @@ namespace Valdelio.Core.Sap2000
             if (options == null) options = new Sap2000WriteOptions();
             double L = options.ModelLengthToMetres;
             var b = new Builder();
-            b.Line(KeywordNames.HeaderType());
-            b.Line((KeywordNames.SystemName(), KeywordNames.LocalCoordinateSystem()),
-                (KeywordNames.SystemType(), KeywordNames.Cartesian()),
-                (KeywordNames.Active(), KeywordNames.ActiveValue()));
+            b.Line(KeywordNames.ProgramControlHeader());
+            b.Line((KeywordNames.ProgramName(), KeywordNames.ProgramNameValue()),
+                (KeywordNames.Version(), KeywordNames.VersionValue()),
+                (KeywordNames.CurrentUnits(), KeywordNames.CurrentUnitsValue()));
 
             // Sections used by the model.
             var materials = model.Materials.ToList();
@@ -46,7 +46,7 @@ namespace Valdelio.Core.Sap2000
                 b.Line((KeywordNames.MaterialName(), m.Name),
                     (KeywordNames.MaterialElasticity(), m.YoungsModulus * 1000),
                     (KeywordNames.MaterialPoisson(), m.PoissonsRatio),
-                    (KeywordNames.MaterialDensity(), m.Density * ForcePerAreaKgfCm2ToSapForcePerArea));
+                    (KeywordNames.MaterialUnitWeight(), m.Density * ForcePerAreaKgfCm2ToSapForcePerArea));
             }
 
             // FRAME SECTIONS — geometry only.
@@ -98,7 +98,7 @@ namespace Valdelio.Core.Sap2000
             var lineNames = new NameAllocator();
             var areaNames = new NameAllocator();
             var lineName = lines.ToDictionary(l => l, l => lineNames.Allocate(l.Name, KeywordNames.DefaultLineName(), l.Id));
-            var areaName = areas.ToDictionary(a => a, a => areaNames.Allocate(a.Name, KeywordNames.Area(), a.Id));
+            var areaName = areas.ToDictionary(a => a, a => areaNames.Allocate(a.Name, KeywordNames.DefaultAreaName(), a.Id));
 
             b.Line(KeywordNames.ConnectivityLineHeader());
             foreach (BeamElement elem in lines)
@@ -209,7 +209,7 @@ namespace Valdelio.Core.Sap2000
                     BeamElement e = item.Element;
                     StiffnessModifierProperties m = item.Properties;
                     b.Line((KeywordNames.LineLabel(), lineName[e]),
-                        (KeywordNames.LineModCrossSectionArea(), Factor(KeywordNames.Area(), m)),
+                        (KeywordNames.LineModCrossSectionArea(), Factor(KeywordNames.LineCrossSectionArea(), m)),
                         (KeywordNames.LineModShearArea2(), Factor(KeywordNames.LineShearArea2(), m)),
                         (KeywordNames.LineModShearArea3(), Factor(KeywordNames.LineShearArea3(), m)),
                         (KeywordNames.LineModTorsConst(), Factor(KeywordNames.LineTorsConst(), m)),
@@ -252,7 +252,7 @@ namespace Valdelio.Core.Sap2000
                 .ToList();
             if (buckling.Count > 0)
             {
-                b.Line(KeywordNames.CompressionMemberCorrectionHeader());
+                b.Line(KeywordNames.SteelDesignOverwritesHeader());
                 foreach (var item in buckling)
                 {
                     BeamElement e = item.Element;
@@ -262,8 +262,8 @@ namespace Valdelio.Core.Sap2000
                         (KeywordNames.UnsupportedLengthY(), ToUnbracedLength(props.LengthY, clearLength)),
                         (KeywordNames.UnsupportedLengthZ(), ToUnbracedLength(props.LengthZ, clearLength)),
                         (KeywordNames.UnsupportedLengthLateralTorsional(), ToUnbracedLength(props.LengthLateralTorsional, clearLength)),
-                        (KeywordNames.CurvatureFactorY(), props.FactorY),
-                        (KeywordNames.CurvatureFactorZ(), props.FactorZ));
+                        (KeywordNames.EffectiveLengthFactorY(), props.FactorY),
+                        (KeywordNames.EffectiveLengthFactorZ(), props.FactorZ));
                 }
             }
 
@@ -367,12 +367,12 @@ namespace Valdelio.Core.Sap2000
                 foreach (Load load in elem.Loads)
                 {
                     Vector3 force;
-                    string loadType = KeywordNames.AreaLoadTypeForce();
+                    string loadType = KeywordNames.TwoWay();
                     switch (load)
                     {
                         case LoadPatch patch:
                             force = patch.ForcePerArea;
-                            loadType = patch.Distribution == LoadPatchDistribution.Uniform ? KeywordNames.LoadTypePressure() : KeywordNames.AreaLoadTypeForce();
+                            loadType = patch.Distribution == LoadPatchDistribution.Uniform ? KeywordNames.OneWay() : KeywordNames.TwoWay();
                             break;
                         case AreaVectorLoad vector:
                             force = vector.ForcePerArea;
@@ -577,7 +577,7 @@ namespace Valdelio.Core.Sap2000
             {
                 case ShellType.Membrane: return KeywordNames.Membrane();
                 case ShellType.Plate: return KeywordNames.Plate();
-                case ShellType.ShellRM: return KeywordNames.ShellUnion();
+                case ShellType.ShellRM: return KeywordNames.ShellThick();
                 case ShellType.Shell3D: return KeywordNames.Shell3D();
                 case ShellType.Null: return KeywordNames.ShellTypeNull();
                 default: return KeywordNames.ShellThin();
@@ -603,9 +603,9 @@ namespace Valdelio.Core.Sap2000
 
         internal static IEnumerable<(string Direction, double DistA, double DistB)> ComponentForces(Vector3 start, Vector3 end, LoadAxes axes)
         {
-            string axis1 = axes == LoadAxes.Local ? KeywordNames.LoadDirApproachLocal1() : KeywordNames.LoadDirApproachGlobal1();
-            string axis2 = axes == LoadAxes.Local ? KeywordNames.LoadDirApproachLocal2() : KeywordNames.LoadDirApproachGlobal2();
-            string axis3 = axes == LoadAxes.Local ? KeywordNames.LoadDirApproachLocal3() : KeywordNames.LoadDirApproachGlobal3();
+            string axis1 = axes == LoadAxes.Local ? KeywordNames.LoadDirectionLocal1() : KeywordNames.LoadDirectionGlobal1();
+            string axis2 = axes == LoadAxes.Local ? KeywordNames.LoadDirectionLocal2() : KeywordNames.LoadDirectionGlobal2();
+            string axis3 = axes == LoadAxes.Local ? KeywordNames.LoadDirectionLocal3() : KeywordNames.LoadDirectionGlobal3();
             if (start.X != 0 || end.X != 0) yield return (axis1, start.X, end.X);
             if (start.Y != 0 || end.Y != 0) yield return (axis2, start.Y, end.Y);
             if (start.Z != 0 || end.Z != 0) yield return (axis3, start.Z, end.Z);
@@ -636,7 +636,7 @@ namespace Valdelio.Core.Sap2000
 
             b.Line(KeywordNames.GroupsHeader());
             foreach (var (group, objectType, name) in rows)
-                b.Line((KeywordNames.Group(), group), (KeywordNames.ObjectType(), objectType), (KeywordNames.Name(), name));
+                b.Line((KeywordNames.GroupName(), group), (KeywordNames.ObjectType(), objectType), (KeywordNames.ObjectLabel(), name));
         }
 
         /// <summary>Collects the text of the file, one table header or row per line.</summary>
