@@ -14,8 +14,8 @@ namespace Valdelio.Core.Sap2000
 {
     public static class Sap2000Writer
     {
-        private const double ForcePerLengthKgfToSapForcePerLength = 1000.0;
-        private const double ForcePerAreaKgfCm2ToSapForcePerArea = 0.00980665;
+        private const double KilopascalsPerMegapascal = 1000.0;
+        private const double KilonewtonsPerKilogram = 0.00980665;
         private const double SectionLengthToMetres = 0.001;
 
         public static string Write(StructuralModel model, Sap2000WriteOptions options = null)
@@ -46,7 +46,7 @@ namespace Valdelio.Core.Sap2000
                 b.Line((KeywordNames.MaterialName(), m.Name),
                     (KeywordNames.MaterialElasticity(), m.YoungsModulus * 1000),
                     (KeywordNames.MaterialPoisson(), m.PoissonsRatio),
-                    (KeywordNames.MaterialUnitWeight(), m.Density * ForcePerAreaKgfCm2ToSapForcePerArea));
+                    (KeywordNames.MaterialUnitWeight(), m.Density * KilonewtonsPerKilogram));
             }
 
             // FRAME SECTIONS — geometry only.
@@ -382,7 +382,7 @@ namespace Valdelio.Core.Sap2000
                             // The force the mass produces along its direction.
                             double magnitude = mass.Direction.Length;
                             if (magnitude < 1e-12) continue;
-                            force = mass.Direction * ((mass.Value * ForcePerAreaKgfCm2ToSapForcePerArea) / magnitude);
+                            force = mass.Direction * ((mass.Value * KilonewtonsPerKilogram) / magnitude);
                             break;
                         }
                         case AreaPressureLoad pressure:
@@ -394,7 +394,7 @@ namespace Valdelio.Core.Sap2000
                                 (KeywordNames.LoadCaseName(), pressure.CaseName),
                                 (KeywordNames.CoordinateSystem(), KeywordNames.GlobalSystem()),
                                 (KeywordNames.LoadDirection(), KeywordNames.PressureDirection()),
-                                (KeywordNames.LoadValue(), pressure.Pressure * ForcePerLengthKgfToSapForcePerLength),
+                                (KeywordNames.LoadValue(), pressure.Pressure * KilopascalsPerMegapascal),
                                 (KeywordNames.AreaLoadType(), loadType)
                             });
                             continue;
