@@ -44,7 +44,7 @@ namespace Valdelio.Core.Sap2000
             foreach (Material m in materials)
             {
                 b.Line((KeywordNames.MaterialName(), m.Name),
-                    (KeywordNames.MaterialElasticity(), m.YoungsModulus * 1000),
+                    (KeywordNames.MaterialElasticity(), m.YoungsModulus * KilopascalsPerMegapascal),
                     (KeywordNames.MaterialPoisson(), m.PoissonsRatio),
                     (KeywordNames.MaterialUnitWeight(), m.Density * KilonewtonsPerKilogram));
             }
