@@ -268,11 +268,11 @@ namespace Valdelio.Core.Sap2000
             }
 
             // Only supports of the lowest freedom case are written; with no supports it is 1.
-            int patternsRestraintsCase = model.Supports.Count > 0 ? model.Supports.Min(s => s.FreedomCase) : 1;
+            int freedomCase = model.Supports.Count > 0 ? model.Supports.Min(s => s.FreedomCase) : 1;
 
             // JOINT RESTRAINTS — support conditions.
             b.Line(KeywordNames.JointRestraintsHeader());
-            foreach (Support s in model.Supports.Where(s => s.FreedomCase == patternsRestraintsCase && (s.Tx || s.Ty || s.Tz || s.Rx || s.Ry || s.Rz)))
+            foreach (Support s in model.Supports.Where(s => s.FreedomCase == freedomCase && (s.Tx || s.Ty || s.Tz || s.Rx || s.Ry || s.Rz)))
             {
                 b.Line((KeywordNames.JointLabel(), s.Node.Id),
                     (KeywordNames.U1(), ToCode(s.Tx)),
@@ -346,8 +346,8 @@ namespace Valdelio.Core.Sap2000
                             (KeywordNames.Type(), KeywordNames.LoadTypeForce()),
                             (KeywordNames.CoordinateSystem(), sap2000Axes),
                             (KeywordNames.LoadDirection(), force.Direction),
-                            (KeywordNames.LoadValueStart(), force.DistA),
-                            (KeywordNames.LoadValueEnd(), force.DistB),
+                            (KeywordNames.LoadValueStart(), force.Start),
+                            (KeywordNames.LoadValueEnd(), force.End),
                             (KeywordNames.LoadPositionStart(), load.StartPosition),
                             (KeywordNames.LoadPositionEnd(), load.EndPosition)
                         });
@@ -402,15 +402,15 @@ namespace Valdelio.Core.Sap2000
                         default:
                             continue;
                     }
-                    foreach (var force_ in ComponentForces(force, force, LoadAxes.Global))
+                    foreach (var component in ComponentForces(force, force, LoadAxes.Global))
                     {
                         areaLoadRows.Add(new (string, object)[]
                         {
                             (KeywordNames.AreaLabel(), areaName[elem]),
                             (KeywordNames.LoadCaseName(), load.CaseName),
                             (KeywordNames.CoordinateSystem(), KeywordNames.GlobalSystem()),
-                            (KeywordNames.LoadDirection(), force_.Direction),
-                            (KeywordNames.LoadValue(), force_.DistA),
+                            (KeywordNames.LoadDirection(), component.Direction),
+                            (KeywordNames.LoadValue(), component.Start),
                             (KeywordNames.AreaLoadType(), loadType)
                         });
                     }
@@ -601,7 +601,7 @@ namespace Valdelio.Core.Sap2000
             }
         }
 
-        internal static IEnumerable<(string Direction, double DistA, double DistB)> ComponentForces(Vector3 start, Vector3 end, LoadAxes axes)
+        internal static IEnumerable<(string Direction, double Start, double End)> ComponentForces(Vector3 start, Vector3 end, LoadAxes axes)
         {
             string axis1 = axes == LoadAxes.Local ? KeywordNames.LoadDirectionLocal1() : KeywordNames.LoadDirectionGlobal1();
             string axis2 = axes == LoadAxes.Local ? KeywordNames.LoadDirectionLocal2() : KeywordNames.LoadDirectionGlobal2();
