@@ -30,9 +30,9 @@ namespace Valdelio.Core.Sap2000
         public const string JointCoord__XorR = "XorR";
         public const string JointCoord__Y = "Y";
         public const string JointCoord__Z = "Z";
-        public const string JointCoord__R = "GlobalX";
-        public const string JointCoord__AngleC = "GlobalY";
-        public const string JointCoord__AngleZ = "GlobalZ";
+        public const string JointCoord__GlobalX = "GlobalX";
+        public const string JointCoord__GlobalY = "GlobalY";
+        public const string JointCoord__GlobalZ = "GlobalZ";
 
         // Connectivity.
         public const string Connect = "CONNECTIVITY - FRAME";
@@ -45,7 +45,7 @@ namespace Valdelio.Core.Sap2000
 
         // Frame sections.
         public const string FrameSect = "FRAME SECTION PROPERTIES 01 - GENERAL";
-        public const string FrameSect__Frame = "SectionName";
+        public const string FrameSect__SectionName = "SectionName";
         public const string FrameProp__ShapeCode = "Shape";
         public const string FrameProp__D = "t3";
         public const string FrameProp__W = "t2";
@@ -55,10 +55,10 @@ namespace Valdelio.Core.Sap2000
         // Section Designer shapes.
         public const string FrameSectSD = "SECTION DESIGNER PROPERTIES 04 - SHAPE I/WIDE FLANGE";
         public const string FrameSectPlate = "SECTION DESIGNER PROPERTIES 11 - SHAPE PLATE";
-        public const string FrameSect__XR = "XCenter";
-        public const string S2K__YC = "YCenter";
-        public const string S2K__AngleC = "Rotation";
-        public const string S2K__D = "Height";
+        public const string S2K__XCenter = "XCenter";
+        public const string S2K__YCenter = "YCenter";
+        public const string S2K__Rotation = "Rotation";
+        public const string S2K__Height = "Height";
         public const string S2K__WTop = "TopWidth";
         public const string S2K__WBot = "BotWidth";
         public const string FrameSect__TF = "TopThick";
@@ -74,8 +74,8 @@ namespace Valdelio.Core.Sap2000
 
         // Section assignments.
         public const string FrameAssigns = "FRAME SECTION ASSIGNMENTS";
-        public const string FrameProp__SectionProp = "AnalSect";
-        public const string FrameAssign__Section = "DesignSect";
+        public const string FrameAssign__AnalSect = "AnalSect";
+        public const string FrameAssign__DesignSect = "DesignSect";
         public const string AreaAssigns = "AREA SECTION ASSIGNMENTS";
 
         // Restraints.
@@ -103,15 +103,15 @@ namespace Valdelio.Core.Sap2000
         public const string Insertion__OffsetXJ = "JtOffsetXJ";
         public const string Insertion__OffsetYJ = "JtOffsetYJ";
         public const string Insertion__OffsetZJ = "JtOffsetZJ";
-        public const string FrameSectAssign = "FRAME LOCAL AXES ASSIGNMENTS 1 - TYPICAL";
-        public const string FrameProp__Angle = "Angle";
+        public const string FrameLocalAxes = "FRAME LOCAL AXES ASSIGNMENTS 1 - TYPICAL";
+        public const string FrameLocalAxes__Angle = "Angle";
 
         // Groups, gathered per object (the importer looks them up by frame or area name): the object's
         // label is the key, each group it belongs to an entry. The object type is compared in lower case.
         public const string ObjGroups = "GROUPS 2 - ASSIGNMENTS";
-        public const string ObjGroups__GroupName = "ObjectLabel";
+        public const string ObjGroups__ObjectLabel = "ObjectLabel";
         public const string ObjGroups__Type = "ObjectType";
-        public const string ObjGroups__Name = "GroupName";
+        public const string ObjGroups__GroupName = "GroupName";
         public const string ObjGroup_Frame = "frame";
         public const string ObjGroup_Area = "area";
 
@@ -165,30 +165,30 @@ namespace Valdelio.Core.Sap2000
         public const string Modifier__As3Coef = "A3Mod";
         public const string Modifier__Torsion = "T";
         public const string Modifier__TorsionCoef = "JMod";
-        public const string Modifier__Mass = "I22";
-        public const string Modifier__Mass__All = "I2Mod";
-        public const string Modifier__Weight = "I33";
-        public const string Modifier__Weight__All = "I3Mod";
-        public const string Modifier__SectionWeight = "Mass";
-        public const string Modifier__SectionWeight__All = "MMod";
-        public const string Modifier__WeightConcrete = "Weight";
-        public const string Modifier__WeightConcrete__All = "WMod";
+        public const string Modifier__I22 = "I22";
+        public const string Modifier__I22Coef = "I2Mod";
+        public const string Modifier__I33 = "I33";
+        public const string Modifier__I33Coef = "I3Mod";
+        public const string Modifier__Mass = "Mass";
+        public const string Modifier__MassCoef = "MMod";
+        public const string Modifier__Weight = "Weight";
+        public const string Modifier__WeightCoef = "WMod";
         public const string AreaModifiers = "AREA STIFFNESS MODIFIERS";
-        public const string Insertion__FIo = "F11";
-        public const string Insertion__FIo__All = "f11";
-        public const string Insertion__FIm = "F22";
-        public const string Insertion__FIm__All = "f22";
-        public const string Insertion__FMo = "F12";
-        public const string Insertion__FMo__All = "f12";
-        public const string Insertion__FMm = "M11";
-        public const string Insertion__FMm__All = "m11";
-        public const string Insertion__FV2 = "M22";
-        public const string Insertion__FV2__All = "m22";
-        public const string Insertion__FV3 = "M12";
-        public const string Insertion__FV3__All = "m12";
-        public const string Insertion__FP = "V13";
-        public const string Insertion__FP__All = "v13";
-        public const string Insertion__FT = "V23";
-        public const string Insertion__FT__All = "v23";
+        public const string AreaModifier__F11 = "F11";
+        public const string AreaModifier__F11Coef = "f11";
+        public const string AreaModifier__F22 = "F22";
+        public const string AreaModifier__F22Coef = "f22";
+        public const string AreaModifier__F12 = "F12";
+        public const string AreaModifier__F12Coef = "f12";
+        public const string AreaModifier__M11 = "M11";
+        public const string AreaModifier__M11Coef = "m11";
+        public const string AreaModifier__M22 = "M22";
+        public const string AreaModifier__M22Coef = "m22";
+        public const string AreaModifier__M12 = "M12";
+        public const string AreaModifier__M12Coef = "m12";
+        public const string AreaModifier__V13 = "V13";
+        public const string AreaModifier__V13Coef = "v13";
+        public const string AreaModifier__V23 = "V23";
+        public const string AreaModifier__V23Coef = "v23";
     }
 }

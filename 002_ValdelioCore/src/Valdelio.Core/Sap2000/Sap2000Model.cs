@@ -62,10 +62,10 @@ namespace Valdelio.Core.Sap2000
         /// <summary>The frame angles, by frame name.</summary>
         public IReadOnlyDictionary<string, double> FrameAngles { get; private set; } = new Dictionary<string, double>();
 
-        /// <summary>The frame groups, by group name, each with its member frame names in file order.</summary>
+        /// <summary>The frame groups, by frame name, each with the names of the groups the frame belongs to in file order.</summary>
         public IReadOnlyDictionary<string, List<string>> FrameGroups { get; private set; } = new Dictionary<string, List<string>>();
 
-        /// <summary>The area groups, by group name, each with its member area names in file order.</summary>
+        /// <summary>The area groups, by area name, each with the names of the groups the area belongs to in file order.</summary>
         public IReadOnlyDictionary<string, List<string>> AreaGroups { get; private set; } = new Dictionary<string, List<string>>();
 
         /// <summary>The load-pattern types, by pattern name.</summary>
@@ -135,9 +135,9 @@ namespace Valdelio.Core.Sap2000
             foreach (var r in file.Table(S2K.JointCoord)) {
                 var n = r.GetString(S2K.JointCoord__Joint);
                 if (n == null) continue;
-                double x = r.GetDouble(S2K.JointCoord__XorR) ?? r.GetDouble(S2K.JointCoord__R) ?? 0.0,
-                       y = r.GetDouble(S2K.JointCoord__Y) ?? r.GetDouble(S2K.JointCoord__AngleC) ?? 0.0,
-                       z = r.GetDouble(S2K.JointCoord__Z) ?? r.GetDouble(S2K.JointCoord__AngleZ) ?? 0.0;
+                double x = r.GetDouble(S2K.JointCoord__XorR) ?? r.GetDouble(S2K.JointCoord__GlobalX) ?? 0.0,
+                       y = r.GetDouble(S2K.JointCoord__Y) ?? r.GetDouble(S2K.JointCoord__GlobalY) ?? 0.0,
+                       z = r.GetDouble(S2K.JointCoord__Z) ?? r.GetDouble(S2K.JointCoord__GlobalZ) ?? 0.0;
                 joints[n] = new SapJoint(n, x, y, z);
             }
             model.Joints = joints;
@@ -167,7 +167,7 @@ namespace Valdelio.Core.Sap2000
             // Frame sections by name (case-insensitive), with the shape's key dimensions.
             var sections = new Dictionary<string, SapFrameSection>(StringComparer.OrdinalIgnoreCase);
             foreach (var r in file.Table(S2K.FrameSect)) {
-                var n = r.GetString(S2K.FrameSect__Frame);
+                var n = r.GetString(S2K.FrameSect__SectionName);
                 if (n != null) {
                     sections[n] = new SapFrameSection {
                         Name = n,
@@ -182,25 +182,25 @@ namespace Valdelio.Core.Sap2000
             }
             // Section-designer shapes and plates join their section by name.
             foreach (var r in file.Table(S2K.FrameSectSD)) {
-                var n = r.GetString(S2K.FrameSect__Frame);
+                var n = r.GetString(S2K.FrameSect__SectionName);
                 if (n == null || !sections.TryGetValue(n, out var s)) continue;
-                var h = r.GetDouble(S2K.S2K__D); var w = r.GetDouble(S2K.S2K__WTop); var wb = r.GetDouble(S2K.S2K__WBot);
+                var h = r.GetDouble(S2K.S2K__Height); var w = r.GetDouble(S2K.S2K__WTop); var wb = r.GetDouble(S2K.S2K__WBot);
                 if (h.HasValue && w.HasValue && wb.HasValue) {
                     s.SdShapes.Add(new SapSdShape { IsPlate = false,
-                        XCenter = r.GetDouble(S2K.FrameSect__XR) ?? 0.0, YCenter = r.GetDouble(S2K.S2K__YC) ?? 0.0,
-                        Rotation = r.GetDouble(S2K.S2K__AngleC) ?? 0.0,
+                        XCenter = r.GetDouble(S2K.S2K__XCenter) ?? 0.0, YCenter = r.GetDouble(S2K.S2K__YCenter) ?? 0.0,
+                        Rotation = r.GetDouble(S2K.S2K__Rotation) ?? 0.0,
                         Height = h.Value, TopWidth = w.Value, BotWidth = wb.Value,
                         TopThick = r.GetDouble(S2K.FrameSect__TF) ?? 0.0, WebThick = r.GetDouble(S2K.FrameSect__TW) ?? 0.0, BotThick = r.GetDouble(S2K.FrameSect__TFB) ?? 0.0 });
                 }
             }
             foreach (var r in file.Table(S2K.FrameSectPlate)) {
-                var n = r.GetString(S2K.FrameSect__Frame);
+                var n = r.GetString(S2K.FrameSect__SectionName);
                 if (n == null || !sections.TryGetValue(n, out var s)) continue;
                 var wd = r.GetDouble(S2K.S2K__Width); var th = r.GetDouble(S2K.S2K__Thickness);
                 if (wd.HasValue && th.HasValue) {
                     s.SdShapes.Add(new SapSdShape { IsPlate = true,
-                        XCenter = r.GetDouble(S2K.FrameSect__XR) ?? 0.0, YCenter = r.GetDouble(S2K.S2K__YC) ?? 0.0,
-                        Rotation = r.GetDouble(S2K.S2K__AngleC) ?? 0.0, PlateWidth = wd.Value, PlateThick = th.Value });
+                        XCenter = r.GetDouble(S2K.S2K__XCenter) ?? 0.0, YCenter = r.GetDouble(S2K.S2K__YCenter) ?? 0.0,
+                        Rotation = r.GetDouble(S2K.S2K__Rotation) ?? 0.0, PlateWidth = wd.Value, PlateThick = th.Value });
                 }
             }
             model.FrameSections = sections;
@@ -225,7 +225,7 @@ namespace Valdelio.Core.Sap2000
             foreach (var r in file.Table(S2K.FrameAssigns)) {
                 var fr = r.GetString(S2K.S2K__Frame);
                 if (fr != null) {
-                    var sect = r.GetString(S2K.FrameProp__SectionProp) ?? r.GetString(S2K.FrameAssign__Section);
+                    var sect = r.GetString(S2K.FrameAssign__AnalSect) ?? r.GetString(S2K.FrameAssign__DesignSect);
                     if (sect != null) frameAssigns[fr] = sect;
                 }
             }
@@ -280,10 +280,10 @@ namespace Valdelio.Core.Sap2000
 
             // Frame angles — only a frame whose record carries an angle appears here.
             var angles = new Dictionary<string, double>(StringComparer.Ordinal);
-            foreach (var r in file.Table(S2K.FrameSectAssign)) {
+            foreach (var r in file.Table(S2K.FrameLocalAxes)) {
                 var fr = r.GetString(S2K.S2K__Frame);
                 if (fr == null) continue;
-                var a = r.GetDouble(S2K.FrameProp__Angle);
+                var a = r.GetDouble(S2K.FrameLocalAxes__Angle);
                 if (a.HasValue) angles[fr] = a.GetValueOrDefault();
             }
             model.FrameAngles = angles;
@@ -293,17 +293,17 @@ namespace Valdelio.Core.Sap2000
             var fgroups = new Dictionary<string, List<string>>(StringComparer.Ordinal);
             var agroups = new Dictionary<string, List<string>>(StringComparer.Ordinal);
             foreach (var r in file.Table(S2K.ObjGroups)) {
-                var en = r.GetString(S2K.ObjGroups__Name);
-                if (en == null) continue;
-                var gn = r.GetString(S2K.ObjGroups__GroupName);
-                if (gn == null) continue;
+                var group = r.GetString(S2K.ObjGroups__GroupName);
+                if (group == null) continue;
+                var label = r.GetString(S2K.ObjGroups__ObjectLabel);
+                if (label == null) continue;
                 var t = (r.GetString(S2K.ObjGroups__Type) ?? string.Empty).ToLowerInvariant();
                 Dictionary<string, List<string>> buf =
                     (t == S2K.ObjGroup_Frame ? fgroups :
                     (t == S2K.ObjGroup_Area ? agroups : null));
                 if (buf == null) continue;
-                if (!buf.TryGetValue(gn, out var list)) buf[gn] = list = new List<string>();
-                if (!list.Contains(en)) list.Add(en);
+                if (!buf.TryGetValue(label, out var list)) buf[label] = list = new List<string>();
+                if (!list.Contains(group)) list.Add(group);
             }
             model.FrameGroups = fgroups;
             model.AreaGroups = agroups;
@@ -371,10 +371,10 @@ namespace Valdelio.Core.Sap2000
                 SetModifier(mod, r, S2K.Modifier__As2, S2K.Modifier__As2Coef);
                 SetModifier(mod, r, S2K.Modifier__As3, S2K.Modifier__As3Coef);
                 SetModifier(mod, r, S2K.Modifier__Torsion, S2K.Modifier__TorsionCoef);
-                SetModifier(mod, r, S2K.Modifier__Mass, S2K.Modifier__Mass__All);
-                SetModifier(mod, r, S2K.Modifier__Weight, S2K.Modifier__Weight__All);
-                SetModifier(mod, r, S2K.Modifier__SectionWeight, S2K.Modifier__SectionWeight__All);
-                SetModifier(mod, r, S2K.Modifier__WeightConcrete, S2K.Modifier__WeightConcrete__All);
+                SetModifier(mod, r, S2K.Modifier__I22, S2K.Modifier__I22Coef);
+                SetModifier(mod, r, S2K.Modifier__I33, S2K.Modifier__I33Coef);
+                SetModifier(mod, r, S2K.Modifier__Mass, S2K.Modifier__MassCoef);
+                SetModifier(mod, r, S2K.Modifier__Weight, S2K.Modifier__WeightCoef);
                 if (mod.Any) modifiers[n] = mod;
             }
             model.FrameModifiers = modifiers;
@@ -384,16 +384,16 @@ namespace Valdelio.Core.Sap2000
                 var ar = r.GetString(S2K.S2K__Area);
                 if (ar == null) continue;
                 var mod = new StiffnessModifierProperties();
-                SetModifier(mod, r, S2K.Insertion__FIo, S2K.Insertion__FIo__All);
-                SetModifier(mod, r, S2K.Insertion__FIm, S2K.Insertion__FIm__All);
-                SetModifier(mod, r, S2K.Insertion__FMo, S2K.Insertion__FMo__All);
-                SetModifier(mod, r, S2K.Insertion__FMm, S2K.Insertion__FMm__All);
-                SetModifier(mod, r, S2K.Insertion__FV2, S2K.Insertion__FV2__All);
-                SetModifier(mod, r, S2K.Insertion__FV3, S2K.Insertion__FV3__All);
-                SetModifier(mod, r, S2K.Insertion__FP, S2K.Insertion__FP__All);
-                SetModifier(mod, r, S2K.Insertion__FT, S2K.Insertion__FT__All);
-                SetModifier(mod, r, S2K.Modifier__SectionWeight, S2K.Modifier__SectionWeight__All);
-                SetModifier(mod, r, S2K.Modifier__WeightConcrete, S2K.Modifier__WeightConcrete__All);
+                SetModifier(mod, r, S2K.AreaModifier__F11, S2K.AreaModifier__F11Coef);
+                SetModifier(mod, r, S2K.AreaModifier__F22, S2K.AreaModifier__F22Coef);
+                SetModifier(mod, r, S2K.AreaModifier__F12, S2K.AreaModifier__F12Coef);
+                SetModifier(mod, r, S2K.AreaModifier__M11, S2K.AreaModifier__M11Coef);
+                SetModifier(mod, r, S2K.AreaModifier__M22, S2K.AreaModifier__M22Coef);
+                SetModifier(mod, r, S2K.AreaModifier__M12, S2K.AreaModifier__M12Coef);
+                SetModifier(mod, r, S2K.AreaModifier__V13, S2K.AreaModifier__V13Coef);
+                SetModifier(mod, r, S2K.AreaModifier__V23, S2K.AreaModifier__V23Coef);
+                SetModifier(mod, r, S2K.Modifier__Mass, S2K.Modifier__MassCoef);
+                SetModifier(mod, r, S2K.Modifier__Weight, S2K.Modifier__WeightCoef);
                 if (mod.Any) areaModifiers[ar] = mod;
             }
             model.AreaModifiers = areaModifiers;
