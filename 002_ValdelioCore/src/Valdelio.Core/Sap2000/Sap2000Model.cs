@@ -102,9 +102,9 @@ namespace Valdelio.Core.Sap2000
 
             // e.g. "KN, m, C".
             var program = file.Table(S2K.ProgramControl).FirstOrDefault();
-            var load = program?.GetString(S2K.CurrUnits);
-            if (load != null) {
-                var fields = load.Split(',');
+            var units = program?.GetString(S2K.CurrUnits);
+            if (units != null) {
+                var fields = units.Split(',');
                 if (fields.Length >= 2) {
                     model.Units = new Sap2000Units(fields[1].Trim(), fields[0].Trim());      // "KN, m, C": forces first, lengths second
                 }
