@@ -88,8 +88,6 @@ public static class Sap2000Importer
 
 		// Material cards arrive in the model's units and are converted to a modulus in MPa
 		// and a mass density. A material without a positive modulus is skipped.
-		double massToKg = sap.Units.ForceToKilonewtons;
-		double lengthToMm = sap.Units.LengthToMillimetres;
 		foreach (var mat in sap.Materials.Values)
 		{
 			if (mat.E is null || mat.E.Value <= 0d)
@@ -103,8 +101,8 @@ public static class Sap2000Importer
 			{
 				poisson = options.DefaultPoisson;
 			}
-			double modulusMpa = MaterialUnits.YoungsToMpa(mat.E.Value, massToKg, lengthToMm);
-			double densityMgMm3 = MaterialUnits.WeightPerVolumeToMassDensity(Math.Max(0d, mat.UnitWeight ?? 0d), massToKg, lengthToMm);
+			double modulusMpa = MaterialUnits.YoungsToMpa(mat.E.Value, forceScale, lengthMm);
+			double densityMgMm3 = MaterialUnits.WeightPerVolumeToMassDensity(Math.Max(0d, mat.UnitWeight ?? 0d), forceScale, lengthMm);
 			var materialType = MaterialClassifier.Classify(mat.Name, densityMgMm3, modulusMpa);
 			materialsByName[mat.Name] = model.Add(new Material(++nextMaterialId, mat.Name, modulusMpa, poisson, densityMgMm3, materialType));
 		}
