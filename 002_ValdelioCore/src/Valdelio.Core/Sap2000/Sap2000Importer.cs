@@ -102,9 +102,9 @@ public static class Sap2000Importer
 				poisson = options.DefaultPoisson;
 			}
 			double modulusMpa = MaterialUnits.YoungsToMpa(mat.E.Value, forceScale, lengthMm);
-			double densityMgMm3 = MaterialUnits.WeightPerVolumeToMassDensity(Math.Max(0d, mat.UnitWeight ?? 0d), forceScale, lengthMm);
-			var materialType = MaterialClassifier.Classify(mat.Name, densityMgMm3, modulusMpa);
-			materialsByName[mat.Name] = model.Add(new Material(++nextMaterialId, mat.Name, modulusMpa, poisson, densityMgMm3, materialType));
+			double density = MaterialUnits.WeightPerVolumeToMassDensity(Math.Max(0d, mat.UnitWeight ?? 0d), forceScale, lengthMm);
+			var materialType = MaterialClassifier.Classify(mat.Name, density, modulusMpa);
+			materialsByName[mat.Name] = model.Add(new Material(++nextMaterialId, mat.Name, modulusMpa, poisson, density, materialType));
 		}
 
 		// Material colours, by material name. An element takes the colour of its section's material.
