@@ -160,8 +160,7 @@ public static class Sap2000Importer
 		var shellProps = new Dictionary<string, ShellSectionProperty>(StringComparer.OrdinalIgnoreCase);
 		foreach (var secDef in sap.AreaSections.Values)
 		{
-			double? thicknessRaw = secDef.Thickness;
-			double thickness = (thicknessRaw ?? 0d) * lengthMm;
+			double thickness = (secDef.Thickness ?? 0d) * lengthMm;
 			if (thickness <= 0d)
 			{
 				continue;
