@@ -8,21 +8,21 @@ namespace Valdelio.Core.Localization
     {
         // Default names.
         public static string Untitled() => "Untitled";
-        public static string V10114Default() => "Default";
-        public static string V10115SapDefault() => "SAP Default";
-        public static string V10127Default() => "Default";
-        public static string V10128Plate() => " Plate";
+        public static string DefaultMaterialName() => "Default";
+        public static string DefaultLoadCaseName() => "SAP Default";
+        public static string DefaultSectionName() => "Default";
+        public static string PlateSuffix() => " Plate";
 
         // Warnings of an import.
-        public static string V10155S_0_SD_SECTION() => "{0} SD section(s) composed from their Section Designer shapes";
-        public static string V10159Sh_2() => ".";
-        public static string Sap01100s_0_AreaObjects() => "{0} area object(s) without an area section, or on the Default section, use a zero-thickness placeholder section";
-        public static string V10160Sh_2() => ".";
-        public static string Area01Skipped() => "Area '";
-        public static string UEa08caa078d42b98fc75() => "' skipped: ";
-        public static string Sap01100s_0_SectionsCouldNotBeMapped() => "{0} section(s) could not be mapped and use a generic section: ";
+        public static string ComposedSdSectionsWarning() => "{0} SD section(s) composed from their Section Designer shapes";
+        public static string ComposedSdSectionsWarningEnd() => ".";
+        public static string DefaultAreaSectionsWarning() => "{0} area object(s) without an area section, or on the Default section, use a zero-thickness placeholder section";
+        public static string DefaultAreaSectionsWarningEnd() => ".";
+        public static string AreaSkippedPrefix() => "Area '";
+        public static string AreaSkippedSeparator() => "' skipped: ";
+        public static string UnresolvedSectionsWarning() => "{0} section(s) could not be mapped and use a generic section: ";
         public static string MoreSectionsSuffix() => ", ...";
-        public static string V10159Sh_4() => ".";
+        public static string UnresolvedSectionsWarningEnd() => ".";
 
         // Load pattern design types.
         public static string NatureDead() => "dead";
@@ -56,7 +56,7 @@ namespace Valdelio.Core.Localization
         public static string ShellLayered() => "layered";
 
         // Combination types.
-        public static string EnvelopeV022() => "envelope";
+        public static string Envelope() => "envelope";
         public static string AbsAdd() => "abs add";
         public static string Srss() => "srss";
         public static string RangeAdd() => "range add";

@@ -153,7 +153,7 @@ public static class Sap2000Importer
 
 		if (composites > 0)
 		{
-			result.Warnings.Add(string.Format(Loc.V10155S_0_SD_SECTION(), composites)+Loc.V10159Sh_2());
+			result.Warnings.Add(string.Format(Loc.ComposedSdSectionsWarning(), composites)+Loc.ComposedSdSectionsWarningEnd());
 		}
 
 		// ---- area sections -> ShellSectionProperty (thickness + membrane/plate/shell type) ----
@@ -277,7 +277,7 @@ public static class Sap2000Importer
 				sap.AreaAssigns.TryGetValue(areaObj.Name, out string? secName);
 				ShellSectionProperty? shellProp;
 
-				if (string.IsNullOrEmpty(secName) || string.Equals(secName, Loc.V10127Default(), StringComparison.OrdinalIgnoreCase))
+				if (string.IsNullOrEmpty(secName) || string.Equals(secName, Loc.DefaultSectionName(), StringComparison.OrdinalIgnoreCase))
 				{
 					shellProp = FallbackShellProperty(ref fallback);
 					defaulted++;
@@ -333,13 +333,13 @@ public static class Sap2000Importer
 				catch (Exception exception)
 				{
 					result.SkippedElements++;
-					result.Warnings.Add(Loc.Area01Skipped()+areaObj.Name+Loc.UEa08caa078d42b98fc75() + exception.Message);
+					result.Warnings.Add(Loc.AreaSkippedPrefix()+areaObj.Name+Loc.AreaSkippedSeparator() + exception.Message);
 				}
 			}
 
 			if (defaulted > 0)
 			{
-				result.Warnings.Add(string.Format(Loc.Sap01100s_0_AreaObjects(), defaulted)+Loc.V10160Sh_2());
+				result.Warnings.Add(string.Format(Loc.DefaultAreaSectionsWarning(), defaulted)+Loc.DefaultAreaSectionsWarningEnd());
 			}
 		}
 
@@ -387,9 +387,9 @@ public static class Sap2000Importer
 
 		if (result.UnresolvedSections.Count > 0)
 		{
-			result.Warnings.Add(string.Format(Loc.Sap01100s_0_SectionsCouldNotBeMapped(), result.UnresolvedSections.Count)+
+			result.Warnings.Add(string.Format(Loc.UnresolvedSectionsWarning(), result.UnresolvedSections.Count)+
 				string.Join(", ", result.UnresolvedSections.OrderBy(s => s).Take(10))
-				+(result.UnresolvedSections.Count > 10 ? Loc.MoreSectionsSuffix() : Loc.V10159Sh_4()));
+				+(result.UnresolvedSections.Count > 10 ? Loc.MoreSectionsSuffix() : Loc.UnresolvedSectionsWarningEnd()));
 		}
 
 		return result;
@@ -403,7 +403,7 @@ public static class Sap2000Importer
 		{
 			if (string.IsNullOrEmpty(name))
 			{
-				return new LoadCase(Loc.V10115SapDefault(), Valdelio.Core.Loads.LoadNature.Other, Valdelio.Core.Loads.LoadCaseType.LinearStatic);
+				return new LoadCase(Loc.DefaultLoadCaseName(), Valdelio.Core.Loads.LoadNature.Other, Valdelio.Core.Loads.LoadCaseType.LinearStatic);
 			}
 
 			if (loadCases.TryGetValue(name, out var cached))
@@ -432,7 +432,7 @@ public static class Sap2000Importer
 			return name is not null && materialsByName.TryGetValue(name, out var material)
 				? material
 				: (fallbackMaterial ??= materialsByName.Values.FirstOrDefault()
-					?? model.Add(new Material(int.MaxValue, Loc.V10114Default(), 1d, 0.2, 0d, Valdelio.Core.Materials.MaterialType.Other)));
+					?? model.Add(new Material(int.MaxValue, Loc.DefaultMaterialName(), 1d, 0.2, 0d, Valdelio.Core.Materials.MaterialType.Other)));
 		}
 
 		// An element's colour is that of its section's material.
@@ -464,7 +464,7 @@ public static class Sap2000Importer
 		ShellSectionProperty FallbackShellProperty(ref ShellSectionProperty? cached)
 		{
 			return cached ?? (cached = model.Add(new ShellSectionProperty(++nextSectionId,
-				Loc.V10127Default(), MaterialFor(null), 0d, Valdelio.Core.Properties.ShellType.Null)));
+				Loc.DefaultSectionName(), MaterialFor(null), 0d, Valdelio.Core.Properties.ShellType.Null)));
 		}
 	}
 
@@ -494,7 +494,7 @@ public static class Sap2000Importer
 					continue;
 				}
 
-				part = new SolidRectangleSection(definition.Name + Loc.V10128Plate(), height: shape.PlateThick * lengthMm, width: shape.PlateWidth * lengthMm);
+				part = new SolidRectangleSection(definition.Name + Loc.PlateSuffix(), height: shape.PlateThick * lengthMm, width: shape.PlateWidth * lengthMm);
 			}
 			else
 			{
@@ -672,7 +672,7 @@ public static class Sap2000Importer
 		// Anything unrecognised is a linear add.
 		return key switch
 		{
-			_ when key == Loc.EnvelopeV022() => Valdelio.Core.Loads.LoadCombinationType.Envelope,
+			_ when key == Loc.Envelope() => Valdelio.Core.Loads.LoadCombinationType.Envelope,
 			_ when key == Loc.AbsAdd()       => Valdelio.Core.Loads.LoadCombinationType.AbsoluteAdd,
 			_ when key == Loc.Srss()         => Valdelio.Core.Loads.LoadCombinationType.SRSS,
 			_ when key == Loc.RangeAdd()     => Valdelio.Core.Loads.LoadCombinationType.RangeAdd,
