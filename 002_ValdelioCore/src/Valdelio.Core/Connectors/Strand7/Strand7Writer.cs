@@ -31,18 +31,18 @@ public static class Strand7Writer
         double lengthToMetres = options.ModelLengthToMetres;
         var sb = new StringBuilder();
         sb.Append(Strand7Labels.InputFileHeading);
-        sb.Append(Strand7Labels.KN);
-        sb.Append(Strand7Labels.M);
-        Heading(Strand7Labels.HelperPositionOnLineProxy);
-        Line(Strand7Labels.Options, Strand7Labels.PlaneStrainProxy);
-        Line(Strand7Labels.TitleProxy, ProxyUnit(model.Name));
-        Heading(Strand7Labels.Integration);
-        Line(Strand7Labels.AnalysisType, Strand7Labels.Static);
-        Line(Strand7Labels.SolverProxy, Strand7Labels.StandardSolver);
-        Line(Strand7Labels.Avg, Strand7Labels.Nodal);
-        Line(Strand7Labels.AccAnalysis, Strand7Labels.Off);
+        sb.Append(Strand7Labels.ForceUnitLine);
+        sb.Append(Strand7Labels.LengthUnitLine);
+        Heading(Strand7Labels.ModelInformationTitle);
+        Line(Strand7Labels.ModelType, Strand7Labels.ThreeDimensional);
+        Line(Strand7Labels.Title, ProxyUnit(model.Name));
+        Heading(Strand7Labels.SolverOptionsTitle);
+        Line(Strand7Labels.SolverType, Strand7Labels.LinearStatic);
+        Line(Strand7Labels.SolverScheme, Strand7Labels.Sparse);
+        Line(Strand7Labels.StressAveraging, Strand7Labels.Nodal);
+        Line(Strand7Labels.AccelerationAnalysis, Strand7Labels.Off);
         Line(SupportsPropertyText.FindingProxy, SupportsPropertyText.Reaction);
-        Line(Strand7Labels.OutputProxy, Strand7Labels.OutputMode);
+        Line(Strand7Labels.ResultFile, Strand7Labels.Binary);
         var categoryIndex = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
         foreach (Element elem in model.Elements)
             InternCategory(elem);
@@ -54,13 +54,13 @@ public static class Strand7Writer
             foreach (string category in categories)
                 if (!categoryIndex.ContainsKey(category))
                     categoryIndex[category] = categoryIndex.Count + 1;
-        Heading(Strand7Labels.CategoriesProxy);
+        Heading(Strand7Labels.GroupDefinitionsTitle);
         foreach (KeyValuePair<string, int> entry in categoryIndex.OrderBy(kvp => kvp.Value, Comparer<int>.Default))
-            Line(Strand7Labels.CategoryActivation, entry.Value.ToString(CultureInfo.InvariantCulture), Strand7Labels.Standard, Strand7Labels.F, Strand7Labels.F, Strand7Labels.A, ProxyUnit(entry.Key));
+            Line(Strand7Labels.Group, entry.Value.ToString(CultureInfo.InvariantCulture), Strand7Labels.Standard, Strand7Labels.F, Strand7Labels.F, Strand7Labels.A, ProxyUnit(entry.Key));
 
         if (stages != null && stages.Count > 0)
         {
-            Heading(Strand7Labels.StageListProxy);
+            Heading(Strand7Labels.StageDefinitionsTitle);
             for (int i = 0; i < stages.Count; i++)
                 WriteStage(i + 1, stages[i].Item1, stages[i].Item2.Select(CategoryIndex));
         }
@@ -93,14 +93,14 @@ public static class Strand7Writer
                             if (stageMembers.TryGetValue(id, out SortedSet<int> members))
                                 members.Add(elemIndex);
                 }
-                Heading(Strand7Labels.StageListProxy);
+                Heading(Strand7Labels.StageDefinitionsTitle);
                 foreach (int id in stageIdSet)
-                    WriteStage(id, stageNameById.TryGetValue(id, out string name) ? name : Strand7Labels.Stage + id, stageMembers[id]);
+                    WriteStage(id, stageNameById.TryGetValue(id, out string name) ? name : Strand7Labels.StageNamePrefix + id, stageMembers[id]);
             }
         }
-        Heading(Strand7Labels.NodesProxy);
+        Heading(Strand7Labels.NodeCoordinatesTitle);
         foreach (Node node in model.Nodes.OrderBy(n => n.Id))
-            Line(Strand7Labels.Nd, node.Id.ToString(CultureInfo.InvariantCulture), Strand7Labels.CommaSpace, Num(node.Position.X * lengthToMetres), Num(node.Position.Y * lengthToMetres), Num(node.Position.Z * lengthToMetres));
+            Line(Strand7Labels.Node, node.Id.ToString(CultureInfo.InvariantCulture), Strand7Labels.CommaSpace, Num(node.Position.X * lengthToMetres), Num(node.Position.Y * lengthToMetres), Num(node.Position.Z * lengthToMetres));
 
         List<BeamSectionProperty> beamSections = model.Properties.OfType<BeamSectionProperty>().ToList();
         List<ShellSectionProperty> shellSections = model.Properties.OfType<ShellSectionProperty>().ToList();
@@ -110,7 +110,7 @@ public static class Strand7Writer
         List<ShellElement> shellElements = model.AreaElements.Cast<ShellElement>().OrderBy(e => e.Id).ToList();
         List<LinkElement> linkElements = model.Elements.OfType<LinkElement>().OrderBy(e => e.Id).ToList();
 
-        Heading(Strand7Labels.ElementsProxy);
+        Heading(Strand7Labels.BeamElementsTitle);
         int beamCount = 0;
         var beamStrandId = new Dictionary<BeamElement, int>();
         var beamRotations = new List<(int Beam, double Angle)>();
@@ -121,17 +121,17 @@ public static class Strand7Writer
             BeamOrientationProperties orientation = beam.Properties.OfType<BeamOrientationProperties>().FirstOrDefault();
             if (orientation != null && orientation.ReferenceNodeId.HasValue && model.GetNode(orientation.ReferenceNodeId.Value) != null)
             {
-                Line(Strand7Labels.BeamBn, beamCount.ToString(CultureInfo.InvariantCulture), Strand7Labels.CommaSpace, InternCategory(beam).ToString(CultureInfo.InvariantCulture), beamProp.ToString(CultureInfo.InvariantCulture), beam.Start.Id.ToString(CultureInfo.InvariantCulture), beam.End.Id.ToString(CultureInfo.InvariantCulture), orientation.ReferenceNodeId.Value.ToString(CultureInfo.InvariantCulture));
+                Line(Strand7Labels.Beam3, beamCount.ToString(CultureInfo.InvariantCulture), Strand7Labels.CommaSpace, InternCategory(beam).ToString(CultureInfo.InvariantCulture), beamProp.ToString(CultureInfo.InvariantCulture), beam.Start.Id.ToString(CultureInfo.InvariantCulture), beam.End.Id.ToString(CultureInfo.InvariantCulture), orientation.ReferenceNodeId.Value.ToString(CultureInfo.InvariantCulture));
                 continue;
             }
-            Line(Strand7Labels.BeamLineProxy, beamCount.ToString(CultureInfo.InvariantCulture), Strand7Labels.CommaSpace, InternCategory(beam).ToString(CultureInfo.InvariantCulture), beamProp.ToString(CultureInfo.InvariantCulture), beam.Start.Id.ToString(CultureInfo.InvariantCulture), beam.End.Id.ToString(CultureInfo.InvariantCulture));
+            Line(Strand7Labels.Beam2, beamCount.ToString(CultureInfo.InvariantCulture), Strand7Labels.CommaSpace, InternCategory(beam).ToString(CultureInfo.InvariantCulture), beamProp.ToString(CultureInfo.InvariantCulture), beam.Start.Id.ToString(CultureInfo.InvariantCulture), beam.End.Id.ToString(CultureInfo.InvariantCulture));
             double beamRotation = beam.RotationDegrees;
             if (orientation != null)
                 beamRotation = AngleBetweenDegrees(Strand7Importer.Orientation(beam.Start.Position, beam.End.Position, null, 0D), orientation.Vector, BeamAxis(beam));
             if (Math.Abs(beamRotation) > 1e-9)
                 beamRotations.Add((beamCount, beamRotation));
         }
-        Heading(Strand7Labels.ShellsProxy);
+        Heading(Strand7Labels.PlateElementsTitle);
         int shellCount = 0;
         var shellStrandIds = new Dictionary<ShellElement, List<int>>();
         foreach (ShellElement shell in shellElements)
@@ -160,18 +160,18 @@ public static class Strand7Writer
         }
         if (linkElements.Count > 0)
         {
-            Heading(Strand7Labels.MembersProxy);
+            Heading(Strand7Labels.LinkElementsTitle);
             int memberCount = 0, lineRigidCount = 0;
             foreach (LinkElement lk in linkElements)
             {
                 if (lk.Kind == LinkKind.Rigid)
                 {
-                    string supports = (lk.Dx ? Strand7Labels.LinkDx : Strand7Labels.Zero)
-                                    + (lk.Dy ? Strand7Labels.LinkDy : Strand7Labels.Zero)
-                                    + (lk.Dz ? Strand7Labels.LinkDz : Strand7Labels.Zero);
+                    string supports = (lk.Dx ? Strand7Labels.AxisX : Strand7Labels.Empty)
+                                    + (lk.Dy ? Strand7Labels.AxisY : Strand7Labels.Empty)
+                                    + (lk.Dz ? Strand7Labels.AxisZ : Strand7Labels.Empty);
                     if (supports.Length == 0 || (lk.Rx && lk.Ry && lk.Rz))
                         supports = "222";
-                    Line(Strand7Labels.Member, (++memberCount).ToString(CultureInfo.InvariantCulture), Strand7Labels.CommaSpace, InternCategory(lk).ToString(CultureInfo.InvariantCulture), lk.Start.Id.ToString(CultureInfo.InvariantCulture), lk.End.Id.ToString(CultureInfo.InvariantCulture), Strand7Labels.CaseCommand, supports);
+                    Line(Strand7Labels.RigidLink, (++memberCount).ToString(CultureInfo.InvariantCulture), Strand7Labels.CommaSpace, InternCategory(lk).ToString(CultureInfo.InvariantCulture), lk.Start.Id.ToString(CultureInfo.InvariantCulture), lk.End.Id.ToString(CultureInfo.InvariantCulture), Strand7Labels.Code1, supports);
                 }
                 else
                 {
@@ -182,15 +182,15 @@ public static class Strand7Writer
                     if (lk.Rx) freedoms.Add(Strand7Labels.RotDx);
                     if (lk.Ry) freedoms.Add(Strand7Labels.RotDy);
                     if (lk.Rz) freedoms.Add(Strand7Labels.RotDz);
-                    Line(Strand7Labels.LineRigid, (++lineRigidCount).ToString(CultureInfo.InvariantCulture), Strand7Labels.CommaSpace, InternCategory(lk).ToString(CultureInfo.InvariantCulture), lk.Start.Id.ToString(CultureInfo.InvariantCulture), lk.End.Id.ToString(CultureInfo.InvariantCulture), Strand7Labels.CaseCommand, string.Join(Strand7Labels.Comma, freedoms));
+                    Line(Strand7Labels.MasterSlaveLink, (++lineRigidCount).ToString(CultureInfo.InvariantCulture), Strand7Labels.CommaSpace, InternCategory(lk).ToString(CultureInfo.InvariantCulture), lk.Start.Id.ToString(CultureInfo.InvariantCulture), lk.End.Id.ToString(CultureInfo.InvariantCulture), Strand7Labels.Code1, string.Join(Strand7Labels.Comma, freedoms));
                 }
             }
         }
         if (beamRotations.Count > 0)
         {
-            Heading(Strand7Labels.EndReleasesProxy);
+            Heading(Strand7Labels.BeamAnglesTitle);
             foreach ((int beam, double angle) in beamRotations)
-                Line(Strand7Labels.Arc, beam.ToString(CultureInfo.InvariantCulture), Strand7Labels.CommaSpace, Num(angle));
+                Line(Strand7Labels.BeamAngle, beam.ToString(CultureInfo.InvariantCulture), Strand7Labels.CommaSpace, Num(angle));
         }
         var beamEndReleases = new List<string[]>();
         var beamEndJointLoads = new List<string[]>();
@@ -206,42 +206,42 @@ public static class Strand7Writer
         }
         if (beamEndReleases.Count > 0)
         {
-            Heading(Strand7Labels.BeamEndReleasesProxy);
+            Heading(Strand7Labels.BeamRotationReleasesTitle);
             foreach (string[] line in beamEndReleases)
                 Line(line);
         }
         if (beamEndJointLoads.Count > 0)
         {
-            Heading(Strand7Labels.BeamEndJointLoadsProxy);
+            Heading(Strand7Labels.BeamTranslationReleasesTitle);
             foreach (string[] line in beamEndJointLoads)
                 Line(line);
         }
-        Heading(Strand7Labels.SectionsProxy);
+        Heading(Strand7Labels.BeamPropertiesTitle);
         foreach (BeamSectionProperty s in beamSections)
         {
-            Line(Strand7Labels.BeamSec, beamSectionIndex[s].ToString(CultureInfo.InvariantCulture), InternSectionColor(s, 0xFF0000), ProxyUnit(s.Name), Strand7Labels.A, Strand7Labels.A);
+            Line(Strand7Labels.BeamProperty, beamSectionIndex[s].ToString(CultureInfo.InvariantCulture), InternSectionColor(s, 0xFF0000), ProxyUnit(s.Name), Strand7Labels.A, Strand7Labels.A);
             WriteMaterial((name, value) => { Field(name, value); }, s.Material);
             CrossSection cs = s.Section;
             if (cs is not null)
             {
                 Field(Strand7Labels.Area, Num(cs.Area * 1e-6));
-                Field(Strand7Labels.Iz, Num(cs.Iy * 1e-12));
-                Field(Strand7Labels.Iy, Num(cs.Iz * 1e-12));
-                Field(Strand7Labels.Ixx, Num(cs.J * 1e-12));
+                Field(Strand7Labels.I11, Num(cs.Iy * 1e-12));
+                Field(Strand7Labels.I22, Num(cs.Iz * 1e-12));
+                Field(Strand7Labels.J, Num(cs.J * 1e-12));
                 WriteBeamSectionDims((name, value) => { Field(name, value); }, cs);
             }
             sb.Append('\n');
         }
-        Heading(Strand7Labels.ShellSectionsProxy);
+        Heading(Strand7Labels.PlatePropertiesTitle);
         foreach (ShellSectionProperty sh in shellSections)
         {
-            Line(Strand7Labels.ShellSec, shellSectionIndex[sh].ToString(CultureInfo.InvariantCulture), InternSectionColor(sh, 0xFFFF00), ProxyUnit(sh.Name), Strand7Labels.A, Strand7Labels.A);
+            Line(Strand7Labels.PlateShellProperty, shellSectionIndex[sh].ToString(CultureInfo.InvariantCulture), InternSectionColor(sh, 0xFFFF00), ProxyUnit(sh.Name), Strand7Labels.A, Strand7Labels.A);
             WriteMaterial((name, value) => { Field(name, value); }, sh.Material);
-            Field(Strand7Labels.Thickness, Num(sh.Thickness * 0.001));
-            Field(Strand7Labels.Fm, Num(sh.BendingThickness * 0.001));
+            Field(Strand7Labels.MembraneThickness, Num(sh.Thickness * 0.001));
+            Field(Strand7Labels.BendingThickness, Num(sh.BendingThickness * 0.001));
             sb.Append('\n');
         }
-        var cases = new List<LoadCase> { new LoadCase(Strand7Labels.PermanentLoadProxy, LoadNature.Dead, LoadCaseType.LinearStatic, 1.0, Strand7Labels.Zero) };
+        var cases = new List<LoadCase> { new LoadCase(Strand7Labels.PermanentLoadCase, LoadNature.Dead, LoadCaseType.LinearStatic, 1.0, Strand7Labels.Empty) };
         foreach (Element elem in model.Elements)
         {
             foreach (Load load in elem.Loads)
@@ -259,19 +259,19 @@ public static class Strand7Writer
         {
             foreach (string caseName in combination.Factors.Keys)
                 if (!cases.Any(c => string.Equals(c.Name, caseName, StringComparison.OrdinalIgnoreCase)))
-                    cases.Add(new LoadCase(caseName, LoadCaseNaming.Infer(caseName), LoadCaseType.LinearStatic, 0.0, Strand7Labels.Zero));
+                    cases.Add(new LoadCase(caseName, LoadCaseNaming.Infer(caseName), LoadCaseType.LinearStatic, 0.0, Strand7Labels.Empty));
         }
-        Heading(Strand7Labels.LoadCasesProxy);
+        Heading(Strand7Labels.LoadCaseDefinitionsTitle);
         for (int i = 0; i < cases.Count; i++)
         {
-            Line(Strand7Labels.LsId, (i + 1).ToString(CultureInfo.InvariantCulture), Strand7Labels.CaseCommand, ProxyUnit(cases[i].Name));
-            Field(Strand7Labels.LsType, (cases[i].SelfWeightMultiplier > 0 ? Strand7Labels.CaseCommand : Strand7Labels.CaseCommand2));
-            Field(Strand7Labels.LSEval, Strand7Labels.LoadSetEvaluator + Num(-9.81));
+            Line(Strand7Labels.LoadCase, (i + 1).ToString(CultureInfo.InvariantCulture), Strand7Labels.Code1, ProxyUnit(cases[i].Name));
+            Field(Strand7Labels.LoadCaseType, (cases[i].SelfWeightMultiplier > 0 ? Strand7Labels.Code1 : Strand7Labels.Code2));
+            Field(Strand7Labels.Gravity, Strand7Labels.GravityAxis + Num(-9.81));
             sb.Append('\n');
         }
         if (model.Supports.Count > 0)
         {
-            Heading(Strand7Labels.SupportsProxy);
+            Heading(Strand7Labels.NodeRestraintsTitle);
             foreach (Support s in model.Supports.OrderBy(s => s.FreedomCase).ThenBy(s => s.Id))
             {
                 var flags = new List<string>();
@@ -284,17 +284,17 @@ public static class Strand7Writer
                 // A support without any restrained freedom is not written.
                 if (flags.Count == 0)
                     continue;
-                Line(Strand7Labels.RestraintsProxy, s.FreedomCase.ToString(CultureInfo.InvariantCulture), s.Node.Id.ToString(CultureInfo.InvariantCulture), Strand7Labels.CommaSpace, Strand7Labels.CaseCommand, string.Join(Strand7Labels.Space, flags));
+                Line(Strand7Labels.NodeFreedom, s.FreedomCase.ToString(CultureInfo.InvariantCulture), s.Node.Id.ToString(CultureInfo.InvariantCulture), Strand7Labels.CommaSpace, Strand7Labels.Code1, string.Join(Strand7Labels.Space, flags));
             }
         }
-        Heading(Strand7Labels.NodalLoadsProxy);
+        Heading(Strand7Labels.LoadsTitle);
         foreach (PointLoad load in model.Loads)
-            Line(Strand7Labels.ForceUnitProxy, CaseIndex(load.Case).ToString(CultureInfo.InvariantCulture), load.Node.Id.ToString(CultureInfo.InvariantCulture), Strand7Labels.CommaSpace, Num(load.Force.X), Num(load.Force.Y), Num(load.Force.Z));
+            Line(Strand7Labels.NodeForce, CaseIndex(load.Case).ToString(CultureInfo.InvariantCulture), load.Node.Id.ToString(CultureInfo.InvariantCulture), Strand7Labels.CommaSpace, Num(load.Force.X), Num(load.Force.Y), Num(load.Force.Z));
         foreach (BeamElement beam in beamElements)
             foreach (LineLoad line in beam.Loads.OfType<LineLoad>())
                 foreach ((string prefix, double start, double end) in DecomposeDirections(line.ForcePerLengthStart, line.ForcePerLengthEnd))
                 {
-                    Line(line.Axes == LoadAxes.Local ? Strand7Labels.BeamUdl : Strand7Labels.Udl, CaseIndex(line.Case).ToString(CultureInfo.InvariantCulture), beamStrandId[beam].ToString(CultureInfo.InvariantCulture), Strand7Labels.CommaSpace, prefix, Strand7Labels.CaseCommand2, Num(start), Num(end), Num(0), Num(0), Num(0), Num(0));
+                    Line(line.Axes == LoadAxes.Local ? Strand7Labels.BeamDistributedLoadLocal : Strand7Labels.BeamDistributedLoadGlobal, CaseIndex(line.Case).ToString(CultureInfo.InvariantCulture), beamStrandId[beam].ToString(CultureInfo.InvariantCulture), Strand7Labels.CommaSpace, prefix, Strand7Labels.Code2, Num(start), Num(end), Num(0), Num(0), Num(0), Num(0));
                 }
 
         foreach (ShellElement shell in shellElements)
@@ -306,13 +306,13 @@ public static class Strand7Writer
                     switch (load)
                     {
                         case AreaVectorLoad vectorLoad:
-                            Line(Strand7Labels.PlateUnifLoad, CaseIndex(vectorLoad.Case).ToString(CultureInfo.InvariantCulture), shellStrandId.ToString(CultureInfo.InvariantCulture), Strand7Labels.CommaSpace, Strand7Labels.P, Num(vectorLoad.ForcePerArea.X), Num(vectorLoad.ForcePerArea.Y), Num(vectorLoad.ForcePerArea.Z));
+                            Line(Strand7Labels.PlateGlobalLoad, CaseIndex(vectorLoad.Case).ToString(CultureInfo.InvariantCulture), shellStrandId.ToString(CultureInfo.InvariantCulture), Strand7Labels.CommaSpace, Strand7Labels.P, Num(vectorLoad.ForcePerArea.X), Num(vectorLoad.ForcePerArea.Y), Num(vectorLoad.ForcePerArea.Z));
                             break;
                         case LoadPatch patchLoad:
-                            Line(Strand7Labels.PlateUnifLoad, CaseIndex(patchLoad.Case).ToString(CultureInfo.InvariantCulture), shellStrandId.ToString(CultureInfo.InvariantCulture), Strand7Labels.CommaSpace, Strand7Labels.P, Num(patchLoad.ForcePerArea.X), Num(patchLoad.ForcePerArea.Y), Num(patchLoad.ForcePerArea.Z));
+                            Line(Strand7Labels.PlateGlobalLoad, CaseIndex(patchLoad.Case).ToString(CultureInfo.InvariantCulture), shellStrandId.ToString(CultureInfo.InvariantCulture), Strand7Labels.CommaSpace, Strand7Labels.P, Num(patchLoad.ForcePerArea.X), Num(patchLoad.ForcePerArea.Y), Num(patchLoad.ForcePerArea.Z));
                             break;
                         case AreaPressureLoad pressureLoad:
-                            Line(Strand7Labels.PlateFace, CaseIndex(pressureLoad.Case).ToString(CultureInfo.InvariantCulture), shellStrandId.ToString(CultureInfo.InvariantCulture), Strand7Labels.CommaSpace, Num(pressureLoad.Pressure * 1000.0), Num(0D));
+                            Line(Strand7Labels.PlatePressure, CaseIndex(pressureLoad.Case).ToString(CultureInfo.InvariantCulture), shellStrandId.ToString(CultureInfo.InvariantCulture), Strand7Labels.CommaSpace, Num(pressureLoad.Pressure * 1000.0), Num(0D));
                             break;
                         case AddedMassLoad addedMass:
                             Line(Strand7Labels.PlateAddedMass, CaseIndex(addedMass.Case).ToString(CultureInfo.InvariantCulture), shellStrandId.ToString(CultureInfo.InvariantCulture), Strand7Labels.CommaSpace, Num(addedMass.Value), Num(1D), Num(0D), Num(0D), Num(0D));
@@ -336,19 +336,19 @@ public static class Strand7Writer
                 {
                     if (!writtenElementThermalStep.Add((stepId, node.Id)))
                         continue;
-                    Line(Strand7Labels.Temperature, stepId.ToString(CultureInfo.InvariantCulture), node.Id.ToString(CultureInfo.InvariantCulture), Strand7Labels.CommaSpace, Num(thermal.TemperatureChange));
+                    Line(Strand7Labels.NodeTemperature, stepId.ToString(CultureInfo.InvariantCulture), node.Id.ToString(CultureInfo.InvariantCulture), Strand7Labels.CommaSpace, Num(thermal.TemperatureChange));
                 }
             }
         }
         if (options.Combinations.Count > 0)
         {
-            Heading(Strand7Labels.CombinationsProxy);
+            Heading(Strand7Labels.LoadCaseCombinationsTitle);
             int combIdx = 0;
             foreach (LoadCombination combination in options.Combinations)
             {
-                Line(Strand7Labels.Lsc, (++combIdx).ToString(CultureInfo.InvariantCulture), ProxyUnit(combination.Name), Strand7Labels.Case);
+                Line(Strand7Labels.LoadCaseCombination, (++combIdx).ToString(CultureInfo.InvariantCulture), ProxyUnit(combination.Name), Strand7Labels.Case);
                 foreach (KeyValuePair<string, double> factor in combination.Factors)
-                    sb.Append(Strand7Labels.Lso).Append(CaseIndexByName(factor.Key).ToString(CultureInfo.InvariantCulture)).Append(Strand7Labels.SpaceMultSpace).Append(Num(factor.Value)).Append('\n');
+                    sb.Append(Strand7Labels.ListIndent).Append(CaseIndexByName(factor.Key).ToString(CultureInfo.InvariantCulture)).Append(Strand7Labels.SpaceMultSpace).Append(Num(factor.Value)).Append('\n');
                 sb.Append('\n');
             }
         }
@@ -385,25 +385,25 @@ public static class Strand7Writer
             Line(Strand7Labels.StageCommand, id.ToString(CultureInfo.InvariantCulture), ProxyUnit(name), Strand7Labels.StageFlag, Strand7Labels.F, Strand7Labels.F, Strand7Labels.StageMode, Num(0));
             List<int> ordered = categoryIds.OrderBy(c => c).ToList();
             for (int i = 0; i < ordered.Count; i += 8)
-                sb.Append(Strand7Labels.Lso).Append(string.Join(Strand7Labels.Space, ordered.Skip(i).Take(8).Select(c => c.ToString(CultureInfo.InvariantCulture)))).Append('\n');
+                sb.Append(Strand7Labels.ListIndent).Append(string.Join(Strand7Labels.Space, ordered.Skip(i).Take(8).Select(c => c.ToString(CultureInfo.InvariantCulture)))).Append('\n');
             sb.Append('\n');
         }
 
         void WriteBeamReleasesAndLoads(bool isStart, bool axial, bool shear2, bool shear3, bool torsion, bool moment2, bool moment3, int beamId)
         {
-            string end = isStart ? Strand7Labels.CaseCommand : Strand7Labels.CaseCommand2;
+            string end = isStart ? Strand7Labels.Code1 : Strand7Labels.Code2;
             var rotations = new List<string>();
             if (moment2) rotations.Add(Strand7Labels.Bend2);
             if (moment3) rotations.Add(Strand7Labels.Bend3);
             if (torsion) rotations.Add(Strand7Labels.Twist);
             if (rotations.Count > 0)
-                beamEndReleases.Add(new[] { Strand7Labels.ReleaseCommand, beamId.ToString(CultureInfo.InvariantCulture), Strand7Labels.CommaSpace, end, string.Join(Strand7Labels.Space, rotations) });
+                beamEndReleases.Add(new[] { Strand7Labels.BeamEndReleaseRotation, beamId.ToString(CultureInfo.InvariantCulture), Strand7Labels.CommaSpace, end, string.Join(Strand7Labels.Space, rotations) });
             var translations = new List<string>();
-            if (shear2) translations.Add(Strand7Labels.TwThick);
-            if (shear3) translations.Add(Strand7Labels.TfThick);
-            if (axial) translations.Add(Strand7Labels.WebThick);
+            if (shear2) translations.Add(Strand7Labels.Dimension1);
+            if (shear3) translations.Add(Strand7Labels.Dimension2);
+            if (axial) translations.Add(Strand7Labels.Dimension3);
             if (translations.Count > 0)
-                beamEndJointLoads.Add(new[] { Strand7Labels.JointLoadCommand, beamId.ToString(CultureInfo.InvariantCulture), Strand7Labels.CommaSpace, end, string.Join(Strand7Labels.Space, translations) });
+                beamEndJointLoads.Add(new[] { Strand7Labels.BeamEndReleaseTranslation, beamId.ToString(CultureInfo.InvariantCulture), Strand7Labels.CommaSpace, end, string.Join(Strand7Labels.Space, translations) });
         }
 
         string InternSectionColor(SectionProperty property, int fallbackColor)
@@ -426,7 +426,7 @@ public static class Strand7Writer
     {
         if (string.IsNullOrWhiteSpace(csv))
             return null;
-        var rows = csv.Replace(Strand7Labels.CrLf, "\n").Split('\n').Where(line => line.Trim().Length > 0).Select(ParseCsvLine).ToList();
+        var rows = csv.Replace(Strand7Labels.CarriageReturn, "\n").Split('\n').Where(line => line.Trim().Length > 0).Select(ParseCsvLine).ToList();
         if (rows.Count == 0 || rows[0].Count < 2)
             return null;
         List<(string Name, List<string> Members)> stages = rows[0].Skip(1).Select(name => ((name ?? string.Empty).Trim(), new List<string>())).ToList();
@@ -476,7 +476,7 @@ public static class Strand7Writer
 
     private static void WriteMaterial(Action<string, string> sb, Valdelio.Core.Materials.Material material)
     {
-        sb(Strand7Labels.MaterialProxy, ProxyUnit(material.Name));
+        sb(Strand7Labels.MaterialName, ProxyUnit(material.Name));
         sb(Strand7Labels.Ym, Num(material.YoungsModulus * 1000.0));
         sb(Strand7Labels.Nu, Num(material.PoissonsRatio));
         sb(Strand7Labels.Rho, Num(material.Density));
@@ -487,35 +487,35 @@ public static class Strand7Writer
         switch (section)
         {
             case SolidRectangleSection rect:
-                sb(Strand7Labels.CommandProxy, Strand7Labels.Rectangle);
+                sb(Strand7Labels.SectionType, Strand7Labels.Rectangle);
                 sb(Strand7Labels.BWidth, Num(rect.Width * 0.001));
                 sb(Strand7Labels.HDepth, Num(rect.Height * 0.001));
                 break;
             case HollowRectangleSection hollow:
-                sb(Strand7Labels.CommandProxy, Strand7Labels.HollowRectangle);
+                sb(Strand7Labels.SectionType, Strand7Labels.HollowRectangle);
                 sb(Strand7Labels.BWidth, Num(hollow.Width * 0.001));
                 sb(Strand7Labels.HDepth, Num(hollow.Height * 0.001));
-                sb(Strand7Labels.TwThick, Num(hollow.WebThickness * 0.001));
-                sb(Strand7Labels.TfThick, Num(hollow.FlangeThickness * 0.001));
+                sb(Strand7Labels.Dimension1, Num(hollow.WebThickness * 0.001));
+                sb(Strand7Labels.Dimension2, Num(hollow.FlangeThickness * 0.001));
                 break;
             case SolidCircleSection circle:
-                sb(Strand7Labels.CommandProxy, Strand7Labels.Solid);
+                sb(Strand7Labels.SectionType, Strand7Labels.SolidCircle);
                 sb(Strand7Labels.HDepth, Num(circle.Diameter * 0.001));
                 break;
             case HollowCircleSection ring:
-                sb(Strand7Labels.CommandProxy, Strand7Labels.Tube);
+                sb(Strand7Labels.SectionType, Strand7Labels.Tube);
                 sb(Strand7Labels.HDepth, Num(ring.Diameter * 0.001));
-                sb(Strand7Labels.TwThick, Num(ring.Thickness * 0.001));
+                sb(Strand7Labels.Dimension1, Num(ring.Thickness * 0.001));
                 break;
             case ISection tee:
-                sb(Strand7Labels.CommandProxy, Strand7Labels.CSection);
+                sb(Strand7Labels.SectionType, Strand7Labels.ISection);
                 sb(Strand7Labels.BWidth, Num(tee.TopWidth * 0.001));
                 sb(Strand7Labels.HDepth, Num(tee.Height * 0.001));
-                sb(Strand7Labels.TwThick, Num(tee.TopFlangeThickness * 0.001));
-                sb(Strand7Labels.WebThick, Num(tee.WebThickness * 0.001));
+                sb(Strand7Labels.Dimension1, Num(tee.TopFlangeThickness * 0.001));
+                sb(Strand7Labels.Dimension3, Num(tee.WebThickness * 0.001));
                 break;
             default:
-                sb(Strand7Labels.CommandProxy, Strand7Labels.GenericSection);
+                sb(Strand7Labels.SectionType, Strand7Labels.GenericSection);
                 break;
         }
     }
@@ -529,11 +529,11 @@ public static class Strand7Writer
         Vector3 start, Vector3 end)
     {
         if (start.X != 0.0 || end.X != 0.0)
-            yield return (Strand7Labels.LinkDx, start.X, end.X);
+            yield return (Strand7Labels.AxisX, start.X, end.X);
         if (start.Y != 0.0 || end.Y != 0.0)
-            yield return (Strand7Labels.LinkDy, start.Y, end.Y);
+            yield return (Strand7Labels.AxisY, start.Y, end.Y);
         if (start.Z != 0.0 || end.Z != 0.0)
-            yield return (Strand7Labels.LinkDz, start.Z, end.Z);
+            yield return (Strand7Labels.AxisZ, start.Z, end.Z);
     }
 
     private static Vector3 BeamAxis(BeamElement beam)
@@ -555,7 +555,7 @@ public static class Strand7Writer
             dot) * 180.0 / Math.PI;
     }
 
-    private static string ProxyUnit(string s) => Strand7Labels.Unit + (s ?? string.Empty).Replace(Strand7Labels.Unit, Strand7Labels.Zero) + Strand7Labels.Unit;
+    private static string ProxyUnit(string s) => Strand7Labels.Quote + (s ?? string.Empty).Replace(Strand7Labels.Quote, Strand7Labels.Empty) + Strand7Labels.Quote;
 
     private static string Num(double v) => v.ToString(Strand7Labels.ScientificFormat, CultureInfo.InvariantCulture);
 
@@ -563,7 +563,7 @@ public static class Strand7Writer
     {
         List<string> explicitCategories = element.Properties.OfType<CategoriesProperties>().FirstOrDefault()?.Categories;
         if (explicitCategories != null && explicitCategories.Count > 0)
-            return string.Join(Strand7Labels.SpaceSemicolonSpace, explicitCategories);
+            return string.Join(Strand7Labels.CategorySeparator, explicitCategories);
 
         StagingProperties staging = element.Properties.OfType<StagingProperties>().FirstOrDefault();
         if (staging == null || staging.Ranges.Count <= 0)
