@@ -35,7 +35,7 @@ public static class Strand7Writer
         sb.Append(Strand7Labels.LengthUnitLine);
         Heading(Strand7Labels.ModelInformationTitle);
         Line(Strand7Labels.ModelType, Strand7Labels.ThreeDimensional);
-        Line(Strand7Labels.Title, ProxyUnit(model.Name));
+        Line(Strand7Labels.Title, Quote(model.Name));
         Heading(Strand7Labels.SolverOptionsTitle);
         Line(Strand7Labels.SolverType, Strand7Labels.LinearStatic);
         Line(Strand7Labels.SolverScheme, Strand7Labels.Sparse);
@@ -56,7 +56,7 @@ public static class Strand7Writer
                     categoryIndex[category] = categoryIndex.Count + 1;
         Heading(Strand7Labels.GroupDefinitionsTitle);
         foreach (KeyValuePair<string, int> entry in categoryIndex.OrderBy(kvp => kvp.Value, Comparer<int>.Default))
-            Line(Strand7Labels.Group, entry.Value.ToString(CultureInfo.InvariantCulture), Strand7Labels.Standard, Strand7Labels.F, Strand7Labels.F, Strand7Labels.A, ProxyUnit(entry.Key));
+            Line(Strand7Labels.Group, entry.Value.ToString(CultureInfo.InvariantCulture), Strand7Labels.Standard, Strand7Labels.F, Strand7Labels.F, Strand7Labels.A, Quote(entry.Key));
 
         if (stages != null && stages.Count > 0)
         {
@@ -161,17 +161,17 @@ public static class Strand7Writer
         if (linkElements.Count > 0)
         {
             Heading(Strand7Labels.LinkElementsTitle);
-            int memberCount = 0, lineRigidCount = 0;
+            int rigidLinkCount = 0, masterSlaveLinkCount = 0;
             foreach (LinkElement lk in linkElements)
             {
                 if (lk.Kind == LinkKind.Rigid)
                 {
-                    string supports = (lk.Dx ? Strand7Labels.AxisX : Strand7Labels.Empty)
+                    string axes = (lk.Dx ? Strand7Labels.AxisX : Strand7Labels.Empty)
                                     + (lk.Dy ? Strand7Labels.AxisY : Strand7Labels.Empty)
                                     + (lk.Dz ? Strand7Labels.AxisZ : Strand7Labels.Empty);
-                    if (supports.Length == 0 || (lk.Rx && lk.Ry && lk.Rz))
-                        supports = "222";
-                    Line(Strand7Labels.RigidLink, (++memberCount).ToString(CultureInfo.InvariantCulture), Strand7Labels.CommaSpace, InternCategory(lk).ToString(CultureInfo.InvariantCulture), lk.Start.Id.ToString(CultureInfo.InvariantCulture), lk.End.Id.ToString(CultureInfo.InvariantCulture), Strand7Labels.Code1, supports);
+                    if (axes.Length == 0 || (lk.Rx && lk.Ry && lk.Rz))
+                        axes = "222";
+                    Line(Strand7Labels.RigidLink, (++rigidLinkCount).ToString(CultureInfo.InvariantCulture), Strand7Labels.CommaSpace, InternCategory(lk).ToString(CultureInfo.InvariantCulture), lk.Start.Id.ToString(CultureInfo.InvariantCulture), lk.End.Id.ToString(CultureInfo.InvariantCulture), Strand7Labels.Code1, axes);
                 }
                 else
                 {
@@ -182,7 +182,7 @@ public static class Strand7Writer
                     if (lk.Rx) freedoms.Add(Strand7Labels.RotDx);
                     if (lk.Ry) freedoms.Add(Strand7Labels.RotDy);
                     if (lk.Rz) freedoms.Add(Strand7Labels.RotDz);
-                    Line(Strand7Labels.MasterSlaveLink, (++lineRigidCount).ToString(CultureInfo.InvariantCulture), Strand7Labels.CommaSpace, InternCategory(lk).ToString(CultureInfo.InvariantCulture), lk.Start.Id.ToString(CultureInfo.InvariantCulture), lk.End.Id.ToString(CultureInfo.InvariantCulture), Strand7Labels.Code1, string.Join(Strand7Labels.Comma, freedoms));
+                    Line(Strand7Labels.MasterSlaveLink, (++masterSlaveLinkCount).ToString(CultureInfo.InvariantCulture), Strand7Labels.CommaSpace, InternCategory(lk).ToString(CultureInfo.InvariantCulture), lk.Start.Id.ToString(CultureInfo.InvariantCulture), lk.End.Id.ToString(CultureInfo.InvariantCulture), Strand7Labels.Code1, string.Join(Strand7Labels.Comma, freedoms));
                 }
             }
         }
@@ -192,8 +192,8 @@ public static class Strand7Writer
             foreach ((int beam, double angle) in beamRotations)
                 Line(Strand7Labels.BeamAngle, beam.ToString(CultureInfo.InvariantCulture), Strand7Labels.CommaSpace, Num(angle));
         }
-        var beamEndReleases = new List<string[]>();
-        var beamEndJointLoads = new List<string[]>();
+        var beamRotationReleases = new List<string[]>();
+        var beamTranslationReleases = new List<string[]>();
 
         foreach (BeamElement beam in beamElements)
         {
@@ -201,25 +201,25 @@ public static class Strand7Writer
             if (ends == null || !ends.Any)
                 continue;
             int beamId = beamStrandId[beam];
-            WriteBeamReleasesAndLoads(isStart: true, ends.PI, ends.V2I, ends.V3I, ends.TI, ends.M2I, ends.M3I, beamId);
-            WriteBeamReleasesAndLoads(isStart: false, ends.PJ, ends.V2J, ends.V3J, ends.TJ, ends.M2J, ends.M3J, beamId);
+            WriteBeamReleases(isStart: true, ends.PI, ends.V2I, ends.V3I, ends.TI, ends.M2I, ends.M3I, beamId);
+            WriteBeamReleases(isStart: false, ends.PJ, ends.V2J, ends.V3J, ends.TJ, ends.M2J, ends.M3J, beamId);
         }
-        if (beamEndReleases.Count > 0)
+        if (beamRotationReleases.Count > 0)
         {
             Heading(Strand7Labels.BeamRotationReleasesTitle);
-            foreach (string[] line in beamEndReleases)
+            foreach (string[] line in beamRotationReleases)
                 Line(line);
         }
-        if (beamEndJointLoads.Count > 0)
+        if (beamTranslationReleases.Count > 0)
         {
             Heading(Strand7Labels.BeamTranslationReleasesTitle);
-            foreach (string[] line in beamEndJointLoads)
+            foreach (string[] line in beamTranslationReleases)
                 Line(line);
         }
         Heading(Strand7Labels.BeamPropertiesTitle);
         foreach (BeamSectionProperty s in beamSections)
         {
-            Line(Strand7Labels.BeamProperty, beamSectionIndex[s].ToString(CultureInfo.InvariantCulture), InternSectionColor(s, 0xFF0000), ProxyUnit(s.Name), Strand7Labels.A, Strand7Labels.A);
+            Line(Strand7Labels.BeamProperty, beamSectionIndex[s].ToString(CultureInfo.InvariantCulture), InternSectionColor(s, 0xFF0000), Quote(s.Name), Strand7Labels.A, Strand7Labels.A);
             WriteMaterial((name, value) => { Field(name, value); }, s.Material);
             CrossSection cs = s.Section;
             if (cs is not null)
@@ -235,7 +235,7 @@ public static class Strand7Writer
         Heading(Strand7Labels.PlatePropertiesTitle);
         foreach (ShellSectionProperty sh in shellSections)
         {
-            Line(Strand7Labels.PlateShellProperty, shellSectionIndex[sh].ToString(CultureInfo.InvariantCulture), InternSectionColor(sh, 0xFFFF00), ProxyUnit(sh.Name), Strand7Labels.A, Strand7Labels.A);
+            Line(Strand7Labels.PlateShellProperty, shellSectionIndex[sh].ToString(CultureInfo.InvariantCulture), InternSectionColor(sh, 0xFFFF00), Quote(sh.Name), Strand7Labels.A, Strand7Labels.A);
             WriteMaterial((name, value) => { Field(name, value); }, sh.Material);
             Field(Strand7Labels.MembraneThickness, Num(sh.Thickness * 0.001));
             Field(Strand7Labels.BendingThickness, Num(sh.BendingThickness * 0.001));
@@ -264,7 +264,7 @@ public static class Strand7Writer
         Heading(Strand7Labels.LoadCaseDefinitionsTitle);
         for (int i = 0; i < cases.Count; i++)
         {
-            Line(Strand7Labels.LoadCase, (i + 1).ToString(CultureInfo.InvariantCulture), Strand7Labels.Code1, ProxyUnit(cases[i].Name));
+            Line(Strand7Labels.LoadCase, (i + 1).ToString(CultureInfo.InvariantCulture), Strand7Labels.Code1, Quote(cases[i].Name));
             Field(Strand7Labels.LoadCaseType, (cases[i].SelfWeightMultiplier > 0 ? Strand7Labels.Code1 : Strand7Labels.Code2));
             Field(Strand7Labels.Gravity, Strand7Labels.GravityAxis + Num(-9.81));
             sb.Append('\n');
@@ -346,7 +346,7 @@ public static class Strand7Writer
             int combIdx = 0;
             foreach (LoadCombination combination in options.Combinations)
             {
-                Line(Strand7Labels.LoadCaseCombination, (++combIdx).ToString(CultureInfo.InvariantCulture), ProxyUnit(combination.Name), Strand7Labels.Case);
+                Line(Strand7Labels.LoadCaseCombination, (++combIdx).ToString(CultureInfo.InvariantCulture), Quote(combination.Name), Strand7Labels.Case);
                 foreach (KeyValuePair<string, double> factor in combination.Factors)
                     sb.Append(Strand7Labels.ListIndent).Append(CaseIndexByName(factor.Key).ToString(CultureInfo.InvariantCulture)).Append(Strand7Labels.SpaceMultSpace).Append(Num(factor.Value)).Append('\n');
                 sb.Append('\n');
@@ -382,14 +382,14 @@ public static class Strand7Writer
 
         void WriteStage(int id, string name, IEnumerable<int> categoryIds)
         {
-            Line(Strand7Labels.StageCommand, id.ToString(CultureInfo.InvariantCulture), ProxyUnit(name), Strand7Labels.StageFlag, Strand7Labels.F, Strand7Labels.F, Strand7Labels.StageMode, Num(0));
+            Line(Strand7Labels.StageCommand, id.ToString(CultureInfo.InvariantCulture), Quote(name), Strand7Labels.StageFlag, Strand7Labels.F, Strand7Labels.F, Strand7Labels.StageMode, Num(0));
             List<int> ordered = categoryIds.OrderBy(c => c).ToList();
             for (int i = 0; i < ordered.Count; i += 8)
                 sb.Append(Strand7Labels.ListIndent).Append(string.Join(Strand7Labels.Space, ordered.Skip(i).Take(8).Select(c => c.ToString(CultureInfo.InvariantCulture)))).Append('\n');
             sb.Append('\n');
         }
 
-        void WriteBeamReleasesAndLoads(bool isStart, bool axial, bool shear2, bool shear3, bool torsion, bool moment2, bool moment3, int beamId)
+        void WriteBeamReleases(bool isStart, bool axial, bool shear2, bool shear3, bool torsion, bool moment2, bool moment3, int beamId)
         {
             string end = isStart ? Strand7Labels.Code1 : Strand7Labels.Code2;
             var rotations = new List<string>();
@@ -397,13 +397,13 @@ public static class Strand7Writer
             if (moment3) rotations.Add(Strand7Labels.Bend3);
             if (torsion) rotations.Add(Strand7Labels.Twist);
             if (rotations.Count > 0)
-                beamEndReleases.Add(new[] { Strand7Labels.BeamEndReleaseRotation, beamId.ToString(CultureInfo.InvariantCulture), Strand7Labels.CommaSpace, end, string.Join(Strand7Labels.Space, rotations) });
+                beamRotationReleases.Add(new[] { Strand7Labels.BeamEndReleaseRotation, beamId.ToString(CultureInfo.InvariantCulture), Strand7Labels.CommaSpace, end, string.Join(Strand7Labels.Space, rotations) });
             var translations = new List<string>();
             if (shear2) translations.Add(Strand7Labels.Dimension1);
             if (shear3) translations.Add(Strand7Labels.Dimension2);
             if (axial) translations.Add(Strand7Labels.Dimension3);
             if (translations.Count > 0)
-                beamEndJointLoads.Add(new[] { Strand7Labels.BeamEndReleaseTranslation, beamId.ToString(CultureInfo.InvariantCulture), Strand7Labels.CommaSpace, end, string.Join(Strand7Labels.Space, translations) });
+                beamTranslationReleases.Add(new[] { Strand7Labels.BeamEndReleaseTranslation, beamId.ToString(CultureInfo.InvariantCulture), Strand7Labels.CommaSpace, end, string.Join(Strand7Labels.Space, translations) });
         }
 
         string InternSectionColor(SectionProperty property, int fallbackColor)
@@ -474,48 +474,48 @@ public static class Strand7Writer
         return tokens;
     }
 
-    private static void WriteMaterial(Action<string, string> sb, Valdelio.Core.Materials.Material material)
+    private static void WriteMaterial(Action<string, string> field, Valdelio.Core.Materials.Material material)
     {
-        sb(Strand7Labels.MaterialName, ProxyUnit(material.Name));
-        sb(Strand7Labels.Ym, Num(material.YoungsModulus * 1000.0));
-        sb(Strand7Labels.Nu, Num(material.PoissonsRatio));
-        sb(Strand7Labels.Rho, Num(material.Density));
+        field(Strand7Labels.MaterialName, Quote(material.Name));
+        field(Strand7Labels.Ym, Num(material.YoungsModulus * 1000.0));
+        field(Strand7Labels.Nu, Num(material.PoissonsRatio));
+        field(Strand7Labels.Rho, Num(material.Density));
     }
 
-    private static void WriteBeamSectionDims(Action<string, string> sb, CrossSection section)
+    private static void WriteBeamSectionDims(Action<string, string> field, CrossSection section)
     {
         switch (section)
         {
             case SolidRectangleSection rect:
-                sb(Strand7Labels.SectionType, Strand7Labels.Rectangle);
-                sb(Strand7Labels.BWidth, Num(rect.Width * 0.001));
-                sb(Strand7Labels.HDepth, Num(rect.Height * 0.001));
+                field(Strand7Labels.SectionType, Strand7Labels.Rectangle);
+                field(Strand7Labels.BWidth, Num(rect.Width * 0.001));
+                field(Strand7Labels.HDepth, Num(rect.Height * 0.001));
                 break;
             case HollowRectangleSection hollow:
-                sb(Strand7Labels.SectionType, Strand7Labels.HollowRectangle);
-                sb(Strand7Labels.BWidth, Num(hollow.Width * 0.001));
-                sb(Strand7Labels.HDepth, Num(hollow.Height * 0.001));
-                sb(Strand7Labels.Dimension1, Num(hollow.WebThickness * 0.001));
-                sb(Strand7Labels.Dimension2, Num(hollow.FlangeThickness * 0.001));
+                field(Strand7Labels.SectionType, Strand7Labels.HollowRectangle);
+                field(Strand7Labels.BWidth, Num(hollow.Width * 0.001));
+                field(Strand7Labels.HDepth, Num(hollow.Height * 0.001));
+                field(Strand7Labels.Dimension1, Num(hollow.WebThickness * 0.001));
+                field(Strand7Labels.Dimension2, Num(hollow.FlangeThickness * 0.001));
                 break;
             case SolidCircleSection circle:
-                sb(Strand7Labels.SectionType, Strand7Labels.SolidCircle);
-                sb(Strand7Labels.HDepth, Num(circle.Diameter * 0.001));
+                field(Strand7Labels.SectionType, Strand7Labels.SolidCircle);
+                field(Strand7Labels.HDepth, Num(circle.Diameter * 0.001));
                 break;
             case HollowCircleSection ring:
-                sb(Strand7Labels.SectionType, Strand7Labels.Tube);
-                sb(Strand7Labels.HDepth, Num(ring.Diameter * 0.001));
-                sb(Strand7Labels.Dimension1, Num(ring.Thickness * 0.001));
+                field(Strand7Labels.SectionType, Strand7Labels.Tube);
+                field(Strand7Labels.HDepth, Num(ring.Diameter * 0.001));
+                field(Strand7Labels.Dimension1, Num(ring.Thickness * 0.001));
                 break;
-            case ISection tee:
-                sb(Strand7Labels.SectionType, Strand7Labels.ISection);
-                sb(Strand7Labels.BWidth, Num(tee.TopWidth * 0.001));
-                sb(Strand7Labels.HDepth, Num(tee.Height * 0.001));
-                sb(Strand7Labels.Dimension1, Num(tee.TopFlangeThickness * 0.001));
-                sb(Strand7Labels.Dimension3, Num(tee.WebThickness * 0.001));
+            case ISection iSection:
+                field(Strand7Labels.SectionType, Strand7Labels.ISection);
+                field(Strand7Labels.BWidth, Num(iSection.TopWidth * 0.001));
+                field(Strand7Labels.HDepth, Num(iSection.Height * 0.001));
+                field(Strand7Labels.Dimension1, Num(iSection.TopFlangeThickness * 0.001));
+                field(Strand7Labels.Dimension3, Num(iSection.WebThickness * 0.001));
                 break;
             default:
-                sb(Strand7Labels.SectionType, Strand7Labels.GenericSection);
+                field(Strand7Labels.SectionType, Strand7Labels.GenericSection);
                 break;
         }
     }
@@ -555,7 +555,7 @@ public static class Strand7Writer
             dot) * 180.0 / Math.PI;
     }
 
-    private static string ProxyUnit(string s) => Strand7Labels.Quote + (s ?? string.Empty).Replace(Strand7Labels.Quote, Strand7Labels.Empty) + Strand7Labels.Quote;
+    private static string Quote(string s) => Strand7Labels.Quote + (s ?? string.Empty).Replace(Strand7Labels.Quote, Strand7Labels.Empty) + Strand7Labels.Quote;
 
     private static string Num(double v) => v.ToString(Strand7Labels.ScientificFormat, CultureInfo.InvariantCulture);
 
