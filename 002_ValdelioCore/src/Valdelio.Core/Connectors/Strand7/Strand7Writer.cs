@@ -41,7 +41,7 @@ public static class Strand7Writer
         Line(Strand7Labels.SolverScheme, Strand7Labels.Sparse);
         Line(Strand7Labels.StressAveraging, Strand7Labels.Nodal);
         Line(Strand7Labels.AccelerationAnalysis, Strand7Labels.Off);
-        Line(SupportsPropertyText.FindingProxy, SupportsPropertyText.Reaction);
+        Line(SupportsPropertyText.Compute, SupportsPropertyText.Reaction);
         Line(Strand7Labels.ResultFile, Strand7Labels.Binary);
         var categoryIndex = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
         foreach (Element elem in model.Elements)
