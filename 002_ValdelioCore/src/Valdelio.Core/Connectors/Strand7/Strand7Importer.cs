@@ -132,15 +132,15 @@ namespace Valdelio.Core.Connectors.Strand7
                         break;
                     }
                     case Strand7Keywords.BeamSection:
-                    case Strand7Keywords.BeamProperty1:
-                    case Strand7Keywords.BeamProperty2:
-                    case Strand7Keywords.BeamProperty3:
-                    case Strand7Keywords.BeamProperty4:
-                    case Strand7Keywords.BeamProperty5:
-                    case Strand7Keywords.BeamProperty6:
-                    case Strand7Keywords.BeamProperty7:
-                    case Strand7Keywords.BeamProperty8:
-                    case Strand7Keywords.BeamProperty9:
+                    case Strand7Keywords.SpringDamperProperty:
+                    case Strand7Keywords.CableProperty:
+                    case Strand7Keywords.TrussProperty:
+                    case Strand7Keywords.CutoffProperty:
+                    case Strand7Keywords.PointContactProperty:
+                    case Strand7Keywords.PipeProperty:
+                    case Strand7Keywords.ConnectionProperty:
+                    case Strand7Keywords.UserDefinedProperty:
+                    case Strand7Keywords.NullProperty:
                     {
                         int shift = tokens.Count > 1 && IsNumber(tokens[1]) ? 0 : 1;
                         if (tokens.Count < 4 + shift) break;

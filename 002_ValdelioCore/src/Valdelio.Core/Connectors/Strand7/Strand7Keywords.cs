@@ -50,15 +50,15 @@ namespace Valdelio.Core.Connectors.Strand7
 
         // Beam and plate properties; the data lines under a property are "field value".
         public const string BeamSection = "BeamProp";
-        public const string BeamProperty1 = "SpringDamperProp";
-        public const string BeamProperty2 = "CableProp";
-        public const string BeamProperty3 = "TrussProp";
-        public const string BeamProperty4 = "CutoffProp";
-        public const string BeamProperty5 = "PointContactProp";
-        public const string BeamProperty6 = "PipeProp";
-        public const string BeamProperty7 = "ConnectionProp";
-        public const string BeamProperty8 = "UserDefinedProp";
-        public const string BeamProperty9 = "NullProp";
+        public const string SpringDamperProperty = "SpringDamperProp";
+        public const string CableProperty = "CableProp";
+        public const string TrussProperty = "TrussProp";
+        public const string CutoffProperty = "CutoffProp";
+        public const string PointContactProperty = "PointContactProp";
+        public const string PipeProperty = "PipeProp";
+        public const string ConnectionProperty = "ConnectionProp";
+        public const string UserDefinedProperty = "UserDefinedProp";
+        public const string NullProperty = "NullProp";
         public const string PlateProperty = "PlateShellProp";
         public const string LoadPatchProperty = "PatchPlateProp";
         public const string PlateSectionPrefix = "PlateProp";
