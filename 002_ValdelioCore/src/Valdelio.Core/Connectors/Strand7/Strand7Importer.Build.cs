@@ -24,7 +24,7 @@ namespace Valdelio.Core.Connectors.Strand7
             double lengthToMetres = millimetresPerLength / 1000.0;
             double toModelForce = ForceUnits.ToKilonewtons(raw.ForceUnits);
             double stressToMegapascals = StressToMegapascals(raw.StressUnits);
-            double pressure = stressToMegapascals * 1000.0;
+            double stressToKilopascals = stressToMegapascals * 1000.0;
             double massToKilograms = MassToKilograms(raw.MassUnits);
             double toModelPerLength = toModelForce / lengthToMetres;
 
@@ -160,11 +160,11 @@ namespace Valdelio.Core.Connectors.Strand7
             foreach (var s in raw.PlateLoads)
                 if (shells.TryGetValue(s.Plate, out var quad))
                 {
-                    var column = new Vector3(s.Values[0] * pressure, s.Values[1] * pressure, s.Values[2] * pressure);
+                    var forcePerArea = new Vector3(s.Values[0] * stressToKilopascals, s.Values[1] * stressToKilopascals, s.Values[2] * stressToKilopascals);
                     if (raw.Plates.TryGetValue(s.Plate, out var plate) && raw.LoadPatchProperties.Contains(plate.Property))
-                        quad.Loads.Add(new LoadPatch(Case(s.LoadCase), column, LoadPatchDistribution.TwoWay));
+                        quad.Loads.Add(new LoadPatch(Case(s.LoadCase), forcePerArea, LoadPatchDistribution.TwoWay));
                     else
-                        quad.Loads.Add(new AreaVectorLoad(Case(s.LoadCase), column));
+                        quad.Loads.Add(new AreaVectorLoad(Case(s.LoadCase), forcePerArea));
                 }
 
             foreach (var p in raw.PlatePressures)
