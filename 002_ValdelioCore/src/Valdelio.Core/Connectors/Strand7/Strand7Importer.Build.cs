@@ -206,10 +206,7 @@ namespace Valdelio.Core.Connectors.Strand7
                 var factors = new Dictionary<string, double>(StringComparer.OrdinalIgnoreCase);
                 foreach (var member in entry.Members)
                 {
-                    int id = member.LoadCase;
-                    double factor = member.Factor;
-                    string name = Case(id).Name;
-                    factors[name] = factor;
+                    factors[Case(member.LoadCase).Name] = member.Factor;
                 }
                 combinations.Add(new LoadCombination(entry.Title, factors, LoadCombinationType.LinearAdd));
             }
