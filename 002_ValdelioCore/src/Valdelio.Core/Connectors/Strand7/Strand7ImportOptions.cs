@@ -1,7 +1,7 @@
 namespace Valdelio.Core.Connectors.Strand7
 {
     /// <summary>
-    /// Non-GUI options for <see cref="Strand7Connector.ImportStructuralModel"/>.
+    /// Non-GUI options for <see cref="Strand7Importer"/>.
     /// </summary>
     public sealed class Strand7ImportOptions
     {
