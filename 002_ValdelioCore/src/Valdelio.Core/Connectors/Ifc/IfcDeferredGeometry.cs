@@ -23,7 +23,7 @@ namespace Valdelio.Core.Connectors.Ifc
         public Vector3 ApplyDir(Vector3 d) => X * d.X + Y * d.Y + Z * d.Z;
     }
 
-    /// <summary>An IFC product's geometry, held unparsed: the STEP file plus the representation id, tessellated only when rendered (§11A.7).</summary>
+    /// <summary>An IFC product's geometry, held unparsed: the STEP file plus the representation id, tessellated only when rendered.</summary>
     public sealed class IfcDeferredGeometry : SolidGeometry
     {
         /// <summary>The parsed STEP file holding the representation.</summary>

@@ -5,7 +5,7 @@ using System.IO;
 namespace Valdelio.Core.Connectors.Ifc
 {
     /// <summary>
-    /// A parsed IFC STEP file (§11A / ADR-071): the index-keyed entity map. This is the
+    /// A parsed IFC STEP file: the index-keyed entity map. This is the
     /// subset-aware <em>reader</em> — an inspection and geometry-extraction layer, not a general
     /// STEP toolkit.
     /// </summary>
