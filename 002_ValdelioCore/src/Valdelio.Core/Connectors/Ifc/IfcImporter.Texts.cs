@@ -35,21 +35,21 @@ namespace Valdelio.Core.Ifc
         private const string FrameSignatureAxesFormat = "Y({0:R},{1:R},{2:R})Z({3:R},{4:R},{5:R})";
 
         // Type label of an imported solid: "Ifc" + entity type, then ": " + object type when there is one.
-        private const string SinglespanPrefix = "Ifc";
-        private const string SinglespanNone = "";
-        private const string SinglespanSeparator = ": ";
+        private const string TypeLabelPrefix = "Ifc";
+        private const string TypeLabelWithoutObjectType = "";
+        private const string LabelSeparator = ": ";
 
         // Import warnings.
-        private const string SinglespanMissingProfileSummary = "{0} extruded solid(s) have no profile";
-        private const string SinglespanMissingProfileExplanation = ": the profile they reference is not in the file, so their elements are kept without a body shape.";
-        private const string SinglespanUnsupportedProfileSummary = "{0} extruded solid(s) use the profile type {1}";
-        private const string SinglespanUnsupportedProfileExplanation = ", which is not supported: their elements are kept without a body shape.";
-        private const string SinglespanDrapeNoGround = "Drape on ground: no ground element found (a name with a ground keyword and at least three vertices), nothing was draped.";
-        private const string SinglespanDrapeApplied = "Drape on ground: {0} element(s) moved onto the ground.";
-        private const string SinglespanDistantReport = "{0} element(s) lie far from the rest of the model, the farthest {1:0.#} m away";
-        private const string SinglespanDistantFlow = " ('";
-        private const string SinglespanDistantWorst = "'). Set a drop distance to remove them.";
-        private const string SinglespanDistantDrop = "{0} element(s) farther than {1} m from the model centre were dropped";
-        private const string SinglespanDistantDetail = "; the farthest lay {0:0.#} m away ('{1}').";
+        private const string MissingProfileSummary = "{0} extruded solid(s) have no profile";
+        private const string MissingProfileExplanation = ": the profile they reference is not in the file, so their elements are kept without a body shape.";
+        private const string UnsupportedProfileSummary = "{0} extruded solid(s) use the profile type {1}";
+        private const string UnsupportedProfileExplanation = ", which is not supported: their elements are kept without a body shape.";
+        private const string DrapeNoGroundWarning = "Drape on ground: no ground element found (a name with a ground keyword and at least three vertices), nothing was draped.";
+        private const string DrapeAppliedWarning = "Drape on ground: {0} element(s) moved onto the ground.";
+        private const string DistantElementsWarning = "{0} element(s) lie far from the rest of the model, the farthest {1:0.#} m away";
+        private const string DistantNameOpen = " ('";
+        private const string DistantNameClose = "'). Set a drop distance to remove them.";
+        private const string DistantDroppedWarning = "{0} element(s) farther than {1} m from the model centre were dropped";
+        private const string DistantDroppedDetail = "; the farthest lay {0:0.#} m away ('{1}').";
     }
 }

@@ -211,8 +211,8 @@ namespace Valdelio.Core.Ifc
                     Section = ProductSection(ifcFile, ifcEntity, productSurface, unitScale, sectionMap),
                     GlobalId = ifcEntity.Arg(0)?.AsText,
                     Tag = name,
-                    TypeLabel = SinglespanPrefix + EntityTypeName(ifcEntity.Type) +
-                        (string.IsNullOrEmpty(objectType) ? SinglespanNone : SinglespanSeparator + objectType)
+                    TypeLabel = TypeLabelPrefix + EntityTypeName(ifcEntity.Type) +
+                        (string.IsNullOrEmpty(objectType) ? TypeLabelWithoutObjectType : LabelSeparator + objectType)
                 };
 
                 var assignment = new SolidAssignment(property)
@@ -236,8 +236,8 @@ namespace Valdelio.Core.Ifc
             foreach (var unsupported in unsupportedCounts.OrderByDescending(p => p.Value))
             {
                 result.Warnings.Add(unsupported.Key == MissingProfileKey
-                    ? string.Format(SinglespanMissingProfileSummary, unsupported.Value) + SinglespanMissingProfileExplanation
-                    : string.Format(SinglespanUnsupportedProfileSummary, unsupported.Value, unsupported.Key) + SinglespanUnsupportedProfileExplanation);
+                    ? string.Format(MissingProfileSummary, unsupported.Value) + MissingProfileExplanation
+                    : string.Format(UnsupportedProfileSummary, unsupported.Value, unsupported.Key) + UnsupportedProfileExplanation);
             }
 
             if (options.DrapeOnGround)
@@ -307,7 +307,7 @@ namespace Valdelio.Core.Ifc
 
             if (groundVertices.Count < 3)
             {
-                result.Warnings.Add(SinglespanDrapeNoGround);
+                result.Warnings.Add(DrapeNoGroundWarning);
                 return;
             }
 
@@ -337,7 +337,7 @@ namespace Valdelio.Core.Ifc
             result.DrapedElements = draped;
             if (draped > 0)
             {
-                result.Warnings.Add(string.Format(SinglespanDrapeApplied, draped));
+                result.Warnings.Add(string.Format(DrapeAppliedWarning, draped));
             }
         }
 
@@ -554,15 +554,15 @@ namespace Valdelio.Core.Ifc
             if (double.IsInfinity(dropRadius))
             {
                 // Dropping disabled: only report the distant elements.
-                result.Warnings.Add(string.Format(SinglespanDistantReport, distant, worst) +
-                                   SinglespanDistantFlow + worstName + SinglespanDistantWorst);
+                result.Warnings.Add(string.Format(DistantElementsWarning, distant, worst) +
+                                   DistantNameOpen + worstName + DistantNameClose);
                 return;
             }
 
             int removed = model.RemoveSolids(solidAssignment => RadialDistance(solidAssignment) > dropRadius);
             result.DistantSolids = removed;
-            result.Warnings.Add(string.Format(SinglespanDistantDrop, removed, options.DropDistantGeometryMetres) +
-                               string.Format(SinglespanDistantDetail, worst, worstName));
+            result.Warnings.Add(string.Format(DistantDroppedWarning, removed, options.DropDistantGeometryMetres) +
+                               string.Format(DistantDroppedDetail, worst, worstName));
 
             double RadialDistance(SolidAssignment solidAssignment)
             {
@@ -2481,7 +2481,7 @@ namespace Valdelio.Core.Ifc
             }
 
             string name = entity.Arg(2)?.AsText;
-            return !string.IsNullOrEmpty(name) ? label + SinglespanSeparator + name : label;
+            return !string.IsNullOrEmpty(name) ? label + LabelSeparator + name : label;
         }
 
         private static Dictionary<int, RgbColor> BuildColorMap(Connectors.Ifc.IfcFile file)
