@@ -36,35 +36,35 @@ namespace Valdelio.Core.Connectors.Ifc
             double toMetres = options.ModelLengthToMetres;
             Writer writer = new Writer();
 
-            int person = writer.Add(StaticValues.None000());
-            int organization = writer.Add(StaticValues.None001());
-            int personAndOrganization = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.None002(), person, organization));
-            int application = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.None003(), organization));
-            int ownerHistory = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.None004(), personAndOrganization, application));
-            int lengthUnit = writer.Add(StaticValues.None006());
-            int areaUnit = writer.Add(StaticValues.None007());
-            int volumeUnit = writer.Add(StaticValues.None008());
-            int angleUnit = writer.Add(StaticValues.None009());
-            int units = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.None010(), lengthUnit, areaUnit, volumeUnit, angleUnit));
+            int person = writer.Add(StaticValues.Person());
+            int organization = writer.Add(StaticValues.Organization());
+            int personAndOrganization = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.PersonAndOrganization(), person, organization));
+            int application = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.Application(), organization));
+            int ownerHistory = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.OwnerHistory(), personAndOrganization, application));
+            int lengthUnit = writer.Add(StaticValues.LengthUnit());
+            int areaUnit = writer.Add(StaticValues.AreaUnit());
+            int volumeUnit = writer.Add(StaticValues.VolumeUnit());
+            int angleUnit = writer.Add(StaticValues.AngleUnit());
+            int units = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.UnitAssignment(), lengthUnit, areaUnit, volumeUnit, angleUnit));
             int worldPlacement = writer.Add(writer.Add(0.0, 0.0, 0.0), -1, -1);
-            int worldContext = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.None011(), worldPlacement));
-            int worldSubContext = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.None012(), worldContext));
-            int project = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.None013(), writer.Next(), ownerHistory, IfcLine(options.ProjectName),
+            int worldContext = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.RepresentationContext(), worldPlacement));
+            int worldSubContext = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.BodySubContext(), worldContext));
+            int project = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.Project(), writer.Next(), ownerHistory, IfcLine(options.ProjectName),
                                                      worldContext, units));
             int sitePlacement = writer.Placement(writer.Add(writer.Add(0.0, 0.0, 0.0), -1, -1), -1);
-            int site = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.None014(), writer.Next(), ownerHistory, sitePlacement));
+            int site = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.Site(), writer.Next(), ownerHistory, sitePlacement));
             int buildingPlacement = writer.Placement(writer.Add(writer.Add(0.0, 0.0, 0.0), -1, -1), sitePlacement);
-            int building = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.None015(), writer.Next(), ownerHistory, buildingPlacement));
+            int building = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.Building(), writer.Next(), ownerHistory, buildingPlacement));
             int storeyPlacement = writer.Placement(writer.Add(writer.Add(0.0, 0.0, 0.0), -1, -1), buildingPlacement);
-            int storey = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.None016(), writer.Next(), ownerHistory, storeyPlacement));
-            writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.None017(), writer.Next(), ownerHistory, project, site));
-            writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.None017(), writer.Next(), ownerHistory, site, building));
-            writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.None017(), writer.Next(), ownerHistory, building, storey));
+            int storey = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.Storey(), writer.Next(), ownerHistory, storeyPlacement));
+            writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.Aggregates(), writer.Next(), ownerHistory, project, site));
+            writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.Aggregates(), writer.Next(), ownerHistory, site, building));
+            writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.Aggregates(), writer.Next(), ownerHistory, building, storey));
 
             // One material entity per model material, keyed by the material id.
             Dictionary<int, int> materialInstance = new Dictionary<int, int>();
             foreach (Material material in model.Materials)
-                materialInstance[material.Id] = writer.Add(StaticValues.None019() + IfcLine(material.Name) + StaticValues.None020());
+                materialInstance[material.Id] = writer.Add(StaticValues.MaterialStart() + IfcLine(material.Name) + StaticValues.MaterialEnd());
 
             List<int> memberInstances = new List<int>();
             assignments.ElementsByMaterial = new Dictionary<int, List<int>>();
@@ -73,9 +73,9 @@ namespace Valdelio.Core.Connectors.Ifc
             {
                 int representation = AddLineMember(writer, element, worldSubContext, toMetres);
                 int localPlacement = writer.Placement(writer.Add(writer.Add(0.0, 0.0, 0.0), -1, -1), storeyPlacement);
-                string type = IsVerticalLine(element) ? StaticValues.None022() : StaticValues.None021();
-                string predefined = IsVerticalLine(element) ? StaticValues.None023() : StaticValues.None024();
-                int instance = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.None025(), type, writer.Next(), ownerHistory,
+                string type = IsVerticalLine(element) ? StaticValues.Column() : StaticValues.Beam();
+                string predefined = IsVerticalLine(element) ? StaticValues.ColumnType() : StaticValues.BeamType();
+                int instance = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.Element(), type, writer.Next(), ownerHistory,
                                                         IfcLine(element.Name), localPlacement, Reference(representation), predefined));
                 memberInstances.Add(instance);
                 AssignMaterial(element.Property.Material.Id, instance, ref assignments);
@@ -86,9 +86,9 @@ namespace Valdelio.Core.Connectors.Ifc
                 int representation = AddShellPlate(writer, element, worldSubContext, toMetres);
                 int localPlacement = writer.Placement(writer.Add(writer.Add(0.0, 0.0, 0.0), -1, -1), storeyPlacement);
                 bool shellOnly = element.Property is ShellSectionProperty && IsPlaneVertical(element);
-                string type = shellOnly ? StaticValues.None026() : StaticValues.None043();
-                string predefined = shellOnly ? StaticValues.None027() : StaticValues.None028();
-                int instance = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.None025(), type, writer.Next(), ownerHistory,
+                string type = shellOnly ? StaticValues.Wall() : StaticValues.Slab();
+                string predefined = shellOnly ? StaticValues.SolidWallType() : StaticValues.FloorType();
+                int instance = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.Element(), type, writer.Next(), ownerHistory,
                                                         IfcLine(element.Name), localPlacement, Reference(representation), predefined));
                 memberInstances.Add(instance);
                 AssignMaterial(element.Property.Material.Id, instance, ref assignments);
@@ -97,14 +97,14 @@ namespace Valdelio.Core.Connectors.Ifc
             if (memberInstances.Count > 0)
             {
                 // All elements are contained in the storey.
-                writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.None029(),
+                writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.ContainedInStorey(),
                                          writer.Next(), ownerHistory, IfcList(memberInstances), storey));
             }
             foreach (KeyValuePair<int, List<int>> assigned in assignments.ElementsByMaterial)
             {
                 if (materialInstance.TryGetValue(assigned.Key, out int materialRef))
                 {
-                    writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.None030(),
+                    writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.AssociatesMaterial(),
                                              writer.Next(), ownerHistory, IfcList(assigned.Value), materialRef));
                 }
             }
@@ -137,15 +137,15 @@ namespace Valdelio.Core.Connectors.Ifc
             Vector3 xAxis = unit;
             Vector3 up = Math.Abs(xAxis.Z) < 0.99 ? UnitVector(Cross(new Vector3(0, 0, 1), xAxis)) : new Vector3(1, 0, 0);
             int profile = writer.Add(writer.Add(0.0, 0.0), -1);
-            int profileDefinition = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.None031(),
+            int profileDefinition = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.RectangleProfile(),
                                                              profile, Format(width), Format(height)));
             int position = writer.Add(writer.Add(start.X * toMetres, start.Y * toMetres, start.Z * toMetres),
                                       writer.Add(xAxis), writer.Add(up));
-            int solidPosition = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.None032(),
+            int solidPosition = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.ExtrudedSolid(),
                                                          profileDefinition, position, writer.Add(new Vector3(0, 0, 1)),
                                                          Format(lengthMetres)));
-            return writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.None033(),
-                                            writer.Add(context, StaticValues.None034(), solidPosition)));
+            return writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.ProductShape(),
+                                            writer.Add(context, StaticValues.SweptSolid(), solidPosition)));
         }
 
         /// <summary>
@@ -173,16 +173,16 @@ namespace Valdelio.Core.Connectors.Ifc
             frame.xDirection = Cross(frame.yDirection, zAxis);
             List<(double x, double y)> outline = corners.Select(frame.ToLocal2D).ToList();
             outline.Add(outline[0]);
-            string outlinePoints = string.Join(StaticValues.None005(), outline.Select(frame.PointReference));
-            int profile = frame.writer.Add(StaticValues.None035() + outlinePoints + StaticValues.None036());
-            int profileDefinition = frame.writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.None037(), profile));
+            string outlinePoints = string.Join(StaticValues.ListSeparator(), outline.Select(frame.PointReference));
+            int profile = frame.writer.Add(StaticValues.PolylineStart() + outlinePoints + StaticValues.ListEnd());
+            int profileDefinition = frame.writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.ClosedProfile(), profile));
             int position = frame.writer.Add(frame.writer.Add(frame.origin.X * frame.toMetres, frame.origin.Y * frame.toMetres, frame.origin.Z * frame.toMetres),
                                             frame.writer.Add(zAxis), frame.writer.Add(frame.xDirection));
-            int solidPosition = frame.writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.None032(),
+            int solidPosition = frame.writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.ExtrudedSolid(),
                                                                profileDefinition, position, frame.writer.Add(new Vector3(0, 0, 1)),
                                                                Format(thickness)));
-            return frame.writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.None033(),
-                                                  frame.writer.Add(context, StaticValues.None034(), solidPosition)));
+            return frame.writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.ProductShape(),
+                                                  frame.writer.Add(context, StaticValues.SweptSolid(), solidPosition)));
         }
 
         private static bool IsVerticalLine(BeamElement element)
@@ -226,14 +226,14 @@ namespace Valdelio.Core.Connectors.Ifc
         }
 
         private static string IfcLine(string value)
-            => StaticValues.None038() + (value ?? string.Empty).Replace(StaticValues.None038(), StaticValues.None039())
-                                        .Replace(StaticValues.None040(), StaticValues.None041()) + StaticValues.None038();
+            => StaticValues.Quote() + (value ?? string.Empty).Replace(StaticValues.Quote(), StaticValues.EscapedQuote())
+                                        .Replace(StaticValues.Backslash(), StaticValues.EscapedBackslash()) + StaticValues.Quote();
 
         private static string Reference(int value)
-            => value <= 0 ? StaticValues.None044() : StaticValues.None042() + value.ToString();
+            => value <= 0 ? StaticValues.Unset() : StaticValues.ReferenceMark() + value.ToString();
 
         private static string IfcList(IEnumerable<int> values)
-            => string.Join(StaticValues.None005(), values.Select((value) => StaticValues.None042() + value.ToString()));
+            => string.Join(StaticValues.ListSeparator(), values.Select((value) => StaticValues.ReferenceMark() + value.ToString()));
 
         private static void AssignMaterial(int materialId, int instance, ref MaterialAssignments assignments)
         {
@@ -245,7 +245,7 @@ namespace Valdelio.Core.Connectors.Ifc
         // ---- formatting -----------------------------------------------------------------
 
         private static string Format(double value)
-            => value.ToString(StaticValues.None048(), CultureInfo.InvariantCulture);
+            => value.ToString(StaticValues.RealFormat(), CultureInfo.InvariantCulture);
 
         private static string EncodeId(int value)
         {
@@ -253,7 +253,7 @@ namespace Valdelio.Core.Connectors.Ifc
             ulong work = (ulong)value + (1UL << 48);
             for (int i = 21; i >= 0; i--)
             {
-                chars[i] = StaticValues.None049()[(int)(work % 64)];
+                chars[i] = StaticValues.GlobalIdDigits()[(int)(work % 64)];
                 work /= 64;
             }
             return new string(chars);
@@ -271,30 +271,30 @@ namespace Valdelio.Core.Connectors.Ifc
             public int Add(string body)
             {
                 int number = id++;
-                lines.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.None050(), number, body));
+                lines.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.EntityLine(), number, body));
                 return number;
             }
 
             public int Add(double x, double y, double z)
-                => Add(StaticValues.None051() + Format(x) + StaticValues.None005() + Format(y) + StaticValues.None005() + Format(z) + StaticValues.None036());
+                => Add(StaticValues.CartesianPointStart() + Format(x) + StaticValues.ListSeparator() + Format(y) + StaticValues.ListSeparator() + Format(z) + StaticValues.ListEnd());
 
             public int Add(double x, double y)
-                => Add(StaticValues.None051() + Format(x) + StaticValues.None005() + Format(y) + StaticValues.None036());
+                => Add(StaticValues.CartesianPointStart() + Format(x) + StaticValues.ListSeparator() + Format(y) + StaticValues.ListEnd());
 
             public int Add(Vector3 direction)
-                => Add(StaticValues.None052() + Format(direction.X) + StaticValues.None005() + Format(direction.Y) + StaticValues.None005() + Format(direction.Z) + StaticValues.None036());
+                => Add(StaticValues.DirectionStart() + Format(direction.X) + StaticValues.ListSeparator() + Format(direction.Y) + StaticValues.ListSeparator() + Format(direction.Z) + StaticValues.ListEnd());
 
             public int Add(int location, int axis, int refDirection)
-                => Add(string.Format(CultureInfo.InvariantCulture, StaticValues.None053(), location, Reference(axis), Reference(refDirection)));
+                => Add(string.Format(CultureInfo.InvariantCulture, StaticValues.Placement3D(), location, Reference(axis), Reference(refDirection)));
 
             public int Add(int location, int refDirection)
-                => Add(string.Format(CultureInfo.InvariantCulture, StaticValues.None054(), location, Reference(refDirection)));
+                => Add(string.Format(CultureInfo.InvariantCulture, StaticValues.Placement2D(), location, Reference(refDirection)));
 
             public int Placement(int relativePlacement, int placementRelTo)
-                => Add(string.Format(CultureInfo.InvariantCulture, StaticValues.None055(), Reference(placementRelTo), relativePlacement));
+                => Add(string.Format(CultureInfo.InvariantCulture, StaticValues.LocalPlacement(), Reference(placementRelTo), relativePlacement));
 
             public int Add(int placementRelTo, string type, int relativeTo)
-                => Add(string.Format(CultureInfo.InvariantCulture, StaticValues.None056(), placementRelTo, type, relativeTo));
+                => Add(string.Format(CultureInfo.InvariantCulture, StaticValues.ShapeRepresentation(), placementRelTo, type, relativeTo));
 
             public string Next()
             {
@@ -305,22 +305,22 @@ namespace Valdelio.Core.Connectors.Ifc
             public string Build(IfcWriteOptions options)
             {
                 StringBuilder file = new StringBuilder();
-                file.Append(StaticValues.None058());
-                file.Append(StaticValues.None059());
-                file.Append(StaticValues.None060());
-                file.Append(StaticValues.None061() + EscapeComment(options.ProjectName) + StaticValues.None062() + options.Timestamp + StaticValues.None063());
-                file.Append(StaticValues.None064());
-                file.Append(StaticValues.None065());
-                file.Append(StaticValues.None066());
+                file.Append(StaticValues.IsoStart());
+                file.Append(StaticValues.Header());
+                file.Append(StaticValues.FileDescription());
+                file.Append(StaticValues.FileNameStart() + EscapeComment(options.ProjectName) + StaticValues.FileNameSeparator() + options.Timestamp + StaticValues.FileNameEnd());
+                file.Append(StaticValues.FileSchema());
+                file.Append(StaticValues.EndSection());
+                file.Append(StaticValues.Data());
                 foreach (string line in lines)
                     file.Append(line).Append('\n');
-                file.Append(StaticValues.None065());
-                file.Append(StaticValues.None069());
+                file.Append(StaticValues.EndSection());
+                file.Append(StaticValues.IsoEnd());
                 return file.ToString();
             }
 
             private static string EscapeComment(string value)
-                => (value ?? string.Empty).Replace(StaticValues.None038(), StaticValues.None039());
+                => (value ?? string.Empty).Replace(StaticValues.Quote(), StaticValues.EscapedQuote());
         }
 
         /// <summary>A plane frame used to express plate corners in local 2D coordinates.</summary>
@@ -339,7 +339,7 @@ namespace Valdelio.Core.Connectors.Ifc
             }
 
             public string PointReference((double x, double y) point)
-                => StaticValues.None042() + writer.Add(point.x, point.y).ToString();
+                => StaticValues.ReferenceMark() + writer.Add(point.x, point.y).ToString();
         }
 
         /// <summary>Model material ids to the element entities assigned to them.</summary>
