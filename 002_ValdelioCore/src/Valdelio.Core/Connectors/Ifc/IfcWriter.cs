@@ -49,22 +49,22 @@ namespace Valdelio.Core.Connectors.Ifc
             int worldPlacement = writer.Add(writer.Add(0.0, 0.0, 0.0), -1, -1);
             int worldContext = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.RepresentationContext(), worldPlacement));
             int worldSubContext = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.BodySubContext(), worldContext));
-            int project = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.Project(), writer.Next(), ownerHistory, IfcLine(options.ProjectName),
+            int project = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.Project(), writer.NextGlobalId(), ownerHistory, IfcString(options.ProjectName),
                                                      worldContext, units));
             int sitePlacement = writer.Placement(writer.Add(writer.Add(0.0, 0.0, 0.0), -1, -1), -1);
-            int site = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.Site(), writer.Next(), ownerHistory, sitePlacement));
+            int site = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.Site(), writer.NextGlobalId(), ownerHistory, sitePlacement));
             int buildingPlacement = writer.Placement(writer.Add(writer.Add(0.0, 0.0, 0.0), -1, -1), sitePlacement);
-            int building = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.Building(), writer.Next(), ownerHistory, buildingPlacement));
+            int building = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.Building(), writer.NextGlobalId(), ownerHistory, buildingPlacement));
             int storeyPlacement = writer.Placement(writer.Add(writer.Add(0.0, 0.0, 0.0), -1, -1), buildingPlacement);
-            int storey = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.Storey(), writer.Next(), ownerHistory, storeyPlacement));
-            writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.Aggregates(), writer.Next(), ownerHistory, project, site));
-            writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.Aggregates(), writer.Next(), ownerHistory, site, building));
-            writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.Aggregates(), writer.Next(), ownerHistory, building, storey));
+            int storey = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.Storey(), writer.NextGlobalId(), ownerHistory, storeyPlacement));
+            writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.Aggregates(), writer.NextGlobalId(), ownerHistory, project, site));
+            writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.Aggregates(), writer.NextGlobalId(), ownerHistory, site, building));
+            writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.Aggregates(), writer.NextGlobalId(), ownerHistory, building, storey));
 
             // One material entity per model material, keyed by the material id.
             Dictionary<int, int> materialInstance = new Dictionary<int, int>();
             foreach (Material material in model.Materials)
-                materialInstance[material.Id] = writer.Add(StaticValues.MaterialStart() + IfcLine(material.Name) + StaticValues.MaterialEnd());
+                materialInstance[material.Id] = writer.Add(StaticValues.MaterialStart() + IfcString(material.Name) + StaticValues.MaterialEnd());
 
             List<int> memberInstances = new List<int>();
             assignments.ElementsByMaterial = new Dictionary<int, List<int>>();
@@ -75,8 +75,8 @@ namespace Valdelio.Core.Connectors.Ifc
                 int localPlacement = writer.Placement(writer.Add(writer.Add(0.0, 0.0, 0.0), -1, -1), storeyPlacement);
                 string type = IsVerticalLine(element) ? StaticValues.Column() : StaticValues.Beam();
                 string predefined = IsVerticalLine(element) ? StaticValues.ColumnType() : StaticValues.BeamType();
-                int instance = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.Element(), type, writer.Next(), ownerHistory,
-                                                        IfcLine(element.Name), localPlacement, Reference(representation), predefined));
+                int instance = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.Element(), type, writer.NextGlobalId(), ownerHistory,
+                                                        IfcString(element.Name), localPlacement, Reference(representation), predefined));
                 memberInstances.Add(instance);
                 AssignMaterial(element.Property.Material.Id, instance, ref assignments);
             }
@@ -85,11 +85,11 @@ namespace Valdelio.Core.Connectors.Ifc
             {
                 int representation = AddShellPlate(writer, element, worldSubContext, toMetres);
                 int localPlacement = writer.Placement(writer.Add(writer.Add(0.0, 0.0, 0.0), -1, -1), storeyPlacement);
-                bool shellOnly = element.Property is ShellSectionProperty && IsPlaneVertical(element);
-                string type = shellOnly ? StaticValues.Wall() : StaticValues.Slab();
-                string predefined = shellOnly ? StaticValues.SolidWallType() : StaticValues.FloorType();
-                int instance = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.Element(), type, writer.Next(), ownerHistory,
-                                                        IfcLine(element.Name), localPlacement, Reference(representation), predefined));
+                bool isWall = element.Property is ShellSectionProperty && IsPlaneVertical(element);
+                string type = isWall ? StaticValues.Wall() : StaticValues.Slab();
+                string predefined = isWall ? StaticValues.SolidWallType() : StaticValues.FloorType();
+                int instance = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.Element(), type, writer.NextGlobalId(), ownerHistory,
+                                                        IfcString(element.Name), localPlacement, Reference(representation), predefined));
                 memberInstances.Add(instance);
                 AssignMaterial(element.Property.Material.Id, instance, ref assignments);
             }
@@ -98,14 +98,14 @@ namespace Valdelio.Core.Connectors.Ifc
             {
                 // All elements are contained in the storey.
                 writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.ContainedInStorey(),
-                                         writer.Next(), ownerHistory, IfcList(memberInstances), storey));
+                                         writer.NextGlobalId(), ownerHistory, IfcList(memberInstances), storey));
             }
             foreach (KeyValuePair<int, List<int>> assigned in assignments.ElementsByMaterial)
             {
                 if (materialInstance.TryGetValue(assigned.Key, out int materialRef))
                 {
                     writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.AssociatesMaterial(),
-                                             writer.Next(), ownerHistory, IfcList(assigned.Value), materialRef));
+                                             writer.NextGlobalId(), ownerHistory, IfcList(assigned.Value), materialRef));
                 }
             }
 
@@ -136,16 +136,16 @@ namespace Valdelio.Core.Connectors.Ifc
 
             Vector3 xAxis = unit;
             Vector3 up = Math.Abs(xAxis.Z) < 0.99 ? UnitVector(Cross(new Vector3(0, 0, 1), xAxis)) : new Vector3(1, 0, 0);
-            int profile = writer.Add(writer.Add(0.0, 0.0), -1);
+            int profilePlacement = writer.Add(writer.Add(0.0, 0.0), -1);
             int profileDefinition = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.RectangleProfile(),
-                                                             profile, Format(width), Format(height)));
+                                                             profilePlacement, Format(width), Format(height)));
             int position = writer.Add(writer.Add(start.X * toMetres, start.Y * toMetres, start.Z * toMetres),
                                       writer.Add(xAxis), writer.Add(up));
-            int solidPosition = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.ExtrudedSolid(),
+            int solid = writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.ExtrudedSolid(),
                                                          profileDefinition, position, writer.Add(new Vector3(0, 0, 1)),
                                                          Format(lengthMetres)));
             return writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.ProductShape(),
-                                            writer.Add(context, StaticValues.SweptSolid(), solidPosition)));
+                                            writer.Add(context, StaticValues.SweptSolid(), solid)));
         }
 
         /// <summary>
@@ -174,15 +174,15 @@ namespace Valdelio.Core.Connectors.Ifc
             List<(double x, double y)> outline = corners.Select(frame.ToLocal2D).ToList();
             outline.Add(outline[0]);
             string outlinePoints = string.Join(StaticValues.ListSeparator(), outline.Select(frame.PointReference));
-            int profile = frame.writer.Add(StaticValues.PolylineStart() + outlinePoints + StaticValues.ListEnd());
-            int profileDefinition = frame.writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.ClosedProfile(), profile));
+            int outlineCurve = frame.writer.Add(StaticValues.PolylineStart() + outlinePoints + StaticValues.ListEnd());
+            int profileDefinition = frame.writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.ClosedProfile(), outlineCurve));
             int position = frame.writer.Add(frame.writer.Add(frame.origin.X * frame.toMetres, frame.origin.Y * frame.toMetres, frame.origin.Z * frame.toMetres),
                                             frame.writer.Add(zAxis), frame.writer.Add(frame.xDirection));
-            int solidPosition = frame.writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.ExtrudedSolid(),
+            int solid = frame.writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.ExtrudedSolid(),
                                                                profileDefinition, position, frame.writer.Add(new Vector3(0, 0, 1)),
                                                                Format(thickness)));
             return frame.writer.Add(string.Format(CultureInfo.InvariantCulture, StaticValues.ProductShape(),
-                                                  frame.writer.Add(context, StaticValues.SweptSolid(), solidPosition)));
+                                                  frame.writer.Add(context, StaticValues.SweptSolid(), solid)));
         }
 
         private static bool IsVerticalLine(BeamElement element)
@@ -225,7 +225,7 @@ namespace Valdelio.Core.Connectors.Ifc
             return new Vector3(x, y, z);
         }
 
-        private static string IfcLine(string value)
+        private static string IfcString(string value)
             => StaticValues.Quote() + (value ?? string.Empty).Replace(StaticValues.Quote(), StaticValues.EscapedQuote())
                                         .Replace(StaticValues.Backslash(), StaticValues.EscapedBackslash()) + StaticValues.Quote();
 
@@ -266,7 +266,7 @@ namespace Valdelio.Core.Connectors.Ifc
         {
             private readonly List<string> lines = new List<string>();
             private int id = 1;
-            private int idCounter;
+            private int globalIdCounter;
 
             public int Add(string body)
             {
@@ -293,13 +293,13 @@ namespace Valdelio.Core.Connectors.Ifc
             public int Placement(int relativePlacement, int placementRelTo)
                 => Add(string.Format(CultureInfo.InvariantCulture, StaticValues.LocalPlacement(), Reference(placementRelTo), relativePlacement));
 
-            public int Add(int placementRelTo, string type, int relativeTo)
-                => Add(string.Format(CultureInfo.InvariantCulture, StaticValues.ShapeRepresentation(), placementRelTo, type, relativeTo));
+            public int Add(int context, string representationType, int item)
+                => Add(string.Format(CultureInfo.InvariantCulture, StaticValues.ShapeRepresentation(), context, representationType, item));
 
-            public string Next()
+            public string NextGlobalId()
             {
-                idCounter++;
-                return EncodeId(idCounter);
+                globalIdCounter++;
+                return EncodeId(globalIdCounter);
             }
 
             public string Build(IfcWriteOptions options)
