@@ -28,8 +28,6 @@ namespace Valdelio.Core.Ifc
 
         public static IfcImportResult Import(Connectors.Ifc.IfcFile file, string modelName, IfcImportOptions options = null)
         {
-            var ifcFile = file;
-
             if (options == null)
             {
                 options = new IfcImportOptions();
@@ -39,7 +37,7 @@ namespace Valdelio.Core.Ifc
             var result = new IfcImportResult(model);
 
             // The file's length unit is converted to millimetres, then to the configured target unit.
-            double unitScale = LengthUnitToMillimetres(ifcFile);
+            double unitScale = LengthUnitToMillimetres(file);
             double scale = unitScale / (options.TargetLengthToMillimetres > 0 ? options.TargetLengthToMillimetres : 1.0);
             result.LengthUnitMillimetres = unitScale;
 
@@ -50,23 +48,23 @@ namespace Valdelio.Core.Ifc
             bool offsetFound = false;
             if (options.ReduceLargeCoordinates)
             {
-                foreach (var structuralScan in ifcFile.Entities)
+                foreach (var structuralScan in file.Entities)
                 {
                     if (!ExcludedConstructions.Contains(structuralScan.Type))
                     {
-                        var structuralScanSr = ifcFile.Follow(structuralScan.Arg(6));
+                        var structuralScanSr = file.Follow(structuralScan.Arg(6));
                         if (structuralScanSr == null || structuralScanSr.Type != IfcName.IfcProductDefinitionShape)
                         {
                             continue;
                         }
 
-                        var structuralScanPlacement = ifcFile.Follow(structuralScan.Arg(5));
+                        var structuralScanPlacement = file.Follow(structuralScan.Arg(5));
                         if (structuralScanPlacement == null)
                         {
                             continue;
                         }
 
-                        Vector3 structuralScanCentre = ResolvePlacement(ifcFile, structuralScanPlacement, 0).Origin * scale;
+                        Vector3 structuralScanCentre = ResolvePlacement(file, structuralScanPlacement, 0).Origin * scale;
                         if (structuralScanCentre.Length > 100000.0)
                         {
                             coordinateOffset = structuralScanCentre;
@@ -85,16 +83,16 @@ namespace Valdelio.Core.Ifc
             var unsupportedCounts = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
             var frozenDefinitions = new Dictionary<int, SolidGeometry>();
             var frozenCompositions = new Dictionary<string, int>(StringComparer.Ordinal);
-            HashSet<int> sharedRepresentations = options.UseBlocks ? SharedRepresentationIds(ifcFile) : new HashSet<int>();
-            var materialMap = BuildMaterialMap(ifcFile);
-            var materialProperties = BuildMaterialPropertyMap(ifcFile);
-            var sectionMap = BuildSectionMap(ifcFile);
-            var nameCategories = BuildCategoryMap(ifcFile);
-            var colorMap = BuildColorMap(ifcFile);
+            HashSet<int> sharedRepresentations = options.UseBlocks ? SharedRepresentationIds(file) : new HashSet<int>();
+            var materialMap = BuildMaterialMap(file);
+            var materialProperties = BuildMaterialPropertyMap(file);
+            var sectionMap = BuildSectionMap(file);
+            var nameCategories = BuildCategoryMap(file);
+            var colorMap = BuildColorMap(file);
             var materials = new Dictionary<int, Material>();
             int matSerial = 0;
 
-            foreach (var ifcEntity in ifcFile.Entities)
+            foreach (var ifcEntity in file.Entities)
             {
                 if (ExcludedConstructions.Contains(ifcEntity.Type))
                 {
@@ -108,43 +106,43 @@ namespace Valdelio.Core.Ifc
                     continue;
                 }
 
-                var productSurface = ifcFile.Follow(ifcEntity.Arg(6));
+                var productSurface = file.Follow(ifcEntity.Arg(6));
                 if (productSurface == null || productSurface.Type != IfcName.IfcProductDefinitionShape)
                 {
                     continue;
                 }
 
-                var productPlacement = ifcFile.Follow(ifcEntity.Arg(5));
+                var productPlacement = file.Follow(ifcEntity.Arg(5));
                 Frame productFrame = productPlacement != null
-                    ? ResolvePlacement(ifcFile, productPlacement, 0)
+                    ? ResolvePlacement(file, productPlacement, 0)
                     : Frame.Identity();
 
-                var mappedItem = options.UseBlocks ? SingleMappedItem(ifcFile, productSurface) : null;
+                var mappedItem = options.UseBlocks ? SingleMappedItem(file, productSurface) : null;
                 SolidGeometry solid = null;
-                bool mapped = mappedItem != null && TryMapItem(ifcFile, mappedItem, ifcEntity.Arg(4)?.AsText, productFrame, scale, coordinateOffset,
+                bool mapped = mappedItem != null && TryMapItem(file, mappedItem, ifcEntity.Arg(4)?.AsText, productFrame, scale, coordinateOffset,
                     options, frozenDefinitions, result, out solid);
 
                 if (!mapped && options.UseBlocks)
                 {
-                    List<Connectors.Ifc.IfcEntity> multiMap = MappedItems(ifcFile, productSurface);
-                    mapped = multiMap != null && TryMapSolidUnion(ifcFile, multiMap, ifcEntity.Arg(4)?.AsText, productFrame, scale, coordinateOffset,
+                    List<Connectors.Ifc.IfcEntity> multiMap = MappedItems(file, productSurface);
+                    mapped = multiMap != null && TryMapSolidUnion(file, multiMap, ifcEntity.Arg(4)?.AsText, productFrame, scale, coordinateOffset,
                         options, frozenDefinitions, frozenCompositions, result, out solid);
                 }
 
                 if (!mapped && options.UseBlocks)
                 {
-                    Connectors.Ifc.IfcEntity sharedItem = SharedSolidItem(ifcFile, productSurface, out Connectors.Ifc.IfcEntity sharedRepresentation);
+                    Connectors.Ifc.IfcEntity sharedItem = SharedSolidItem(file, productSurface, out Connectors.Ifc.IfcEntity sharedRepresentation);
                     mapped = sharedItem != null && sharedRepresentations.Contains(sharedItem.Id)
-                        && TryMapSharedItem(ifcFile, sharedItem, sharedRepresentation, ifcEntity.Arg(4)?.AsText, productFrame, scale, coordinateOffset,
+                        && TryMapSharedItem(file, sharedItem, sharedRepresentation, ifcEntity.Arg(4)?.AsText, productFrame, scale, coordinateOffset,
                             options, frozenDefinitions, result, out solid);
                 }
 
                 if (!mapped)
                 {
-                    Connectors.Ifc.IfcEntity extrudedRepresentation = ExtrudedRepresentation(ifcFile, productSurface);
+                    Connectors.Ifc.IfcEntity extrudedRepresentation = ExtrudedRepresentation(file, productSurface);
                     if (extrudedRepresentation != null)
                     {
-                        ExtrudedGeometry extruded = ExtrudedSolid(ifcFile, extrudedRepresentation, productFrame, scale, coordinateOffset);
+                        ExtrudedGeometry extruded = ExtrudedSolid(file, extrudedRepresentation, productFrame, scale, coordinateOffset);
                         if (extruded != null)
                         {
                             solid = extruded;
@@ -156,12 +154,12 @@ namespace Valdelio.Core.Ifc
 
                 if (!mapped)
                 {
-                    if (HasDeferrableSolid(ifcFile, productSurface))
+                    if (HasDeferrableSolid(file, productSurface))
                     {
-                        CountUnsupportedProfiles(ifcFile, productSurface, unsupportedCounts);
+                        CountUnsupportedProfiles(file, productSurface, unsupportedCounts);
                         solid = new IfcDeferredGeometry
                         {
-                            File = ifcFile,
+                            File = file,
                             RepresentationId = productSurface.Id,
                             Placement = productFrame.ToPlacement(),
                             Scale = scale,
@@ -169,7 +167,7 @@ namespace Valdelio.Core.Ifc
                         };
                         result.DeferredSolids++;
                     }
-                    else if (BuildMesh(ifcFile, productSurface, productFrame, scale, out var bV, out var bF, out var bH, out bool allTessellated, out bool hasSurfaceModel))
+                    else if (BuildMesh(file, productSurface, productFrame, scale, out var bV, out var bF, out var bH, out bool allTessellated, out bool hasSurfaceModel))
                     {
                         if (coordinateOffset.Length > 1e-9)
                         {
@@ -208,7 +206,7 @@ namespace Valdelio.Core.Ifc
                 SolidProperty property = new SolidProperty(id.ToString(CultureInfo.InvariantCulture), entityName)
                 {
                     Material = ResolveMaterial(ifcEntity.Id),
-                    Section = ProductSection(ifcFile, ifcEntity, productSurface, unitScale, sectionMap),
+                    Section = ProductSection(file, ifcEntity, productSurface, unitScale, sectionMap),
                     GlobalId = ifcEntity.Arg(0)?.AsText,
                     Tag = name,
                     TypeLabel = TypeLabelPrefix + EntityTypeName(ifcEntity.Type) +
@@ -220,7 +218,7 @@ namespace Valdelio.Core.Ifc
                     Id = property.Id,
                     Name = entityName,
                     Geometry = solid,
-                    Color = FindColor(ifcFile, productSurface, colorMap)
+                    Color = FindColor(file, productSurface, colorMap)
                 };
 
                 var categories = new List<string>();
@@ -246,7 +244,7 @@ namespace Valdelio.Core.Ifc
             }
 
             DropDistantBuildingGeometry(model, result, options);
-            result.File = ifcFile;
+            result.File = file;
             return result;
 
             Material ResolveMaterial(int elementId)
@@ -258,7 +256,7 @@ namespace Valdelio.Core.Ifc
 
                 if (!materials.TryGetValue(materialId, out Material material))
                 {
-                    string materialName = ifcFile[materialId]?.Arg(0)?.AsText;
+                    string materialName = file[materialId]?.Arg(0)?.AsText;
                     if (string.IsNullOrEmpty(materialName))
                     {
                         materialName = MaterialNamePrefix + materialId.ToString();
