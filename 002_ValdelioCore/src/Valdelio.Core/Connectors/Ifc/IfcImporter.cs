@@ -48,26 +48,26 @@ namespace Valdelio.Core.Ifc
             bool offsetFound = false;
             if (options.ReduceLargeCoordinates)
             {
-                foreach (var structuralScan in file.Entities)
+                foreach (var candidate in file.Entities)
                 {
-                    if (!ExcludedConstructions.Contains(structuralScan.Type))
+                    if (!ExcludedConstructions.Contains(candidate.Type))
                     {
-                        var structuralScanSr = file.Follow(structuralScan.Arg(6));
-                        if (structuralScanSr == null || structuralScanSr.Type != IfcName.IfcProductDefinitionShape)
+                        var candidateShape = file.Follow(candidate.Arg(6));
+                        if (candidateShape == null || candidateShape.Type != IfcName.IfcProductDefinitionShape)
                         {
                             continue;
                         }
 
-                        var structuralScanPlacement = file.Follow(structuralScan.Arg(5));
-                        if (structuralScanPlacement == null)
+                        var candidatePlacement = file.Follow(candidate.Arg(5));
+                        if (candidatePlacement == null)
                         {
                             continue;
                         }
 
-                        Vector3 structuralScanCentre = ResolvePlacement(file, structuralScanPlacement, 0).Origin * scale;
-                        if (structuralScanCentre.Length > 100000.0)
+                        Vector3 candidateOrigin = ResolvePlacement(file, candidatePlacement, 0).Origin * scale;
+                        if (candidateOrigin.Length > 100000.0)
                         {
-                            coordinateOffset = structuralScanCentre;
+                            coordinateOffset = candidateOrigin;
                             offsetFound = true;
                             break;
                         }
@@ -106,8 +106,8 @@ namespace Valdelio.Core.Ifc
                     continue;
                 }
 
-                var productSurface = file.Follow(ifcEntity.Arg(6));
-                if (productSurface == null || productSurface.Type != IfcName.IfcProductDefinitionShape)
+                var productShape = file.Follow(ifcEntity.Arg(6));
+                if (productShape == null || productShape.Type != IfcName.IfcProductDefinitionShape)
                 {
                     continue;
                 }
@@ -117,21 +117,21 @@ namespace Valdelio.Core.Ifc
                     ? ResolvePlacement(file, productPlacement, 0)
                     : Frame.Identity();
 
-                var mappedItem = options.UseBlocks ? SingleMappedItem(file, productSurface) : null;
+                var mappedItem = options.UseBlocks ? SingleMappedItem(file, productShape) : null;
                 SolidGeometry solid = null;
                 bool mapped = mappedItem != null && TryMapItem(file, mappedItem, ifcEntity.Arg(4)?.AsText, productFrame, scale, coordinateOffset,
                     options, frozenDefinitions, result, out solid);
 
                 if (!mapped && options.UseBlocks)
                 {
-                    List<Connectors.Ifc.IfcEntity> multiMap = MappedItems(file, productSurface);
+                    List<Connectors.Ifc.IfcEntity> multiMap = MappedItems(file, productShape);
                     mapped = multiMap != null && TryMapSolidUnion(file, multiMap, ifcEntity.Arg(4)?.AsText, productFrame, scale, coordinateOffset,
                         options, frozenDefinitions, frozenCompositions, result, out solid);
                 }
 
                 if (!mapped && options.UseBlocks)
                 {
-                    Connectors.Ifc.IfcEntity sharedItem = SharedSolidItem(file, productSurface, out Connectors.Ifc.IfcEntity sharedRepresentation);
+                    Connectors.Ifc.IfcEntity sharedItem = SharedSolidItem(file, productShape, out Connectors.Ifc.IfcEntity sharedRepresentation);
                     mapped = sharedItem != null && sharedRepresentations.Contains(sharedItem.Id)
                         && TryMapSharedItem(file, sharedItem, sharedRepresentation, ifcEntity.Arg(4)?.AsText, productFrame, scale, coordinateOffset,
                             options, frozenDefinitions, result, out solid);
@@ -139,7 +139,7 @@ namespace Valdelio.Core.Ifc
 
                 if (!mapped)
                 {
-                    Connectors.Ifc.IfcEntity extrudedRepresentation = ExtrudedRepresentation(file, productSurface);
+                    Connectors.Ifc.IfcEntity extrudedRepresentation = ExtrudedRepresentation(file, productShape);
                     if (extrudedRepresentation != null)
                     {
                         ExtrudedGeometry extruded = ExtrudedSolid(file, extrudedRepresentation, productFrame, scale, coordinateOffset);
@@ -154,35 +154,35 @@ namespace Valdelio.Core.Ifc
 
                 if (!mapped)
                 {
-                    if (HasDeferrableSolid(file, productSurface))
+                    if (HasDeferrableSolid(file, productShape))
                     {
-                        CountUnsupportedProfiles(file, productSurface, unsupportedCounts);
+                        CountUnsupportedProfiles(file, productShape, unsupportedCounts);
                         solid = new IfcDeferredGeometry
                         {
                             File = file,
-                            RepresentationId = productSurface.Id,
+                            RepresentationId = productShape.Id,
                             Placement = productFrame.ToPlacement(),
                             Scale = scale,
                             BaseOffset = coordinateOffset
                         };
                         result.DeferredSolids++;
                     }
-                    else if (BuildMesh(file, productSurface, productFrame, scale, out var bV, out var bF, out var bH, out bool allTessellated, out bool hasSurfaceModel))
+                    else if (BuildMesh(file, productShape, productFrame, scale, out var meshVertices, out var meshFaces, out var meshHoles, out bool allTessellated, out bool hasSurfaceModel))
                     {
                         if (coordinateOffset.Length > 1e-9)
                         {
-                            for (int pi = 0; pi < bV.Count; pi++)
-                                bV[pi] = bV[pi] - coordinateOffset;
+                            for (int pi = 0; pi < meshVertices.Count; pi++)
+                                meshVertices[pi] = meshVertices[pi] - coordinateOffset;
                         }
-                        var faceHoles = bH.Count > 0 ? bH : null;
+                        var faceHoles = meshHoles.Count > 0 ? meshHoles : null;
 
-                        if (allTessellated || hasSurfaceModel || bF.Count > options.MaxBrepFaces)
+                        if (allTessellated || hasSurfaceModel || meshFaces.Count > options.MaxBrepFaces)
                         {
-                            solid = new MeshGeometry(bV, bF, faceHoles);
+                            solid = new MeshGeometry(meshVertices, meshFaces, faceHoles);
                         }
                         else
                         {
-                            solid = new PolyhedralBrepGeometry(bV, bF, faceHoles);
+                            solid = new PolyhedralBrepGeometry(meshVertices, meshFaces, faceHoles);
                         }
 
                         if (solid is PolyhedralBrepGeometry)
@@ -197,18 +197,18 @@ namespace Valdelio.Core.Ifc
                     }
                 }
 
-                string name = ifcEntity.Arg(7)?.AsText;
-                string tag = ifcEntity.Arg(2)?.AsText;
-                string entityName = FirstNonEmpty(tag, ifcEntity.Arg(3)?.AsText, ifcEntity.Type);
+                string tag = ifcEntity.Arg(7)?.AsText;
+                string name = ifcEntity.Arg(2)?.AsText;
+                string entityName = FirstNonEmpty(name, ifcEntity.Arg(3)?.AsText, ifcEntity.Type);
                 string objectType = FirstNonEmpty(ifcEntity.Arg(4)?.AsText, ifcEntity.Arg(3)?.AsText);
                 int id = ifcEntity.Id;
 
                 SolidProperty property = new SolidProperty(id.ToString(CultureInfo.InvariantCulture), entityName)
                 {
                     Material = ResolveMaterial(ifcEntity.Id),
-                    Section = ProductSection(file, ifcEntity, productSurface, unitScale, sectionMap),
+                    Section = ProductSection(file, ifcEntity, productShape, unitScale, sectionMap),
                     GlobalId = ifcEntity.Arg(0)?.AsText,
-                    Tag = name,
+                    Tag = tag,
                     TypeLabel = TypeLabelPrefix + EntityTypeName(ifcEntity.Type) +
                         (string.IsNullOrEmpty(objectType) ? TypeLabelWithoutObjectType : LabelSeparator + objectType)
                 };
@@ -218,14 +218,14 @@ namespace Valdelio.Core.Ifc
                     Id = property.Id,
                     Name = entityName,
                     Geometry = solid,
-                    Color = FindColor(file, productSurface, colorMap)
+                    Color = FindColor(file, productShape, colorMap)
                 };
 
                 var categories = new List<string>();
                 if (nameCategories.TryGetValue(ifcEntity.Id, out List<string> byName)) categories.AddRange(byName);
                 categories.Add(EntityTypeName(ifcEntity.Type));
-                string predefined = ifcEntity.Arg(4)?.AsText;
-                if (!string.IsNullOrEmpty(predefined)) categories.Add(predefined);
+                string declaredObjectType = ifcEntity.Arg(4)?.AsText;
+                if (!string.IsNullOrEmpty(declaredObjectType)) categories.Add(declaredObjectType);
                 assignment.Properties.Add(new CategoriesProperties(categories));
 
                 model.AddSolid(assignment);
@@ -512,13 +512,13 @@ namespace Valdelio.Core.Ifc
             var ys = new List<double>(solids.Count);
             foreach (var solidAssignment in solids)
             {
-                Vector3 origin = DeferredOrigin(solidAssignment.Geometry);
+                Vector3 origin = RepresentativePoint(solidAssignment.Geometry);
                 xs.Add(origin.X);
                 ys.Add(origin.Y);
             }
 
-            double centroidX = MedianBuilding(xs);
-            double centroidY = MedianBuilding(ys);
+            double centroidX = Median(xs);
+            double centroidY = Median(ys);
 
             double unitToMetres = 1000.0 / (options.TargetLengthToMillimetres > 0 ? options.TargetLengthToMillimetres : 1.0);
             double dropRadius = options.DropDistantGeometryMetres > 0 ? options.DropDistantGeometryMetres * unitToMetres : double.PositiveInfinity;
@@ -564,7 +564,7 @@ namespace Valdelio.Core.Ifc
 
             double RadialDistance(SolidAssignment solidAssignment)
             {
-                Vector3 origin = DeferredOrigin(solidAssignment.Geometry);
+                Vector3 origin = RepresentativePoint(solidAssignment.Geometry);
                 double dx = origin.X - centroidX;
                 double dy = origin.Y - centroidY;
                 return Math.Sqrt(dx * dx + dy * dy);
@@ -572,7 +572,7 @@ namespace Valdelio.Core.Ifc
         }
 
         // A representative point of a solid for distance checks.
-        private static Vector3 DeferredOrigin(SolidGeometry geometry)
+        private static Vector3 RepresentativePoint(SolidGeometry geometry)
         {
             switch (geometry)
             {
@@ -585,7 +585,7 @@ namespace Valdelio.Core.Ifc
                 case ExtrudedGeometry extruded:
                     return extruded.Origin;
                 case CompoundGeometry composite:
-                    return composite.Parts.Count > 0 ? DeferredOrigin(composite.Parts[0]) : Vector3.Zero;
+                    return composite.Parts.Count > 0 ? RepresentativePoint(composite.Parts[0]) : Vector3.Zero;
                 case IfcDeferredGeometry deferred:
                     return deferred.Placement.Origin * deferred.Scale - deferred.BaseOffset;
                 default:
@@ -594,7 +594,7 @@ namespace Valdelio.Core.Ifc
         }
 
         // Median of the values; sorts the list in place.
-        private static double MedianBuilding(List<double> values)
+        private static double Median(List<double> values)
         {
             if (values.Count == 0)
             {
@@ -1366,16 +1366,16 @@ namespace Valdelio.Core.Ifc
                 return false;
             }
 
-            string frozenSignature = signature.ToString();
-            if (!compositions.TryGetValue(frozenSignature, out int densityKey))
+            string compositionSignature = signature.ToString();
+            if (!compositions.TryGetValue(compositionSignature, out int definitionKey))
             {
-                densityKey = -(compositions.Count + 1);
-                compositions[frozenSignature] = densityKey;
-                definitions[densityKey] = parts.Count == 1 ? parts[0] : new CompoundGeometry(parts);
+                definitionKey = -(compositions.Count + 1);
+                compositions[compositionSignature] = definitionKey;
+                definitions[definitionKey] = parts.Count == 1 ? parts[0] : new CompoundGeometry(parts);
                 result.BlockDefinitions++;
             }
 
-            solid = new InstanceGeometry(definitions[densityKey], densityKey, sourceType, localFrame.Origin * scale - offset,
+            solid = new InstanceGeometry(definitions[definitionKey], definitionKey, sourceType, localFrame.Origin * scale - offset,
                 localFrame.X, localFrame.Y, localFrame.Z);
             result.Instances++;
             return true;
@@ -1915,7 +1915,7 @@ namespace Valdelio.Core.Ifc
                 {
                     continue;
                 }
-                var lt = new List<int>(indices.Items.Count);
+                var polygon = new List<int>(indices.Items.Count);
                 foreach (var indexArg in indices.Items)
                 {
                     int oneBased = (int)indexArg.AsNumber.GetValueOrDefault();
@@ -1926,12 +1926,12 @@ namespace Valdelio.Core.Ifc
                     int index = baseIndex + (oneBased - 1);
                     if (index >= baseIndex && index < vertices.Count)
                     {
-                        lt.Add(index);
+                        polygon.Add(index);
                     }
                 }
-                if (lt.Count >= 3)
+                if (polygon.Count >= 3)
                 {
-                    faces.Add(lt);
+                    faces.Add(polygon);
                 }
             }
         }
@@ -2006,19 +2006,19 @@ namespace Valdelio.Core.Ifc
             return new Frame { Origin = origin, X = x, Y = y, Z = z };
         }
 
-        private static Frame TransformationOperator(Connectors.Ifc.IfcFile file, Connectors.Ifc.IfcEntity face)
+        private static Frame TransformationOperator(Connectors.Ifc.IfcFile file, Connectors.Ifc.IfcEntity transformation)
         {
-            Vector3 firstAxis = CoordinateOf(file, file.Follow(face.Arg(0)), new Vector3(1, 0, 0));
-            Vector3 normalAxis = Normalized(CoordinateOf(file, file.Follow(face.Arg(4)), new Vector3(0, 0, 1)));
-            Vector3 origin = CartesianPointOf(file, file.Follow(face.Arg(2)));
-            double facet = face.Arg(3)?.AsNumber ?? 1.0;
+            Vector3 firstAxis = CoordinateOf(file, file.Follow(transformation.Arg(0)), new Vector3(1, 0, 0));
+            Vector3 normalAxis = Normalized(CoordinateOf(file, file.Follow(transformation.Arg(4)), new Vector3(0, 0, 1)));
+            Vector3 origin = CartesianPointOf(file, file.Follow(transformation.Arg(2)));
+            double scale = transformation.Arg(3)?.AsNumber ?? 1.0;
             firstAxis = Normalized(firstAxis - normalAxis * Dot(firstAxis, normalAxis));
             if (firstAxis.Length < 1e-9)
             {
                 firstAxis = OrthonormalPerpTo(normalAxis);
             }
             Vector3 secondAxis = Cross(normalAxis, firstAxis);
-            return new Frame { Origin = origin, X = firstAxis * facet, Y = secondAxis * facet, Z = normalAxis * facet };
+            return new Frame { Origin = origin, X = firstAxis * scale, Y = secondAxis * scale, Z = normalAxis * scale };
         }
 
         private static double LengthUnitToMillimetres(Connectors.Ifc.IfcFile file)
@@ -2316,8 +2316,8 @@ namespace Valdelio.Core.Ifc
                     return new Valdelio.Core.Sections.SolidCircleSection(name, 2.0 * L(3));
                 case IfcName.IfcLShapeProfileDef:
                     // Argument 4 (width) is optional; without it the angle has equal legs.
-                    double? kneeLocation = profile.Arg(4)?.AsNumber;
-                    bool unequalAngle = kneeLocation.HasValue;
+                    double? width = profile.Arg(4)?.AsNumber;
+                    bool unequalAngle = width.HasValue;
                     return new Valdelio.Core.Sections.AngleSection(name, L(3), unequalAngle ? L(4) : L(3), L(5));
                 case IfcName.IfcRectangleProfileDef:
                     return new Valdelio.Core.Sections.SolidRectangleSection(name, L(4), L(3));
@@ -2577,14 +2577,14 @@ namespace Valdelio.Core.Ifc
             return (byte)Math.Round(v * 255.0);
         }
 
-        private static RgbColor? FindColor(Connectors.Ifc.IfcFile file, Connectors.Ifc.IfcEntity productSurface, Dictionary<int, RgbColor> colorMap)
+        private static RgbColor? FindColor(Connectors.Ifc.IfcFile file, Connectors.Ifc.IfcEntity productShape, Dictionary<int, RgbColor> colorMap)
         {
             if (colorMap.Count == 0)
             {
                 return null;
             }
 
-            Connectors.Ifc.IfcArg itemArgument = productSurface.Arg(2);
+            Connectors.Ifc.IfcArg itemArgument = productShape.Arg(2);
             if (itemArgument != null && itemArgument.Kind == Connectors.Ifc.IfcArg.K.List)
             {
                 foreach (var repArg in itemArgument.Items)
