@@ -67,10 +67,10 @@ namespace Valdelio.Core.Ifc
             try
             {
                 // Tag the build so a stale assembly becomes visible in any report.
-                var p = typeof(IfcImportResult).Assembly.Location;
-                if (!string.IsNullOrEmpty(p) && System.IO.File.Exists(p))
+                var assemblyPath = typeof(IfcImportResult).Assembly.Location;
+                if (!string.IsNullOrEmpty(assemblyPath) && System.IO.File.Exists(assemblyPath))
                     sb.Append(string.Format(f.kj.fni(),
-                        System.IO.File.GetLastWriteTime(p)));
+                        System.IO.File.GetLastWriteTime(assemblyPath)));
             }
             catch { /* file stamp is diagnostic only */ }
             return sb.ToString();
