@@ -177,10 +177,10 @@ namespace Valdelio.Core.Chat
                 if (pts.Length < 3) return;
                 int minY = pts.Min(p => p.y), maxY = pts.Max(p => p.y);
                 minY = Math.Max(minY, 0); maxY = Math.Min(maxY, _h - 1);
-                var nodes = new List<int>();
+                var crossings = new List<int>();
                 for (int yy = minY; yy <= maxY; yy++)
                 {
-                    nodes.Clear();
+                    crossings.Clear();
                     for (int i = 0; i < pts.Length; i++)
                     {
                         var (ax, ay) = pts[i];
@@ -188,12 +188,12 @@ namespace Valdelio.Core.Chat
                         if ((ay <= yy && by > yy) || (by <= yy && ay > yy))
                         {
                             double t = (yy - ay) / (double)(by - ay);
-                            nodes.Add((int)Math.Round(ax + t * (bx - ax)));
+                            crossings.Add((int)Math.Round(ax + t * (bx - ax)));
                         }
                     }
-                    nodes.Sort();
-                    for (int k = 0; k + 1 < nodes.Count; k += 2)
-                        for (int xx = Math.Max(0, nodes[k]); xx <= Math.Min(_w - 1, nodes[k + 1]); xx++)
+                    crossings.Sort();
+                    for (int k = 0; k + 1 < crossings.Count; k += 2)
+                        for (int xx = Math.Max(0, crossings[k]); xx <= Math.Min(_w - 1, crossings[k + 1]); xx++)
                             Blend(xx, yy, r, g, b, opacity);
                 }
             }
