@@ -160,7 +160,7 @@ namespace Valdelio.Core.Chat
         private const string LevelDescription = "Storey level name (optional).";
 
         private static string ExportEtabs(StructuralModel model, Dictionary<string, object> args) =>
-            Export(model, args, "ETABS", () => EtabsWriter.Write(model, (EtabsWriteOptions)null));
+            Export(model, args, "ETABS", () => EtabsWriter.Write(model, null));
 
         private static string ExportSap2000(StructuralModel model, Dictionary<string, object> args) =>
             Export(model, args, "SAP2000", () => Sap2000Writer.Write(model, null));
