@@ -31,10 +31,10 @@ namespace Valdelio.Core
         public const string LoadKind_Point = "point";
         public const string LoadKind_Line = "line";
         public const string LoadKind_Area = "area";
-        public const string TrussType_AllVerticals = "pratt";
-        public const string TrussType_RisingDiagonals = "howe";
-        public const string TrussType_FallingDiagonals = "warren";
-        public const string TrussType_NoDiagonals = "vierendeel";
+        public const string TrussType_Pratt = "pratt";
+        public const string TrussType_Howe = "howe";
+        public const string TrussType_Warren = "warren";
+        public const string TrussType_Vierendeel = "vierendeel";
         public const string Brace_Cross = "cross";
         public const string Brace_Diagonal = "diagonal";
         public const string ArchShape_Circular = "circular";

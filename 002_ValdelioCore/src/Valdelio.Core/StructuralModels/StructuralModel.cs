@@ -1067,8 +1067,8 @@ namespace Valdelio.Core.StructuralModels
                 members++;
             }
 
-            bool allVerticals = type == Local.TrussType_AllVerticals || type == Local.TrussType_RisingDiagonals ||
-                                type == Local.TrussType_NoDiagonals || type == Local.Brace_Cross;
+            bool allVerticals = type == Local.TrussType_Pratt || type == Local.TrussType_Howe ||
+                                type == Local.TrussType_Vierendeel || type == Local.Brace_Cross;
             for (int i = 0; i <= panels; i++)
             {
                 if (allVerticals || i == 0 || i == panels)
@@ -1078,11 +1078,11 @@ namespace Valdelio.Core.StructuralModels
                 }
             }
 
-            if (type != Local.TrussType_NoDiagonals)
+            if (type != Local.TrussType_Vierendeel)
             {
                 for (int i = 0; i < panels; i++)
                 {
-                    if (type == Local.TrussType_FallingDiagonals)
+                    if (type == Local.TrussType_Warren)
                     {
                         AddBeam(OffsetChord(i), Chord(i + 1), sec, level, Local.Tag_Web);
                         members++;
@@ -1092,7 +1092,7 @@ namespace Valdelio.Core.StructuralModels
                             members++;
                         }
                     }
-                    else if (type == Local.TrussType_RisingDiagonals)
+                    else if (type == Local.TrussType_Howe)
                     {
                         AddBeam(Chord(i), OffsetChord(i + 1), sec, level, Local.Tag_Web);
                         members++;
