@@ -195,7 +195,7 @@ namespace Valdelio.Core.Analysis
                     else
                     {
                         if (section.J <= 0.0)
-                            result.Warnings.Add(string.Format(Messages.LinearAnalysis_BeamHasZeroTorsionalConstantJTheWarpingTorsionEquationsCarryNoTorsion, beam.Id));
+                            result.Warnings.Add(string.Format(Messages.LinearAnalysis_BeamHasZeroTorsionalConstant, beam.Id));
                         k = BeamStiffness.LocalFrame(material.YoungsModulus, material.ShearModulus, section.Area, section.Iy, section.Iz, section.J, length);
                         if (beam.HasReleases)
                             k = BeamStiffness.ApplyReleases(k, BeamStiffness.ReleaseFlags(beam.StartRelease, beam.EndRelease));
@@ -331,7 +331,7 @@ namespace Valdelio.Core.Analysis
                 }
                 if (drilling > 0)
                 {
-                    result.Warnings.Add(string.Format(Messages.LinearAnalysis_AdvancedDrillingStabilization, drilling)
+                    result.Warnings.Add(string.Format(Messages.LinearAnalysis_DrillingStabilization, drilling)
                         + Messages.LinearAnalysis_LargerValuesStiffenInPlaneRotation);
                 }
             }

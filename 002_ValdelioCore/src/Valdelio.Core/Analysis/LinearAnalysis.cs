@@ -99,15 +99,15 @@ namespace Valdelio.Core.Analysis
 				if (AssembleLink(link, units, map, builder, linkStiffness)) addedLinks++;
 			if (addedLinks > 0)
 				result.Warnings.Add(string.Format(
-					Messages.LinearAnalysis_AddedGroundSpringStiffnessForDEquivalentSurfaceLinks, addedLinks)
-					+ Messages.LinearAnalysis_LocalSoilGroundSpringActionModelIsNotASolvedSoilStructureContact);
+					Messages.LinearAnalysis_AddedPenaltySpringsForLinks, addedLinks)
+					+ Messages.LinearAnalysis_PenaltySpringsAreNotASolvedContact);
 
 			var stiffness = builder.Build();
 			int drilling = StabilizeDrillingDofs(stiffness, builder, scale, map);
 			if (drilling > 0)
 			{
 				stiffness = builder.Build();
-				result.Warnings.Add(string.Format(Messages.LinearAnalysis_AdvancedDrillingStabilization, drilling)
+				result.Warnings.Add(string.Format(Messages.LinearAnalysis_DrillingStabilization, drilling)
 					+ Messages.LinearAnalysis_LargerValuesStiffenInPlaneRotation);
 			}
 
@@ -165,7 +165,7 @@ namespace Valdelio.Core.Analysis
 			else
 			{
 				if (section.J <= 0.0)
-					warnings.Add(string.Format(Messages.LinearAnalysis_BeamHasZeroTorsionalConstantJTheWarpingTorsionEquationsCarryNoTorsion, beam.Id));
+					warnings.Add(string.Format(Messages.LinearAnalysis_BeamHasZeroTorsionalConstant, beam.Id));
 				local = BeamStiffness.LocalFrame(e, g, section.Area, section.Iy, section.Iz, section.J, length);
 				if (beam.HasReleases)
 					local = BeamStiffness.ApplyReleases(local,
@@ -750,7 +750,7 @@ namespace Valdelio.Core.Analysis
 					{
 						string[] names = { "X", "Y", "Z", "Rx", "Ry", "Rz" };
 						return string.Format(
-							Messages.LinearAnalysis_NodeHasAKinematicallyIndependentDegreeOfFreedomItHas1Hint, nodeId,
+							Messages.LinearAnalysis_NodeHasUnrestrainedDegreeOfFreedom, nodeId,
 							names[dof]) + Messages.LinearAnalysis_SingularityHint;
 					}
 

@@ -7,11 +7,11 @@ namespace Valdelio.Core
     public static class Messages
     {
         // LinearAnalysis warnings.
-        public const string LinearAnalysis_AddedGroundSpringStiffnessForDEquivalentSurfaceLinks =
+        public const string LinearAnalysis_AddedPenaltySpringsForLinks =
             "Added penalty spring stiffness for {0} link elements as equivalent rigid connections. ";
-        public const string LinearAnalysis_LocalSoilGroundSpringActionModelIsNotASolvedSoilStructureContact =
+        public const string LinearAnalysis_PenaltySpringsAreNotASolvedContact =
             "The springs are a local model of the link action, not a solved contact or constraint.";
-        public const string LinearAnalysis_AdvancedDrillingStabilization =
+        public const string LinearAnalysis_DrillingStabilization =
             "Drilling stabilization: a small rotational stiffness was added to {0} rotational degrees of freedom that had none. ";
         public const string LinearAnalysis_LargerValuesStiffenInPlaneRotation =
             "The added stiffness is 1e-6 of the stiffest diagonal term; larger values would stiffen the in-plane rotation.";
@@ -21,7 +21,7 @@ namespace Valdelio.Core
             "Cable element {0} has no prestress assigned: it is solved as a plain truss bar, while a slack cable would neither carry load nor solve. ";
         public const string LinearAnalysis_PrestressForceIsTensileOrCompressive =
             "Give it a prestress force (positive is tensile, negative compressive).";
-        public const string LinearAnalysis_BeamHasZeroTorsionalConstantJTheWarpingTorsionEquationsCarryNoTorsion =
+        public const string LinearAnalysis_BeamHasZeroTorsionalConstant =
             "Beam {0} has a zero torsional constant J: the torsion equations carry no torsion for it.";
         public const string LinearAnalysis_ShellSkippedBecauseNoShellSectionIsAssigned =
             "Shell {0} skipped because no shell section is assigned.";
@@ -31,7 +31,7 @@ namespace Valdelio.Core
             "Unsupported load type: no equivalent nodal loads were generated from ";
         public const string LinearAnalysis_ForThisElement =
             " for this element.";
-        public const string LinearAnalysis_NodeHasAKinematicallyIndependentDegreeOfFreedomItHas1Hint =
+        public const string LinearAnalysis_NodeHasUnrestrainedDegreeOfFreedom =
             "Node {0} has a kinematically independent degree of freedom in {1}: no support or element stiffness holds it. ";
         public const string LinearAnalysis_SingularityHint =
             "Add a support, connect an element that takes this direction, or remove the end releases that leave it free.";
