@@ -299,7 +299,7 @@ namespace Valdelio.Core.StructuralModels
         {
             if (item == null) throw new ArgumentNullException(Local.ItemParam);
 
-            switch ((object)item)
+            switch (item)
             {
                 case Node node:
                     AddUnique(nodes, node.Id, node, Local.NodeWord);
