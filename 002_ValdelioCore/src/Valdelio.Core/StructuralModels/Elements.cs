@@ -47,7 +47,7 @@ namespace Valdelio.Core.StructuralModels
     public sealed class LinkElement : Element
     {
         private LinkKind _kind;
-        private bool _axial = true, _shear = true, _torsion = true, _rx = true, _ry = true, _rz = true;
+        private bool _dx = true, _dy = true, _dz = true, _rx = true, _ry = true, _rz = true;
 
         public LinkElement(int id, Node start, Node end, LinkKind kind = LinkKind.Rigid)
             : base(id, new[] { start, end })
@@ -60,9 +60,9 @@ namespace Valdelio.Core.StructuralModels
         public Node End => Nodes[1];
         public LinkKind Kind { get => _kind; set => _kind = value; }
 
-        public bool Dx { get => _axial; set => _axial = value; }
-        public bool Dy { get => _shear; set => _shear = value; }
-        public bool Dz { get => _torsion; set => _torsion = value; }
+        public bool Dx { get => _dx; set => _dx = value; }
+        public bool Dy { get => _dy; set => _dy = value; }
+        public bool Dz { get => _dz; set => _dz = value; }
         public bool Rx { get => _rx; set => _rx = value; }
         public bool Ry { get => _ry; set => _ry = value; }
         public bool Rz { get => _rz; set => _rz = value; }
