@@ -87,7 +87,7 @@ namespace Valdelio.Core.StructuralModels
             }
 
             var matchedB = new HashSet<FrameChain>();
-            var usedElements = new List<Element>();
+            var onlyInFirst = new List<Element>();
 
             // Each chain of the first model is looked for in the second model among the chains that start near one of
             // its ends: same comparison key and, traversed in the same sense or in the opposite one, ends within the
@@ -109,7 +109,7 @@ namespace Valdelio.Core.StructuralModels
                 }
                 else
                 {
-                    usedElements.AddRange(chainA.Elements);
+                    onlyInFirst.AddRange(chainA.Elements);
                 }
             }
 
@@ -141,7 +141,7 @@ namespace Valdelio.Core.StructuralModels
                 }
                 else
                 {
-                    usedElements.Add(areaA);
+                    onlyInFirst.Add(areaA);
                 }
             }
 
@@ -167,16 +167,16 @@ namespace Valdelio.Core.StructuralModels
                 }
                 else
                 {
-                    usedElements.Add(jointA);
+                    onlyInFirst.Add(jointA);
                 }
             }
 
             onlyInSecond.AddRange(jointsB.Where(b => matchedJointsB.Contains(b) == false));
 
-            comparison.UniqueToFirst = usedElements.Count;
+            comparison.UniqueToFirst = onlyInFirst.Count;
             comparison.UniqueToSecond = onlyInSecond.Count;
 
-            comparison.OnlyInFirst = ExtractElements(first, usedElements, first.Name + Messages.ModelComparisonExclusiveModelSuffix);
+            comparison.OnlyInFirst = ExtractElements(first, onlyInFirst, first.Name + Messages.ModelComparisonExclusiveModelSuffix);
             comparison.OnlyInSecond = ExtractElements(second, onlyInSecond, second.Name + Messages.ModelComparisonExclusiveModelSuffix);
 
             return comparison;
