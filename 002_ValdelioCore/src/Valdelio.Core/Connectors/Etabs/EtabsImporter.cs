@@ -279,8 +279,8 @@ namespace Valdelio.Core.Connectors.Etabs
 
             if (options.IncludeSupports)
             {
-                double forceUnit = lineLoadScale;
-                double momentUnit = etabs.Units.ForceToKilonewtons * lengthToMetres;
+                double translationalStiffnessScale = lineLoadScale;
+                double rotationalStiffnessScale = etabs.Units.ForceToKilonewtons * lengthToMetres;
                 foreach (EtabsPointAssign point in etabs.PointAssigns)
                 {
                     // A spring may exist without restraints (stiffness at a free point is rare).
@@ -298,8 +298,8 @@ namespace Valdelio.Core.Connectors.Etabs
                     model.Add(new Support(++supportId, node,
                         r.Contains("UX"), r.Contains("UY"), r.Contains("UZ"),
                         r.Contains("RX"), r.Contains("RY"), r.Contains("RZ"),
-                        (spring?.Ux ?? 0) * forceUnit, (spring?.Uy ?? 0) * forceUnit, (spring?.Uz ?? 0) * forceUnit,
-                        (spring?.Rx ?? 0) * momentUnit, (spring?.Ry ?? 0) * momentUnit, (spring?.Rz ?? 0) * momentUnit));
+                        (spring?.Ux ?? 0) * translationalStiffnessScale, (spring?.Uy ?? 0) * translationalStiffnessScale, (spring?.Uz ?? 0) * translationalStiffnessScale,
+                        (spring?.Rx ?? 0) * rotationalStiffnessScale, (spring?.Ry ?? 0) * rotationalStiffnessScale, (spring?.Rz ?? 0) * rotationalStiffnessScale));
                 }
             }
 
