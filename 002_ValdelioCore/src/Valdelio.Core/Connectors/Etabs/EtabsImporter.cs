@@ -393,7 +393,7 @@ namespace Valdelio.Core.Connectors.Etabs
             }
         }
 
-        /// <summary>End-release definition from an ETABS <c>FRAMERELEASE</c> code.</summary>
+        /// <summary>End-release definition from an ETABS <c>RELEASE</c> code.</summary>
         private static ReleaseProperties MapReleases(string release)
         {
             var result = new ReleaseProperties();
