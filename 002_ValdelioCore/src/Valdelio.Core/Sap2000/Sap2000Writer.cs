@@ -14,8 +14,8 @@ namespace Valdelio.Core.Sap2000
 {
     public static class Sap2000Writer
     {
-        private const double ForcePerLengthKgfToSapForcePerLength = 1000.0;
-        private const double ForcePerAreaKgfCm2ToSapForcePerArea = 0.00980665;
+        private const double KilopascalsPerMegapascal = 1000.0;
+        private const double KilonewtonsPerKilogram = 0.00980665;
         private const double SectionLengthToMetres = 0.001;
 
         public static string Write(StructuralModel model, Sap2000WriteOptions options = null)
@@ -23,10 +23,10 @@ namespace Valdelio.Core.Sap2000
             if (options == null) options = new Sap2000WriteOptions();
             double L = options.ModelLengthToMetres;
             var b = new Builder();
-            b.Line(KeywordNames.HeaderType());
-            b.Line((KeywordNames.SystemName(), KeywordNames.LocalCoordinateSystem()),
-                (KeywordNames.SystemType(), KeywordNames.Cartesian()),
-                (KeywordNames.Active(), KeywordNames.ActiveValue()));
+            b.Line(KeywordNames.ProgramControlHeader());
+            b.Line((KeywordNames.ProgramName(), KeywordNames.ProgramNameValue()),
+                (KeywordNames.Version(), KeywordNames.VersionValue()),
+                (KeywordNames.CurrentUnits(), KeywordNames.CurrentUnitsValue()));
 
             // Sections used by the model.
             var materials = model.Materials.ToList();
@@ -44,9 +44,9 @@ namespace Valdelio.Core.Sap2000
             foreach (Material m in materials)
             {
                 b.Line((KeywordNames.MaterialName(), m.Name),
-                    (KeywordNames.MaterialElasticity(), m.YoungsModulus * 1000),
+                    (KeywordNames.MaterialElasticity(), m.YoungsModulus * KilopascalsPerMegapascal),
                     (KeywordNames.MaterialPoisson(), m.PoissonsRatio),
-                    (KeywordNames.MaterialDensity(), m.Density * ForcePerAreaKgfCm2ToSapForcePerArea));
+                    (KeywordNames.MaterialUnitWeight(), m.Density * KilonewtonsPerKilogram));
             }
 
             // FRAME SECTIONS — geometry only.
@@ -98,7 +98,7 @@ namespace Valdelio.Core.Sap2000
             var lineNames = new NameAllocator();
             var areaNames = new NameAllocator();
             var lineName = lines.ToDictionary(l => l, l => lineNames.Allocate(l.Name, KeywordNames.DefaultLineName(), l.Id));
-            var areaName = areas.ToDictionary(a => a, a => areaNames.Allocate(a.Name, KeywordNames.Area(), a.Id));
+            var areaName = areas.ToDictionary(a => a, a => areaNames.Allocate(a.Name, KeywordNames.DefaultAreaName(), a.Id));
 
             b.Line(KeywordNames.ConnectivityLineHeader());
             foreach (BeamElement elem in lines)
@@ -209,7 +209,7 @@ namespace Valdelio.Core.Sap2000
                     BeamElement e = item.Element;
                     StiffnessModifierProperties m = item.Properties;
                     b.Line((KeywordNames.LineLabel(), lineName[e]),
-                        (KeywordNames.LineModCrossSectionArea(), Factor(KeywordNames.Area(), m)),
+                        (KeywordNames.LineModCrossSectionArea(), Factor(KeywordNames.LineCrossSectionArea(), m)),
                         (KeywordNames.LineModShearArea2(), Factor(KeywordNames.LineShearArea2(), m)),
                         (KeywordNames.LineModShearArea3(), Factor(KeywordNames.LineShearArea3(), m)),
                         (KeywordNames.LineModTorsConst(), Factor(KeywordNames.LineTorsConst(), m)),
@@ -252,7 +252,7 @@ namespace Valdelio.Core.Sap2000
                 .ToList();
             if (buckling.Count > 0)
             {
-                b.Line(KeywordNames.CompressionMemberCorrectionHeader());
+                b.Line(KeywordNames.SteelDesignOverwritesHeader());
                 foreach (var item in buckling)
                 {
                     BeamElement e = item.Element;
@@ -262,17 +262,17 @@ namespace Valdelio.Core.Sap2000
                         (KeywordNames.UnsupportedLengthY(), ToUnbracedLength(props.LengthY, clearLength)),
                         (KeywordNames.UnsupportedLengthZ(), ToUnbracedLength(props.LengthZ, clearLength)),
                         (KeywordNames.UnsupportedLengthLateralTorsional(), ToUnbracedLength(props.LengthLateralTorsional, clearLength)),
-                        (KeywordNames.CurvatureFactorY(), props.FactorY),
-                        (KeywordNames.CurvatureFactorZ(), props.FactorZ));
+                        (KeywordNames.EffectiveLengthFactorY(), props.FactorY),
+                        (KeywordNames.EffectiveLengthFactorZ(), props.FactorZ));
                 }
             }
 
             // Only supports of the lowest freedom case are written; with no supports it is 1.
-            int patternsRestraintsCase = model.Supports.Count > 0 ? model.Supports.Min(s => s.FreedomCase) : 1;
+            int freedomCase = model.Supports.Count > 0 ? model.Supports.Min(s => s.FreedomCase) : 1;
 
             // JOINT RESTRAINTS — support conditions.
             b.Line(KeywordNames.JointRestraintsHeader());
-            foreach (Support s in model.Supports.Where(s => s.FreedomCase == patternsRestraintsCase && (s.Tx || s.Ty || s.Tz || s.Rx || s.Ry || s.Rz)))
+            foreach (Support s in model.Supports.Where(s => s.FreedomCase == freedomCase && (s.Tx || s.Ty || s.Tz || s.Rx || s.Ry || s.Rz)))
             {
                 b.Line((KeywordNames.JointLabel(), s.Node.Id),
                     (KeywordNames.U1(), ToCode(s.Tx)),
@@ -346,8 +346,8 @@ namespace Valdelio.Core.Sap2000
                             (KeywordNames.Type(), KeywordNames.LoadTypeForce()),
                             (KeywordNames.CoordinateSystem(), sap2000Axes),
                             (KeywordNames.LoadDirection(), force.Direction),
-                            (KeywordNames.LoadValueStart(), force.DistA),
-                            (KeywordNames.LoadValueEnd(), force.DistB),
+                            (KeywordNames.LoadValueStart(), force.Start),
+                            (KeywordNames.LoadValueEnd(), force.End),
                             (KeywordNames.LoadPositionStart(), load.StartPosition),
                             (KeywordNames.LoadPositionEnd(), load.EndPosition)
                         });
@@ -367,12 +367,12 @@ namespace Valdelio.Core.Sap2000
                 foreach (Load load in elem.Loads)
                 {
                     Vector3 force;
-                    string loadType = KeywordNames.AreaLoadTypeForce();
+                    string loadType = KeywordNames.TwoWay();
                     switch (load)
                     {
                         case LoadPatch patch:
                             force = patch.ForcePerArea;
-                            loadType = patch.Distribution == LoadPatchDistribution.Uniform ? KeywordNames.LoadTypePressure() : KeywordNames.AreaLoadTypeForce();
+                            loadType = patch.Distribution == LoadPatchDistribution.Uniform ? KeywordNames.OneWay() : KeywordNames.TwoWay();
                             break;
                         case AreaVectorLoad vector:
                             force = vector.ForcePerArea;
@@ -382,7 +382,7 @@ namespace Valdelio.Core.Sap2000
                             // The force the mass produces along its direction.
                             double magnitude = mass.Direction.Length;
                             if (magnitude < 1e-12) continue;
-                            force = mass.Direction * ((mass.Value * ForcePerAreaKgfCm2ToSapForcePerArea) / magnitude);
+                            force = mass.Direction * ((mass.Value * KilonewtonsPerKilogram) / magnitude);
                             break;
                         }
                         case AreaPressureLoad pressure:
@@ -394,7 +394,7 @@ namespace Valdelio.Core.Sap2000
                                 (KeywordNames.LoadCaseName(), pressure.CaseName),
                                 (KeywordNames.CoordinateSystem(), KeywordNames.GlobalSystem()),
                                 (KeywordNames.LoadDirection(), KeywordNames.PressureDirection()),
-                                (KeywordNames.LoadValue(), pressure.Pressure * ForcePerLengthKgfToSapForcePerLength),
+                                (KeywordNames.LoadValue(), pressure.Pressure * KilopascalsPerMegapascal),
                                 (KeywordNames.AreaLoadType(), loadType)
                             });
                             continue;
@@ -402,15 +402,15 @@ namespace Valdelio.Core.Sap2000
                         default:
                             continue;
                     }
-                    foreach (var force_ in ComponentForces(force, force, LoadAxes.Global))
+                    foreach (var component in ComponentForces(force, force, LoadAxes.Global))
                     {
                         areaLoadRows.Add(new (string, object)[]
                         {
                             (KeywordNames.AreaLabel(), areaName[elem]),
                             (KeywordNames.LoadCaseName(), load.CaseName),
                             (KeywordNames.CoordinateSystem(), KeywordNames.GlobalSystem()),
-                            (KeywordNames.LoadDirection(), force_.Direction),
-                            (KeywordNames.LoadValue(), force_.DistA),
+                            (KeywordNames.LoadDirection(), component.Direction),
+                            (KeywordNames.LoadValue(), component.Start),
                             (KeywordNames.AreaLoadType(), loadType)
                         });
                     }
@@ -577,7 +577,7 @@ namespace Valdelio.Core.Sap2000
             {
                 case ShellType.Membrane: return KeywordNames.Membrane();
                 case ShellType.Plate: return KeywordNames.Plate();
-                case ShellType.ShellRM: return KeywordNames.ShellUnion();
+                case ShellType.ShellRM: return KeywordNames.ShellThick();
                 case ShellType.Shell3D: return KeywordNames.Shell3D();
                 case ShellType.Null: return KeywordNames.ShellTypeNull();
                 default: return KeywordNames.ShellThin();
@@ -601,11 +601,11 @@ namespace Valdelio.Core.Sap2000
             }
         }
 
-        internal static IEnumerable<(string Direction, double DistA, double DistB)> ComponentForces(Vector3 start, Vector3 end, LoadAxes axes)
+        internal static IEnumerable<(string Direction, double Start, double End)> ComponentForces(Vector3 start, Vector3 end, LoadAxes axes)
         {
-            string axis1 = axes == LoadAxes.Local ? KeywordNames.LoadDirApproachLocal1() : KeywordNames.LoadDirApproachGlobal1();
-            string axis2 = axes == LoadAxes.Local ? KeywordNames.LoadDirApproachLocal2() : KeywordNames.LoadDirApproachGlobal2();
-            string axis3 = axes == LoadAxes.Local ? KeywordNames.LoadDirApproachLocal3() : KeywordNames.LoadDirApproachGlobal3();
+            string axis1 = axes == LoadAxes.Local ? KeywordNames.LoadDirectionLocal1() : KeywordNames.LoadDirectionGlobal1();
+            string axis2 = axes == LoadAxes.Local ? KeywordNames.LoadDirectionLocal2() : KeywordNames.LoadDirectionGlobal2();
+            string axis3 = axes == LoadAxes.Local ? KeywordNames.LoadDirectionLocal3() : KeywordNames.LoadDirectionGlobal3();
             if (start.X != 0 || end.X != 0) yield return (axis1, start.X, end.X);
             if (start.Y != 0 || end.Y != 0) yield return (axis2, start.Y, end.Y);
             if (start.Z != 0 || end.Z != 0) yield return (axis3, start.Z, end.Z);
@@ -636,7 +636,7 @@ namespace Valdelio.Core.Sap2000
 
             b.Line(KeywordNames.GroupsHeader());
             foreach (var (group, objectType, name) in rows)
-                b.Line((KeywordNames.Group(), group), (KeywordNames.ObjectType(), objectType), (KeywordNames.Name(), name));
+                b.Line((KeywordNames.GroupName(), group), (KeywordNames.ObjectType(), objectType), (KeywordNames.ObjectLabel(), name));
         }
 
         /// <summary>Collects the text of the file, one table header or row per line.</summary>

@@ -46,11 +46,11 @@ public sealed class EtabsModel
     /// <summary>COMBOS + COMBO DEFINITION.</summary>
     public IReadOnlyList<EtabsCombo> Combos { get; private set; } = Array.Empty<EtabsCombo>();
 
-    /// <summary>GROUPS ASSIGNS — Line group: Group → member lines.</summary>
+    /// <summary>GROUPS ASSIGNS — Line member → the groups it belongs to.</summary>
     public IReadOnlyDictionary<string, System.Collections.Generic.List<string>> LineGroups { get; private set; } =
         new Dictionary<string, System.Collections.Generic.List<string>>();
 
-    /// <summary>GROUPS ASSIGNS — Area group: Group → member areas.</summary>
+    /// <summary>GROUPS ASSIGNS — Area member → the groups it belongs to.</summary>
     public IReadOnlyDictionary<string, System.Collections.Generic.List<string>> AreaGroups { get; private set; } =
         new Dictionary<string, System.Collections.Generic.List<string>>();
 
@@ -164,9 +164,9 @@ public sealed class EtabsModel
             if (!shells.TryGetValue(name, out var p))
                 shells[name] = p = new EtabsShellProperty { Name = name };
             p.Material ??= r.GetString(E2kCommands.Material);
-            p.Thickness ??= r.GetDouble(E2kCommands.Thickness)
-                         ?? r.GetDouble(E2kCommands.MembraneThickness)
-                         ?? r.GetDouble(E2kCommands.BendingThickness);
+            p.Thickness ??= r.GetDouble(E2kCommands.SlabThickness)
+                         ?? r.GetDouble(E2kCommands.WallThickness)
+                         ?? r.GetDouble(E2kCommands.DeckSlabDepth);
             p.ModelingType ??= r.GetString(E2kCommands.ShellType);
             if (p.Kind == EtabsShellKind.Unknown)
             {
@@ -191,8 +191,8 @@ public sealed class EtabsModel
             if (r.Tokens.Count < 4) continue;
             var name = r.Tokens[0].Value;
             var type = ParseLineType(r.Tokens[1].Value);
-            var cData = r.Tokens.Count > 4 && int.TryParse(r.Tokens[4].Value, out var cd) ? cd : 0;
-            lines[name] = new EtabsLine(name, type, r.Tokens[2].Value, r.Tokens[3].Value, cData);
+            var levelOffset = r.Tokens.Count > 4 && int.TryParse(r.Tokens[4].Value, out var offset) ? offset : 0;
+            lines[name] = new EtabsLine(name, type, r.Tokens[2].Value, r.Tokens[3].Value, levelOffset);
         }
         model.Lines = lines;
 
@@ -217,9 +217,9 @@ public sealed class EtabsModel
                 r.Tokens[0].Value,
                 r.Tokens[1].Value,
                 r.GetString(E2kCommands.AssignSection),
-                r.GetDouble(E2kCommands.AssignStory) is { } st ? (int)Math.Round(st) : (int?)null,
-                r.GetDouble(E2kCommands.CardinalPoint) ?? 0,
-                r.GetString(E2kCommands.BucklingOverride),
+                r.GetDouble(E2kCommands.CardinalPoint) is { } cardinalPoint ? (int)Math.Round(cardinalPoint) : (int?)null,
+                r.GetDouble(E2kCommands.Angle) ?? 0,
+                r.GetString(E2kCommands.Release),
                 ReadModifiers(r)))
             .ToList();
 
@@ -234,8 +234,8 @@ public sealed class EtabsModel
             .Where(r => r.Tokens.Count >= 2)
             .Select(r => new EtabsPointAssign(
                 r.Tokens[0].Value, r.Tokens[1].Value,
-                r.GetString(E2kCommands.PointAssignStory),
-                r.GetString(E2kCommands.AssignInsertionPoint)))
+                r.GetString(E2kCommands.Restraint),
+                r.GetString(E2kCommands.SpringProperty)))
             .ToList();
 
         // Point springs merge their cards per spring name, field by field —
@@ -274,14 +274,15 @@ public sealed class EtabsModel
 
             var member = r.GetString(E2kCommands.ComboLoadCase)
                       ?? r.GetString(E2kCommands.ComboCombo)
-                      ?? r.GetString(E2kCommands.ComboCaseType);
+                      ?? r.GetString(E2kCommands.LoadCase);
             if (member is not null)
                 combo.Components.Add(new EtabsComboComponent(member, r.GetDouble(E2kCommands.ComboScaleFactor) ?? 1));
         }
         model.Combos = combos;
 
-        // Groups — the member object is the record's first token, its kind the
-        // second and the group's name the third. Line and area groups are kept in
+        // Groups — the group's name is the record's first token, the member
+        // object's kind the second and its name the third; each member keeps the
+        // groups it belongs to. Line and area members are kept in
         // separate maps because a Name-scoped selector on a line group must not
         // also select an area that happens to share the name.
         var lineGroups = new Dictionary<string, List<string>>(StringComparer.Ordinal);
@@ -289,7 +290,7 @@ public sealed class EtabsModel
         foreach (var r in file.WithCommand(E2kCommands.Group))
         {
             if (r.Tokens.Count < 3) continue;
-            var member = r.Tokens[0].Value;
+            var group = r.Tokens[0].Value;
             var dict = r.Tokens[1].Value.ToUpperInvariant() switch
             {
                 E2kCommands.Line => lineGroups,
@@ -297,17 +298,17 @@ public sealed class EtabsModel
                 _ => null,
             };
             if (dict is null) continue;
-            var group = r.Tokens[2].Value;
-            if (!dict.TryGetValue(group, out var members))
-                dict[group] = members = new List<string>();
-            if (!members.Contains(member)) members.Add(member);
+            var member = r.Tokens[2].Value;
+            if (!dict.TryGetValue(member, out var groups))
+                dict[member] = groups = new List<string>();
+            if (!groups.Contains(group)) groups.Add(group);
         }
         model.LineGroups = lineGroups;
         model.AreaGroups = areaGroups;
 
         var patterns = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         foreach (var r in file.WithCommand(E2kCommands.LoadPattern)
-                              .Concat(file.WithCommand(E2kCommands.ComboCaseType)))
+                              .Concat(file.WithCommand(E2kCommands.LoadCase)))
         {
             var name = r.Name;
             if (name is null || patterns.ContainsKey(name)) continue;
@@ -362,7 +363,7 @@ public sealed class EtabsModel
     /// <summary>Read one load applied to an area, frame or point.</summary>
     internal static EtabsObjectLoad ReadLoad(E2kRecord rec, EtabsLoadTarget target)
     {
-        var uniform = rec.GetDouble(E2kCommands.LoadValue) ?? rec.GetDouble(E2kCommands.Value);
+        var uniform = rec.GetDouble(E2kCommands.LoadValue) ?? rec.GetDouble(E2kCommands.Temperature);
         var value = uniform ?? rec.GetDouble(E2kCommands.LoadValueStart) ?? rec.GetDouble(E2kCommands.ValueStart) ?? 0;
         var valueEnd = uniform ?? rec.GetDouble(E2kCommands.LoadValueEnd) ?? rec.GetDouble(E2kCommands.ValueEnd)
                     ?? value;
@@ -374,7 +375,7 @@ public sealed class EtabsModel
             Object = rec.Tokens.Count > 0 ? rec.Tokens[0].Value : string.Empty,
             Story = rec.Tokens.Count > 1 ? rec.Tokens[1].Value : string.Empty,
             LoadPattern = rec.GetString(E2kCommands.LoadPatternField)
-                       ?? rec.GetString(E2kCommands.ComboCaseType)
+                       ?? rec.GetString(E2kCommands.LoadCase)
                        ?? rec.GetString(E2kCommands.ComboLoadCase)
                        ?? string.Empty,
             Direction = rec.GetString(E2kCommands.LoadDirection),

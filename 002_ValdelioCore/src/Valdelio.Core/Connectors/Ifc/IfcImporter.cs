@@ -28,8 +28,6 @@ namespace Valdelio.Core.Ifc
 
         public static IfcImportResult Import(Connectors.Ifc.IfcFile file, string modelName, IfcImportOptions options = null)
         {
-            var ifcFile = file;
-
             if (options == null)
             {
                 options = new IfcImportOptions();
@@ -39,7 +37,7 @@ namespace Valdelio.Core.Ifc
             var result = new IfcImportResult(model);
 
             // The file's length unit is converted to millimetres, then to the configured target unit.
-            double unitScale = LengthUnitToMillimetres(ifcFile);
+            double unitScale = LengthUnitToMillimetres(file);
             double scale = unitScale / (options.TargetLengthToMillimetres > 0 ? options.TargetLengthToMillimetres : 1.0);
             result.LengthUnitMillimetres = unitScale;
 
@@ -50,26 +48,26 @@ namespace Valdelio.Core.Ifc
             bool offsetFound = false;
             if (options.ReduceLargeCoordinates)
             {
-                foreach (var structuralScan in ifcFile.Entities)
+                foreach (var candidate in file.Entities)
                 {
-                    if (!ExcludedConstructions.Contains(structuralScan.Type))
+                    if (!ExcludedConstructions.Contains(candidate.Type))
                     {
-                        var structuralScanSr = ifcFile.Follow(structuralScan.Arg(6));
-                        if (structuralScanSr == null || structuralScanSr.Type != IfcName.IfcProductDefinitionShape)
+                        var candidateShape = file.Follow(candidate.Arg(6));
+                        if (candidateShape == null || candidateShape.Type != IfcName.IfcProductDefinitionShape)
                         {
                             continue;
                         }
 
-                        var structuralScanPlacement = ifcFile.Follow(structuralScan.Arg(5));
-                        if (structuralScanPlacement == null)
+                        var candidatePlacement = file.Follow(candidate.Arg(5));
+                        if (candidatePlacement == null)
                         {
                             continue;
                         }
 
-                        Vector3 structuralScanCentre = ResolvePlacement(ifcFile, structuralScanPlacement, 0).Origin * scale;
-                        if (structuralScanCentre.Length > 100000.0)
+                        Vector3 candidateOrigin = ResolvePlacement(file, candidatePlacement, 0).Origin * scale;
+                        if (candidateOrigin.Length > 100000.0)
                         {
-                            coordinateOffset = structuralScanCentre;
+                            coordinateOffset = candidateOrigin;
                             offsetFound = true;
                             break;
                         }
@@ -85,16 +83,16 @@ namespace Valdelio.Core.Ifc
             var unsupportedCounts = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
             var frozenDefinitions = new Dictionary<int, SolidGeometry>();
             var frozenCompositions = new Dictionary<string, int>(StringComparer.Ordinal);
-            HashSet<int> sharedRepresentations = options.UseBlocks ? SharedRepresentationIds(ifcFile) : new HashSet<int>();
-            var materialMap = BuildMaterialMap(ifcFile);
-            var materialProperties = BuildMaterialPropertyMap(ifcFile);
-            var sectionMap = BuildSectionMap(ifcFile);
-            var nameCategories = BuildCategoryMap(ifcFile);
-            var colorMap = BuildColorMap(ifcFile);
+            HashSet<int> sharedRepresentations = options.UseBlocks ? SharedRepresentationIds(file) : new HashSet<int>();
+            var materialMap = BuildMaterialMap(file);
+            var materialProperties = BuildMaterialPropertyMap(file);
+            var sectionMap = BuildSectionMap(file);
+            var nameCategories = BuildCategoryMap(file);
+            var colorMap = BuildColorMap(file);
             var materials = new Dictionary<int, Material>();
             int matSerial = 0;
 
-            foreach (var ifcEntity in ifcFile.Entities)
+            foreach (var ifcEntity in file.Entities)
             {
                 if (ExcludedConstructions.Contains(ifcEntity.Type))
                 {
@@ -108,43 +106,43 @@ namespace Valdelio.Core.Ifc
                     continue;
                 }
 
-                var productSurface = ifcFile.Follow(ifcEntity.Arg(6));
-                if (productSurface == null || productSurface.Type != IfcName.IfcProductDefinitionShape)
+                var productShape = file.Follow(ifcEntity.Arg(6));
+                if (productShape == null || productShape.Type != IfcName.IfcProductDefinitionShape)
                 {
                     continue;
                 }
 
-                var productPlacement = ifcFile.Follow(ifcEntity.Arg(5));
+                var productPlacement = file.Follow(ifcEntity.Arg(5));
                 Frame productFrame = productPlacement != null
-                    ? ResolvePlacement(ifcFile, productPlacement, 0)
+                    ? ResolvePlacement(file, productPlacement, 0)
                     : Frame.Identity();
 
-                var mappedItem = options.UseBlocks ? SingleMappedItem(ifcFile, productSurface) : null;
+                var mappedItem = options.UseBlocks ? SingleMappedItem(file, productShape) : null;
                 SolidGeometry solid = null;
-                bool mapped = mappedItem != null && TryMapItem(ifcFile, mappedItem, ifcEntity.Arg(4)?.AsText, productFrame, scale, coordinateOffset,
+                bool mapped = mappedItem != null && TryMapItem(file, mappedItem, ifcEntity.Arg(4)?.AsText, productFrame, scale, coordinateOffset,
                     options, frozenDefinitions, result, out solid);
 
                 if (!mapped && options.UseBlocks)
                 {
-                    List<Connectors.Ifc.IfcEntity> multiMap = MappedItems(ifcFile, productSurface);
-                    mapped = multiMap != null && TryMapSolidUnion(ifcFile, multiMap, ifcEntity.Arg(4)?.AsText, productFrame, scale, coordinateOffset,
+                    List<Connectors.Ifc.IfcEntity> multiMap = MappedItems(file, productShape);
+                    mapped = multiMap != null && TryMapSolidUnion(file, multiMap, ifcEntity.Arg(4)?.AsText, productFrame, scale, coordinateOffset,
                         options, frozenDefinitions, frozenCompositions, result, out solid);
                 }
 
                 if (!mapped && options.UseBlocks)
                 {
-                    Connectors.Ifc.IfcEntity sharedItem = SharedSolidItem(ifcFile, productSurface, out Connectors.Ifc.IfcEntity sharedRepresentation);
+                    Connectors.Ifc.IfcEntity sharedItem = SharedSolidItem(file, productShape, out Connectors.Ifc.IfcEntity sharedRepresentation);
                     mapped = sharedItem != null && sharedRepresentations.Contains(sharedItem.Id)
-                        && TryMapSharedItem(ifcFile, sharedItem, sharedRepresentation, ifcEntity.Arg(4)?.AsText, productFrame, scale, coordinateOffset,
+                        && TryMapSharedItem(file, sharedItem, sharedRepresentation, ifcEntity.Arg(4)?.AsText, productFrame, scale, coordinateOffset,
                             options, frozenDefinitions, result, out solid);
                 }
 
                 if (!mapped)
                 {
-                    Connectors.Ifc.IfcEntity extrudedRepresentation = ExtrudedRepresentation(ifcFile, productSurface);
+                    Connectors.Ifc.IfcEntity extrudedRepresentation = ExtrudedRepresentation(file, productShape);
                     if (extrudedRepresentation != null)
                     {
-                        ExtrudedGeometry extruded = ExtrudedSolid(ifcFile, extrudedRepresentation, productFrame, scale, coordinateOffset);
+                        ExtrudedGeometry extruded = ExtrudedSolid(file, extrudedRepresentation, productFrame, scale, coordinateOffset);
                         if (extruded != null)
                         {
                             solid = extruded;
@@ -156,35 +154,35 @@ namespace Valdelio.Core.Ifc
 
                 if (!mapped)
                 {
-                    if (HasDeferrableSolid(ifcFile, productSurface))
+                    if (HasDeferrableSolid(file, productShape))
                     {
-                        CountUnsupportedProfiles(ifcFile, productSurface, unsupportedCounts);
+                        CountUnsupportedProfiles(file, productShape, unsupportedCounts);
                         solid = new IfcDeferredGeometry
                         {
-                            File = ifcFile,
-                            RepresentationId = productSurface.Id,
+                            File = file,
+                            RepresentationId = productShape.Id,
                             Placement = productFrame.ToPlacement(),
                             Scale = scale,
                             BaseOffset = coordinateOffset
                         };
                         result.DeferredSolids++;
                     }
-                    else if (BuildMesh(ifcFile, productSurface, productFrame, scale, out var bV, out var bF, out var bH, out bool allTessellated, out bool hasSurfaceModel))
+                    else if (BuildMesh(file, productShape, productFrame, scale, out var meshVertices, out var meshFaces, out var meshHoles, out bool allTessellated, out bool hasSurfaceModel))
                     {
                         if (coordinateOffset.Length > 1e-9)
                         {
-                            for (int pi = 0; pi < bV.Count; pi++)
-                                bV[pi] = bV[pi] - coordinateOffset;
+                            for (int pi = 0; pi < meshVertices.Count; pi++)
+                                meshVertices[pi] = meshVertices[pi] - coordinateOffset;
                         }
-                        var faceHoles = bH.Count > 0 ? bH : null;
+                        var faceHoles = meshHoles.Count > 0 ? meshHoles : null;
 
-                        if (allTessellated || hasSurfaceModel || bF.Count > options.MaxBrepFaces)
+                        if (allTessellated || hasSurfaceModel || meshFaces.Count > options.MaxBrepFaces)
                         {
-                            solid = new MeshGeometry(bV, bF, faceHoles);
+                            solid = new MeshGeometry(meshVertices, meshFaces, faceHoles);
                         }
                         else
                         {
-                            solid = new PolyhedralBrepGeometry(bV, bF, faceHoles);
+                            solid = new PolyhedralBrepGeometry(meshVertices, meshFaces, faceHoles);
                         }
 
                         if (solid is PolyhedralBrepGeometry)
@@ -199,20 +197,20 @@ namespace Valdelio.Core.Ifc
                     }
                 }
 
-                string name = ifcEntity.Arg(7)?.AsText;
-                string tag = ifcEntity.Arg(2)?.AsText;
-                string entityName = FirstNonEmpty(tag, ifcEntity.Arg(3)?.AsText, ifcEntity.Type);
+                string tag = ifcEntity.Arg(7)?.AsText;
+                string name = ifcEntity.Arg(2)?.AsText;
+                string entityName = FirstNonEmpty(name, ifcEntity.Arg(3)?.AsText, ifcEntity.Type);
                 string objectType = FirstNonEmpty(ifcEntity.Arg(4)?.AsText, ifcEntity.Arg(3)?.AsText);
                 int id = ifcEntity.Id;
 
                 SolidProperty property = new SolidProperty(id.ToString(CultureInfo.InvariantCulture), entityName)
                 {
                     Material = ResolveMaterial(ifcEntity.Id),
-                    Section = ProductSection(ifcFile, ifcEntity, productSurface, unitScale, sectionMap),
+                    Section = ProductSection(file, ifcEntity, productShape, unitScale, sectionMap),
                     GlobalId = ifcEntity.Arg(0)?.AsText,
-                    Tag = name,
-                    TypeLabel = SinglespanPrefix + EntityTypeName(ifcEntity.Type) +
-                        (string.IsNullOrEmpty(objectType) ? SinglespanNone : SinglespanSeparator + objectType)
+                    Tag = tag,
+                    TypeLabel = TypeLabelPrefix + EntityTypeName(ifcEntity.Type) +
+                        (string.IsNullOrEmpty(objectType) ? TypeLabelWithoutObjectType : LabelSeparator + objectType)
                 };
 
                 var assignment = new SolidAssignment(property)
@@ -220,14 +218,14 @@ namespace Valdelio.Core.Ifc
                     Id = property.Id,
                     Name = entityName,
                     Geometry = solid,
-                    Color = FindColor(ifcFile, productSurface, colorMap)
+                    Color = FindColor(file, productShape, colorMap)
                 };
 
                 var categories = new List<string>();
                 if (nameCategories.TryGetValue(ifcEntity.Id, out List<string> byName)) categories.AddRange(byName);
                 categories.Add(EntityTypeName(ifcEntity.Type));
-                string predefined = ifcEntity.Arg(4)?.AsText;
-                if (!string.IsNullOrEmpty(predefined)) categories.Add(predefined);
+                string declaredObjectType = ifcEntity.Arg(4)?.AsText;
+                if (!string.IsNullOrEmpty(declaredObjectType)) categories.Add(declaredObjectType);
                 assignment.Properties.Add(new CategoriesProperties(categories));
 
                 model.AddSolid(assignment);
@@ -236,8 +234,8 @@ namespace Valdelio.Core.Ifc
             foreach (var unsupported in unsupportedCounts.OrderByDescending(p => p.Value))
             {
                 result.Warnings.Add(unsupported.Key == MissingProfileKey
-                    ? string.Format(SinglespanMissingProfileSummary, unsupported.Value) + SinglespanMissingProfileExplanation
-                    : string.Format(SinglespanUnsupportedProfileSummary, unsupported.Value, unsupported.Key) + SinglespanUnsupportedProfileExplanation);
+                    ? string.Format(MissingProfileSummary, unsupported.Value) + MissingProfileExplanation
+                    : string.Format(UnsupportedProfileSummary, unsupported.Value, unsupported.Key) + UnsupportedProfileExplanation);
             }
 
             if (options.DrapeOnGround)
@@ -246,7 +244,7 @@ namespace Valdelio.Core.Ifc
             }
 
             DropDistantBuildingGeometry(model, result, options);
-            result.File = ifcFile;
+            result.File = file;
             return result;
 
             Material ResolveMaterial(int elementId)
@@ -258,7 +256,7 @@ namespace Valdelio.Core.Ifc
 
                 if (!materials.TryGetValue(materialId, out Material material))
                 {
-                    string materialName = ifcFile[materialId]?.Arg(0)?.AsText;
+                    string materialName = file[materialId]?.Arg(0)?.AsText;
                     if (string.IsNullOrEmpty(materialName))
                     {
                         materialName = MaterialNamePrefix + materialId.ToString();
@@ -307,7 +305,7 @@ namespace Valdelio.Core.Ifc
 
             if (groundVertices.Count < 3)
             {
-                result.Warnings.Add(SinglespanDrapeNoGround);
+                result.Warnings.Add(DrapeNoGroundWarning);
                 return;
             }
 
@@ -337,7 +335,7 @@ namespace Valdelio.Core.Ifc
             result.DrapedElements = draped;
             if (draped > 0)
             {
-                result.Warnings.Add(string.Format(SinglespanDrapeApplied, draped));
+                result.Warnings.Add(string.Format(DrapeAppliedWarning, draped));
             }
         }
 
@@ -514,13 +512,13 @@ namespace Valdelio.Core.Ifc
             var ys = new List<double>(solids.Count);
             foreach (var solidAssignment in solids)
             {
-                Vector3 origin = DeferredOrigin(solidAssignment.Geometry);
+                Vector3 origin = RepresentativePoint(solidAssignment.Geometry);
                 xs.Add(origin.X);
                 ys.Add(origin.Y);
             }
 
-            double centroidX = MedianBuilding(xs);
-            double centroidY = MedianBuilding(ys);
+            double centroidX = Median(xs);
+            double centroidY = Median(ys);
 
             double unitToMetres = 1000.0 / (options.TargetLengthToMillimetres > 0 ? options.TargetLengthToMillimetres : 1.0);
             double dropRadius = options.DropDistantGeometryMetres > 0 ? options.DropDistantGeometryMetres * unitToMetres : double.PositiveInfinity;
@@ -554,19 +552,19 @@ namespace Valdelio.Core.Ifc
             if (double.IsInfinity(dropRadius))
             {
                 // Dropping disabled: only report the distant elements.
-                result.Warnings.Add(string.Format(SinglespanDistantReport, distant, worst) +
-                                   SinglespanDistantFlow + worstName + SinglespanDistantWorst);
+                result.Warnings.Add(string.Format(DistantElementsWarning, distant, worst) +
+                                   DistantNameOpen + worstName + DistantNameClose);
                 return;
             }
 
             int removed = model.RemoveSolids(solidAssignment => RadialDistance(solidAssignment) > dropRadius);
             result.DistantSolids = removed;
-            result.Warnings.Add(string.Format(SinglespanDistantDrop, removed, options.DropDistantGeometryMetres) +
-                               string.Format(SinglespanDistantDetail, worst, worstName));
+            result.Warnings.Add(string.Format(DistantDroppedWarning, removed, options.DropDistantGeometryMetres) +
+                               string.Format(DistantDroppedDetail, worst, worstName));
 
             double RadialDistance(SolidAssignment solidAssignment)
             {
-                Vector3 origin = DeferredOrigin(solidAssignment.Geometry);
+                Vector3 origin = RepresentativePoint(solidAssignment.Geometry);
                 double dx = origin.X - centroidX;
                 double dy = origin.Y - centroidY;
                 return Math.Sqrt(dx * dx + dy * dy);
@@ -574,7 +572,7 @@ namespace Valdelio.Core.Ifc
         }
 
         // A representative point of a solid for distance checks.
-        private static Vector3 DeferredOrigin(SolidGeometry geometry)
+        private static Vector3 RepresentativePoint(SolidGeometry geometry)
         {
             switch (geometry)
             {
@@ -587,7 +585,7 @@ namespace Valdelio.Core.Ifc
                 case ExtrudedGeometry extruded:
                     return extruded.Origin;
                 case CompoundGeometry composite:
-                    return composite.Parts.Count > 0 ? DeferredOrigin(composite.Parts[0]) : Vector3.Zero;
+                    return composite.Parts.Count > 0 ? RepresentativePoint(composite.Parts[0]) : Vector3.Zero;
                 case IfcDeferredGeometry deferred:
                     return deferred.Placement.Origin * deferred.Scale - deferred.BaseOffset;
                 default:
@@ -596,7 +594,7 @@ namespace Valdelio.Core.Ifc
         }
 
         // Median of the values; sorts the list in place.
-        private static double MedianBuilding(List<double> values)
+        private static double Median(List<double> values)
         {
             if (values.Count == 0)
             {
@@ -1368,16 +1366,16 @@ namespace Valdelio.Core.Ifc
                 return false;
             }
 
-            string frozenSignature = signature.ToString();
-            if (!compositions.TryGetValue(frozenSignature, out int densityKey))
+            string compositionSignature = signature.ToString();
+            if (!compositions.TryGetValue(compositionSignature, out int definitionKey))
             {
-                densityKey = -(compositions.Count + 1);
-                compositions[frozenSignature] = densityKey;
-                definitions[densityKey] = parts.Count == 1 ? parts[0] : new CompoundGeometry(parts);
+                definitionKey = -(compositions.Count + 1);
+                compositions[compositionSignature] = definitionKey;
+                definitions[definitionKey] = parts.Count == 1 ? parts[0] : new CompoundGeometry(parts);
                 result.BlockDefinitions++;
             }
 
-            solid = new InstanceGeometry(definitions[densityKey], densityKey, sourceType, localFrame.Origin * scale - offset,
+            solid = new InstanceGeometry(definitions[definitionKey], definitionKey, sourceType, localFrame.Origin * scale - offset,
                 localFrame.X, localFrame.Y, localFrame.Z);
             result.Instances++;
             return true;
@@ -1917,7 +1915,7 @@ namespace Valdelio.Core.Ifc
                 {
                     continue;
                 }
-                var lt = new List<int>(indices.Items.Count);
+                var polygon = new List<int>(indices.Items.Count);
                 foreach (var indexArg in indices.Items)
                 {
                     int oneBased = (int)indexArg.AsNumber.GetValueOrDefault();
@@ -1928,12 +1926,12 @@ namespace Valdelio.Core.Ifc
                     int index = baseIndex + (oneBased - 1);
                     if (index >= baseIndex && index < vertices.Count)
                     {
-                        lt.Add(index);
+                        polygon.Add(index);
                     }
                 }
-                if (lt.Count >= 3)
+                if (polygon.Count >= 3)
                 {
-                    faces.Add(lt);
+                    faces.Add(polygon);
                 }
             }
         }
@@ -2008,19 +2006,19 @@ namespace Valdelio.Core.Ifc
             return new Frame { Origin = origin, X = x, Y = y, Z = z };
         }
 
-        private static Frame TransformationOperator(Connectors.Ifc.IfcFile file, Connectors.Ifc.IfcEntity face)
+        private static Frame TransformationOperator(Connectors.Ifc.IfcFile file, Connectors.Ifc.IfcEntity transformation)
         {
-            Vector3 firstAxis = CoordinateOf(file, file.Follow(face.Arg(0)), new Vector3(1, 0, 0));
-            Vector3 normalAxis = Normalized(CoordinateOf(file, file.Follow(face.Arg(4)), new Vector3(0, 0, 1)));
-            Vector3 origin = CartesianPointOf(file, file.Follow(face.Arg(2)));
-            double facet = face.Arg(3)?.AsNumber ?? 1.0;
+            Vector3 firstAxis = CoordinateOf(file, file.Follow(transformation.Arg(0)), new Vector3(1, 0, 0));
+            Vector3 normalAxis = Normalized(CoordinateOf(file, file.Follow(transformation.Arg(4)), new Vector3(0, 0, 1)));
+            Vector3 origin = CartesianPointOf(file, file.Follow(transformation.Arg(2)));
+            double scale = transformation.Arg(3)?.AsNumber ?? 1.0;
             firstAxis = Normalized(firstAxis - normalAxis * Dot(firstAxis, normalAxis));
             if (firstAxis.Length < 1e-9)
             {
                 firstAxis = OrthonormalPerpTo(normalAxis);
             }
             Vector3 secondAxis = Cross(normalAxis, firstAxis);
-            return new Frame { Origin = origin, X = firstAxis * facet, Y = secondAxis * facet, Z = normalAxis * facet };
+            return new Frame { Origin = origin, X = firstAxis * scale, Y = secondAxis * scale, Z = normalAxis * scale };
         }
 
         private static double LengthUnitToMillimetres(Connectors.Ifc.IfcFile file)
@@ -2318,8 +2316,8 @@ namespace Valdelio.Core.Ifc
                     return new Valdelio.Core.Sections.SolidCircleSection(name, 2.0 * L(3));
                 case IfcName.IfcLShapeProfileDef:
                     // Argument 4 (width) is optional; without it the angle has equal legs.
-                    double? kneeLocation = profile.Arg(4)?.AsNumber;
-                    bool unequalAngle = kneeLocation.HasValue;
+                    double? width = profile.Arg(4)?.AsNumber;
+                    bool unequalAngle = width.HasValue;
                     return new Valdelio.Core.Sections.AngleSection(name, L(3), unequalAngle ? L(4) : L(3), L(5));
                 case IfcName.IfcRectangleProfileDef:
                     return new Valdelio.Core.Sections.SolidRectangleSection(name, L(4), L(3));
@@ -2481,7 +2479,7 @@ namespace Valdelio.Core.Ifc
             }
 
             string name = entity.Arg(2)?.AsText;
-            return !string.IsNullOrEmpty(name) ? label + SinglespanSeparator + name : label;
+            return !string.IsNullOrEmpty(name) ? label + LabelSeparator + name : label;
         }
 
         private static Dictionary<int, RgbColor> BuildColorMap(Connectors.Ifc.IfcFile file)
@@ -2579,14 +2577,14 @@ namespace Valdelio.Core.Ifc
             return (byte)Math.Round(v * 255.0);
         }
 
-        private static RgbColor? FindColor(Connectors.Ifc.IfcFile file, Connectors.Ifc.IfcEntity productSurface, Dictionary<int, RgbColor> colorMap)
+        private static RgbColor? FindColor(Connectors.Ifc.IfcFile file, Connectors.Ifc.IfcEntity productShape, Dictionary<int, RgbColor> colorMap)
         {
             if (colorMap.Count == 0)
             {
                 return null;
             }
 
-            Connectors.Ifc.IfcArg itemArgument = productSurface.Arg(2);
+            Connectors.Ifc.IfcArg itemArgument = productShape.Arg(2);
             if (itemArgument != null && itemArgument.Kind == Connectors.Ifc.IfcArg.K.List)
             {
                 foreach (var repArg in itemArgument.Items)
