@@ -65,22 +65,22 @@ public static class IfcBrepBuilder
         {
             return null;
         }
-        if (!((global::Rhino.Runtime.CommonObject)brep).IsValid)
+        if (!brep.IsValid)
         {
             brep.Repair(num);
-            if (!((global::Rhino.Runtime.CommonObject)brep).IsValid)
+            if (!brep.IsValid)
             {
                 brep.Compact();
             }
         }
         if (global::System.Math.Abs(g.Scale - 1.0) > 1E-12)
         {
-            ((global::Rhino.Geometry.GeometryBase)brep).Transform(global::Rhino.Geometry.Transform.Scale(global::Rhino.Geometry.Point3d.Origin, g.Scale));
+            brep.Transform(global::Rhino.Geometry.Transform.Scale(global::Rhino.Geometry.Point3d.Origin, g.Scale));
         }
         global::Valdelio.Core.Geometry.Vector3 baseOffset = g.BaseOffset;
         if (baseOffset.X != 0.0 || baseOffset.Y != 0.0 || baseOffset.Z != 0.0)
         {
-            ((global::Rhino.Geometry.GeometryBase)brep).Translate(0.0 - baseOffset.X, 0.0 - baseOffset.Y, 0.0 - baseOffset.Z);
+            brep.Translate(0.0 - baseOffset.X, 0.0 - baseOffset.Y, 0.0 - baseOffset.Z);
         }
         return brep;
     }
@@ -135,7 +135,7 @@ public static class IfcBrepBuilder
             valueOrDefault = 0.0;
         }
         global::Rhino.Geometry.Curve curve = BuildDirectrix(g.File, g.File.Follow(sweptDisk.Arg(0)), tol, sweptDisk.Arg(3)?.AsNumber, sweptDisk.Arg(4)?.AsNumber);
-        if (curve == null || !((global::Rhino.Runtime.CommonObject)curve).IsValid)
+        if (curve == null || !curve.IsValid)
         {
             return null;
         }
@@ -230,7 +230,7 @@ public static class IfcBrepBuilder
         }
         if (xform != global::Rhino.Geometry.Transform.Identity)
         {
-            ((global::Rhino.Geometry.GeometryBase)brep).Transform(xform);
+            brep.Transform(xform);
         }
         into.Add(brep);
     }
@@ -271,7 +271,7 @@ public static class IfcBrepBuilder
             foreach (global::Valdelio.Core.Connectors.Ifc.IfcArg item in ifcArg.Items)
             {
                 global::Rhino.Geometry.Brep brep = BuildExtrusion(f, f.Follow(item), acc, dir, p, d + 1);
-                if (!object.Equals(brep, null) && ((global::Rhino.Runtime.CommonObject)brep).IsValid)
+                if (!object.Equals(brep, null) && brep.IsValid)
                 {
                     list.Add(brep);
                 }
@@ -319,7 +319,7 @@ public static class IfcBrepBuilder
                 num = global::System.Math.Min(tol, num2 * 0.25);
             }
         }
-        global::Rhino.Geometry.Brep[] array = global::Rhino.Geometry.Brep.CreatePlanarBreps((global::System.Collections.Generic.IEnumerable<global::Rhino.Geometry.Curve>)list, num);
+        global::Rhino.Geometry.Brep[] array = global::Rhino.Geometry.Brep.CreatePlanarBreps(list, num);
         if (array != null && array.Length != 0)
         {
             global::Rhino.Geometry.LineCurve railCurve = new global::Rhino.Geometry.LineCurve(global::Rhino.Geometry.Point3d.Origin, global::Rhino.Geometry.Point3d.Origin + dir);
@@ -329,7 +329,7 @@ public static class IfcBrepBuilder
             {
                 if (brep.Faces.Count > 0)
                 {
-                    global::Rhino.Geometry.Brep brep2 = brep.Faces[0].CreateExtrusion((global::Rhino.Geometry.Curve)railCurve, true);
+                    global::Rhino.Geometry.Brep brep2 = brep.Faces[0].CreateExtrusion(railCurve, true);
                     if (!object.Equals(brep2, null))
                     {
                         list2.Add(brep2);
@@ -635,7 +635,7 @@ public static class IfcBrepBuilder
             num4 = valueOrDefault * 0.1;
         }
         global::Rhino.Geometry.Curve curve = BuildDirectrix(f, f.Follow(e.Arg(0)), p, num2, num3);
-        if (object.Equals(curve, null) || !((global::Rhino.Runtime.CommonObject)curve).IsValid || curve.GetLength() <= num4)
+        if (object.Equals(curve, null) || !curve.IsValid || curve.GetLength() <= num4)
         {
             return null;
         }
@@ -802,7 +802,7 @@ public static class IfcBrepBuilder
         {
             return list[0];
         }
-        global::Rhino.Geometry.Curve[] array = global::Rhino.Geometry.Curve.JoinCurves((global::System.Collections.Generic.IEnumerable<global::Rhino.Geometry.Curve>)list, global::System.Math.Max(tol, 0.0001));
+        global::Rhino.Geometry.Curve[] array = global::Rhino.Geometry.Curve.JoinCurves(list, global::System.Math.Max(tol, 0.0001));
         if (array == null || array.Length == 0)
         {
             return list[0];
@@ -940,18 +940,18 @@ public static class IfcBrepBuilder
                 global::Rhino.Geometry.Arc arc = new global::Rhino.Geometry.Arc(p, p2, p3);
                 if (arc.IsValid)
                 {
-                    polyCurve.Append((global::Rhino.Geometry.Curve)new global::Rhino.Geometry.ArcCurve(arc));
+                    polyCurve.Append(new global::Rhino.Geometry.ArcCurve(arc));
                 }
                 else
                 {
-                    polyCurve.Append((global::Rhino.Geometry.Curve)new global::Rhino.Geometry.LineCurve(p, p3));
+                    polyCurve.Append(new global::Rhino.Geometry.LineCurve(p, p3));
                 }
             }
             else
             {
                 for (int i = 0; i + 1 < ifcArg3.Items.Count; i++)
                 {
-                    polyCurve.Append((global::Rhino.Geometry.Curve)new global::Rhino.Geometry.LineCurve(SegmentVertex(list, ifcArg3.Items[i]), SegmentVertex(list, ifcArg3.Items[i + 1])));
+                    polyCurve.Append(new global::Rhino.Geometry.LineCurve(SegmentVertex(list, ifcArg3.Items[i]), SegmentVertex(list, ifcArg3.Items[i + 1])));
                 }
             }
         }
@@ -959,9 +959,9 @@ public static class IfcBrepBuilder
         {
             return BuildPolylineCurve(list);
         }
-        if (!((global::Rhino.Geometry.Curve)polyCurve).IsClosed)
+        if (!polyCurve.IsClosed)
         {
-            polyCurve.Append((global::Rhino.Geometry.Curve)new global::Rhino.Geometry.LineCurve(((global::Rhino.Geometry.Curve)polyCurve).PointAtEnd, ((global::Rhino.Geometry.Curve)polyCurve).PointAtStart));
+            polyCurve.Append(new global::Rhino.Geometry.LineCurve(polyCurve.PointAtEnd, polyCurve.PointAtStart));
         }
         return polyCurve;
     }
@@ -1007,7 +1007,7 @@ public static class IfcBrepBuilder
         {
             return null;
         }
-        global::Rhino.Geometry.Curve[] array = global::Rhino.Geometry.Curve.JoinCurves((global::System.Collections.Generic.IEnumerable<global::Rhino.Geometry.Curve>)list, tol);
+        global::Rhino.Geometry.Curve[] array = global::Rhino.Geometry.Curve.JoinCurves(list, tol);
         if (array == null || array.Length == 0)
         {
             return list[0];
@@ -1097,7 +1097,7 @@ public static class IfcBrepBuilder
         global::Rhino.Geometry.Brep[] array;
         if (text.IndexOf(global::Localization.StringTable.GetString105(), global::System.StringComparison.OrdinalIgnoreCase) >= 0)
         {
-            array = global::Rhino.Geometry.Brep.CreateBooleanUnion((global::System.Collections.Generic.IEnumerable<global::Rhino.Geometry.Brep>)new global::Rhino.Geometry.Brep[2] { brep2, brep3 }, tol);
+            array = global::Rhino.Geometry.Brep.CreateBooleanUnion(new global::Rhino.Geometry.Brep[2] { brep2, brep3 }, tol);
         }
         else if (text.IndexOf(global::Localization.StringTable.GetString106(), global::System.StringComparison.OrdinalIgnoreCase) >= 0)
         {
