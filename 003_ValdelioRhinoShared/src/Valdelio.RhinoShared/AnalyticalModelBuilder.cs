@@ -43,7 +43,7 @@ namespace Valdelio.RhinoShared
             public double ZMax;
             public bool HasPlanLine;
 
-            public GeometryBase AreaGeometry => (GeometryBase)Area ?? (GeometryBase)AreaMesh;
+            public GeometryBase AreaGeometry => (GeometryBase)Area ?? AreaMesh;
             public bool HasArea => Area != null || AreaMesh != null;
             /// <summary>The name of the source structural element.</summary>
             public string Name => Source?.Name ?? string.Empty;

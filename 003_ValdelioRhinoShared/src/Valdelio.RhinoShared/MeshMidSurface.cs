@@ -119,7 +119,7 @@ public static class MeshMidSurface
 
 		for (int fi = 0; fi < src.Faces.Count; fi++)
 		{
-			Vector3d n = (Vector3d)src.FaceNormals[fi];
+			Vector3d n = src.FaceNormals[fi];
 			double a = FaceArea(src, fi);
 			if (a <= 0 || !n.IsValid || n.IsZero)
 				continue;
@@ -455,7 +455,7 @@ public static class MeshMidSurface
 		Point3f a = mesh.Vertices[f.A];
 		Point3f b = mesh.Vertices[f.B];
 		Point3f c = mesh.Vertices[f.C];
-		return Vector3d.CrossProduct((Vector3d)(b - a), (Vector3d)(c - a)).Length * 0.5;
+		return Vector3d.CrossProduct(b - a, c - a).Length * 0.5;
 	}
 
 	private static double FaceOffset(Mesh mesh, int fi, Vector3d n)

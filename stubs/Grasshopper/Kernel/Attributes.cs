@@ -99,7 +99,7 @@ namespace Grasshopper.Kernel.Attributes
         {
             var font = GH_FontServer.StandardAdjusted;
             float Lane(System.Collections.Generic.IEnumerable<IGH_Param> ps) =>
-                ps.Select(p => (float)GH_FontServer.StringWidth(p.NickName ?? string.Empty, font) + 10f).DefaultIfEmpty(0f).Max();
+                ps.Select(p => GH_FontServer.StringWidth(p.NickName ?? string.Empty, font) + 10f).DefaultIfEmpty(0f).Max();
 
             var inputs = Owner.Params.Input;
             var outputs = Owner.Params.Output;

@@ -29,7 +29,7 @@ public static class CurveExtender
         }
 
         double limit = maxExtension > 0 ? maxExtension : 1e12;
-        var probe = (RhinoGeometry.Curve)new RhinoGeometry.LineCurve(p, p + dir * limit);
+        var probe = new RhinoGeometry.LineCurve(p, p + dir * limit);
         return Solve(p, dir, probe, targets, tolerance, limit, limit, out result);
     }
 
