@@ -324,8 +324,7 @@ public static class IfcBrepBuilder
         {
             global::Rhino.Geometry.LineCurve railCurve = new global::Rhino.Geometry.LineCurve(global::Rhino.Geometry.Point3d.Origin, global::Rhino.Geometry.Point3d.Origin + dir);
             global::System.Collections.Generic.List<global::Rhino.Geometry.Brep> list2 = new global::System.Collections.Generic.List<global::Rhino.Geometry.Brep>();
-            global::Rhino.Geometry.Brep[] array2 = array;
-            foreach (global::Rhino.Geometry.Brep brep in array2)
+            foreach (global::Rhino.Geometry.Brep brep in array)
             {
                 if (brep.Faces.Count > 0)
                 {
@@ -369,8 +368,7 @@ public static class IfcBrepBuilder
             {
                 continue;
             }
-            double[] array2 = array;
-            foreach (double num2 in array2)
+            foreach (double num2 in array)
             {
                 global::Rhino.Geometry.Point3d point3d = item.PointAt(num2);
                 if (outer.ClosestPoint(point3d, out var t))
@@ -523,9 +521,7 @@ public static class IfcBrepBuilder
         global::System.Collections.Generic.List<global::Rhino.Geometry.Point3d> list = new global::System.Collections.Generic.List<global::Rhino.Geometry.Point3d>(array.Length + 1);
         foreach ((double, double) tuple in array)
         {
-            double item = tuple.Item1;
-            double item2 = tuple.Item2;
-            list.Add(pl.PointAt(item, item2));
+            list.Add(pl.PointAt(tuple.Item1, tuple.Item2));
         }
         list.Add(list[0]);
         return new global::Rhino.Geometry.PolylineCurve(list);
@@ -557,9 +553,7 @@ public static class IfcBrepBuilder
         global::System.Collections.Generic.List<global::Rhino.Geometry.Point3d> list = new global::System.Collections.Generic.List<global::Rhino.Geometry.Point3d>(array.Length + 1);
         foreach ((double, double) tuple in array)
         {
-            double item = tuple.Item1;
-            double item2 = tuple.Item2;
-            list.Add(pl.PointAt(item, item2));
+            list.Add(pl.PointAt(tuple.Item1, tuple.Item2));
         }
         list.Add(list[0]);
         return new global::Rhino.Geometry.PolylineCurve(list);
@@ -593,9 +587,7 @@ public static class IfcBrepBuilder
         global::System.Collections.Generic.List<global::Rhino.Geometry.Point3d> list = new global::System.Collections.Generic.List<global::Rhino.Geometry.Point3d>(array.Length + 1);
         foreach ((double, double) tuple in array)
         {
-            double item = tuple.Item1;
-            double item2 = tuple.Item2;
-            list.Add(pl.PointAt(item, item2));
+            list.Add(pl.PointAt(tuple.Item1, tuple.Item2));
         }
         list.Add(list[0]);
         return new global::Rhino.Geometry.PolylineCurve(list);
@@ -1137,8 +1129,7 @@ public static class IfcBrepBuilder
             return body;
         }
         global::System.Collections.Generic.List<global::Rhino.Geometry.Brep> list = new global::System.Collections.Generic.List<global::Rhino.Geometry.Brep>(array.Length);
-        global::Rhino.Geometry.Brep[] array2 = array;
-        foreach (global::Rhino.Geometry.Brep brep in array2)
+        foreach (global::Rhino.Geometry.Brep brep in array)
         {
             list.Add(brep.CapPlanarHoles(tol) ?? brep);
         }
@@ -1260,8 +1251,7 @@ public static class IfcBrepBuilder
 
     private static double Arg(global::Valdelio.Core.Connectors.Ifc.IfcArg a, double def = 0.0)
     {
-        double? num = a?.AsNumber;
-        return num.GetValueOrDefault(def);
+        return (a?.AsNumber).GetValueOrDefault(def);
     }
 
     private static bool Bool(global::Valdelio.Core.Connectors.Ifc.IfcArg a)
