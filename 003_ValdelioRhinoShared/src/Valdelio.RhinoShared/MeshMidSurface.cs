@@ -115,7 +115,6 @@ public static class MeshMidSurface
 		double[] area = new double[src.Faces.Count];
 		List<Vector3d> normals = new();
 		List<List<Cluster>> clusters = new();
-		double offTol = tol;
 
 		for (int fi = 0; fi < src.Faces.Count; fi++)
 		{
@@ -144,7 +143,7 @@ public static class MeshMidSurface
 			List<Cluster> cs = clusters[best];
 			int ci = -1;
 			for (int i = 0; i < cs.Count; i++)
-				if (Math.Abs(cs[i].Offset - offset) <= offTol) { ci = i; break; }
+				if (Math.Abs(cs[i].Offset - offset) <= tol) { ci = i; break; }
 			if (ci < 0)
 			{
 				cs.Add(new Cluster { Offset = offset });
@@ -284,13 +283,11 @@ public static class MeshMidSurface
 		if (loops.Count == 0)
 			return null;
 
-		Vector3d up = mid;
-
 		List<Curve> curves = new();
 		foreach (List<Point3d> points in loops)
 		{
 			Polyline loop = new(Decimate(points, tol));
-			loop.Transform(Transform.Translation(up));
+			loop.Transform(Transform.Translation(mid));
 			// Close loops that come back open.
 			if (!loop.IsClosed && loop.Count > 2)
 				loop.Add(loop[0]);

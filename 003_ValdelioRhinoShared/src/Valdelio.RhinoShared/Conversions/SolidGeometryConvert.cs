@@ -248,9 +248,8 @@ public static class SolidGeometryConvert
         // should be one Brep face. Merge them; keep the triangulated Brep if the merge fails.
         try
         {
-            var tolerance = DefaultTolerance;
             var merged = brep.DuplicateBrep();
-            if (merged.MergeCoplanarFaces(tolerance) && merged.IsValid)
+            if (merged.MergeCoplanarFaces(DefaultTolerance) && merged.IsValid)
                 brep = merged;
         }
         catch

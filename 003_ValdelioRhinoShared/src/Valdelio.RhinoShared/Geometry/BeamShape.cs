@@ -59,8 +59,7 @@ public static class BeamShape
             return chord;
         }
 
-        double length = 0.0;
-        double[,] axes = BeamStiffness.LocalAxes(start, end, up, rollDeg, out length);
+        double[,] axes = BeamStiffness.LocalAxes(start, end, up, rollDeg, out double length);
         var axisX = new RhinoGeometry.Vector3d(axes[0, 0], axes[0, 1], axes[0, 2]);
         var axisY = new RhinoGeometry.Vector3d(axes[1, 0], axes[1, 1], axes[1, 2]);
         var axisZ = new RhinoGeometry.Vector3d(axes[2, 0], axes[2, 1], axes[2, 2]);

@@ -70,7 +70,6 @@ namespace Valdelio.RhinoShared
             if (hasSurf)
             {
                 var maxLen = maxExtension > 0 ? maxExtension : Estimate(p, surfaces.Bounds);
-                var tMax = maxLen;
                 var line = new LineCurve(p, p + dir * maxLen);
                 surfaces.Search(line.GetBoundingBox(false), tolerance, brep =>
                 {
@@ -79,7 +78,7 @@ namespace Valdelio.RhinoShared
                         foreach (var hp in pts)
                         {
                             var u = (hp - p) * dir;
-                            if (u > 1e-9 && u <= tMax && u < bestT)
+                            if (u > 1e-9 && u <= maxLen && u < bestT)
                             {
                                 bestT = u;
                                 best = hp;
@@ -104,7 +103,7 @@ namespace Valdelio.RhinoShared
                                 continue;
                             }
                             var u = (ev.PointA - p) * dir;
-                            if (u > 1e-9 && u <= tMax && u < bestT)
+                            if (u > 1e-9 && u <= maxLen && u < bestT)
                             {
                                 bestT = u;
                                 best = ev.PointA;
