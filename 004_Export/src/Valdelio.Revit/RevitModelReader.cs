@@ -111,8 +111,8 @@ internal static class RevitModelReader
         if (e.Location is LocationPoint lp) { x = lp.Point.X; y = lp.Point.Y; }
         else { x = (bb.Min.X + bb.Max.X) / 2.0; y = (bb.Min.Y + bb.Max.Y) / 2.0; }
         return new LineCurve(
-            new Point3d(x * 304.8, y * 304.8, bb.Min.Z * 304.8),
-            new Point3d(x * 304.8, y * 304.8, bb.Max.Z * 304.8));
+            new Point3d(x * RevitToRhino.FeetToMm, y * RevitToRhino.FeetToMm, bb.Min.Z * RevitToRhino.FeetToMm),
+            new Point3d(x * RevitToRhino.FeetToMm, y * RevitToRhino.FeetToMm, bb.Max.Z * RevitToRhino.FeetToMm));
     }
 
     private static IEnumerable<Solid> GetSolids(Element e)
