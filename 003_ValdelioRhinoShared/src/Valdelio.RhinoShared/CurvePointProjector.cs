@@ -92,7 +92,7 @@ public static class CurvePointProjector
 
         bool useRadius = maxDistance > 0;
         double maxSq = maxDistance * maxDistance;
-        double moveThresholdSq = 5.421010862427522e-20;
+        double moveThresholdSq = Rhino.RhinoMath.ZeroTolerance * Rhino.RhinoMath.ZeroTolerance;
         var projected = new Point3d[allPoints.Count];
         var moved = new bool[allPoints.Count];
 

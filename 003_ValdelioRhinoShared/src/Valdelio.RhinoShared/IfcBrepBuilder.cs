@@ -144,7 +144,7 @@ public static class IfcBrepBuilder
         {
             return null;
         }
-        double num2 = 3.141592653589793 * (num * num - valueOrDefault * valueOrDefault) * length;
+        double num2 = global::System.Math.PI * (num * num - valueOrDefault * valueOrDefault) * length;
         double scale = g.Scale;
         return num2 * scale * scale * scale;
 
