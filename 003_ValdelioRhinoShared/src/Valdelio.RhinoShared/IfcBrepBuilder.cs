@@ -11,54 +11,54 @@ public static class IfcBrepBuilder
         {
             return null;
         }
-        double num = ((tolerance > 0.0) ? tolerance : 0.001);
-        global::Valdelio.Core.Connectors.Ifc.IfcEntity ifcEntity = g.File[g.RepresentationId];
-        if (object.Equals(ifcEntity, null))
+        double tol = ((tolerance > 0.0) ? tolerance : 0.001);
+        global::Valdelio.Core.Connectors.Ifc.IfcEntity shape = g.File[g.RepresentationId];
+        if (object.Equals(shape, null))
         {
             return null;
         }
         global::Rhino.Geometry.Transform xform = PlacementTransform(g.Placement);
-        global::System.Collections.Generic.List<global::Rhino.Geometry.Brep> list = new global::System.Collections.Generic.List<global::Rhino.Geometry.Brep>();
-        if (ifcEntity.Type.Equals(global::Localization.StringTable.GetString82(), global::System.StringComparison.OrdinalIgnoreCase))
+        global::System.Collections.Generic.List<global::Rhino.Geometry.Brep> breps = new global::System.Collections.Generic.List<global::Rhino.Geometry.Brep>();
+        if (shape.Type.Equals(global::Localization.StringTable.GetString82(), global::System.StringComparison.OrdinalIgnoreCase))
         {
-            global::Valdelio.Core.Connectors.Ifc.IfcArg ifcArg = ifcEntity.Arg(3);
-            if (!object.Equals(ifcArg, null) && ifcArg.Kind == global::Valdelio.Core.Connectors.Ifc.IfcArg.K.List)
+            global::Valdelio.Core.Connectors.Ifc.IfcArg items = shape.Arg(3);
+            if (!object.Equals(items, null) && items.Kind == global::Valdelio.Core.Connectors.Ifc.IfcArg.K.List)
             {
-                foreach (global::Valdelio.Core.Connectors.Ifc.IfcArg current2 in ifcArg.Items)
+                foreach (global::Valdelio.Core.Connectors.Ifc.IfcArg item in items.Items)
                 {
-                    CollectBreps(g.File, g.File.Follow(current2), xform, list, num, 0);
+                    CollectBreps(g.File, g.File.Follow(item), xform, breps, tol, 0);
                 }
             }
         }
         else
         {
-            global::Valdelio.Core.Connectors.Ifc.IfcArg ifcArg2 = ifcEntity.Arg(2);
-            if (!object.Equals(ifcArg2, null) && ifcArg2.Kind == global::Valdelio.Core.Connectors.Ifc.IfcArg.K.List)
+            global::Valdelio.Core.Connectors.Ifc.IfcArg representations = shape.Arg(2);
+            if (!object.Equals(representations, null) && representations.Kind == global::Valdelio.Core.Connectors.Ifc.IfcArg.K.List)
             {
-                foreach (global::Valdelio.Core.Connectors.Ifc.IfcArg current in ifcArg2.Items)
+                foreach (global::Valdelio.Core.Connectors.Ifc.IfcArg representation in representations.Items)
                 {
-                    global::Valdelio.Core.Connectors.Ifc.IfcArg ifcArg3 = g.File.Follow(current)?.Arg(3);
-                    if (object.Equals(ifcArg3, null) || ifcArg3.Kind != global::Valdelio.Core.Connectors.Ifc.IfcArg.K.List)
+                    global::Valdelio.Core.Connectors.Ifc.IfcArg representationItems = g.File.Follow(representation)?.Arg(3);
+                    if (object.Equals(representationItems, null) || representationItems.Kind != global::Valdelio.Core.Connectors.Ifc.IfcArg.K.List)
                     {
                         continue;
                     }
-                    foreach (global::Valdelio.Core.Connectors.Ifc.IfcArg item in ifcArg3.Items)
+                    foreach (global::Valdelio.Core.Connectors.Ifc.IfcArg item in representationItems.Items)
                     {
-                        CollectBreps(g.File, g.File.Follow(item), xform, list, num, 0);
+                        CollectBreps(g.File, g.File.Follow(item), xform, breps, tol, 0);
                     }
                 }
             }
         }
-        if (list.Count == 0)
+        if (breps.Count == 0)
         {
             return null;
         }
         global::Rhino.Geometry.Brep brep = new global::Rhino.Geometry.Brep();
-        foreach (global::Rhino.Geometry.Brep item2 in list)
+        foreach (global::Rhino.Geometry.Brep part in breps)
         {
-            if (!object.Equals(item2, null))
+            if (!object.Equals(part, null))
             {
-                brep.Append(item2);
+                brep.Append(part);
             }
         }
         if (brep.Faces.Count == 0)
@@ -67,7 +67,7 @@ public static class IfcBrepBuilder
         }
         if (!brep.IsValid)
         {
-            brep.Repair(num);
+            brep.Repair(tol);
             if (!brep.IsValid)
             {
                 brep.Compact();
@@ -110,12 +110,12 @@ public static class IfcBrepBuilder
         }
         else
         {
-            global::Valdelio.Core.Connectors.Ifc.IfcArg ifcArg = entity.Arg(2);
-            if (ifcArg == null || ifcArg.Kind != global::Valdelio.Core.Connectors.Ifc.IfcArg.K.List)
+            global::Valdelio.Core.Connectors.Ifc.IfcArg representations = entity.Arg(2);
+            if (representations == null || representations.Kind != global::Valdelio.Core.Connectors.Ifc.IfcArg.K.List)
             {
                 return null;
             }
-            foreach (global::Valdelio.Core.Connectors.Ifc.IfcArg item in ifcArg.Items)
+            foreach (global::Valdelio.Core.Connectors.Ifc.IfcArg item in representations.Items)
             {
                 TrySweptDisk(g.File.Follow(item)?.Arg(3));
             }
@@ -124,29 +124,29 @@ public static class IfcBrepBuilder
         {
             return null;
         }
-        double num = Arg(sweptDisk.Arg(1));
-        if (num <= 0.0)
+        double radius = Arg(sweptDisk.Arg(1));
+        if (radius <= 0.0)
         {
             return null;
         }
-        double valueOrDefault = (sweptDisk.Arg(2)?.AsNumber).GetValueOrDefault();
-        if (valueOrDefault < 0.0 || valueOrDefault >= num)
+        double innerRadius = (sweptDisk.Arg(2)?.AsNumber).GetValueOrDefault();
+        if (innerRadius < 0.0 || innerRadius >= radius)
         {
-            valueOrDefault = 0.0;
+            innerRadius = 0.0;
         }
-        global::Rhino.Geometry.Curve curve = BuildDirectrix(g.File, g.File.Follow(sweptDisk.Arg(0)), tol, sweptDisk.Arg(3)?.AsNumber, sweptDisk.Arg(4)?.AsNumber);
-        if (curve == null || !curve.IsValid)
+        global::Rhino.Geometry.Curve directrix = BuildDirectrix(g.File, g.File.Follow(sweptDisk.Arg(0)), tol, sweptDisk.Arg(3)?.AsNumber, sweptDisk.Arg(4)?.AsNumber);
+        if (directrix == null || !directrix.IsValid)
         {
             return null;
         }
-        double length = curve.GetLength();
+        double length = directrix.GetLength();
         if (length <= 0.0)
         {
             return null;
         }
-        double num2 = global::System.Math.PI * (num * num - valueOrDefault * valueOrDefault) * length;
+        double volume = global::System.Math.PI * (radius * radius - innerRadius * innerRadius) * length;
         double scale = g.Scale;
-        return num2 * scale * scale * scale;
+        return volume * scale * scale * scale;
 
         void TrySweptDisk(global::Valdelio.Core.Connectors.Ifc.IfcArg items)
         {
@@ -173,33 +173,33 @@ public static class IfcBrepBuilder
 
     public static global::Rhino.Geometry.Brep BuildSingleItem(global::Valdelio.Core.Connectors.Ifc.IfcFile f, int itemId, double tol)
     {
-        global::System.Collections.Generic.List<global::Rhino.Geometry.Brep> list = new global::System.Collections.Generic.List<global::Rhino.Geometry.Brep>();
-        CollectBreps(f, f[itemId], global::Rhino.Geometry.Transform.Identity, list, (tol > 0.0) ? tol : 0.001, 0);
-        return JoinBreps(list);
+        global::System.Collections.Generic.List<global::Rhino.Geometry.Brep> breps = new global::System.Collections.Generic.List<global::Rhino.Geometry.Brep>();
+        CollectBreps(f, f[itemId], global::Rhino.Geometry.Transform.Identity, breps, (tol > 0.0) ? tol : 0.001, 0);
+        return JoinBreps(breps);
     }
 
     /// <summary>
     /// Recursively walk an IFC geometry item and append any RhinoCommon
     /// Breps it produces.
     /// </summary>
-    private static void CollectBreps(global::Valdelio.Core.Connectors.Ifc.IfcFile f, global::Valdelio.Core.Connectors.Ifc.IfcEntity e, global::Rhino.Geometry.Transform acc, global::System.Collections.Generic.List<global::Rhino.Geometry.Brep> into, double p, int d)
+    private static void CollectBreps(global::Valdelio.Core.Connectors.Ifc.IfcFile f, global::Valdelio.Core.Connectors.Ifc.IfcEntity e, global::Rhino.Geometry.Transform acc, global::System.Collections.Generic.List<global::Rhino.Geometry.Brep> into, double tol, int depth)
     {
-        if (object.Equals(e, null) || d > 50)
+        if (object.Equals(e, null) || depth > 50)
         {
             return;
         }
         string type = e.Type;
         if (type == global::Localization.StringTable.GetString83())
         {
-            AddTransformed(BuildExtrudedAreaSolid(f, e, p), acc, into);
+            AddTransformed(BuildExtrudedAreaSolid(f, e, tol), acc, into);
         }
         else if (type == global::Localization.StringTable.GetString84() || type == global::Localization.StringTable.GetString85())
         {
-            AddTransformed(BuildBooleanResult(f, e, p), acc, into);
+            AddTransformed(BuildBooleanResult(f, e, tol), acc, into);
         }
         else if (type == global::Localization.StringTable.GetString86())
         {
-            AddTransformed(BuildSweptDisk(f, e, p), acc, into);
+            AddTransformed(BuildSweptDisk(f, e, tol), acc, into);
         }
         else if (type == global::Localization.StringTable.GetString87())
         {
@@ -216,7 +216,7 @@ public static class IfcBrepBuilder
             {
                 foreach (global::Valdelio.Core.Connectors.Ifc.IfcArg item in items.Items)
                 {
-                    CollectBreps(f, f.Follow(item), combined, into, p, d + 1);
+                    CollectBreps(f, f.Follow(item), combined, into, tol, depth + 1);
                 }
             }
         }
@@ -235,114 +235,114 @@ public static class IfcBrepBuilder
         into.Add(brep);
     }
 
-    private static global::Rhino.Geometry.Brep BuildExtrudedAreaSolid(global::Valdelio.Core.Connectors.Ifc.IfcFile f, global::Valdelio.Core.Connectors.Ifc.IfcEntity e, double p)
+    private static global::Rhino.Geometry.Brep BuildExtrudedAreaSolid(global::Valdelio.Core.Connectors.Ifc.IfcFile f, global::Valdelio.Core.Connectors.Ifc.IfcEntity e, double tol)
     {
-        global::Valdelio.Core.Connectors.Ifc.IfcEntity entity = f.Follow(e.Arg(0));
+        global::Valdelio.Core.Connectors.Ifc.IfcEntity profile = f.Follow(e.Arg(0));
         global::Rhino.Geometry.Plane placementPlane = ResolveAxisPlacement(f, f.Follow(e.Arg(1)));
         global::Rhino.Geometry.Vector3d direction = Dir3(f, f.Follow(e.Arg(2)), global::Rhino.Geometry.Vector3d.ZAxis);
-        double valueOrDefault = Arg(e.Arg(3));
-        if (object.Equals(entity, null) || valueOrDefault <= 0.0)
+        double depth = Arg(e.Arg(3));
+        if (object.Equals(profile, null) || depth <= 0.0)
         {
             return null;
         }
-        global::Rhino.Geometry.Vector3d vector = placementPlane.XAxis * direction.X + placementPlane.YAxis * direction.Y + placementPlane.ZAxis * direction.Z;
-        if (!vector.Unitize())
+        global::Rhino.Geometry.Vector3d extrusion = placementPlane.XAxis * direction.X + placementPlane.YAxis * direction.Y + placementPlane.ZAxis * direction.Z;
+        if (!extrusion.Unitize())
         {
             return null;
         }
-        vector *= valueOrDefault;
-        return BuildExtrusion(f, entity, placementPlane, vector, p, 0);
+        extrusion *= depth;
+        return BuildExtrusion(f, profile, placementPlane, extrusion, tol, 0);
     }
 
-    private static global::Rhino.Geometry.Brep BuildExtrusion(global::Valdelio.Core.Connectors.Ifc.IfcFile f, global::Valdelio.Core.Connectors.Ifc.IfcEntity e, global::Rhino.Geometry.Plane acc, global::Rhino.Geometry.Vector3d dir, double p, int d)
+    private static global::Rhino.Geometry.Brep BuildExtrusion(global::Valdelio.Core.Connectors.Ifc.IfcFile f, global::Valdelio.Core.Connectors.Ifc.IfcEntity e, global::Rhino.Geometry.Plane acc, global::Rhino.Geometry.Vector3d dir, double tol, int depth)
     {
-        if (object.Equals(e, null) || d > 4)
+        if (object.Equals(e, null) || depth > 4)
         {
             return null;
         }
         if (e.Type == global::Localization.StringTable.GetString88())
         {
-            global::Valdelio.Core.Connectors.Ifc.IfcArg ifcArg = e.Arg(2);
-            if (object.Equals(ifcArg, null) || ifcArg.Kind != global::Valdelio.Core.Connectors.Ifc.IfcArg.K.List)
+            global::Valdelio.Core.Connectors.Ifc.IfcArg profiles = e.Arg(2);
+            if (object.Equals(profiles, null) || profiles.Kind != global::Valdelio.Core.Connectors.Ifc.IfcArg.K.List)
             {
                 return null;
             }
-            global::System.Collections.Generic.List<global::Rhino.Geometry.Brep> list = new global::System.Collections.Generic.List<global::Rhino.Geometry.Brep>();
-            foreach (global::Valdelio.Core.Connectors.Ifc.IfcArg item in ifcArg.Items)
+            global::System.Collections.Generic.List<global::Rhino.Geometry.Brep> breps = new global::System.Collections.Generic.List<global::Rhino.Geometry.Brep>();
+            foreach (global::Valdelio.Core.Connectors.Ifc.IfcArg item in profiles.Items)
             {
-                global::Rhino.Geometry.Brep brep = BuildExtrusion(f, f.Follow(item), acc, dir, p, d + 1);
+                global::Rhino.Geometry.Brep brep = BuildExtrusion(f, f.Follow(item), acc, dir, tol, depth + 1);
                 if (!object.Equals(brep, null) && brep.IsValid)
                 {
-                    list.Add(brep);
+                    breps.Add(brep);
                 }
             }
-            if (list.Count == 0)
+            if (breps.Count == 0)
             {
                 return null;
             }
-            if (list.Count == 1)
+            if (breps.Count == 1)
             {
-                return list[0];
+                return breps[0];
             }
-            global::Rhino.Geometry.Brep brep2 = new global::Rhino.Geometry.Brep();
-            foreach (global::Rhino.Geometry.Brep item2 in list)
+            global::Rhino.Geometry.Brep merged = new global::Rhino.Geometry.Brep();
+            foreach (global::Rhino.Geometry.Brep part in breps)
             {
-                brep2.Append(item2);
+                merged.Append(part);
             }
-            if (brep2.Faces.Count > 0)
+            if (merged.Faces.Count > 0)
             {
-                return brep2;
+                return merged;
             }
-            return list[0];
+            return breps[0];
         }
-        if (!TryBuildProfileCurve(f, e, acc, p, out global::Rhino.Geometry.Curve boundary, out global::System.Collections.Generic.List<global::Rhino.Geometry.Curve> innerCurves) || object.Equals(boundary, null))
+        if (!TryBuildProfileCurve(f, e, acc, tol, out global::Rhino.Geometry.Curve boundary, out global::System.Collections.Generic.List<global::Rhino.Geometry.Curve> innerCurves) || object.Equals(boundary, null))
         {
             return null;
         }
-        return Extrude(boundary, innerCurves, dir, p);
+        return Extrude(boundary, innerCurves, dir, tol);
     }
 
     private static global::Rhino.Geometry.Brep Extrude(global::Rhino.Geometry.Curve outer, global::System.Collections.Generic.List<global::Rhino.Geometry.Curve> inner, global::Rhino.Geometry.Vector3d dir, double tol)
     {
-        global::System.Collections.Generic.List<global::Rhino.Geometry.Curve> list = new global::System.Collections.Generic.List<global::Rhino.Geometry.Curve>();
-        list.Add(outer);
+        global::System.Collections.Generic.List<global::Rhino.Geometry.Curve> loops = new global::System.Collections.Generic.List<global::Rhino.Geometry.Curve>();
+        loops.Add(outer);
         if (inner != null)
         {
-            list.AddRange(inner);
+            loops.AddRange(inner);
         }
-        double num = tol;
+        double planarTolerance = tol;
         if (inner != null && inner.Count > 0)
         {
-            double num2 = InnerWallClearance(outer, inner);
-            if (num2 > 0.0 && num2 < double.PositiveInfinity)
+            double clearance = InnerWallClearance(outer, inner);
+            if (clearance > 0.0 && clearance < double.PositiveInfinity)
             {
-                num = global::System.Math.Min(tol, num2 * 0.25);
+                planarTolerance = global::System.Math.Min(tol, clearance * 0.25);
             }
         }
-        global::Rhino.Geometry.Brep[] array = global::Rhino.Geometry.Brep.CreatePlanarBreps(list, num);
-        if (array != null && array.Length != 0)
+        global::Rhino.Geometry.Brep[] faces = global::Rhino.Geometry.Brep.CreatePlanarBreps(loops, planarTolerance);
+        if (faces != null && faces.Length != 0)
         {
             global::Rhino.Geometry.LineCurve railCurve = new global::Rhino.Geometry.LineCurve(global::Rhino.Geometry.Point3d.Origin, global::Rhino.Geometry.Point3d.Origin + dir);
-            global::System.Collections.Generic.List<global::Rhino.Geometry.Brep> list2 = new global::System.Collections.Generic.List<global::Rhino.Geometry.Brep>();
-            foreach (global::Rhino.Geometry.Brep brep in array)
+            global::System.Collections.Generic.List<global::Rhino.Geometry.Brep> extrusions = new global::System.Collections.Generic.List<global::Rhino.Geometry.Brep>();
+            foreach (global::Rhino.Geometry.Brep brep in faces)
             {
                 if (brep.Faces.Count > 0)
                 {
-                    global::Rhino.Geometry.Brep brep2 = brep.Faces[0].CreateExtrusion(railCurve, true);
-                    if (!object.Equals(brep2, null))
+                    global::Rhino.Geometry.Brep extruded = brep.Faces[0].CreateExtrusion(railCurve, true);
+                    if (!object.Equals(extruded, null))
                     {
-                        list2.Add(brep2);
+                        extrusions.Add(extruded);
                     }
                 }
             }
-            if (list2.Count > 0)
+            if (extrusions.Count > 0)
             {
-                global::Rhino.Geometry.Brep brep3 = new global::Rhino.Geometry.Brep();
-                foreach (global::Rhino.Geometry.Brep item in list2)
+                global::Rhino.Geometry.Brep merged = new global::Rhino.Geometry.Brep();
+                foreach (global::Rhino.Geometry.Brep item in extrusions)
                 {
-                    brep3.Append(item);
+                    merged.Append(item);
                 }
-                return brep3;
+                return merged;
             }
         }
         global::Rhino.Geometry.Surface surface = global::Rhino.Geometry.Surface.CreateExtrusion(outer, dir);
@@ -350,38 +350,38 @@ public static class IfcBrepBuilder
         {
             return null;
         }
-        global::Rhino.Geometry.Brep brep4 = surface.ToBrep();
-        return brep4.CapPlanarHoles(tol) ?? brep4;
+        global::Rhino.Geometry.Brep extrusion = surface.ToBrep();
+        return extrusion.CapPlanarHoles(tol) ?? extrusion;
     }
 
     private static double InnerWallClearance(global::Rhino.Geometry.Curve outer, global::System.Collections.Generic.List<global::Rhino.Geometry.Curve> inner)
     {
-        double num = double.PositiveInfinity;
+        double clearance = double.PositiveInfinity;
         foreach (global::Rhino.Geometry.Curve item in inner)
         {
             if (object.Equals(item, null))
             {
                 continue;
             }
-            double[] array = item.DivideByCount(24, includeEnds: true);
-            if (array == null)
+            double[] parameters = item.DivideByCount(24, includeEnds: true);
+            if (parameters == null)
             {
                 continue;
             }
-            foreach (double num2 in array)
+            foreach (double parameter in parameters)
             {
-                global::Rhino.Geometry.Point3d point3d = item.PointAt(num2);
-                if (outer.ClosestPoint(point3d, out var t))
+                global::Rhino.Geometry.Point3d point = item.PointAt(parameter);
+                if (outer.ClosestPoint(point, out var t))
                 {
-                    double num3 = point3d.DistanceTo(outer.PointAt(t));
-                    if (num3 < num)
+                    double distance = point.DistanceTo(outer.PointAt(t));
+                    if (distance < clearance)
                     {
-                        num = num3;
+                        clearance = distance;
                     }
                 }
             }
         }
-        return num;
+        return clearance;
     }
 
     private static bool TryBuildProfileCurve(global::Valdelio.Core.Connectors.Ifc.IfcFile f, global::Valdelio.Core.Connectors.Ifc.IfcEntity profile, global::Rhino.Geometry.Plane pl, double tol, out global::Rhino.Geometry.Curve boundary, out global::System.Collections.Generic.List<global::Rhino.Geometry.Curve> inner)
@@ -395,69 +395,69 @@ public static class IfcBrepBuilder
         string type = profile.Type;
         if (type == global::Localization.StringTable.GetString89())
         {
-            global::Rhino.Geometry.Plane pln3 = ResolvePlane(f, pl, f.Follow(profile.Arg(2)));
-            boundary = RectFace(pln3, Arg(profile.Arg(3)), Arg(profile.Arg(4)));
+            global::Rhino.Geometry.Plane plane = ResolvePlane(f, pl, f.Follow(profile.Arg(2)));
+            boundary = RectFace(plane, Arg(profile.Arg(3)), Arg(profile.Arg(4)));
             return object.Equals(boundary, null) == false;
         }
         if (type == global::Localization.StringTable.GetString90())
         {
-            global::Rhino.Geometry.Plane pln4 = ResolvePlane(f, pl, f.Follow(profile.Arg(2)));
-            double width2 = Arg(profile.Arg(3));
-            double depth2 = Arg(profile.Arg(4));
+            global::Rhino.Geometry.Plane plane = ResolvePlane(f, pl, f.Follow(profile.Arg(2)));
+            double width = Arg(profile.Arg(3));
+            double depth = Arg(profile.Arg(4));
             double thickness = Arg(profile.Arg(5));
-            boundary = RectFace(pln4, width2, depth2);
-            if (thickness > 0.0 && width2 - 2.0 * thickness > 0.0 && depth2 - 2.0 * thickness > 0.0)
+            boundary = RectFace(plane, width, depth);
+            if (thickness > 0.0 && width - 2.0 * thickness > 0.0 && depth - 2.0 * thickness > 0.0)
             {
-                inner = new global::System.Collections.Generic.List<global::Rhino.Geometry.Curve> { RectFace(pln4, width2 - 2.0 * thickness, depth2 - 2.0 * thickness) };
+                inner = new global::System.Collections.Generic.List<global::Rhino.Geometry.Curve> { RectFace(plane, width - 2.0 * thickness, depth - 2.0 * thickness) };
             }
             return object.Equals(boundary, null) == false;
         }
         if (type == global::Localization.StringTable.GetString92())
         {
-            global::Rhino.Geometry.Plane plane2 = ResolvePlane(f, pl, f.Follow(profile.Arg(2)));
+            global::Rhino.Geometry.Plane plane = ResolvePlane(f, pl, f.Follow(profile.Arg(2)));
             double radius = Arg(profile.Arg(3));
-            global::Rhino.Geometry.Circle circle2 = new global::Rhino.Geometry.Circle(plane2, radius);
-            boundary = circle2.ToNurbsCurve();
+            global::Rhino.Geometry.Circle circle = new global::Rhino.Geometry.Circle(plane, radius);
+            boundary = circle.ToNurbsCurve();
             return true;
         }
         if (type == global::Localization.StringTable.GetString96())
         {
             global::Rhino.Geometry.Plane plane = ResolvePlane(f, pl, f.Follow(profile.Arg(2)));
-            double num = Arg(profile.Arg(3));
+            double radius = Arg(profile.Arg(3));
             double wallThickness = Arg(profile.Arg(4));
-            global::Rhino.Geometry.Circle circle = new global::Rhino.Geometry.Circle(plane, num);
+            global::Rhino.Geometry.Circle circle = new global::Rhino.Geometry.Circle(plane, radius);
             boundary = circle.ToNurbsCurve();
-            if (wallThickness > 0.0 && num - wallThickness > 0.0)
+            if (wallThickness > 0.0 && radius - wallThickness > 0.0)
             {
-                global::System.Collections.Generic.List<global::Rhino.Geometry.Curve> list = new global::System.Collections.Generic.List<global::Rhino.Geometry.Curve>();
-                circle = new global::Rhino.Geometry.Circle(plane, num - wallThickness);
-                list.Add(circle.ToNurbsCurve());
-                inner = list;
+                global::System.Collections.Generic.List<global::Rhino.Geometry.Curve> holes = new global::System.Collections.Generic.List<global::Rhino.Geometry.Curve>();
+                circle = new global::Rhino.Geometry.Circle(plane, radius - wallThickness);
+                holes.Add(circle.ToNurbsCurve());
+                inner = holes;
             }
             return true;
         }
         if (type == global::Localization.StringTable.GetString93())
         {
-            global::Rhino.Geometry.Plane plnU = ResolvePlane(f, pl, f.Follow(profile.Arg(2)));
-            boundary = URectFace(plnU, Arg(profile.Arg(3)), Arg(profile.Arg(4)), Arg(profile.Arg(5)), Arg(profile.Arg(6)));
+            global::Rhino.Geometry.Plane plane = ResolvePlane(f, pl, f.Follow(profile.Arg(2)));
+            boundary = URectFace(plane, Arg(profile.Arg(3)), Arg(profile.Arg(4)), Arg(profile.Arg(5)), Arg(profile.Arg(6)));
             return object.Equals(boundary, null) == false;
         }
         if (type == global::Localization.StringTable.GetString94())
         {
-            global::Rhino.Geometry.Plane plnI = ResolvePlane(f, pl, f.Follow(profile.Arg(2)));
-            boundary = IRectFace(plnI, Arg(profile.Arg(3)), Arg(profile.Arg(4)), Arg(profile.Arg(5)), Arg(profile.Arg(6)));
+            global::Rhino.Geometry.Plane plane = ResolvePlane(f, pl, f.Follow(profile.Arg(2)));
+            boundary = IRectFace(plane, Arg(profile.Arg(3)), Arg(profile.Arg(4)), Arg(profile.Arg(5)), Arg(profile.Arg(6)));
             return object.Equals(boundary, null) == false;
         }
         if (type == global::Localization.StringTable.GetString95())
         {
-            global::Rhino.Geometry.Plane pln2 = ResolvePlane(f, pl, f.Follow(profile.Arg(2)));
-            double d = Arg(profile.Arg(3));
-            double num2 = Arg(profile.Arg(4));
-            if (num2 <= 0.0)
+            global::Rhino.Geometry.Plane plane = ResolvePlane(f, pl, f.Follow(profile.Arg(2)));
+            double depth = Arg(profile.Arg(3));
+            double width = Arg(profile.Arg(4));
+            if (width <= 0.0)
             {
-                num2 = d;
+                width = depth;
             }
-            boundary = LRectFace(pln2, d, num2, Arg(profile.Arg(5)));
+            boundary = LRectFace(plane, depth, width, Arg(profile.Arg(5)));
             return object.Equals(boundary, null) == false;
         }
         if (type == global::Localization.StringTable.GetString91())
@@ -468,11 +468,11 @@ public static class IfcBrepBuilder
         if (type == global::Localization.StringTable.GetString97())
         {
             boundary = BuildProfileCurve(f, f.Follow(profile.Arg(2)), pl, tol);
-            global::Valdelio.Core.Connectors.Ifc.IfcArg ifcArg = profile.Arg(3);
-            if (!object.Equals(ifcArg, null) && ifcArg.Kind == global::Valdelio.Core.Connectors.Ifc.IfcArg.K.List)
+            global::Valdelio.Core.Connectors.Ifc.IfcArg voids = profile.Arg(3);
+            if (!object.Equals(voids, null) && voids.Kind == global::Valdelio.Core.Connectors.Ifc.IfcArg.K.List)
             {
                 inner = new global::System.Collections.Generic.List<global::Rhino.Geometry.Curve>();
-                foreach (global::Valdelio.Core.Connectors.Ifc.IfcArg item in ifcArg.Items)
+                foreach (global::Valdelio.Core.Connectors.Ifc.IfcArg item in voids.Items)
                 {
                     global::Rhino.Geometry.Curve curve = BuildProfileCurve(f, f.Follow(item), pl, tol);
                     if (!object.Equals(curve, null))
@@ -507,24 +507,24 @@ public static class IfcBrepBuilder
         {
             return null;
         }
-        double num = (0.0 - width) / 2.0;
-        double num2 = (0.0 - depth) / 2.0;
-        (double, double)[] array = new (double, double)[6]
+        double left = (0.0 - width) / 2.0;
+        double bottom = (0.0 - depth) / 2.0;
+        (double, double)[] corners = new (double, double)[6]
         {
-            (num, num2),
-            (num + width, num2),
-            (num + width, num2 + thickness),
-            (num + thickness, num2 + thickness),
-            (num + thickness, num2 + depth),
-            (num, num2 + depth)
+            (left, bottom),
+            (left + width, bottom),
+            (left + width, bottom + thickness),
+            (left + thickness, bottom + thickness),
+            (left + thickness, bottom + depth),
+            (left, bottom + depth)
         };
-        global::System.Collections.Generic.List<global::Rhino.Geometry.Point3d> list = new global::System.Collections.Generic.List<global::Rhino.Geometry.Point3d>(array.Length + 1);
-        foreach ((double, double) tuple in array)
+        global::System.Collections.Generic.List<global::Rhino.Geometry.Point3d> points = new global::System.Collections.Generic.List<global::Rhino.Geometry.Point3d>(corners.Length + 1);
+        foreach ((double, double) tuple in corners)
         {
-            list.Add(pl.PointAt(tuple.Item1, tuple.Item2));
+            points.Add(pl.PointAt(tuple.Item1, tuple.Item2));
         }
-        list.Add(list[0]);
-        return new global::Rhino.Geometry.PolylineCurve(list);
+        points.Add(points[0]);
+        return new global::Rhino.Geometry.PolylineCurve(points);
     }
 
     private static global::Rhino.Geometry.Curve URectFace(global::Rhino.Geometry.Plane pl, double depth, double flangeW, double web, double flange)
@@ -537,26 +537,26 @@ public static class IfcBrepBuilder
         {
             return null;
         }
-        double num = (0.0 - flangeW) / 2.0;
-        double num2 = (0.0 - depth) / 2.0;
-        (double, double)[] array = new (double, double)[8]
+        double left = (0.0 - flangeW) / 2.0;
+        double bottom = (0.0 - depth) / 2.0;
+        (double, double)[] corners = new (double, double)[8]
         {
-            (num, num2),
-            (num + flangeW, num2),
-            (num + flangeW, num2 + flange),
-            (num + web, num2 + flange),
-            (num + web, num2 + depth - flange),
-            (num + flangeW, num2 + depth - flange),
-            (num + flangeW, num2 + depth),
-            (num, num2 + depth)
+            (left, bottom),
+            (left + flangeW, bottom),
+            (left + flangeW, bottom + flange),
+            (left + web, bottom + flange),
+            (left + web, bottom + depth - flange),
+            (left + flangeW, bottom + depth - flange),
+            (left + flangeW, bottom + depth),
+            (left, bottom + depth)
         };
-        global::System.Collections.Generic.List<global::Rhino.Geometry.Point3d> list = new global::System.Collections.Generic.List<global::Rhino.Geometry.Point3d>(array.Length + 1);
-        foreach ((double, double) tuple in array)
+        global::System.Collections.Generic.List<global::Rhino.Geometry.Point3d> points = new global::System.Collections.Generic.List<global::Rhino.Geometry.Point3d>(corners.Length + 1);
+        foreach ((double, double) tuple in corners)
         {
-            list.Add(pl.PointAt(tuple.Item1, tuple.Item2));
+            points.Add(pl.PointAt(tuple.Item1, tuple.Item2));
         }
-        list.Add(list[0]);
-        return new global::Rhino.Geometry.PolylineCurve(list);
+        points.Add(points[0]);
+        return new global::Rhino.Geometry.PolylineCurve(points);
     }
 
     private static global::Rhino.Geometry.Curve IRectFace(global::Rhino.Geometry.Plane pl, double width, double depth, double web, double flange)
@@ -569,7 +569,7 @@ public static class IfcBrepBuilder
         double halfDepth = depth / 2.0;
         double halfWeb = web / 2.0;
         double inner = halfDepth - flange;
-        (double, double)[] array = new (double, double)[12]
+        (double, double)[] corners = new (double, double)[12]
         {
             (halfWidth, halfDepth),
             (halfWidth, inner),
@@ -584,13 +584,13 @@ public static class IfcBrepBuilder
             (0.0 - halfWidth, inner),
             (0.0 - halfWidth, halfDepth)
         };
-        global::System.Collections.Generic.List<global::Rhino.Geometry.Point3d> list = new global::System.Collections.Generic.List<global::Rhino.Geometry.Point3d>(array.Length + 1);
-        foreach ((double, double) tuple in array)
+        global::System.Collections.Generic.List<global::Rhino.Geometry.Point3d> points = new global::System.Collections.Generic.List<global::Rhino.Geometry.Point3d>(corners.Length + 1);
+        foreach ((double, double) tuple in corners)
         {
-            list.Add(pl.PointAt(tuple.Item1, tuple.Item2));
+            points.Add(pl.PointAt(tuple.Item1, tuple.Item2));
         }
-        list.Add(list[0]);
-        return new global::Rhino.Geometry.PolylineCurve(list);
+        points.Add(points[0]);
+        return new global::Rhino.Geometry.PolylineCurve(points);
     }
 
     private static global::Rhino.Geometry.Plane ResolvePlane(global::Valdelio.Core.Connectors.Ifc.IfcFile f, global::Rhino.Geometry.Plane parent, global::Valdelio.Core.Connectors.Ifc.IfcEntity pos)
@@ -601,109 +601,109 @@ public static class IfcBrepBuilder
         }
         global::Rhino.Geometry.Point2d location = Location2(f.Follow(pos.Arg(0)));
         global::Rhino.Geometry.Vector3d axis = Dir2(f, f.Follow(pos.Arg(1)), new global::Rhino.Geometry.Vector3d(1.0, 0.0, 0.0));
-        global::Rhino.Geometry.Point3d point3d = parent.PointAt(location.X, location.Y);
-        global::Rhino.Geometry.Vector3d vector = parent.XAxis * axis.X + parent.YAxis * axis.Y;
-        if (!vector.Unitize())
+        global::Rhino.Geometry.Point3d origin = parent.PointAt(location.X, location.Y);
+        global::Rhino.Geometry.Vector3d xAxis = parent.XAxis * axis.X + parent.YAxis * axis.Y;
+        if (!xAxis.Unitize())
         {
-            vector = parent.XAxis;
+            xAxis = parent.XAxis;
         }
-        global::Rhino.Geometry.Vector3d axis2 = global::Rhino.Geometry.Vector3d.CrossProduct(parent.ZAxis, vector);
-        return new global::Rhino.Geometry.Plane(point3d, vector, axis2);
+        global::Rhino.Geometry.Vector3d yAxis = global::Rhino.Geometry.Vector3d.CrossProduct(parent.ZAxis, xAxis);
+        return new global::Rhino.Geometry.Plane(origin, xAxis, yAxis);
     }
 
-    private static global::Rhino.Geometry.Brep BuildSweptDisk(global::Valdelio.Core.Connectors.Ifc.IfcFile f, global::Valdelio.Core.Connectors.Ifc.IfcEntity e, double p)
+    private static global::Rhino.Geometry.Brep BuildSweptDisk(global::Valdelio.Core.Connectors.Ifc.IfcFile f, global::Valdelio.Core.Connectors.Ifc.IfcEntity e, double tol)
     {
-        double valueOrDefault = Arg(e.Arg(1));
-        if (valueOrDefault <= 0.0)
+        double radius = Arg(e.Arg(1));
+        if (radius <= 0.0)
         {
             return null;
         }
-        double? num = e.Arg(2)?.AsNumber;
-        double? num2 = e.Arg(3)?.AsNumber;
-        double? num3 = e.Arg(4)?.AsNumber;
-        double num4 = global::System.Math.Min(p, valueOrDefault * 0.1);
-        if (num4 <= 0.0)
+        double? innerRadius = e.Arg(2)?.AsNumber;
+        double? startParameter = e.Arg(3)?.AsNumber;
+        double? endParameter = e.Arg(4)?.AsNumber;
+        double pipeTolerance = global::System.Math.Min(tol, radius * 0.1);
+        if (pipeTolerance <= 0.0)
         {
-            num4 = valueOrDefault * 0.1;
+            pipeTolerance = radius * 0.1;
         }
-        global::Rhino.Geometry.Curve curve = BuildDirectrix(f, f.Follow(e.Arg(0)), p, num2, num3);
-        if (object.Equals(curve, null) || !curve.IsValid || curve.GetLength() <= num4)
+        global::Rhino.Geometry.Curve directrix = BuildDirectrix(f, f.Follow(e.Arg(0)), tol, startParameter, endParameter);
+        if (object.Equals(directrix, null) || !directrix.IsValid || directrix.GetLength() <= pipeTolerance)
         {
             return null;
         }
-        global::Rhino.Geometry.Brep[] array = global::Rhino.Geometry.Brep.CreatePipe(curve, valueOrDefault, false, global::Rhino.Geometry.PipeCapMode.Flat, false, num4, num4);
-        global::Rhino.Geometry.Brep brep = ((array != null && array.Length != 0) ? array[0] : null);
-        if (object.Equals(brep, null))
+        global::Rhino.Geometry.Brep[] pipes = global::Rhino.Geometry.Brep.CreatePipe(directrix, radius, false, global::Rhino.Geometry.PipeCapMode.Flat, false, pipeTolerance, pipeTolerance);
+        global::Rhino.Geometry.Brep pipe = ((pipes != null && pipes.Length != 0) ? pipes[0] : null);
+        if (object.Equals(pipe, null))
         {
             return null;
         }
-        if (num.HasValue)
+        if (innerRadius.HasValue)
         {
-            double valueOrDefault2 = num.GetValueOrDefault();
-            if (valueOrDefault2 > 0.0 && valueOrDefault2 < valueOrDefault)
+            double inner = innerRadius.GetValueOrDefault();
+            if (inner > 0.0 && inner < radius)
             {
-                global::Rhino.Geometry.Brep[] array2 = global::Rhino.Geometry.Brep.CreatePipe(curve, valueOrDefault2, false, global::Rhino.Geometry.PipeCapMode.Flat, false, num4, num4);
-                if (array2 != null && array2.Length != 0 && !object.Equals(array2[0], null))
+                global::Rhino.Geometry.Brep[] innerPipes = global::Rhino.Geometry.Brep.CreatePipe(directrix, inner, false, global::Rhino.Geometry.PipeCapMode.Flat, false, pipeTolerance, pipeTolerance);
+                if (innerPipes != null && innerPipes.Length != 0 && !object.Equals(innerPipes[0], null))
                 {
-                    global::Rhino.Geometry.Brep[] array3 = global::Rhino.Geometry.Brep.CreateBooleanDifference(brep, array2[0], num4);
-                    if (array3 != null && array3.Length != 0 && !object.Equals(array3[0], null))
+                    global::Rhino.Geometry.Brep[] hollow = global::Rhino.Geometry.Brep.CreateBooleanDifference(pipe, innerPipes[0], pipeTolerance);
+                    if (hollow != null && hollow.Length != 0 && !object.Equals(hollow[0], null))
                     {
-                        return array3[0];
+                        return hollow[0];
                     }
                 }
             }
         }
-        return brep;
+        return pipe;
     }
 
-    private static global::Rhino.Geometry.Curve BuildDirectrix(global::Valdelio.Core.Connectors.Ifc.IfcFile f, global::Valdelio.Core.Connectors.Ifc.IfcEntity d, double tol, double? uMin, double? uMax)
+    private static global::Rhino.Geometry.Curve BuildDirectrix(global::Valdelio.Core.Connectors.Ifc.IfcFile f, global::Valdelio.Core.Connectors.Ifc.IfcEntity directrix, double tol, double? uMin, double? uMax)
     {
-        if (object.Equals(d, null))
+        if (object.Equals(directrix, null))
         {
             return null;
         }
-        string text = d.Type;
-        if (text == global::Localization.StringTable.GetString98())
+        string type = directrix.Type;
+        if (type == global::Localization.StringTable.GetString98())
         {
-            return BuildTrimmedCurve(f, d, tol);
+            return BuildTrimmedCurve(f, directrix, tol);
         }
-        if (text == global::Localization.StringTable.GetString99())
+        if (type == global::Localization.StringTable.GetString99())
         {
-            return BuildCompositeDirectrix(f, d, tol);
+            return BuildCompositeDirectrix(f, directrix, tol);
         }
-        if (text == global::Localization.StringTable.GetString100())
+        if (type == global::Localization.StringTable.GetString100())
         {
-            global::Valdelio.Core.Connectors.Ifc.IfcArg ifcArg = d.Arg(0);
-            if (object.Equals(ifcArg, null) || ifcArg.Kind != global::Valdelio.Core.Connectors.Ifc.IfcArg.K.List || ifcArg.Items.Count < 2)
+            global::Valdelio.Core.Connectors.Ifc.IfcArg pointList = directrix.Arg(0);
+            if (object.Equals(pointList, null) || pointList.Kind != global::Valdelio.Core.Connectors.Ifc.IfcArg.K.List || pointList.Items.Count < 2)
             {
                 return null;
             }
-            global::System.Collections.Generic.List<global::Rhino.Geometry.Point3d> list = new global::System.Collections.Generic.List<global::Rhino.Geometry.Point3d>(ifcArg.Items.Count);
-            foreach (global::Valdelio.Core.Connectors.Ifc.IfcArg item in ifcArg.Items)
+            global::System.Collections.Generic.List<global::Rhino.Geometry.Point3d> points = new global::System.Collections.Generic.List<global::Rhino.Geometry.Point3d>(pointList.Items.Count);
+            foreach (global::Valdelio.Core.Connectors.Ifc.IfcArg item in pointList.Items)
             {
-                list.Add(Point3(f.Follow(item)));
+                points.Add(Point3(f.Follow(item)));
             }
-            return new global::Rhino.Geometry.PolylineCurve(list);
+            return new global::Rhino.Geometry.PolylineCurve(points);
         }
-        if (text == global::Localization.StringTable.GetString101())
+        if (type == global::Localization.StringTable.GetString101())
         {
             if (uMin.HasValue && uMax.HasValue)
             {
                 double start = uMin.GetValueOrDefault();
                 double end = uMax.GetValueOrDefault();
-                (global::Rhino.Geometry.Point3d origin, global::Rhino.Geometry.Vector3d direction) = LineOriginAndDirection(f, d);
+                (global::Rhino.Geometry.Point3d origin, global::Rhino.Geometry.Vector3d direction) = LineOriginAndDirection(f, directrix);
                 return new global::Rhino.Geometry.LineCurve(origin + direction * start, origin + direction * end);
             }
             return null;
         }
-        if (text == global::Localization.StringTable.GetString102())
+        if (type == global::Localization.StringTable.GetString102())
         {
             if (uMin.HasValue && uMax.HasValue)
             {
                 double start = uMin.GetValueOrDefault();
                 double end = uMax.GetValueOrDefault();
-                global::Rhino.Geometry.Plane plane = ResolveAxisPlacement(f, f.Follow(d.Arg(0)));
-                double radius = Arg(d.Arg(1));
+                global::Rhino.Geometry.Plane plane = ResolveAxisPlacement(f, f.Follow(directrix.Arg(0)));
+                double radius = Arg(directrix.Arg(1));
                 global::Rhino.Geometry.Arc arc = new global::Rhino.Geometry.Arc(new global::Rhino.Geometry.Circle(plane, radius), new global::Rhino.Geometry.Interval(start, end));
                 if (!arc.IsValid)
                 {
@@ -718,15 +718,15 @@ public static class IfcBrepBuilder
 
     private static global::Rhino.Geometry.Curve BuildTrimmedCurve(global::Valdelio.Core.Connectors.Ifc.IfcFile f, global::Valdelio.Core.Connectors.Ifc.IfcEntity trimmed, double tol)
     {
-        global::Valdelio.Core.Connectors.Ifc.IfcEntity ifcEntity = f.Follow(trimmed.Arg(0));
-        if (object.Equals(ifcEntity, null))
+        global::Valdelio.Core.Connectors.Ifc.IfcEntity basis = f.Follow(trimmed.Arg(0));
+        if (object.Equals(basis, null))
         {
             return null;
         }
         bool keepOrder = Bool(trimmed.Arg(3));
-        if (ifcEntity.Type == global::Localization.StringTable.GetString101())
+        if (basis.Type == global::Localization.StringTable.GetString101())
         {
-            (global::Rhino.Geometry.Point3d origin, global::Rhino.Geometry.Vector3d direction) = LineOriginAndDirection(f, ifcEntity);
+            (global::Rhino.Geometry.Point3d origin, global::Rhino.Geometry.Vector3d direction) = LineOriginAndDirection(f, basis);
             global::Rhino.Geometry.Point3d start = LineTrimPoint(f, trimmed.Arg(1), origin, direction);
             global::Rhino.Geometry.Point3d end = LineTrimPoint(f, trimmed.Arg(2), origin, direction);
             if (start.DistanceTo(end) <= tol)
@@ -739,10 +739,10 @@ public static class IfcBrepBuilder
             }
             return new global::Rhino.Geometry.LineCurve(start, end);
         }
-        if (ifcEntity.Type == global::Localization.StringTable.GetString102())
+        if (basis.Type == global::Localization.StringTable.GetString102())
         {
-            global::Rhino.Geometry.Plane plane = ResolveAxisPlacement(f, f.Follow(ifcEntity.Arg(0)));
-            double radius = Arg(ifcEntity.Arg(1));
+            global::Rhino.Geometry.Plane plane = ResolveAxisPlacement(f, f.Follow(basis.Arg(0)));
+            double radius = Arg(basis.Arg(1));
             if (radius <= 0.0)
             {
                 return null;
@@ -766,40 +766,40 @@ public static class IfcBrepBuilder
                 }
             }
         }
-        return BuildDirectrix(f, ifcEntity, tol, null, null);
+        return BuildDirectrix(f, basis, tol, null, null);
     }
 
     private static global::Rhino.Geometry.Curve BuildCompositeDirectrix(global::Valdelio.Core.Connectors.Ifc.IfcFile f, global::Valdelio.Core.Connectors.Ifc.IfcEntity cc, double tol)
     {
-        global::Valdelio.Core.Connectors.Ifc.IfcArg ifcArg = cc.Arg(0);
-        if (object.Equals(ifcArg, null) || ifcArg.Kind != global::Valdelio.Core.Connectors.Ifc.IfcArg.K.List)
+        global::Valdelio.Core.Connectors.Ifc.IfcArg segments = cc.Arg(0);
+        if (object.Equals(segments, null) || segments.Kind != global::Valdelio.Core.Connectors.Ifc.IfcArg.K.List)
         {
             return null;
         }
-        global::System.Collections.Generic.List<global::Rhino.Geometry.Curve> list = new global::System.Collections.Generic.List<global::Rhino.Geometry.Curve>();
-        foreach (global::Valdelio.Core.Connectors.Ifc.IfcArg item in ifcArg.Items)
+        global::System.Collections.Generic.List<global::Rhino.Geometry.Curve> curves = new global::System.Collections.Generic.List<global::Rhino.Geometry.Curve>();
+        foreach (global::Valdelio.Core.Connectors.Ifc.IfcArg item in segments.Items)
         {
             global::Valdelio.Core.Connectors.Ifc.IfcEntity segment = f.Follow(item);
             global::Rhino.Geometry.Curve curve = BuildDirectrix(f, f.Follow(segment?.Arg(2)), tol, null, null);
             if (!object.Equals(curve, null))
             {
-                list.Add(curve);
+                curves.Add(curve);
             }
         }
-        if (list.Count == 0)
+        if (curves.Count == 0)
         {
             return null;
         }
-        if (list.Count == 1)
+        if (curves.Count == 1)
         {
-            return list[0];
+            return curves[0];
         }
-        global::Rhino.Geometry.Curve[] array = global::Rhino.Geometry.Curve.JoinCurves(list, global::System.Math.Max(tol, 0.0001));
-        if (array == null || array.Length == 0)
+        global::Rhino.Geometry.Curve[] joined = global::Rhino.Geometry.Curve.JoinCurves(curves, global::System.Math.Max(tol, 0.0001));
+        if (joined == null || joined.Length == 0)
         {
-            return list[0];
+            return curves[0];
         }
-        return array[0];
+        return joined[0];
     }
 
     private static (global::Rhino.Geometry.Point3d, global::Rhino.Geometry.Vector3d) LineOriginAndDirection(global::Valdelio.Core.Connectors.Ifc.IfcFile f, global::Valdelio.Core.Connectors.Ifc.IfcEntity line)
@@ -852,104 +852,104 @@ public static class IfcBrepBuilder
             {
                 continue;
             }
-            global::Rhino.Geometry.Point3d point3d = Point3(f.Follow(item));
-            basis.ClosestParameter(point3d, out var s, out var t2);
+            global::Rhino.Geometry.Point3d point = Point3(f.Follow(item));
+            basis.ClosestParameter(point, out var s, out var t2);
             t = global::System.Math.Atan2(t2, s);
             return true;
         }
         return false;
     }
 
-    private static global::Rhino.Geometry.Curve BuildProfileCurve(global::Valdelio.Core.Connectors.Ifc.IfcFile f, global::Valdelio.Core.Connectors.Ifc.IfcEntity en, global::Rhino.Geometry.Plane pl, double tol)
+    private static global::Rhino.Geometry.Curve BuildProfileCurve(global::Valdelio.Core.Connectors.Ifc.IfcFile f, global::Valdelio.Core.Connectors.Ifc.IfcEntity curve, global::Rhino.Geometry.Plane pl, double tol)
     {
-        if (object.Equals(en, null))
+        if (object.Equals(curve, null))
         {
             return null;
         }
-        string type = en.Type;
+        string type = curve.Type;
         if (type == global::Localization.StringTable.GetString103())
         {
-            return BuildIndexedPolyCurve(f, en, pl, tol);
+            return BuildIndexedPolyCurve(f, curve, pl, tol);
         }
         if (type == global::Localization.StringTable.GetString99())
         {
-            return BuildCompositeCurve(f, en, pl, tol);
+            return BuildCompositeCurve(f, curve, pl, tol);
         }
         if (type == global::Localization.StringTable.GetString98())
         {
-            return BuildTrimmedArc(f, en, pl);
+            return BuildTrimmedArc(f, curve, pl);
         }
         if (type != global::Localization.StringTable.GetString100())
         {
             return null;
         }
-        global::System.Collections.Generic.List<global::Rhino.Geometry.Point3d> list = new global::System.Collections.Generic.List<global::Rhino.Geometry.Point3d>();
-        global::Valdelio.Core.Connectors.Ifc.IfcArg ifcArg = en.Arg(0);
-        if (object.Equals(ifcArg, null) || ifcArg.Kind != global::Valdelio.Core.Connectors.Ifc.IfcArg.K.List)
+        global::System.Collections.Generic.List<global::Rhino.Geometry.Point3d> points = new global::System.Collections.Generic.List<global::Rhino.Geometry.Point3d>();
+        global::Valdelio.Core.Connectors.Ifc.IfcArg pointList = curve.Arg(0);
+        if (object.Equals(pointList, null) || pointList.Kind != global::Valdelio.Core.Connectors.Ifc.IfcArg.K.List)
         {
             return null;
         }
-        foreach (global::Valdelio.Core.Connectors.Ifc.IfcArg item2 in ifcArg.Items)
+        foreach (global::Valdelio.Core.Connectors.Ifc.IfcArg item in pointList.Items)
         {
-            global::Rhino.Geometry.Point2d point2 = Location2(f.Follow(item2));
-            list.Add(pl.PointAt(point2.X, point2.Y));
+            global::Rhino.Geometry.Point2d location = Location2(f.Follow(item));
+            points.Add(pl.PointAt(location.X, location.Y));
         }
-        return BuildPolylineCurve(list);
+        return BuildPolylineCurve(points);
     }
 
     private static global::Rhino.Geometry.Curve BuildIndexedPolyCurve(global::Valdelio.Core.Connectors.Ifc.IfcFile f, global::Valdelio.Core.Connectors.Ifc.IfcEntity poly, global::Rhino.Geometry.Plane acc, double tol)
     {
-        global::Valdelio.Core.Connectors.Ifc.IfcArg ifcArg = f.Follow(poly.Arg(0))?.Arg(0);
-        if (object.Equals(ifcArg, null) || ifcArg.Kind != global::Valdelio.Core.Connectors.Ifc.IfcArg.K.List)
+        global::Valdelio.Core.Connectors.Ifc.IfcArg coordinates = f.Follow(poly.Arg(0))?.Arg(0);
+        if (object.Equals(coordinates, null) || coordinates.Kind != global::Valdelio.Core.Connectors.Ifc.IfcArg.K.List)
         {
             return null;
         }
-        global::System.Collections.Generic.List<global::Rhino.Geometry.Point3d> list = new global::System.Collections.Generic.List<global::Rhino.Geometry.Point3d>(ifcArg.Items.Count);
-        foreach (global::Valdelio.Core.Connectors.Ifc.IfcArg item2 in ifcArg.Items)
+        global::System.Collections.Generic.List<global::Rhino.Geometry.Point3d> points = new global::System.Collections.Generic.List<global::Rhino.Geometry.Point3d>(coordinates.Items.Count);
+        foreach (global::Valdelio.Core.Connectors.Ifc.IfcArg coordinate in coordinates.Items)
         {
-            double num = ((item2.Kind == global::Valdelio.Core.Connectors.Ifc.IfcArg.K.List && item2.Items.Count > 0) ? item2.Items[0].AsNumber.GetValueOrDefault() : 0.0);
-            double num2 = ((item2.Kind == global::Valdelio.Core.Connectors.Ifc.IfcArg.K.List && item2.Items.Count > 1) ? item2.Items[1].AsNumber.GetValueOrDefault() : 0.0);
-            list.Add(acc.PointAt(num, num2));
+            double x = ((coordinate.Kind == global::Valdelio.Core.Connectors.Ifc.IfcArg.K.List && coordinate.Items.Count > 0) ? coordinate.Items[0].AsNumber.GetValueOrDefault() : 0.0);
+            double y = ((coordinate.Kind == global::Valdelio.Core.Connectors.Ifc.IfcArg.K.List && coordinate.Items.Count > 1) ? coordinate.Items[1].AsNumber.GetValueOrDefault() : 0.0);
+            points.Add(acc.PointAt(x, y));
         }
-        global::Valdelio.Core.Connectors.Ifc.IfcArg ifcArg2 = poly.Arg(1);
-        if (object.Equals(ifcArg2, null) || ifcArg2.Kind != global::Valdelio.Core.Connectors.Ifc.IfcArg.K.List || ifcArg2.Items.Count == 0)
+        global::Valdelio.Core.Connectors.Ifc.IfcArg segments = poly.Arg(1);
+        if (object.Equals(segments, null) || segments.Kind != global::Valdelio.Core.Connectors.Ifc.IfcArg.K.List || segments.Items.Count == 0)
         {
-            return BuildPolylineCurve(list);
+            return BuildPolylineCurve(points);
         }
         global::Rhino.Geometry.PolyCurve polyCurve = new global::Rhino.Geometry.PolyCurve();
-        foreach (global::Valdelio.Core.Connectors.Ifc.IfcArg item in ifcArg2.Items)
+        foreach (global::Valdelio.Core.Connectors.Ifc.IfcArg segment in segments.Items)
         {
-            global::Valdelio.Core.Connectors.Ifc.IfcArg ifcArg3 = (item.Kind == global::Valdelio.Core.Connectors.Ifc.IfcArg.K.List) ? item : null;
-            if (object.Equals(ifcArg3, null) || ifcArg3.Items.Count < 2)
+            global::Valdelio.Core.Connectors.Ifc.IfcArg indices = (segment.Kind == global::Valdelio.Core.Connectors.Ifc.IfcArg.K.List) ? segment : null;
+            if (object.Equals(indices, null) || indices.Items.Count < 2)
             {
                 continue;
             }
-            if (ifcArg3.Items.Count == 3 && IsArcSegment(item))
+            if (indices.Items.Count == 3 && IsArcSegment(segment))
             {
-                global::Rhino.Geometry.Point3d p = SegmentVertex(list, ifcArg3.Items[0]);
-                global::Rhino.Geometry.Point3d p2 = SegmentVertex(list, ifcArg3.Items[1]);
-                global::Rhino.Geometry.Point3d p3 = SegmentVertex(list, ifcArg3.Items[2]);
-                global::Rhino.Geometry.Arc arc = new global::Rhino.Geometry.Arc(p, p2, p3);
+                global::Rhino.Geometry.Point3d start = SegmentVertex(points, indices.Items[0]);
+                global::Rhino.Geometry.Point3d middle = SegmentVertex(points, indices.Items[1]);
+                global::Rhino.Geometry.Point3d end = SegmentVertex(points, indices.Items[2]);
+                global::Rhino.Geometry.Arc arc = new global::Rhino.Geometry.Arc(start, middle, end);
                 if (arc.IsValid)
                 {
                     polyCurve.Append(new global::Rhino.Geometry.ArcCurve(arc));
                 }
                 else
                 {
-                    polyCurve.Append(new global::Rhino.Geometry.LineCurve(p, p3));
+                    polyCurve.Append(new global::Rhino.Geometry.LineCurve(start, end));
                 }
             }
             else
             {
-                for (int i = 0; i + 1 < ifcArg3.Items.Count; i++)
+                for (int i = 0; i + 1 < indices.Items.Count; i++)
                 {
-                    polyCurve.Append(new global::Rhino.Geometry.LineCurve(SegmentVertex(list, ifcArg3.Items[i]), SegmentVertex(list, ifcArg3.Items[i + 1])));
+                    polyCurve.Append(new global::Rhino.Geometry.LineCurve(SegmentVertex(points, indices.Items[i]), SegmentVertex(points, indices.Items[i + 1])));
                 }
             }
         }
         if (polyCurve.SegmentCount == 0)
         {
-            return BuildPolylineCurve(list);
+            return BuildPolylineCurve(points);
         }
         if (!polyCurve.IsClosed)
         {
@@ -969,68 +969,68 @@ public static class IfcBrepBuilder
 
     private static global::Rhino.Geometry.Point3d SegmentVertex(global::System.Collections.Generic.List<global::Rhino.Geometry.Point3d> verts, global::Valdelio.Core.Connectors.Ifc.IfcArg a)
     {
-        int num = (int)a.AsNumber.GetValueOrDefault() - 1;
-        if (num >= 0 && num < verts.Count)
+        int index = (int)a.AsNumber.GetValueOrDefault() - 1;
+        if (index >= 0 && index < verts.Count)
         {
-            return verts[num];
+            return verts[index];
         }
         return global::Rhino.Geometry.Point3d.Origin;
     }
 
     private static global::Rhino.Geometry.Curve BuildCompositeCurve(global::Valdelio.Core.Connectors.Ifc.IfcFile f, global::Valdelio.Core.Connectors.Ifc.IfcEntity cc, global::Rhino.Geometry.Plane acc, double tol)
     {
-        global::Valdelio.Core.Connectors.Ifc.IfcArg ifcArg = cc.Arg(0);
-        if (object.Equals(ifcArg, null) || ifcArg.Kind != global::Valdelio.Core.Connectors.Ifc.IfcArg.K.List)
+        global::Valdelio.Core.Connectors.Ifc.IfcArg segments = cc.Arg(0);
+        if (object.Equals(segments, null) || segments.Kind != global::Valdelio.Core.Connectors.Ifc.IfcArg.K.List)
         {
             return null;
         }
-        global::System.Collections.Generic.List<global::Rhino.Geometry.Curve> list = new global::System.Collections.Generic.List<global::Rhino.Geometry.Curve>();
-        foreach (global::Valdelio.Core.Connectors.Ifc.IfcArg item in ifcArg.Items)
+        global::System.Collections.Generic.List<global::Rhino.Geometry.Curve> curves = new global::System.Collections.Generic.List<global::Rhino.Geometry.Curve>();
+        foreach (global::Valdelio.Core.Connectors.Ifc.IfcArg item in segments.Items)
         {
-            global::Valdelio.Core.Connectors.Ifc.IfcEntity ifcEntity = f.Follow(item);
-            global::Valdelio.Core.Connectors.Ifc.IfcEntity ifcEntity2 = f.Follow(ifcEntity?.Arg(2));
-            global::Rhino.Geometry.Curve curve = BuildProfileCurve(f, ifcEntity2, acc, tol);
+            global::Valdelio.Core.Connectors.Ifc.IfcEntity segment = f.Follow(item);
+            global::Valdelio.Core.Connectors.Ifc.IfcEntity parentCurve = f.Follow(segment?.Arg(2));
+            global::Rhino.Geometry.Curve curve = BuildProfileCurve(f, parentCurve, acc, tol);
             if (!object.Equals(curve, null))
             {
-                list.Add(curve);
+                curves.Add(curve);
             }
         }
-        if (list.Count == 0)
+        if (curves.Count == 0)
         {
             return null;
         }
-        global::Rhino.Geometry.Curve[] array = global::Rhino.Geometry.Curve.JoinCurves(list, tol);
-        if (array == null || array.Length == 0)
+        global::Rhino.Geometry.Curve[] joined = global::Rhino.Geometry.Curve.JoinCurves(curves, tol);
+        if (joined == null || joined.Length == 0)
         {
-            return list[0];
+            return curves[0];
         }
-        return array[0];
+        return joined[0];
     }
 
     private static global::Rhino.Geometry.Curve BuildTrimmedArc(global::Valdelio.Core.Connectors.Ifc.IfcFile f, global::Valdelio.Core.Connectors.Ifc.IfcEntity trimmed, global::Rhino.Geometry.Plane parent)
     {
-        global::Valdelio.Core.Connectors.Ifc.IfcEntity ifcEntity = f.Follow(trimmed.Arg(0));
-        if (object.Equals(ifcEntity, null))
+        global::Valdelio.Core.Connectors.Ifc.IfcEntity basis = f.Follow(trimmed.Arg(0));
+        if (object.Equals(basis, null))
         {
             return null;
         }
-        if (ifcEntity.Type == global::Localization.StringTable.GetString102())
+        if (basis.Type == global::Localization.StringTable.GetString102())
         {
-            global::Rhino.Geometry.Plane placementPlane = ResolvePlane(f, parent, f.Follow(ifcEntity.Arg(0)));
-            double num = Arg(ifcEntity.Arg(1));
-            if (TryAngle2(f, trimmed.Arg(1), placementPlane, num, out var t) && TryAngle2(f, trimmed.Arg(2), placementPlane, num, out var t2))
+            global::Rhino.Geometry.Plane placementPlane = ResolvePlane(f, parent, f.Follow(basis.Arg(0)));
+            double radius = Arg(basis.Arg(1));
+            if (TryAngle2(f, trimmed.Arg(1), placementPlane, radius, out var t) && TryAngle2(f, trimmed.Arg(2), placementPlane, radius, out var t2))
             {
-                bool flag = Bool(trimmed.Arg(3));
-                double a0 = flag ? t : t2;
-                double a1 = flag ? t2 : t;
+                bool keepOrder = Bool(trimmed.Arg(3));
+                double a0 = keepOrder ? t : t2;
+                double a1 = keepOrder ? t2 : t;
                 if (a1 < a0)
                 {
                     a1 += 2.0 * global::System.Math.PI;
                 }
-                global::Rhino.Geometry.Arc arc2 = new global::Rhino.Geometry.Arc(new global::Rhino.Geometry.Circle(placementPlane, num), new global::Rhino.Geometry.Interval(a0, a1));
-                if (arc2.IsValid)
+                global::Rhino.Geometry.Arc arc = new global::Rhino.Geometry.Arc(new global::Rhino.Geometry.Circle(placementPlane, radius), new global::Rhino.Geometry.Interval(a0, a1));
+                if (arc.IsValid)
                 {
-                    return new global::Rhino.Geometry.ArcCurve(arc2);
+                    return new global::Rhino.Geometry.ArcCurve(arc);
                 }
             }
         }
@@ -1055,51 +1055,51 @@ public static class IfcBrepBuilder
             {
                 continue;
             }
-            global::Rhino.Geometry.Point2d point2 = Location2(f.Follow(item));
-            global::Rhino.Geometry.Point3d point3d = basis.PointAt(point2.X, point2.Y);
-            basis.ClosestParameter(point3d, out var s, out var t2);
+            global::Rhino.Geometry.Point2d location = Location2(f.Follow(item));
+            global::Rhino.Geometry.Point3d point = basis.PointAt(location.X, location.Y);
+            basis.ClosestParameter(point, out var s, out var t2);
             t = global::System.Math.Atan2(t2, s);
             return true;
         }
         return false;
     }
 
-    private static global::Rhino.Geometry.Brep BuildBooleanResult(global::Valdelio.Core.Connectors.Ifc.IfcFile f, global::Valdelio.Core.Connectors.Ifc.IfcEntity brep, double tol)
+    private static global::Rhino.Geometry.Brep BuildBooleanResult(global::Valdelio.Core.Connectors.Ifc.IfcFile f, global::Valdelio.Core.Connectors.Ifc.IfcEntity operation, double tol)
     {
-        string text = brep.Arg(0)?.AsText ?? global::Localization.StringTable.GetString104();
-        global::System.Collections.Generic.List<global::Rhino.Geometry.Brep> list = new global::System.Collections.Generic.List<global::Rhino.Geometry.Brep>();
-        CollectBreps(f, f.Follow(brep.Arg(1)), global::Rhino.Geometry.Transform.Identity, list, tol, 0);
-        global::Rhino.Geometry.Brep brep2 = JoinBreps(list);
-        if (object.Equals(brep2, null))
+        string operatorName = operation.Arg(0)?.AsText ?? global::Localization.StringTable.GetString104();
+        global::System.Collections.Generic.List<global::Rhino.Geometry.Brep> firstBreps = new global::System.Collections.Generic.List<global::Rhino.Geometry.Brep>();
+        CollectBreps(f, f.Follow(operation.Arg(1)), global::Rhino.Geometry.Transform.Identity, firstBreps, tol, 0);
+        global::Rhino.Geometry.Brep first = JoinBreps(firstBreps);
+        if (object.Equals(first, null))
         {
             return null;
         }
-        FlipIfInverted(brep2);
-        global::Valdelio.Core.Connectors.Ifc.IfcEntity ifcEntity = f.Follow(brep.Arg(2));
-        if (text.IndexOf(global::Localization.StringTable.GetString105(), global::System.StringComparison.OrdinalIgnoreCase) < 0 && text.IndexOf(global::Localization.StringTable.GetString106(), global::System.StringComparison.OrdinalIgnoreCase) < 0 && !object.Equals(ifcEntity, null) && IsHalfSpace(ifcEntity.Type))
+        FlipIfInverted(first);
+        global::Valdelio.Core.Connectors.Ifc.IfcEntity secondOperand = f.Follow(operation.Arg(2));
+        if (operatorName.IndexOf(global::Localization.StringTable.GetString105(), global::System.StringComparison.OrdinalIgnoreCase) < 0 && operatorName.IndexOf(global::Localization.StringTable.GetString106(), global::System.StringComparison.OrdinalIgnoreCase) < 0 && !object.Equals(secondOperand, null) && IsHalfSpace(secondOperand.Type))
         {
-            return TrimHalfSpace(f, ifcEntity, brep2, tol);
+            return TrimHalfSpace(f, secondOperand, first, tol);
         }
-        global::Rhino.Geometry.Brep brep3 = BuildHalfSpace(f, ifcEntity, brep2.GetBoundingBox(accurate: true), tol);
-        if (object.Equals(brep3, null))
+        global::Rhino.Geometry.Brep second = BuildHalfSpace(f, secondOperand, first.GetBoundingBox(accurate: true), tol);
+        if (object.Equals(second, null))
         {
-            return brep2;
+            return first;
         }
-        FlipIfInverted(brep3);
-        global::Rhino.Geometry.Brep[] array;
-        if (text.IndexOf(global::Localization.StringTable.GetString105(), global::System.StringComparison.OrdinalIgnoreCase) >= 0)
+        FlipIfInverted(second);
+        global::Rhino.Geometry.Brep[] results;
+        if (operatorName.IndexOf(global::Localization.StringTable.GetString105(), global::System.StringComparison.OrdinalIgnoreCase) >= 0)
         {
-            array = global::Rhino.Geometry.Brep.CreateBooleanUnion(new global::Rhino.Geometry.Brep[2] { brep2, brep3 }, tol);
+            results = global::Rhino.Geometry.Brep.CreateBooleanUnion(new global::Rhino.Geometry.Brep[2] { first, second }, tol);
         }
-        else if (text.IndexOf(global::Localization.StringTable.GetString106(), global::System.StringComparison.OrdinalIgnoreCase) >= 0)
+        else if (operatorName.IndexOf(global::Localization.StringTable.GetString106(), global::System.StringComparison.OrdinalIgnoreCase) >= 0)
         {
-            array = global::Rhino.Geometry.Brep.CreateBooleanIntersection(brep2, brep3, tol);
+            results = global::Rhino.Geometry.Brep.CreateBooleanIntersection(first, second, tol);
         }
         else
         {
-            array = global::Rhino.Geometry.Brep.CreateBooleanDifference(brep2, brep3, tol);
+            results = global::Rhino.Geometry.Brep.CreateBooleanDifference(first, second, tol);
         }
-        return JoinBreps((array != null && array.Length != 0) ? new global::System.Collections.Generic.List<global::Rhino.Geometry.Brep>(array) : null) ?? brep2;
+        return JoinBreps((results != null && results.Length != 0) ? new global::System.Collections.Generic.List<global::Rhino.Geometry.Brep>(results) : null) ?? first;
     }
 
     private static void FlipIfInverted(global::Rhino.Geometry.Brep b)
@@ -1123,65 +1123,65 @@ public static class IfcBrepBuilder
         {
             pl.Flip();
         }
-        global::Rhino.Geometry.Brep[] array = body.Trim(pl, tol);
-        if (array == null || array.Length == 0)
+        global::Rhino.Geometry.Brep[] pieces = body.Trim(pl, tol);
+        if (pieces == null || pieces.Length == 0)
         {
             return body;
         }
-        global::System.Collections.Generic.List<global::Rhino.Geometry.Brep> list = new global::System.Collections.Generic.List<global::Rhino.Geometry.Brep>(array.Length);
-        foreach (global::Rhino.Geometry.Brep brep in array)
+        global::System.Collections.Generic.List<global::Rhino.Geometry.Brep> capped = new global::System.Collections.Generic.List<global::Rhino.Geometry.Brep>(pieces.Length);
+        foreach (global::Rhino.Geometry.Brep brep in pieces)
         {
-            list.Add(brep.CapPlanarHoles(tol) ?? brep);
+            capped.Add(brep.CapPlanarHoles(tol) ?? brep);
         }
-        return JoinBreps(list) ?? body;
+        return JoinBreps(capped) ?? body;
     }
 
-    private static global::Rhino.Geometry.Brep BuildHalfSpace(global::Valdelio.Core.Connectors.Ifc.IfcFile f, global::Valdelio.Core.Connectors.Ifc.IfcEntity d, global::Rhino.Geometry.BoundingBox bb, double tol)
+    private static global::Rhino.Geometry.Brep BuildHalfSpace(global::Valdelio.Core.Connectors.Ifc.IfcFile f, global::Valdelio.Core.Connectors.Ifc.IfcEntity operand, global::Rhino.Geometry.BoundingBox bb, double tol)
     {
-        if (object.Equals(d, null))
+        if (object.Equals(operand, null))
         {
             return null;
         }
-        string type = d.Type;
+        string type = operand.Type;
         if (type == global::Localization.StringTable.GetString107() || type == global::Localization.StringTable.GetString108() || type == global::Localization.StringTable.GetString109())
         {
-            return HalfSpace(f, d, bb);
+            return HalfSpace(f, operand, bb);
         }
-        global::System.Collections.Generic.List<global::Rhino.Geometry.Brep> list = new global::System.Collections.Generic.List<global::Rhino.Geometry.Brep>();
-        CollectBreps(f, d, global::Rhino.Geometry.Transform.Identity, list, tol, 0);
-        return JoinBreps(list);
+        global::System.Collections.Generic.List<global::Rhino.Geometry.Brep> breps = new global::System.Collections.Generic.List<global::Rhino.Geometry.Brep>();
+        CollectBreps(f, operand, global::Rhino.Geometry.Transform.Identity, breps, tol, 0);
+        return JoinBreps(breps);
     }
 
     private static global::Rhino.Geometry.Brep HalfSpace(global::Valdelio.Core.Connectors.Ifc.IfcFile f, global::Valdelio.Core.Connectors.Ifc.IfcEntity hs, global::Rhino.Geometry.BoundingBox bb)
     {
         global::Rhino.Geometry.Plane plane = ResolveAxisPlacement(f, f.Follow(f.Follow(hs.Arg(0))?.Arg(0)));
-        bool flag = !Bool(hs.Arg(1));
-        global::Rhino.Geometry.Point3d point3d = (bb.IsValid ? bb.Center : global::Rhino.Geometry.Point3d.Origin);
-        double num = ((bb.IsValid ? bb.Diagonal.Length : 1.0) + plane.Origin.DistanceTo(point3d) + 1.0) * 2.0;
-        global::Rhino.Geometry.Interval zInterval = (flag ? new global::Rhino.Geometry.Interval(0.0 - num, 0.0) : new global::Rhino.Geometry.Interval(0.0, num));
-        return new global::Rhino.Geometry.Box(plane, new global::Rhino.Geometry.Interval(0.0 - num, num), new global::Rhino.Geometry.Interval(0.0 - num, num), zInterval).ToBrep();
+        bool flipped = !Bool(hs.Arg(1));
+        global::Rhino.Geometry.Point3d center = (bb.IsValid ? bb.Center : global::Rhino.Geometry.Point3d.Origin);
+        double size = ((bb.IsValid ? bb.Diagonal.Length : 1.0) + plane.Origin.DistanceTo(center) + 1.0) * 2.0;
+        global::Rhino.Geometry.Interval zInterval = (flipped ? new global::Rhino.Geometry.Interval(0.0 - size, 0.0) : new global::Rhino.Geometry.Interval(0.0, size));
+        return new global::Rhino.Geometry.Box(plane, new global::Rhino.Geometry.Interval(0.0 - size, size), new global::Rhino.Geometry.Interval(0.0 - size, size), zInterval).ToBrep();
     }
 
-    private static global::Rhino.Geometry.Brep JoinBreps(global::System.Collections.Generic.List<global::Rhino.Geometry.Brep> b)
+    private static global::Rhino.Geometry.Brep JoinBreps(global::System.Collections.Generic.List<global::Rhino.Geometry.Brep> breps)
     {
-        if (b == null)
+        if (breps == null)
         {
             return null;
         }
-        global::Rhino.Geometry.Brep brep = new global::Rhino.Geometry.Brep();
-        foreach (global::Rhino.Geometry.Brep item in b)
+        global::Rhino.Geometry.Brep joined = new global::Rhino.Geometry.Brep();
+        foreach (global::Rhino.Geometry.Brep item in breps)
         {
             if (object.Equals(item, null))
             {
                 continue;
             }
-            brep.Append(item);
+            joined.Append(item);
         }
-        if (brep.Faces.Count <= 0)
+        if (joined.Faces.Count <= 0)
         {
             return null;
         }
-        return brep;
+        return joined;
     }
 
     private static global::Rhino.Geometry.Plane ResolveAxisPlacement(global::Valdelio.Core.Connectors.Ifc.IfcFile f, global::Valdelio.Core.Connectors.Ifc.IfcEntity pos)
@@ -1190,16 +1190,16 @@ public static class IfcBrepBuilder
         {
             return global::Rhino.Geometry.Plane.WorldXY;
         }
-        global::Rhino.Geometry.Point3d point3d = Point3(f.Follow(pos.Arg(0)));
-        global::Rhino.Geometry.Vector3d vector3d = Dir3(f, f.Follow(pos.Arg(1)), global::Rhino.Geometry.Vector3d.ZAxis);
-        global::Rhino.Geometry.Vector3d vector3d2 = Dir3(f, f.Follow(pos.Arg(2)), global::Rhino.Geometry.Vector3d.XAxis);
-        vector3d2 -= vector3d * (vector3d2 * vector3d);
-        if (!vector3d2.Unitize())
+        global::Rhino.Geometry.Point3d origin = Point3(f.Follow(pos.Arg(0)));
+        global::Rhino.Geometry.Vector3d zAxis = Dir3(f, f.Follow(pos.Arg(1)), global::Rhino.Geometry.Vector3d.ZAxis);
+        global::Rhino.Geometry.Vector3d xAxis = Dir3(f, f.Follow(pos.Arg(2)), global::Rhino.Geometry.Vector3d.XAxis);
+        xAxis -= zAxis * (xAxis * zAxis);
+        if (!xAxis.Unitize())
         {
-            vector3d2 = Perp(vector3d);
+            xAxis = Perp(zAxis);
         }
-        global::Rhino.Geometry.Vector3d axis = global::Rhino.Geometry.Vector3d.CrossProduct(vector3d, vector3d2);
-        return new global::Rhino.Geometry.Plane(point3d, vector3d2, axis);
+        global::Rhino.Geometry.Vector3d yAxis = global::Rhino.Geometry.Vector3d.CrossProduct(zAxis, xAxis);
+        return new global::Rhino.Geometry.Plane(origin, xAxis, yAxis);
     }
 
     private static global::Rhino.Geometry.Transform AxisPlacementTransform(global::Valdelio.Core.Connectors.Ifc.IfcFile f, global::Valdelio.Core.Connectors.Ifc.IfcEntity pos)
@@ -1213,40 +1213,40 @@ public static class IfcBrepBuilder
         {
             return global::Rhino.Geometry.Transform.Identity;
         }
-        global::Rhino.Geometry.Point3d point3d = Point3(f.Follow(pos.Arg(2)));
-        global::Rhino.Geometry.Vector3d vector3d = Dir3(f, f.Follow(pos.Arg(0)), global::Rhino.Geometry.Vector3d.XAxis);
-        global::Rhino.Geometry.Vector3d vector3d2 = Dir3(f, f.Follow(pos.Arg(4)), global::Rhino.Geometry.Vector3d.ZAxis);
-        vector3d -= vector3d2 * (vector3d * vector3d2);
-        if (!vector3d.Unitize())
+        global::Rhino.Geometry.Point3d origin = Point3(f.Follow(pos.Arg(2)));
+        global::Rhino.Geometry.Vector3d xAxis = Dir3(f, f.Follow(pos.Arg(0)), global::Rhino.Geometry.Vector3d.XAxis);
+        global::Rhino.Geometry.Vector3d zAxis = Dir3(f, f.Follow(pos.Arg(4)), global::Rhino.Geometry.Vector3d.ZAxis);
+        xAxis -= zAxis * (xAxis * zAxis);
+        if (!xAxis.Unitize())
         {
-            vector3d = Perp(vector3d2);
+            xAxis = Perp(zAxis);
         }
-        global::Rhino.Geometry.Vector3d vector3d3 = global::Rhino.Geometry.Vector3d.CrossProduct(vector3d2, vector3d);
-        double valueOrDefault = (pos.Arg(3)?.AsNumber).GetValueOrDefault(1.0);
-        global::Rhino.Geometry.Transform transform = global::Rhino.Geometry.Transform.PlaneToPlane(global::Rhino.Geometry.Plane.WorldXY, new global::Rhino.Geometry.Plane(point3d, vector3d, vector3d3));
-        if (!(global::System.Math.Abs(valueOrDefault - 1.0) > 1E-12))
+        global::Rhino.Geometry.Vector3d yAxis = global::Rhino.Geometry.Vector3d.CrossProduct(zAxis, xAxis);
+        double scale = (pos.Arg(3)?.AsNumber).GetValueOrDefault(1.0);
+        global::Rhino.Geometry.Transform transform = global::Rhino.Geometry.Transform.PlaneToPlane(global::Rhino.Geometry.Plane.WorldXY, new global::Rhino.Geometry.Plane(origin, xAxis, yAxis));
+        if (!(global::System.Math.Abs(scale - 1.0) > 1E-12))
         {
             return transform;
         }
-        return transform * global::Rhino.Geometry.Transform.Scale(global::Rhino.Geometry.Point3d.Origin, valueOrDefault);
+        return transform * global::Rhino.Geometry.Transform.Scale(global::Rhino.Geometry.Point3d.Origin, scale);
     }
 
     private static global::Rhino.Geometry.Transform PlacementTransform(global::Valdelio.Core.Connectors.Ifc.IfcPlacement p)
     {
-        global::Rhino.Geometry.Transform identity = global::Rhino.Geometry.Transform.Identity;
-        identity.M00 = p.X.X;
-        identity.M10 = p.X.Y;
-        identity.M20 = p.X.Z;
-        identity.M01 = p.Y.X;
-        identity.M11 = p.Y.Y;
-        identity.M21 = p.Y.Z;
-        identity.M02 = p.Z.X;
-        identity.M12 = p.Z.Y;
-        identity.M22 = p.Z.Z;
-        identity.M03 = p.Origin.X;
-        identity.M13 = p.Origin.Y;
-        identity.M23 = p.Origin.Z;
-        return identity;
+        global::Rhino.Geometry.Transform transform = global::Rhino.Geometry.Transform.Identity;
+        transform.M00 = p.X.X;
+        transform.M10 = p.X.Y;
+        transform.M20 = p.X.Z;
+        transform.M01 = p.Y.X;
+        transform.M11 = p.Y.Y;
+        transform.M21 = p.Y.Z;
+        transform.M02 = p.Z.X;
+        transform.M12 = p.Z.Y;
+        transform.M22 = p.Z.Z;
+        transform.M03 = p.Origin.X;
+        transform.M13 = p.Origin.Y;
+        transform.M23 = p.Origin.Z;
+        return transform;
     }
 
     private static double Arg(global::Valdelio.Core.Connectors.Ifc.IfcArg a, double def = 0.0)
@@ -1283,40 +1283,40 @@ public static class IfcBrepBuilder
         return new global::Rhino.Geometry.Point2d(((ifcArg.Items.Count > 0) ? ifcArg.Items[0].AsNumber : null) ?? 0.0, ((ifcArg.Items.Count > 1) ? ifcArg.Items[1].AsNumber : null) ?? 0.0);
     }
 
-    private static global::Rhino.Geometry.Vector3d Dir3(global::Valdelio.Core.Connectors.Ifc.IfcFile f, global::Valdelio.Core.Connectors.Ifc.IfcEntity e, global::Rhino.Geometry.Vector3d d)
+    private static global::Rhino.Geometry.Vector3d Dir3(global::Valdelio.Core.Connectors.Ifc.IfcFile f, global::Valdelio.Core.Connectors.Ifc.IfcEntity e, global::Rhino.Geometry.Vector3d fallback)
     {
         global::Valdelio.Core.Connectors.Ifc.IfcArg ifcArg = e?.Arg(0);
         if (object.Equals(ifcArg, null) || ifcArg.Kind != global::Valdelio.Core.Connectors.Ifc.IfcArg.K.List)
         {
-            return d;
+            return fallback;
         }
         global::Rhino.Geometry.Vector3d result = new global::Rhino.Geometry.Vector3d(((ifcArg.Items.Count > 0) ? ifcArg.Items[0].AsNumber : null) ?? 0.0, ((ifcArg.Items.Count > 1) ? ifcArg.Items[1].AsNumber : null) ?? 0.0, ((ifcArg.Items.Count > 2) ? ifcArg.Items[2].AsNumber : null) ?? 0.0);
         if (!result.IsZero)
         {
             return result;
         }
-        return d;
+        return fallback;
     }
 
-    private static global::Rhino.Geometry.Vector3d Dir2(global::Valdelio.Core.Connectors.Ifc.IfcFile f, global::Valdelio.Core.Connectors.Ifc.IfcEntity e, global::Rhino.Geometry.Vector3d d)
+    private static global::Rhino.Geometry.Vector3d Dir2(global::Valdelio.Core.Connectors.Ifc.IfcFile f, global::Valdelio.Core.Connectors.Ifc.IfcEntity e, global::Rhino.Geometry.Vector3d fallback)
     {
         global::Valdelio.Core.Connectors.Ifc.IfcArg ifcArg = e?.Arg(0);
         if (object.Equals(ifcArg, null) || ifcArg.Kind != global::Valdelio.Core.Connectors.Ifc.IfcArg.K.List)
         {
-            return d;
+            return fallback;
         }
         global::Rhino.Geometry.Vector3d result = new global::Rhino.Geometry.Vector3d(((ifcArg.Items.Count > 0) ? ifcArg.Items[0].AsNumber : null) ?? 0.0, ((ifcArg.Items.Count > 1) ? ifcArg.Items[1].AsNumber : null) ?? 0.0, 0.0);
         if (!result.IsZero)
         {
             return result;
         }
-        return d;
+        return fallback;
     }
 
     private static global::Rhino.Geometry.Vector3d Perp(global::Rhino.Geometry.Vector3d v)
     {
-        global::Rhino.Geometry.Vector3d vector3d = ((System.Math.Abs(v.X) < 0.9) ? global::Rhino.Geometry.Vector3d.XAxis : global::Rhino.Geometry.Vector3d.YAxis);
-        global::Rhino.Geometry.Vector3d result = global::Rhino.Geometry.Vector3d.CrossProduct(v, vector3d);
+        global::Rhino.Geometry.Vector3d reference = ((System.Math.Abs(v.X) < 0.9) ? global::Rhino.Geometry.Vector3d.XAxis : global::Rhino.Geometry.Vector3d.YAxis);
+        global::Rhino.Geometry.Vector3d result = global::Rhino.Geometry.Vector3d.CrossProduct(v, reference);
         result.Unitize();
         return result;
     }
