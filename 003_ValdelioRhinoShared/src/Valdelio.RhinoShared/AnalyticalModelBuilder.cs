@@ -311,10 +311,10 @@ namespace Valdelio.RhinoShared
             var xa = new Vector3d(ex.XAxis.X, ex.XAxis.Y, ex.XAxis.Z);
             var ya = new Vector3d(ex.YAxis.X, ex.YAxis.Y, ex.YAxis.Z);
             var ext = new Vector3d(ex.Extrusion.X, ex.Extrusion.Y, ex.Extrusion.Z);
-            var top = org + xa * c.Value.X + ya * c.Value.Y;
-            var bot = top + ext;
-            if (top.DistanceTo(bot) <= 1e-9) return null;
-            return new LineCurve(top, bot);
+            var start = org + xa * c.Value.X + ya * c.Value.Y;
+            var end = start + ext;
+            if (start.DistanceTo(end) <= 1e-9) return null;
+            return new LineCurve(start, end);
         }
 
         /// <summary>Area-weighted centroid of the first loop - the reference line, not the steel's own extent.</summary>
@@ -1098,7 +1098,7 @@ namespace Valdelio.RhinoShared
             return mesh.Faces.Count > 0 ? mesh : null;
         }
 
-        private static void AppendGeometry(AnalyticalElement el, Transform xform)
+        private static void TransformGeometry(AnalyticalElement el, Transform xform)
         {
             el.Area?.Transform(xform);
             el.AreaMesh?.Transform(xform);
@@ -1277,7 +1277,7 @@ namespace Valdelio.RhinoShared
                     double level = Snap(mid, levels, tolerance);
                     var project = Transform.PlanarProjection(new Plane(new Point3d(0, 0, level), Vector3d.ZAxis));
                     var backup = el.Area?.DuplicateBrep();
-                    AppendGeometry(el, project);
+                    TransformGeometry(el, project);
                     if (el.Area != null && !el.Area.IsValid)
                     {
                         el.Area = backup;
@@ -1293,14 +1293,14 @@ namespace Valdelio.RhinoShared
                     if (top - bottom > 1e-6 && height > 1e-6)
                     {
                         double scale = (top - bottom) / height;
-                        AppendGeometry(el, Transform.Scale(new Plane(new Point3d(0, 0, el.ZMin), Vector3d.ZAxis), 1, 1, scale));
+                        TransformGeometry(el, Transform.Scale(new Plane(new Point3d(0, 0, el.ZMin), Vector3d.ZAxis), 1, 1, scale));
                         TranslateGeometry(el, 0, 0, bottom - el.ZMin);
                         el.ZMin = bottom;
                         el.ZMax = top;
                     }
                     else
                     {
-                        double shift = BotSupportMin(el.ZMin - bottom, el.ZMax - top);
+                        double shift = SmallestShift(el.ZMin - bottom, el.ZMax - top);
                         if (shift != 0)
                         {
                             TranslateGeometry(el, 0, 0, -shift);
@@ -1327,7 +1327,7 @@ namespace Valdelio.RhinoShared
                     }
                     if (Math.Abs(startZ - endZ) < 1e-6 && height > 1e-6)
                     {
-                        double shift = BotSupportMin(start.Z - startZ, end.Z - endZ);
+                        double shift = SmallestShift(start.Z - startZ, end.Z - endZ);
                         startZ = start.Z - shift;
                         endZ = end.Z - shift;
                     }
@@ -1410,7 +1410,7 @@ namespace Valdelio.RhinoShared
                 if (!ends.HasA || !ends.HasB || !el.HasArea || ends.A.DistanceTo(ends.B) < 1e-6) continue;
                 if (el.Area == null)
                 {
-                    AppendGeometry(el, TruncatedAlignment(el.PlanA, el.PlanB, ends.A, ends.B));
+                    TransformGeometry(el, TruncatedAlignment(el.PlanA, el.PlanB, ends.A, ends.B));
                     el.PlanA = new Point3d(ends.A.X, ends.A.Y, 0);
                     el.PlanB = new Point3d(ends.B.X, ends.B.Y, 0);
                 }
@@ -1620,7 +1620,7 @@ namespace Valdelio.RhinoShared
                 foreach (var probe in probes)
                 {
                     ends++;
-                    double offset = BotSupportMax(SlabOffsetAt(probe), BeamOffsetAt(probe));
+                    double offset = NearestOffset(SlabOffsetAt(probe), BeamOffsetAt(probe));
                     if (double.IsNaN(offset))
                     {
                         free++;
@@ -1737,14 +1737,14 @@ namespace Valdelio.RhinoShared
             return true;
         }
 
-        private static double BotSupportMax(double a, double b)
+        private static double NearestOffset(double a, double b)
         {
             if (double.IsNaN(a)) return b;
             if (double.IsNaN(b)) return a;
             return Math.Abs(a) <= Math.Abs(b) ? a : b;
         }
 
-        private static double BotSupportMin(double a, double b)
+        private static double SmallestShift(double a, double b)
         {
             if (Math.Abs(a) < 1e-9) return Math.Abs(b) < 1e-9 ? 0 : b;
             if (Math.Abs(b) < 1e-9) return a;
