@@ -101,8 +101,8 @@ public static class CurveExtender
                 continue;
             }
 
-            var safeTarget = ApproachProbe(target, targetExtension);
-            var events = RhinoGeometry.Intersect.Intersection.CurveCurve(probe, safeTarget, tolerance, tolerance);
+            var extendedTarget = ExtendedTarget(target, targetExtension);
+            var events = RhinoGeometry.Intersect.Intersection.CurveCurve(probe, extendedTarget, tolerance, tolerance);
             if (events is null)
             {
                 continue;
@@ -128,7 +128,7 @@ public static class CurveExtender
         return found;
     }
 
-    private static RhinoGeometry.Curve ApproachProbe(RhinoGeometry.Curve curve, double length)
+    private static RhinoGeometry.Curve ExtendedTarget(RhinoGeometry.Curve curve, double length)
     {
         if (length <= 0 || length >= 1e9)
         {
