@@ -372,10 +372,10 @@ public static class SolidGeometryConvert
 
         var polycurve = new PolyCurve();
 
-        for (var fi = 0; fi < n; fi++)
+        for (var i = 0; i < n; i++)
         {
-            var a = vertices![fi];
-            var b = vertices[(fi + 1) % n];
+            var a = vertices![i];
+            var b = vertices[(i + 1) % n];
             var ptA = ProjectVertex(a.U, a.V, origin, xAxis, yAxis);
             var ptB = ProjectVertex(b.U, b.V, origin, xAxis, yAxis);
 
@@ -462,7 +462,7 @@ public static class SolidGeometryConvert
             else if (face.Count > 4)
             {
                 // Larger polygons are triangulated by ear clipping.
-                CreateFanMeshFaces(face, rhinoVertices, meshFaces);
+                CreateEarClippedMeshFaces(face, rhinoVertices, meshFaces);
             }
         }
 
@@ -503,7 +503,7 @@ public static class SolidGeometryConvert
 
         if (!normal.Unitize() || !axis1.Unitize())
         {
-            CreateFanMeshFaces(outerRing, rhinoVertices, meshFaces);
+            CreateEarClippedMeshFaces(outerRing, rhinoVertices, meshFaces);
             return;
         }
 
@@ -519,26 +519,26 @@ public static class SolidGeometryConvert
             );
         }
 
-        var plannerOuter = new List<Valdelio.Core.Meshing.EarClipper.PlanarVertex>(n);
+        var planarOuter = new List<Valdelio.Core.Meshing.EarClipper.PlanarVertex>(n);
         foreach (var idx in outerRing)
-            plannerOuter.Add(ProjectVertex(idx));
+            planarOuter.Add(ProjectVertex(idx));
 
-        var plannerHoles = new List<IReadOnlyList<Valdelio.Core.Meshing.EarClipper.PlanarVertex>>(holes.Count);
+        var planarHoles = new List<IReadOnlyList<Valdelio.Core.Meshing.EarClipper.PlanarVertex>>(holes.Count);
         foreach (var hole in holes)
         {
             var holeCoords = new List<Valdelio.Core.Meshing.EarClipper.PlanarVertex>(hole.Count);
             foreach (var idx in hole)
                 holeCoords.Add(ProjectVertex(idx));
-            plannerHoles.Add(holeCoords);
+            planarHoles.Add(holeCoords);
         }
 
         // Triangulate via the pure library — returns original point indices
         var triangles = Valdelio.Core.Meshing.EarClipper.TriangulateWithHoles(
-            plannerOuter, plannerHoles);
+            planarOuter, planarHoles);
 
         if (triangles.Count == 0)
         {
-            CreateFanMeshFaces(outerRing, rhinoVertices, meshFaces);
+            CreateEarClippedMeshFaces(outerRing, rhinoVertices, meshFaces);
             return;
         }
 
@@ -551,7 +551,7 @@ public static class SolidGeometryConvert
     /// computed local normal, runs ear-clipping, and maps triangles back to original
     /// vertex indices. Falls back to fan triangulation only if the normal is degenerate.
     /// </summary>
-    private static void CreateFanMeshFaces(
+    private static void CreateEarClippedMeshFaces(
         IReadOnlyList<int> ring,
         Point3d[] rhinoVertices,
         List<MeshFace> meshFaces)
@@ -609,9 +609,9 @@ public static class SolidGeometryConvert
 
     public static double IfcTolerance(IfcDeferredGeometry? dg, double? modelTolerance)
     {
-        var fresh = modelTolerance ?? DefaultTolerance;
+        var tolerance = modelTolerance ?? DefaultTolerance;
         if (dg == null || !(dg.Scale > 1e-12))
-            return fresh;
-        return fresh / dg.Scale;
+            return tolerance;
+        return tolerance / dg.Scale;
     }
 }
