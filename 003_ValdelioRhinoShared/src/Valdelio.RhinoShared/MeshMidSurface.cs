@@ -278,7 +278,7 @@ public static class MeshMidSurface
 		}
 
 		Stopwatch boundary = Stopwatch.StartNew();
-		List<List<Point3d>> loops = AlignedLoops(mesh, sideA);
+		List<List<Point3d>> loops = BoundaryLoops(mesh, sideA);
 		MsBoundary += boundary.ElapsedMilliseconds;
 		if (loops.Count == 0)
 			return null;
@@ -467,13 +467,13 @@ public static class MeshMidSurface
 	/// <summary>
 	/// Closed boundary loops of the given faces, walked over the topology edges used by only one of them.
 	/// </summary>
-	private static List<List<Point3d>> AlignedLoops(Mesh mesh, List<int> sideA)
+	private static List<List<Point3d>> BoundaryLoops(Mesh mesh, List<int> faces)
 	{
 		MeshTopologyVertexList topologyVertices = mesh.TopologyVertices;
 		Dictionary<long, int> edgeUseCounts = new();
 		Dictionary<long, (int, int)> edgeEndpoints = new();
 
-		foreach (int fi in sideA)
+		foreach (int fi in faces)
 		{
 			MeshFace f = mesh.Faces[fi];
 			int a = TopologyIndex(f.A);
