@@ -1796,20 +1796,20 @@ public static class SurfaceMeshBuilder
     /// Returns null when the region is not flat or has nothing to embed.
     /// </summary>
     private static PlanarPatch? BuildPlanarPatch(Mesh mesh, MeshTopologyEdgeList topologyEdgeList,
-        MeshTopologyVertexList topologyVertexList, List<int> faceFaceIndices, IReadOnlyList<Curve> curves,
+        MeshTopologyVertexList topologyVertexList, List<int> faceIndices, IReadOnlyList<Curve> curves,
         RTree? curveSpatialIndex, IReadOnlyList<Point3d> points, RTree? pointSpatialIndex,
         double refinement, double grading, double tolerance, bool refineBoundaries,
         Dictionary<(int CurveIndex, double TargetSize), List<Point3d>> sampleCache)
     {
         var normal = Vector3d.Zero;
-        foreach (int faceIndex in faceFaceIndices)
+        foreach (int faceIndex in faceIndices)
             normal += (Vector3d)mesh.FaceNormals[faceIndex];
         if (!normal.Unitize())
             return null;
 
-        var plane = new Plane(mesh.Faces.GetFaceCenter(faceFaceIndices[0]), normal);
+        var plane = new Plane(mesh.Faces.GetFaceCenter(faceIndices[0]), normal);
         var faceVertexIndices = new HashSet<int>();
-        foreach (int faceIndex in faceFaceIndices)
+        foreach (int faceIndex in faceIndices)
         {
             var face = mesh.Faces[faceIndex];
             faceVertexIndices.Add(face.A);
@@ -1840,7 +1840,7 @@ public static class SurfaceMeshBuilder
 
         // median topology edge length of the region
         var faceEdgeIndices = new HashSet<int>();
-        foreach (int faceIndex in faceFaceIndices)
+        foreach (int faceIndex in faceIndices)
             foreach (int edgeIndex in topologyEdgeList.GetEdgesForFace(faceIndex))
                 faceEdgeIndices.Add(edgeIndex);
         var faceEdgeLengths = faceEdgeIndices.Select(i => topologyEdgeList.EdgeLine(i).Length).OrderBy(l => l).ToList();
@@ -1851,7 +1851,7 @@ public static class SurfaceMeshBuilder
             return null;
         double edgeLength = medianEdge / refinement;
 
-        var loops = ExtractBoundaryLoops(mesh, faceFaceIndices, topologyEdgeList, topologyVertexList);
+        var loops = ExtractBoundaryLoops(mesh, faceIndices, topologyEdgeList, topologyVertexList);
         if (loops == null || loops.Count == 0)
             return null;
 
@@ -1864,16 +1864,16 @@ public static class SurfaceMeshBuilder
             curveSamples.Add(samples);
         }
 
-        int quadCount = faceFaceIndices.Count(i => mesh.Faces[i].IsQuad);
+        int quadCount = faceIndices.Count(i => mesh.Faces[i].IsQuad);
         return new PlanarPatch
         {
-            FaceIndices = faceFaceIndices,
+            FaceIndices = faceIndices,
             Plane = plane,
             TargetSize = medianEdge,
             EdgeLength = edgeLength,
             Grading = grading,
             Tolerance = tolerance,
-            Quads = quadCount * 2 > faceFaceIndices.Count,
+            Quads = quadCount * 2 > faceIndices.Count,
             RefineBoundary = refineBoundaries,
             BoundaryLoops = loops,
             CurveSamples = curveSamples,
