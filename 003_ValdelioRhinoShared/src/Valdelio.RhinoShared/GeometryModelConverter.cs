@@ -142,7 +142,7 @@ public static class GeometryModelConverter
         var verts = mesh.Vertices;
         foreach (var face in mesh.Faces)
         {
-            var quad = new List<Vector3>(4)
+            var corners = new List<Vector3>(4)
             {
                 ToVector(verts[face.A]),
                 ToVector(verts[face.B]),
@@ -150,9 +150,9 @@ public static class GeometryModelConverter
             };
 
             if (face.IsQuad)
-                quad.Add(ToVector(verts[face.D]));
+                corners.Add(ToVector(verts[face.D]));
 
-            surfaces.Add(quad);
+            surfaces.Add(corners);
         }
     }
 }
