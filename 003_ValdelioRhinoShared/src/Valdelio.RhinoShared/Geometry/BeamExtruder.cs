@@ -52,10 +52,10 @@ public static class BeamExtruder
         {
             bbox.Union(profile[i].GetBoundingBox(true));
         }
-        Vector3d padShift = JustificationShift(bbox, ca.Justification);
+        Vector3d justificationShift = JustificationShift(bbox, ca.Justification);
 
         Transform ToWorld(Plane plane) =>
-            Transform.PlaneToPlane(Plane.WorldXY, plane) * Transform.Scale(Point3d.Origin, scale) * Transform.Translation(padShift);
+            Transform.PlaneToPlane(Plane.WorldXY, plane) * Transform.Scale(Point3d.Origin, scale) * Transform.Translation(justificationShift);
 
         var breps = new List<Brep>();
         for (int k = 0; k < points.Count - 1; k++)
