@@ -123,8 +123,8 @@ internal static class RevitToRhino
         XYZ baseCenter = cyl.Origin.Add(axis.Multiply(tMin));
         var plane = new Plane(Pt(baseCenter), new Vector3d(axis.X, axis.Y, axis.Z));
         var circle = new Circle(plane, radius * FeetToMm);
-        var cyl2 = new Cylinder(circle, (tMax - tMin) * FeetToMm);
-        return Brep.CreateFromCylinder(cyl2, capBottom: true, capTop: true);
+        var cylinder = new Cylinder(circle, (tMax - tMin) * FeetToMm);
+        return Brep.CreateFromCylinder(cylinder, capBottom: true, capTop: true);
     }
 
     private static Curve? LoopToCurve(CurveLoop loop)
