@@ -175,7 +175,7 @@ public static class IfcBrepBuilder
     {
         global::System.Collections.Generic.List<global::Rhino.Geometry.Brep> breps = new global::System.Collections.Generic.List<global::Rhino.Geometry.Brep>();
         CollectBreps(f, f[itemId], global::Rhino.Geometry.Transform.Identity, breps, (tol > 0.0) ? tol : 0.001, 0);
-        return JoinBreps(breps);
+        return AppendBreps(breps);
     }
 
     /// <summary>
@@ -1069,7 +1069,7 @@ public static class IfcBrepBuilder
         string operatorName = operation.Arg(0)?.AsText ?? global::Localization.StringTable.GetString104();
         global::System.Collections.Generic.List<global::Rhino.Geometry.Brep> firstBreps = new global::System.Collections.Generic.List<global::Rhino.Geometry.Brep>();
         CollectBreps(f, f.Follow(operation.Arg(1)), global::Rhino.Geometry.Transform.Identity, firstBreps, tol, 0);
-        global::Rhino.Geometry.Brep first = JoinBreps(firstBreps);
+        global::Rhino.Geometry.Brep first = AppendBreps(firstBreps);
         if (object.Equals(first, null))
         {
             return null;
@@ -1099,7 +1099,7 @@ public static class IfcBrepBuilder
         {
             results = global::Rhino.Geometry.Brep.CreateBooleanDifference(first, second, tol);
         }
-        return JoinBreps((results != null && results.Length != 0) ? new global::System.Collections.Generic.List<global::Rhino.Geometry.Brep>(results) : null) ?? first;
+        return AppendBreps((results != null && results.Length != 0) ? new global::System.Collections.Generic.List<global::Rhino.Geometry.Brep>(results) : null) ?? first;
     }
 
     private static void FlipIfInverted(global::Rhino.Geometry.Brep b)
@@ -1133,7 +1133,7 @@ public static class IfcBrepBuilder
         {
             capped.Add(brep.CapPlanarHoles(tol) ?? brep);
         }
-        return JoinBreps(capped) ?? body;
+        return AppendBreps(capped) ?? body;
     }
 
     private static global::Rhino.Geometry.Brep BuildHalfSpace(global::Valdelio.Core.Connectors.Ifc.IfcFile f, global::Valdelio.Core.Connectors.Ifc.IfcEntity operand, global::Rhino.Geometry.BoundingBox bb, double tol)
@@ -1149,7 +1149,7 @@ public static class IfcBrepBuilder
         }
         global::System.Collections.Generic.List<global::Rhino.Geometry.Brep> breps = new global::System.Collections.Generic.List<global::Rhino.Geometry.Brep>();
         CollectBreps(f, operand, global::Rhino.Geometry.Transform.Identity, breps, tol, 0);
-        return JoinBreps(breps);
+        return AppendBreps(breps);
     }
 
     private static global::Rhino.Geometry.Brep HalfSpace(global::Valdelio.Core.Connectors.Ifc.IfcFile f, global::Valdelio.Core.Connectors.Ifc.IfcEntity hs, global::Rhino.Geometry.BoundingBox bb)
@@ -1162,26 +1162,26 @@ public static class IfcBrepBuilder
         return new global::Rhino.Geometry.Box(plane, new global::Rhino.Geometry.Interval(0.0 - size, size), new global::Rhino.Geometry.Interval(0.0 - size, size), zInterval).ToBrep();
     }
 
-    private static global::Rhino.Geometry.Brep JoinBreps(global::System.Collections.Generic.List<global::Rhino.Geometry.Brep> breps)
+    private static global::Rhino.Geometry.Brep AppendBreps(global::System.Collections.Generic.List<global::Rhino.Geometry.Brep> breps)
     {
         if (breps == null)
         {
             return null;
         }
-        global::Rhino.Geometry.Brep joined = new global::Rhino.Geometry.Brep();
+        global::Rhino.Geometry.Brep appended = new global::Rhino.Geometry.Brep();
         foreach (global::Rhino.Geometry.Brep item in breps)
         {
             if (object.Equals(item, null))
             {
                 continue;
             }
-            joined.Append(item);
+            appended.Append(item);
         }
-        if (joined.Faces.Count <= 0)
+        if (appended.Faces.Count <= 0)
         {
             return null;
         }
-        return joined;
+        return appended;
     }
 
     private static global::Rhino.Geometry.Plane ResolveAxisPlacement(global::Valdelio.Core.Connectors.Ifc.IfcFile f, global::Valdelio.Core.Connectors.Ifc.IfcEntity pos)
