@@ -115,11 +115,10 @@ public static class MeshMidSurface
 		double[] area = new double[src.Faces.Count];
 		List<Vector3d> normals = new();
 		List<List<Cluster>> clusters = new();
-		double offTol = tol;
 
 		for (int fi = 0; fi < src.Faces.Count; fi++)
 		{
-			Vector3d n = (Vector3d)src.FaceNormals[fi];
+			Vector3d n = src.FaceNormals[fi];
 			double a = FaceArea(src, fi);
 			if (a <= 0 || !n.IsValid || n.IsZero)
 				continue;
@@ -144,7 +143,7 @@ public static class MeshMidSurface
 			List<Cluster> cs = clusters[best];
 			int ci = -1;
 			for (int i = 0; i < cs.Count; i++)
-				if (Math.Abs(cs[i].Offset - offset) <= offTol) { ci = i; break; }
+				if (Math.Abs(cs[i].Offset - offset) <= tol) { ci = i; break; }
 			if (ci < 0)
 			{
 				cs.Add(new Cluster { Offset = offset });
@@ -279,18 +278,16 @@ public static class MeshMidSurface
 		}
 
 		Stopwatch boundary = Stopwatch.StartNew();
-		List<List<Point3d>> loops = AlignedLoops(mesh, sideA);
+		List<List<Point3d>> loops = BoundaryLoops(mesh, sideA);
 		MsBoundary += boundary.ElapsedMilliseconds;
 		if (loops.Count == 0)
 			return null;
-
-		Vector3d up = mid;
 
 		List<Curve> curves = new();
 		foreach (List<Point3d> points in loops)
 		{
 			Polyline loop = new(Decimate(points, tol));
-			loop.Transform(Transform.Translation(up));
+			loop.Transform(Transform.Translation(mid));
 			// Close loops that come back open.
 			if (!loop.IsClosed && loop.Count > 2)
 				loop.Add(loop[0]);
@@ -455,7 +452,7 @@ public static class MeshMidSurface
 		Point3f a = mesh.Vertices[f.A];
 		Point3f b = mesh.Vertices[f.B];
 		Point3f c = mesh.Vertices[f.C];
-		return Vector3d.CrossProduct((Vector3d)(b - a), (Vector3d)(c - a)).Length * 0.5;
+		return Vector3d.CrossProduct(b - a, c - a).Length * 0.5;
 	}
 
 	private static double FaceOffset(Mesh mesh, int fi, Vector3d n)
@@ -470,13 +467,13 @@ public static class MeshMidSurface
 	/// <summary>
 	/// Closed boundary loops of the given faces, walked over the topology edges used by only one of them.
 	/// </summary>
-	private static List<List<Point3d>> AlignedLoops(Mesh mesh, List<int> sideA)
+	private static List<List<Point3d>> BoundaryLoops(Mesh mesh, List<int> faces)
 	{
 		MeshTopologyVertexList topologyVertices = mesh.TopologyVertices;
 		Dictionary<long, int> edgeUseCounts = new();
 		Dictionary<long, (int, int)> edgeEndpoints = new();
 
-		foreach (int fi in sideA)
+		foreach (int fi in faces)
 		{
 			MeshFace f = mesh.Faces[fi];
 			int a = TopologyIndex(f.A);
