@@ -33,17 +33,17 @@ public sealed class GH_Support : GH_ValdelioComponent
     /// <summary>
     /// Index of the symbol output parameter
     /// </summary>
-    private int OutputSymbolBrep;
+    private int OutputSymbolIndex;
 
     /// <summary>
     /// True when the DoF inputs are hidden
     /// </summary>
-    private bool m_enable_spring_dir;
+    private bool m_hideDofInputs;
 
     /// <summary>
     /// True when the symbol size inputs are hidden
     /// </summary>
-    private bool m_enable_spring_stiffness;
+    private bool m_hideSymbolInputs;
 
     /// <summary>
     /// Array to store translation DoF state
@@ -58,7 +58,7 @@ public sealed class GH_Support : GH_ValdelioComponent
     /// <summary>
     /// True when the spring vector inputs are hidden
     /// </summary>
-    private bool m_displayVectorsInOutput = true;
+    private bool m_hideSpringVectorInputs = true;
 
     public GH_Support()
       : base(StringTable.TextValue44(), StringTable.TextValue44(), StringTable.LookupString1146(), StringTable.LookupString996())
@@ -104,7 +104,7 @@ public sealed class GH_Support : GH_ValdelioComponent
             (StringTable.TextValue90(), true,  0), (StringTable.TextValue91(), true,  1), (StringTable.TextValue92(), true, 2)
         ];
 
-    private static readonly (string name, string nick, string desc, double fallback)[] s_springParams =
+    private static readonly (string name, string nick, string desc, double fallback)[] s_symbolParams =
         [
             (StringTable.LookupString1167(), StringTable.LookupString1172(), StringTable.LookupString1173(), 1.0),
             (StringTable.LookupString1168(), StringTable.LookupString1174(), StringTable.LookupString1175(), 0.6)
@@ -125,7 +125,7 @@ public sealed class GH_Support : GH_ValdelioComponent
             pManager[idx].Optional = true;
         }
         pManager.AddPlaneParameter(StringTable.CachedText672(), StringTable.LookupString1157(), StringTable.LookupString1158(), GH_ParamAccess.item, Plane.WorldXY);
-        foreach (var (name, nick, desc, fallback) in s_springParams)
+        foreach (var (name, nick, desc, fallback) in s_symbolParams)
         {
             int idx = pManager.AddNumberParameter(name, nick, desc, GH_ParamAccess.item, fallback);
             pManager[idx].Optional = true;
@@ -143,42 +143,42 @@ public sealed class GH_Support : GH_ValdelioComponent
     protected override void RegisterOutputParams(GH_OutputParamManager pManager)
     {
         OutputSupportIndex = pManager.AddGenericParameter(StringTable.TextValue44(), StringTable.LookupString1159(), StringTable.LookupString1160(), GH_ParamAccess.item);
-        OutputSymbolBrep = pManager.AddBrepParameter(StringTable.TextValue81(), StringTable.LookupString1143(), StringTable.LookupString1161(), GH_ParamAccess.list);
+        OutputSymbolIndex = pManager.AddBrepParameter(StringTable.TextValue81(), StringTable.LookupString1143(), StringTable.LookupString1161(), GH_ParamAccess.list);
     }
 
     /// <inheritdoc />
     protected override void AppendAdditionalComponentMenuItems(System.Windows.Forms.ToolStripDropDown menu)
     {
         base.AppendAdditionalComponentMenuItems(menu);
-        Menu_AppendItem(menu, StringTable.LookupString1162(), Menu_ToggleSpringDirOutputParam, true, m_enable_spring_dir);
-        Menu_AppendItem(menu, StringTable.LookupString1163(), Menu_ToggleSpringOutputParam, true, m_enable_spring_stiffness);
+        Menu_AppendItem(menu, StringTable.LookupString1162(), Menu_ToggleDofInputs, true, m_hideDofInputs);
+        Menu_AppendItem(menu, StringTable.LookupString1163(), Menu_ToggleSymbolInputs, true, m_hideSymbolInputs);
 
-        Menu_AppendItem(menu, StringTable.LookupString1164(), Menu_ToggleLocalAxisOutputParam, true, m_displayVectorsInOutput);
+        Menu_AppendItem(menu, StringTable.LookupString1164(), Menu_ToggleSpringVectorInputs, true, m_hideSpringVectorInputs);
     }
 
-    private void Menu_ToggleLocalAxisOutputParam(object sender, System.EventArgs e)
+    private void Menu_ToggleSpringVectorInputs(object sender, System.EventArgs e)
     {
         RecordUndoEvent(StringTable.LookupString1164());
-        m_displayVectorsInOutput = !m_displayVectorsInOutput;
-        UpdateVectorsParams();
+        m_hideSpringVectorInputs = !m_hideSpringVectorInputs;
+        UpdateSpringVectorInputs();
         ExpireSolution(true);
     }
 
-    private void UpdateVectorsParams()
+    private void UpdateSpringVectorInputs()
     {
         bool params_already_exists = Params.Input.Any(a => a.Name == s_springVectorParams[0].name);
 
-        if (m_displayVectorsInOutput && params_already_exists)
+        if (m_hideSpringVectorInputs && params_already_exists)
         {
             foreach (var vp in s_springVectorParams)
             {
-                var yp = Params.Input.FirstOrDefault(a => a.Name == vp.name);
-                if (yp is not null)
-                    Params.UnregisterInputParameter(yp);
+                var existing = Params.Input.FirstOrDefault(a => a.Name == vp.name);
+                if (existing is not null)
+                    Params.UnregisterInputParameter(existing);
             }
             Params.OnParametersChanged();
         }
-        else if (!m_displayVectorsInOutput && !params_already_exists)
+        else if (!m_hideSpringVectorInputs && !params_already_exists)
         {
             foreach (var vp in s_springVectorParams)
             {
@@ -196,30 +196,30 @@ public sealed class GH_Support : GH_ValdelioComponent
         }
     }
 
-private void Menu_ToggleSpringDirOutputParam(object sender, System.EventArgs e)
+private void Menu_ToggleDofInputs(object sender, System.EventArgs e)
     {
         RecordUndoEvent(StringTable.LookupString1162());
-        m_enable_spring_dir = !m_enable_spring_dir;
-        UpdateSpringVectorsInputParams();
+        m_hideDofInputs = !m_hideDofInputs;
+        UpdateDofInputs();
         ExpireSolution(true);
     }
 
-    private void UpdateSpringVectorsInputParams()
+    private void UpdateDofInputs()
     {
         bool params_already_exists = Params.Input.Any(a => a.Name == s_dofParams[0].name);
 
-        if (m_enable_spring_dir && params_already_exists)
+        if (m_hideDofInputs && params_already_exists)
         {
             foreach (var (name, _, _) in s_dofParams)
             {
-                var yp = Params.Input.FirstOrDefault(a => a.Name == name);
-                if (yp != null)
-                    Params.UnregisterInputParameter(yp);
+                var existing = Params.Input.FirstOrDefault(a => a.Name == name);
+                if (existing != null)
+                    Params.UnregisterInputParameter(existing);
             }
 
             Params.OnParametersChanged();
         }
-        else if (!m_enable_spring_dir && !params_already_exists)
+        else if (!m_hideDofInputs && !params_already_exists)
         {
             int key = Params.Input.FindIndex(a => a.Name == StringTable.TextValue45()) + 1;
             foreach (var (name, rotation, axis) in s_dofParams)
@@ -239,32 +239,32 @@ private void Menu_ToggleSpringDirOutputParam(object sender, System.EventArgs e)
         }
     }
 
-    private void Menu_ToggleSpringOutputParam(object sender, System.EventArgs e)
+    private void Menu_ToggleSymbolInputs(object sender, System.EventArgs e)
     {
         RecordUndoEvent(StringTable.LookupString1163());
-        m_enable_spring_stiffness = !m_enable_spring_stiffness;
-        UpdateSpringStiffnessInputParams();
+        m_hideSymbolInputs = !m_hideSymbolInputs;
+        UpdateSymbolInputs();
         ExpireSolution(true);
     }
 
-    private void UpdateSpringStiffnessInputParams()
+    private void UpdateSymbolInputs()
     {
-        bool params_already_exists = Params.Input.Any(a => a.Name == s_springParams[0].name);
+        bool params_already_exists = Params.Input.Any(a => a.Name == s_symbolParams[0].name);
 
-        if (m_enable_spring_stiffness && params_already_exists)
+        if (m_hideSymbolInputs && params_already_exists)
         {
-            foreach (var sp in s_springParams)
+            foreach (var sp in s_symbolParams)
             {
-                var yp = Params.Input.FirstOrDefault(a => a.Name == sp.name);
-                if (yp != null)
-                    Params.UnregisterInputParameter(yp);
+                var existing = Params.Input.FirstOrDefault(a => a.Name == sp.name);
+                if (existing != null)
+                    Params.UnregisterInputParameter(existing);
             }
 
             Params.OnParametersChanged();
         }
-        else if (!m_enable_spring_stiffness && !params_already_exists)
+        else if (!m_hideSymbolInputs && !params_already_exists)
         {
-            foreach (var (name, nick, desc, fallback) in s_springParams)
+            foreach (var (name, nick, desc, fallback) in s_symbolParams)
             {
                 var parameter = new Param_Number
                 {
@@ -320,22 +320,22 @@ private void Menu_ToggleSpringDirOutputParam(object sender, System.EventArgs e)
             Rx = m_rotation[0],    Ry = m_rotation[1],    Rz = m_rotation[2],
         };
 
-        if (!m_displayVectorsInOutput)
+        if (!m_hideSpringVectorInputs)
         {
-            var delta_dir = Vector3d.Zero;
-            if (Params.Input.Any(a => a.Name == StringTable.LookupString1165()) && da.GetData(StringTable.LookupString1165(), ref delta_dir))
+            var translationStiffness = Vector3d.Zero;
+            if (Params.Input.Any(a => a.Name == StringTable.LookupString1165()) && da.GetData(StringTable.LookupString1165(), ref translationStiffness))
             {
-                support.Kx = delta_dir.X;
-                support.Ky = delta_dir.Y;
-                support.Kz = delta_dir.Z;
+                support.Kx = translationStiffness.X;
+                support.Ky = translationStiffness.Y;
+                support.Kz = translationStiffness.Z;
             }
 
-            var delta_dir_rot = Vector3d.Zero;
-            if (Params.Input.Any(a => a.Name == StringTable.LookupString1166()) && da.GetData(StringTable.LookupString1166(), ref delta_dir_rot))
+            var rotationStiffness = Vector3d.Zero;
+            if (Params.Input.Any(a => a.Name == StringTable.LookupString1166()) && da.GetData(StringTable.LookupString1166(), ref rotationStiffness))
             {
-                support.Krx = delta_dir_rot.X;
-                support.Kry = delta_dir_rot.Y;
-                support.Krz = delta_dir_rot.Z;
+                support.Krx = rotationStiffness.X;
+                support.Kry = rotationStiffness.Y;
+                support.Krz = rotationStiffness.Z;
             }
         }
 
@@ -353,22 +353,22 @@ private void Menu_ToggleSpringDirOutputParam(object sender, System.EventArgs e)
         // Draw symbol
         var colorRhino = ColorConvert.ToRhinoOrDefault(support_point.Color);
 
-        if (m_enable_spring_stiffness)
+        if (m_hideSymbolInputs)
         {
-            da.SetDataList(OutputSymbolBrep, new List<Brep>());
+            da.SetDataList(OutputSymbolIndex, new List<Brep>());
         }
         else
         {
             double size = 1;
-            double gap = 0.6;
+            double boxSize = 0.6;
             da.GetData(StringTable.LookupString1167(), ref size);
-            da.GetData(StringTable.LookupString1168(), ref gap);
+            da.GetData(StringTable.LookupString1168(), ref boxSize);
 
             var position = node.Value.Position;
             var symbols = SupportSymbolBuilder.Build(
                 new Point3d(position.X, position.Y, position.Z), plane,
-                m_translation, m_rotation, size, gap);
-            da.SetDataList(OutputSymbolBrep, symbols);
+                m_translation, m_rotation, size, boxSize);
+            da.SetDataList(OutputSymbolIndex, symbols);
             foreach (var brep in symbols)
                 AddPreview(brep, colorRhino);
         }
@@ -381,9 +381,9 @@ private void Menu_ToggleSpringDirOutputParam(object sender, System.EventArgs e)
     /// <returns>True on success; false on failure.</returns>
     public override bool Write(GH_IO.Serialization.GH_IWriter writer)
     {
-        writer.SetBoolean(StringTable.LookupString1169(), m_enable_spring_dir);
-        writer.SetBoolean(StringTable.LookupString1170(), m_enable_spring_stiffness);
-        writer.SetBoolean(StringTable.LookupString1171(), m_displayVectorsInOutput);
+        writer.SetBoolean(StringTable.LookupString1169(), m_hideDofInputs);
+        writer.SetBoolean(StringTable.LookupString1170(), m_hideSymbolInputs);
+        writer.SetBoolean(StringTable.LookupString1171(), m_hideSpringVectorInputs);
         for (int i = 0; i < 3; ++i)
         {
             writer.SetBoolean(StringTable.CachedText401() + $"{i}", m_translation[i]);
@@ -399,16 +399,16 @@ private void Menu_ToggleSpringDirOutputParam(object sender, System.EventArgs e)
     /// <returns>True on success; false on failure.</returns>
     public override bool Read(GH_IO.Serialization.GH_IReader reader)
     {
-        m_enable_spring_dir = false;
+        m_hideDofInputs = false;
         if (reader.ItemExists(StringTable.LookupString1169()))
-            m_enable_spring_dir = reader.GetBoolean(StringTable.LookupString1169());
+            m_hideDofInputs = reader.GetBoolean(StringTable.LookupString1169());
 
-        m_enable_spring_stiffness = false;
+        m_hideSymbolInputs = false;
         if (reader.ItemExists(StringTable.LookupString1170()))
-            m_enable_spring_stiffness = reader.GetBoolean(StringTable.LookupString1170());
-        m_displayVectorsInOutput = true;
+            m_hideSymbolInputs = reader.GetBoolean(StringTable.LookupString1170());
+        m_hideSpringVectorInputs = true;
         if (reader.ItemExists(StringTable.LookupString1171()))
-            m_displayVectorsInOutput = reader.GetBoolean(StringTable.LookupString1171());
+            m_hideSpringVectorInputs = reader.GetBoolean(StringTable.LookupString1171());
 
         for (int i = 0; i < 3; ++i)
         {
@@ -421,9 +421,9 @@ private void Menu_ToggleSpringDirOutputParam(object sender, System.EventArgs e)
 
         bool flag = base.Read(reader);
 
-        if (m_enable_spring_dir) UpdateSpringVectorsInputParams();
-        if (m_enable_spring_stiffness) UpdateSpringStiffnessInputParams();
-        if (!m_displayVectorsInOutput) UpdateVectorsParams();
+        if (m_hideDofInputs) UpdateDofInputs();
+        if (m_hideSymbolInputs) UpdateSymbolInputs();
+        if (!m_hideSpringVectorInputs) UpdateSpringVectorInputs();
         return flag;
     }
 }
