@@ -44,12 +44,12 @@ internal static class ComponentStrings
     public const string LoadEnd = "End Load";
     public const string LoadEndNickname = "Qe";
     public const string LoadEndDescription = "Force per length at the end of the loaded part, as a vector; the start load when empty (a uniform load)";
-    public const string StartMagnitudeName = "Start Position";
-    public const string StartMagnitudeNickname = "t0";
-    public const string StartMagnitudeDescription = "Relative position along the beam where the load starts (0 = start of the beam, 1 = end)";
-    public const string EndMagnitudeName = "End Position";
-    public const string EndMangitudeNickname = "t1";
-    public const string EndMagnitudeDescription = "Relative position along the beam where the load ends (0 = start of the beam, 1 = end)";
+    public const string StartPositionName = "Start Position";
+    public const string StartPositionNickname = "t0";
+    public const string StartPositionDescription = "Relative position along the beam where the load starts (0 = start of the beam, 1 = end)";
+    public const string EndPositionName = "End Position";
+    public const string EndPositionNickname = "t1";
+    public const string EndPositionDescription = "Relative position along the beam where the load ends (0 = start of the beam, 1 = end)";
 
     public const string LoadPatchName = "Load Patch";
     public const string LoadPatchNickname = "Patch";

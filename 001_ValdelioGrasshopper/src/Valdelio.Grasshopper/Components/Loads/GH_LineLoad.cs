@@ -25,11 +25,11 @@ public sealed class GH_LineLoad : GH_ValdelioDropDownComponent
     private const int LoadAxesDropdown = 0;
 
     private int _forLoadCase;
-    private int _forStart;
-    private int _forEnd;
+    private int _forStartLoad;
+    private int _forEndLoad;
     private int _forLoadAxes;
-    private int _forMagnitudeStart;
-    private int _forMagnitudeEnd;
+    private int _forStartPosition;
+    private int _forEndPosition;
 
     /// <summary>Number of display divisions; defaults to 1.</summary>
     private int _displayDivisions = 1;
@@ -88,21 +88,21 @@ public sealed class GH_LineLoad : GH_ValdelioDropDownComponent
     {
         _forLoadCase = pManager.AddGenericParameter(ComponentStrings.LoadCaseParamName,
             ComponentStrings.LoadCaseNickname, ComponentStrings.LoadCaseDescription, GH_ParamAccess.item);
-        _forStart = pManager.AddVectorParameter(ComponentStrings.LoadStart, ComponentStrings.LoadStartNickname,
+        _forStartLoad = pManager.AddVectorParameter(ComponentStrings.LoadStart, ComponentStrings.LoadStartNickname,
             ComponentStrings.LoadStartDescription, GH_ParamAccess.item, Vector3d.Zero);
-        _forEnd = pManager.AddVectorParameter(ComponentStrings.LoadEnd, ComponentStrings.LoadEndNickname,
+        _forEndLoad = pManager.AddVectorParameter(ComponentStrings.LoadEnd, ComponentStrings.LoadEndNickname,
             ComponentStrings.LoadEndDescription, GH_ParamAccess.item);
-        _forMagnitudeStart = pManager.AddNumberParameter(ComponentStrings.StartMagnitudeName,
-            ComponentStrings.StartMagnitudeNickname, ComponentStrings.StartMagnitudeDescription,
+        _forStartPosition = pManager.AddNumberParameter(ComponentStrings.StartPositionName,
+            ComponentStrings.StartPositionNickname, ComponentStrings.StartPositionDescription,
             GH_ParamAccess.item, 0.0);
-        _forMagnitudeEnd = pManager.AddNumberParameter(ComponentStrings.EndMagnitudeName,
-            ComponentStrings.EndMangitudeNickname, ComponentStrings.EndMagnitudeDescription,
+        _forEndPosition = pManager.AddNumberParameter(ComponentStrings.EndPositionName,
+            ComponentStrings.EndPositionNickname, ComponentStrings.EndPositionDescription,
             GH_ParamAccess.item, 1.0);
         _forLoadAxes = pManager.AddIntegerParameter(ComponentStrings.LoadAxesParamName,
             ComponentStrings.LoadAxesParamNickname, ComponentStrings.LoadAxesParamDescription, GH_ParamAccess.item);
 
         pManager[_forLoadCase].Optional = true;
-        pManager[_forEnd].Optional = true;
+        pManager[_forEndLoad].Optional = true;
         pManager[_forLoadAxes].Optional = true;
     }
 
@@ -117,14 +117,14 @@ public sealed class GH_LineLoad : GH_ValdelioDropDownComponent
         LoadCase loadCase = LoadCaseParameterHelper.GetLoadCase(da, _forLoadCase);
 
         Vector3d start = Vector3d.Zero;
-        da.GetData(_forStart, ref start);
+        da.GetData(_forStartLoad, ref start);
         Vector3d end = start;
-        da.GetData(_forEnd, ref end);
+        da.GetData(_forEndLoad, ref end);
 
-        double startMag = 0.0;
-        double endMag = 1.0;
-        da.GetData(_forMagnitudeStart, ref startMag);
-        da.GetData(_forMagnitudeEnd, ref endMag);
+        double startPosition = 0.0;
+        double endPosition = 1.0;
+        da.GetData(_forStartPosition, ref startPosition);
+        da.GetData(_forEndPosition, ref endPosition);
 
         ReadDropdownOverride(da, _forLoadAxes, LoadAxesDropdown);
         var axes = GetDropdownSelectedIndex(LoadAxesDropdown) == 0 ? LoadAxes.Local : LoadAxes.Global;
@@ -132,8 +132,8 @@ public sealed class GH_LineLoad : GH_ValdelioDropDownComponent
         var load = new LineLoad(loadCase,
             new Vector3(start.X, start.Y, start.Z),
             new Vector3(end.X, end.Y, end.Z),
-            startMag,
-            endMag,
+            startPosition,
+            endPosition,
             axes)
         {
             DisplayDivisions = Math.Max(1, _displayDivisions)
