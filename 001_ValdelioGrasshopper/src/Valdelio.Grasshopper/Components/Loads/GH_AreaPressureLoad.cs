@@ -31,10 +31,10 @@ namespace Valdelio.Grasshopper.Components.Loads
         protected override void SolveInstance(IGH_DataAccess da)
         {
             LoadCase loadCase = LoadCaseParameterHelper.GetLoadCase(da, 0);
-            double arealoadFactor = 0.0;
-            da.GetData(1, ref arealoadFactor);
+            double pressure = 0.0;
+            da.GetData(1, ref pressure);
 
-            Load load = new AreaPressureLoad(loadCase, arealoadFactor);
+            Load load = new AreaPressureLoad(loadCase, pressure);
 
             da.SetData(0, new GH_Load(load));
         }

@@ -10,7 +10,7 @@ namespace Valdelio.Grasshopper.Components.Loads
     public sealed class GH_CodeLoadCombinations : GH_ValdelioDropDownComponent
     {
         private int loadCasesIndex;
-        private int strictResultantIndex;
+        private int includeSlsIndex;
         private int combinationsOutputIndex;
         private int idsOutputIndex;
         private int tableOutputIndex;
@@ -75,7 +75,7 @@ namespace Valdelio.Grasshopper.Components.Loads
         protected override void RegisterInputParams(GH_InputParamManager pManager)
         {
             loadCasesIndex = pManager.AddGenericParameter(StringLiterals.LoadCases, StringLiterals.LoadCasesAcronym, StringLiterals.LoadCasesInputDescription, GH_ParamAccess.list);
-            strictResultantIndex = pManager.AddBooleanParameter(StringLiterals.StrictResultant, StringLiterals.StrictResultantAcronym, StringLiterals.StrictResultantInputDescription, GH_ParamAccess.item, false);
+            includeSlsIndex = pManager.AddBooleanParameter(StringLiterals.StrictResultant, StringLiterals.StrictResultantAcronym, StringLiterals.StrictResultantInputDescription, GH_ParamAccess.item, false);
         }
 
         protected override void RegisterOutputParams(GH_OutputParamManager pManager)
@@ -97,14 +97,14 @@ namespace Valdelio.Grasshopper.Components.Loads
                 return;
             }
 
-            var strictResultant = false;
-            da.GetData(strictResultantIndex, ref strictResultant);
+            var includeSls = false;
+            da.GetData(includeSlsIndex, ref includeSls);
 
             IReadOnlyList<LoadCombination> combinations = LoadCombinationGenerator.Generate(
                 GetDesignCode(SelectedItems[0]),
                 SelectedItems[1],
                 loadCases,
-                includeSls: strictResultant);
+                includeSls: includeSls);
             LoadConverters.SetLoadOutputs(da, combinationsOutputIndex, idsOutputIndex, tableOutputIndex, loadCases, combinations);
             Message = $"{combinations.Count} {StringLiterals.LoadCombinationsGenerated}";
         }

@@ -18,9 +18,9 @@ namespace Valdelio.Grasshopper.Components.Loads
         private int trxIndex;
         private int tryIndex;
         private int trzIndex;
-        private int mxxIndex;
-        private int myyIndex;
-        private int mzzIndex;
+        private int rxIndex;
+        private int ryIndex;
+        private int rzIndex;
         private int kxIndex;
         private int kyIndex;
         private int kzIndex;
@@ -50,9 +50,9 @@ namespace Valdelio.Grasshopper.Components.Loads
             trxIndex = pManager.AddBooleanParameter(StringLiterals.Tx, StringLiterals.Tx, StringLiterals.TranslationSupportOutputDescription, GH_ParamAccess.item);
             tryIndex = pManager.AddBooleanParameter(StringLiterals.Ty, StringLiterals.Ty, StringLiterals.TranslationSupportOutputDescription, GH_ParamAccess.item);
             trzIndex = pManager.AddBooleanParameter(StringLiterals.Tz, StringLiterals.Tz, StringLiterals.TranslationSupportOutputDescription, GH_ParamAccess.item);
-            mxxIndex = pManager.AddBooleanParameter(StringLiterals.Rx, StringLiterals.Rx, StringLiterals.RotationSupportOutputDescription, GH_ParamAccess.item);
-            myyIndex = pManager.AddBooleanParameter(StringLiterals.Ry, StringLiterals.Ry, StringLiterals.RotationSupportOutputDescription, GH_ParamAccess.item);
-            mzzIndex = pManager.AddBooleanParameter(StringLiterals.Rz, StringLiterals.Rz, StringLiterals.RotationSupportOutputDescription, GH_ParamAccess.item);
+            rxIndex = pManager.AddBooleanParameter(StringLiterals.Rx, StringLiterals.Rx, StringLiterals.RotationSupportOutputDescription, GH_ParamAccess.item);
+            ryIndex = pManager.AddBooleanParameter(StringLiterals.Ry, StringLiterals.Ry, StringLiterals.RotationSupportOutputDescription, GH_ParamAccess.item);
+            rzIndex = pManager.AddBooleanParameter(StringLiterals.Rz, StringLiterals.Rz, StringLiterals.RotationSupportOutputDescription, GH_ParamAccess.item);
             kxIndex = pManager.AddNumberParameter(StringLiterals.Kx, StringLiterals.Kx, StringLiterals.KxSupportOutputDescription, GH_ParamAccess.item);
             kyIndex = pManager.AddNumberParameter(StringLiterals.Ky, StringLiterals.Ky, StringLiterals.KySupportOutputDescription, GH_ParamAccess.item);
             kzIndex = pManager.AddNumberParameter(StringLiterals.Kz, StringLiterals.Kz, StringLiterals.KzSupportOutputDescription, GH_ParamAccess.item);
@@ -77,9 +77,9 @@ namespace Valdelio.Grasshopper.Components.Loads
             da.SetData(trxIndex, property.Tx);
             da.SetData(tryIndex, property.Ty);
             da.SetData(trzIndex, property.Tz);
-            da.SetData(mxxIndex, property.Rx);
-            da.SetData(myyIndex, property.Ry);
-            da.SetData(mzzIndex, property.Rz);
+            da.SetData(rxIndex, property.Rx);
+            da.SetData(ryIndex, property.Ry);
+            da.SetData(rzIndex, property.Rz);
             da.SetData(kxIndex, property.Kx);
             da.SetData(kyIndex, property.Ky);
             da.SetData(kzIndex, property.Kz);
