@@ -139,8 +139,8 @@ public sealed class GH_LevelPlacementAudit : GH_ValdelioComponent
 
         LevelPlacementAudit.Result result = LevelPlacementAudit.Analyze(geometry, 0.0, tolerance);
 
-        var report = new List<string> { StringTable.LookupString833() };
-        report.AddRange(result.Table.Select(row =>
+        var heightTable = new List<string> { StringTable.LookupString833() };
+        heightTable.AddRange(result.Table.Select(row =>
         {
             string levels = row.Levels.Count > 0
                 ? string.Join(StringTable.TextValue226(), row.Levels)
@@ -154,7 +154,7 @@ public sealed class GH_LevelPlacementAudit : GH_ValdelioComponent
             .ToList();
         var offsetValues = result.Offsets.Select(item => item.MaxOffset).ToList();
 
-        da.SetDataList(_indexOutHeights, report);
+        da.SetDataList(_indexOutHeights, heightTable);
         da.SetDataList(_indexOutOffsets, offsets);
         da.SetDataList(_indexOutOffsetValues, offsetValues);
         da.SetData(

@@ -174,10 +174,10 @@ namespace Valdelio.Grasshopper.Components.Model
             {
                 DeserializeEntries(transcript);
             }
-            string session = string.Empty;
-            if (reader.TryGetString(StringTable.LookupString861(), ref session))
+            string history = string.Empty;
+            if (reader.TryGetString(StringTable.LookupString861(), ref history))
             {
-                this.session.ImportHistory(session);
+                session.ImportHistory(history);
             }
             printedCount = 0;
             return base.Read(reader);
@@ -773,15 +773,15 @@ namespace Valdelio.Grasshopper.Components.Model
             GH_DocumentObject.Menu_AppendSeparator(menu);
             GH_DocumentObject.Menu_AppendItem(menu,
                 StringTable.LookupString926() + chatPanelHeight.ToString(StringTable.TextValue137()) + StringTable.CachedText646(),
-                (s, a) => SetTabDimension(StringTable.LookupString974(), ref chatPanelHeight, 160.0));
+                (s, a) => SetPanelDimension(StringTable.LookupString974(), ref chatPanelHeight, 160.0));
             GH_DocumentObject.Menu_AppendItem(menu,
                 StringTable.LookupString927() + chatPanelWidth.ToString(StringTable.TextValue137()) + StringTable.CachedText646(),
-                (s, a) => SetTabDimension(StringTable.LookupString975(), ref chatPanelWidth, 280.0));
+                (s, a) => SetPanelDimension(StringTable.LookupString975(), ref chatPanelWidth, 280.0));
             GH_DocumentObject.Menu_AppendSeparator(menu);
             GH_DocumentObject.Menu_AppendItem(menu, StringTable.LookupString928(), OnClear);
         }
 
-        void SetTabDimension(string title, ref double stored, double minimum)
+        void SetPanelDimension(string title, ref double stored, double minimum)
         {
             double value = stored;
             if (Rhino.UI.Dialogs.ShowNumberBox(StringTable.TextValue249(),
