@@ -19,22 +19,22 @@ namespace Valdelio.Grasshopper.Components.Properties;
 
 public sealed class GH_DeconstructBeam : GH_ValdelioComponent
 {
-    private int InputIndex;
-    private int InputId;
-    private int InputType;
-    private int InputSection;
-    private int InputMaterial;
-    private int InputDescription;
-    private int InputAxisPoints;
-    private int InputOrientation;
-    private int InputRotation;
-    private int InputOffset;
-    private int InputJustification;
-    private int InputStartRelease;
-    private int InputEndRelease;
-    private int InputLevel;
-    private int InputProperties;
-    private int InputLoads;
+    private int InputAssignment;
+    private int OutputId;
+    private int OutputType;
+    private int OutputSection;
+    private int OutputMaterial;
+    private int OutputDescription;
+    private int OutputAxisPoints;
+    private int OutputOrientation;
+    private int OutputRotation;
+    private int OutputOffset;
+    private int OutputJustification;
+    private int OutputStartRelease;
+    private int OutputEndRelease;
+    private int OutputLevel;
+    private int OutputProperties;
+    private int OutputLoads;
 
     public GH_DeconstructBeam() : base("Deconstruct Beam", "dBeam", "Recover beam property from assignment.", SubCategoryName.Cat1())
     {
@@ -48,31 +48,31 @@ public sealed class GH_DeconstructBeam : GH_ValdelioComponent
 
     protected override void RegisterInputParams(GH_InputParamManager pManager)
     {
-        InputIndex = pManager.AddGenericParameter("Assignment", "As", "Input beam assignment", GH_ParamAccess.item);
+        InputAssignment = pManager.AddGenericParameter("Assignment", "As", "Input beam assignment", GH_ParamAccess.item);
     }
     protected override void RegisterOutputParams(GH_OutputParamManager pManager)
     {
-        InputId = pManager.AddTextParameter("Id", "Id", "Assignment index", GH_ParamAccess.item);
-        InputDescription = pManager.AddTextParameter("Description", "Desc", "Element description.", GH_ParamAccess.item);
-        InputAxisPoints = pManager.AddCurveParameter("Axis Points", "P", "Axis points for beam", GH_ParamAccess.item);
-        InputType = pManager.AddTextParameter("Type", "Type", "Property type", GH_ParamAccess.item);
-        InputSection = pManager.AddGenericParameter("Section", "Se", "Beam cross section", GH_ParamAccess.item);
-        InputMaterial = pManager.AddGenericParameter("Material", "Ma", "Material", GH_ParamAccess.item);
-        InputOrientation = pManager.AddVectorParameter("Orientation", "Or", "Section orientation vector", GH_ParamAccess.item);
-        InputRotation = pManager.AddNumberParameter("Rotation", "Ro", "Degrees of section rotation", GH_ParamAccess.item);
-        InputOffset = pManager.AddVectorParameter("Offset", "Of", "Section offset", GH_ParamAccess.item);
-        InputJustification = pManager.AddTextParameter("Justification", "Ju", "Justification", GH_ParamAccess.item);
-        InputStartRelease = pManager.AddTextParameter("Start Releases", "rS", "Start node beam release", GH_ParamAccess.item);
-        InputEndRelease = pManager.AddTextParameter("End Releases", "rE", "End node beam release", GH_ParamAccess.item);
-        InputLevel = pManager.AddTextParameter("Main Level", "ML", "Main assigned level", GH_ParamAccess.item);
-        InputProperties = pManager.AddGenericParameter("Properties", "Pr", "Assignment properties", GH_ParamAccess.list);
-        InputLoads = pManager.AddGenericParameter("Assigned Loads", "Ld", "Loads assigned to beam.", GH_ParamAccess.list);
+        OutputId = pManager.AddTextParameter("Id", "Id", "Assignment index", GH_ParamAccess.item);
+        OutputDescription = pManager.AddTextParameter("Description", "Desc", "Element description.", GH_ParamAccess.item);
+        OutputAxisPoints = pManager.AddCurveParameter("Axis Points", "P", "Axis points for beam", GH_ParamAccess.item);
+        OutputType = pManager.AddTextParameter("Type", "Type", "Property type", GH_ParamAccess.item);
+        OutputSection = pManager.AddGenericParameter("Section", "Se", "Beam cross section", GH_ParamAccess.item);
+        OutputMaterial = pManager.AddGenericParameter("Material", "Ma", "Material", GH_ParamAccess.item);
+        OutputOrientation = pManager.AddVectorParameter("Orientation", "Or", "Section orientation vector", GH_ParamAccess.item);
+        OutputRotation = pManager.AddNumberParameter("Rotation", "Ro", "Degrees of section rotation", GH_ParamAccess.item);
+        OutputOffset = pManager.AddVectorParameter("Offset", "Of", "Section offset", GH_ParamAccess.item);
+        OutputJustification = pManager.AddTextParameter("Justification", "Ju", "Justification", GH_ParamAccess.item);
+        OutputStartRelease = pManager.AddTextParameter("Start Releases", "rS", "Start node beam release", GH_ParamAccess.item);
+        OutputEndRelease = pManager.AddTextParameter("End Releases", "rE", "End node beam release", GH_ParamAccess.item);
+        OutputLevel = pManager.AddTextParameter("Main Level", "ML", "Main assigned level", GH_ParamAccess.item);
+        OutputProperties = pManager.AddGenericParameter("Properties", "Pr", "Assignment properties", GH_ParamAccess.list);
+        OutputLoads = pManager.AddGenericParameter("Assigned Loads", "Ld", "Loads assigned to beam.", GH_ParamAccess.list);
     }
 
     protected override void SolveInstance(IGH_DataAccess da)
     {
         GH_GeometryAssignment? ghAssignment = null;
-        if (!da.GetData(InputIndex, ref ghAssignment) || ghAssignment?.Value is not CurveAssignment assignment)
+        if (!da.GetData(InputAssignment, ref ghAssignment) || ghAssignment?.Value is not CurveAssignment assignment)
         {
             AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Cannot data from input");
             return;
@@ -80,49 +80,49 @@ public sealed class GH_DeconstructBeam : GH_ValdelioComponent
 
         var beamProperty = assignment.Property as BeamProperty;
 
-        da.SetData(InputId, assignment.Id);
-        da.SetData(InputDescription, GetPropertyName(beamProperty));
+        da.SetData(OutputId, assignment.Id);
+        da.SetData(OutputDescription, GetPropertyName(beamProperty));
 
         if (assignment.Points != null && assignment.Points.Count >= 2)
         {
             var pointsRhino = assignment.Points.Select(p => new Point3d(p.X, p.Y, p.Z)).ToList();
-            da.SetData(InputAxisPoints, new PolylineCurve(pointsRhino));
+            da.SetData(OutputAxisPoints, new PolylineCurve(pointsRhino));
         }
 
         if (beamProperty is not null)
         {
-            da.SetData(InputType, beamProperty.Type.ToString());
+            da.SetData(OutputType, beamProperty.Type.ToString());
 
             if (beamProperty.Section is not null)
             {
-                da.SetData(InputSection, new GH_CrossSection(beamProperty.Section));
+                da.SetData(OutputSection, new GH_CrossSection(beamProperty.Section));
             }
 
             if (beamProperty.Material is not null)
             {
-                da.SetData(InputMaterial, new GH_Material(beamProperty.Material));
+                da.SetData(OutputMaterial, new GH_Material(beamProperty.Material));
             }
         }
 
-        da.SetData(InputOrientation, new Vector3d(assignment.Orientation.X, assignment.Orientation.Y, assignment.Orientation.Z));
-        da.SetData(InputRotation, assignment.RotationDegrees);
-        da.SetData(InputOffset, new Vector3d(assignment.Offset.X, assignment.Offset.Y, assignment.Offset.Z));
-        da.SetData(InputJustification, assignment.Justification.ToString());
-        da.SetData(InputStartRelease, GetPropertyName(assignment.StartRelease));
-        da.SetData(InputEndRelease, GetPropertyName(assignment.EndRelease));
+        da.SetData(OutputOrientation, new Vector3d(assignment.Orientation.X, assignment.Orientation.Y, assignment.Orientation.Z));
+        da.SetData(OutputRotation, assignment.RotationDegrees);
+        da.SetData(OutputOffset, new Vector3d(assignment.Offset.X, assignment.Offset.Y, assignment.Offset.Z));
+        da.SetData(OutputJustification, assignment.Justification.ToString());
+        da.SetData(OutputStartRelease, GetPropertyName(assignment.StartRelease));
+        da.SetData(OutputEndRelease, GetPropertyName(assignment.EndRelease));
         if (assignment.Properties != null && assignment.Properties.Count > 0)
         {
             var levelOnly = assignment.Properties.OfType<LevelProperties>().FirstOrDefault();
             if (levelOnly != null)
             {
-                da.SetData(InputLevel, levelOnly.Level);
+                da.SetData(OutputLevel, levelOnly.Level);
             }
-            da.SetDataList(InputProperties, assignment.Properties.Select(p => new GH_AssignmentProperties(p)));
+            da.SetDataList(OutputProperties, assignment.Properties.Select(p => new GH_AssignmentProperties(p)));
         }
 
         if (assignment.Loads != null && assignment.Loads.Count > 0)
         {
-            da.SetDataList(InputLoads, assignment.Loads.Select(p => new GH_Load(p)));
+            da.SetDataList(OutputLoads, assignment.Loads.Select(p => new GH_Load(p)));
         }
     }
     private static string GetPropertyName(BeamProperty? a)

@@ -17,16 +17,16 @@ namespace Valdelio.Grasshopper.Components.Properties;
 
 public sealed class GH_DeconstructShell : GH_ValdelioComponent
 {
-    private int InputIndex;
-    private int InputId;
-    private int InputDescription;
-    private int InputGeometry;
-    private int InputType;
-    private int InputMaterial;
-    private int InputThickness;
-    private int InputLevel;
-    private int InputProperties;
-    private int InputLoads;
+    private int InputAssignment;
+    private int OutputId;
+    private int OutputDescription;
+    private int OutputGeometry;
+    private int OutputType;
+    private int OutputMaterial;
+    private int OutputThickness;
+    private int OutputLevel;
+    private int OutputProperties;
+    private int OutputLoads;
 
     public GH_DeconstructShell() : base("Deconstruct Shell", "dSh", "Recover shell property from assignment.", SubCategoryName.Cat1())
     {
@@ -40,25 +40,25 @@ public sealed class GH_DeconstructShell : GH_ValdelioComponent
 
     protected override void RegisterInputParams(GH_InputParamManager pManager)
     {
-        InputIndex = pManager.AddGenericParameter("Assignment", "As", "Input shell assignment", GH_ParamAccess.item);
+        InputAssignment = pManager.AddGenericParameter("Assignment", "As", "Input shell assignment", GH_ParamAccess.item);
     }
     protected override void RegisterOutputParams(GH_OutputParamManager pManager)
     {
-        InputId = pManager.AddTextParameter("Id", "Id", "Assignment index", GH_ParamAccess.item);
-        InputDescription = pManager.AddTextParameter("Description", "Desc", "Element description.", GH_ParamAccess.item);
-        InputGeometry = pManager.AddGeometryParameter("Geometry", "G", "Geometry reference.", GH_ParamAccess.item);
-        InputType = pManager.AddTextParameter("Type", "Type", "Property type", GH_ParamAccess.item);
-        InputMaterial = pManager.AddGenericParameter("Material", "Ma", "Material", GH_ParamAccess.item);
-        InputThickness = pManager.AddNumberParameter("Thickness", "Th", "Element thickness", GH_ParamAccess.list);
-        InputLevel = pManager.AddTextParameter("Main Level", "ML", "Main assigned level", GH_ParamAccess.item);
-        InputProperties = pManager.AddGenericParameter("Properties", "Pr", "Assignment properties", GH_ParamAccess.list);
-        InputLoads = pManager.AddGenericParameter("Assigned Loads", "Ld", "Loads assigned to beam.", GH_ParamAccess.list);
+        OutputId = pManager.AddTextParameter("Id", "Id", "Assignment index", GH_ParamAccess.item);
+        OutputDescription = pManager.AddTextParameter("Description", "Desc", "Element description.", GH_ParamAccess.item);
+        OutputGeometry = pManager.AddGeometryParameter("Geometry", "G", "Geometry reference.", GH_ParamAccess.item);
+        OutputType = pManager.AddTextParameter("Type", "Type", "Property type", GH_ParamAccess.item);
+        OutputMaterial = pManager.AddGenericParameter("Material", "Ma", "Material", GH_ParamAccess.item);
+        OutputThickness = pManager.AddNumberParameter("Thickness", "Th", "Element thickness", GH_ParamAccess.list);
+        OutputLevel = pManager.AddTextParameter("Main Level", "ML", "Main assigned level", GH_ParamAccess.item);
+        OutputProperties = pManager.AddGenericParameter("Properties", "Pr", "Assignment properties", GH_ParamAccess.list);
+        OutputLoads = pManager.AddGenericParameter("Assigned Loads", "Ld", "Loads assigned to beam.", GH_ParamAccess.list);
     }
 
     protected override void SolveInstance(IGH_DataAccess da)
     {
         GH_GeometryAssignment? ghAssignment = null;
-        if (!da.GetData(InputIndex, ref ghAssignment) || ghAssignment?.Value is not SurfaceAssignment assignment)
+        if (!da.GetData(InputAssignment, ref ghAssignment) || ghAssignment?.Value is not SurfaceAssignment assignment)
         {
             AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Cannot data from input");
             return;
@@ -66,38 +66,38 @@ public sealed class GH_DeconstructShell : GH_ValdelioComponent
 
         var shellProperty = assignment.Property as ShellProperty;
 
-        da.SetData(InputId, assignment.Id);
-        da.SetData(InputDescription, string.IsNullOrEmpty(shellProperty?.Name) ? string.Empty : shellProperty.Name);
+        da.SetData(OutputId, assignment.Id);
+        da.SetData(OutputDescription, string.IsNullOrEmpty(shellProperty?.Name) ? string.Empty : shellProperty.Name);
         var rhinoGeometry = ShellGeometry.ToRhino(assignment);
         if (rhinoGeometry is not null)
         {
-            da.SetData(InputGeometry, rhinoGeometry);
+            da.SetData(OutputGeometry, rhinoGeometry);
         }
 
         if (shellProperty is not null)
         {
-            da.SetData(InputType, shellProperty.Type.ToString());
+            da.SetData(OutputType, shellProperty.Type.ToString());
 
             if (shellProperty.Material is not null)
             {
-                da.SetData(InputMaterial, new GH_Material(shellProperty.Material));
+                da.SetData(OutputMaterial, new GH_Material(shellProperty.Material));
             }
 
-            da.SetDataList(InputThickness, shellProperty.Thicknesses);
+            da.SetDataList(OutputThickness, shellProperty.Thicknesses);
         }
         if (assignment.Properties != null && assignment.Properties.Count > 0)
         {
             var levelOnly = assignment.Properties.OfType<LevelProperties>().FirstOrDefault();
             if (levelOnly != null)
             {
-                da.SetData(InputLevel, levelOnly.Level);
+                da.SetData(OutputLevel, levelOnly.Level);
             }
-            da.SetDataList(InputProperties, assignment.Properties.Select(p => new GH_AssignmentProperties(p)));
+            da.SetDataList(OutputProperties, assignment.Properties.Select(p => new GH_AssignmentProperties(p)));
         }
 
         if (assignment.Loads != null && assignment.Loads.Count > 0)
         {
-            da.SetDataList(InputLoads, assignment.Loads.Select(p => new GH_Load(p)));
+            da.SetDataList(OutputLoads, assignment.Loads.Select(p => new GH_Load(p)));
         }
     }
 }

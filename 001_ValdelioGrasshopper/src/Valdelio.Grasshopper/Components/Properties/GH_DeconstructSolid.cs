@@ -16,14 +16,14 @@ namespace Valdelio.Grasshopper.Components.Properties;
 
 public sealed class GH_DeconstructSolid : GH_ValdelioComponent
 {
-    private int InputIndex;
-    private int InputId;
-    private int InputDescription;
-    private int InputGeometry;
-    private int InputMaterial;
-    private int InputSection;
-    private int InputCategories;
-    private int InputProperties;
+    private int InputAssignment;
+    private int OutputId;
+    private int OutputDescription;
+    private int OutputGeometry;
+    private int OutputMaterial;
+    private int OutputSection;
+    private int OutputCategories;
+    private int OutputProperties;
 
     public GH_DeconstructSolid() : base("Deconstruct Solid", "dSo", "Recover solid property from assignment.", SubCategoryName.Cat1())
     {
@@ -37,23 +37,23 @@ public sealed class GH_DeconstructSolid : GH_ValdelioComponent
 
     protected override void RegisterInputParams(GH_InputParamManager pManager)
     {
-        InputIndex = pManager.AddGenericParameter("Assignment", "As", "Input solid assignment from the new property system", GH_ParamAccess.item);
+        InputAssignment = pManager.AddGenericParameter("Assignment", "As", "Input solid assignment from the new property system", GH_ParamAccess.item);
     }
     protected override void RegisterOutputParams(GH_OutputParamManager pManager)
     {
-        InputId = pManager.AddTextParameter("Id", "Id", "Assignment index", GH_ParamAccess.item);
-        InputDescription = pManager.AddTextParameter("Description", "Desc", "Element description.", GH_ParamAccess.item);
-        InputGeometry = pManager.AddGeometryParameter("Geometry", "G", "Geometry reference.", GH_ParamAccess.item);
-        InputMaterial = pManager.AddGenericParameter("Material", "Ma", "Material", GH_ParamAccess.item);
-        InputSection = pManager.AddGenericParameter("Section", "Se", "Section.", GH_ParamAccess.item);
-        InputCategories = pManager.AddTextParameter("Categories", "Cat", "Element property categories.", GH_ParamAccess.list);
-        InputProperties = pManager.AddGenericParameter("Properties", "Pr", "Assignment properties", GH_ParamAccess.list);
+        OutputId = pManager.AddTextParameter("Id", "Id", "Assignment index", GH_ParamAccess.item);
+        OutputDescription = pManager.AddTextParameter("Description", "Desc", "Element description.", GH_ParamAccess.item);
+        OutputGeometry = pManager.AddGeometryParameter("Geometry", "G", "Geometry reference.", GH_ParamAccess.item);
+        OutputMaterial = pManager.AddGenericParameter("Material", "Ma", "Material", GH_ParamAccess.item);
+        OutputSection = pManager.AddGenericParameter("Section", "Se", "Section.", GH_ParamAccess.item);
+        OutputCategories = pManager.AddTextParameter("Categories", "Cat", "Element property categories.", GH_ParamAccess.list);
+        OutputProperties = pManager.AddGenericParameter("Properties", "Pr", "Assignment properties", GH_ParamAccess.list);
     }
 
     protected override void SolveInstance(IGH_DataAccess da)
     {
         GH_GeometryAssignment? ghAssignment = null;
-        if (!da.GetData(InputIndex, ref ghAssignment) || ghAssignment?.Value is not SolidAssignment assignment)
+        if (!da.GetData(InputAssignment, ref ghAssignment) || ghAssignment?.Value is not SolidAssignment assignment)
         {
             AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Cannot data from input");
             return;
@@ -61,30 +61,30 @@ public sealed class GH_DeconstructSolid : GH_ValdelioComponent
 
         var solidProperty = assignment.Property as SolidProperty;
 
-        da.SetData(InputId, assignment.Id);
-        da.SetData(InputDescription, string.IsNullOrEmpty(solidProperty?.Name) ? assignment.Name : solidProperty.Name);
+        da.SetData(OutputId, assignment.Id);
+        da.SetData(OutputDescription, string.IsNullOrEmpty(solidProperty?.Name) ? assignment.Name : solidProperty.Name);
         var rhinoGeometry = Types.SolidConvert.ToRhino(assignment.Geometry);
         if (rhinoGeometry is not null)
         {
-            da.SetData(InputGeometry, rhinoGeometry);
+            da.SetData(OutputGeometry, rhinoGeometry);
         }
 
         if (solidProperty?.Material is not null)
         {
-            da.SetData(InputMaterial, new GH_Material(solidProperty.Material));
+            da.SetData(OutputMaterial, new GH_Material(solidProperty.Material));
         }
         if (solidProperty?.Section is not null)
         {
-            da.SetData(InputSection, new GH_CrossSection(solidProperty.Section));
+            da.SetData(OutputSection, new GH_CrossSection(solidProperty.Section));
         }
         if (assignment.Properties != null && assignment.Properties.Count > 0)
         {
             var categories = assignment.Properties.OfType<CategoriesProperties>().SelectMany(a => a.Categories).ToList();
             if (categories.Count > 0)
             {
-                da.SetDataList(InputCategories, categories);
+                da.SetDataList(OutputCategories, categories);
             }
-            da.SetDataList(InputProperties, assignment.Properties.Select(p => new GH_AssignmentProperties(p)));
+            da.SetDataList(OutputProperties, assignment.Properties.Select(p => new GH_AssignmentProperties(p)));
         }
     }
 }
