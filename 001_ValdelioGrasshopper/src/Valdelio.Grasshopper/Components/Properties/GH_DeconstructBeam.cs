@@ -108,8 +108,8 @@ public sealed class GH_DeconstructBeam : GH_ValdelioComponent
         da.SetData(OutputRotation, assignment.RotationDegrees);
         da.SetData(OutputOffset, new Vector3d(assignment.Offset.X, assignment.Offset.Y, assignment.Offset.Z));
         da.SetData(OutputJustification, assignment.Justification.ToString());
-        da.SetData(OutputStartRelease, GetPropertyName(assignment.StartRelease));
-        da.SetData(OutputEndRelease, GetPropertyName(assignment.EndRelease));
+        da.SetData(OutputStartRelease, ReleaseFlags(assignment.StartRelease));
+        da.SetData(OutputEndRelease, ReleaseFlags(assignment.EndRelease));
         if (assignment.Properties != null && assignment.Properties.Count > 0)
         {
             var levelOnly = assignment.Properties.OfType<LevelProperties>().FirstOrDefault();
@@ -148,7 +148,7 @@ public sealed class GH_DeconstructBeam : GH_ValdelioComponent
         }
         return string.Empty;
     }
-    private static string GetPropertyName(BeamRelease a)
+    private static string ReleaseFlags(BeamRelease a)
     {
         var activeFlags = new[] {
             a.Tx,
