@@ -36,7 +36,7 @@ public sealed class GH_DeconstructBeam : GH_ValdelioComponent
     private int OutputProperties;
     private int OutputLoads;
 
-    public GH_DeconstructBeam() : base("Deconstruct Beam", "dBeam", "Recover beam property from assignment.", SubCategoryName.Cat1())
+    public GH_DeconstructBeam() : base("Deconstruct Beam", "dBeam", "Recover beam property from assignment.", SubCategoryName.ElementProperties())
     {
     }
 

@@ -28,7 +28,7 @@ public sealed class GH_DeconstructShell : GH_ValdelioComponent
     private int OutputProperties;
     private int OutputLoads;
 
-    public GH_DeconstructShell() : base("Deconstruct Shell", "dSh", "Recover shell property from assignment.", SubCategoryName.Cat1())
+    public GH_DeconstructShell() : base("Deconstruct Shell", "dSh", "Recover shell property from assignment.", SubCategoryName.ElementProperties())
     {
     }
 

@@ -25,7 +25,7 @@ public sealed class GH_DeconstructSolid : GH_ValdelioComponent
     private int OutputCategories;
     private int OutputProperties;
 
-    public GH_DeconstructSolid() : base("Deconstruct Solid", "dSo", "Recover solid property from assignment.", SubCategoryName.Cat1())
+    public GH_DeconstructSolid() : base("Deconstruct Solid", "dSo", "Recover solid property from assignment.", SubCategoryName.ElementProperties())
     {
     }
 

@@ -6,5 +6,5 @@ namespace Valdelio.Grasshopper.Components.Properties;
 internal static class SubCategoryName
 {
     /// <summary>The element-property sub-category, where the beam, shell and solid components sit.</summary>
-    public static string Cat1() => StringTable.CachedText456();
+    public static string ElementProperties() => StringTable.CachedText456();
 }
