@@ -23,7 +23,7 @@ namespace Valdelio.Grasshopper.Components.Properties {
 		private int concreteIndex;
 		private int steelIndex;
 		private int otherIndex;
-		private int totalIndex;
+		private int massIndex;
 		private int totalKgIndex;
 		private int totalMassIndex;
 		private int totalMassKgIndex;
@@ -45,7 +45,7 @@ namespace Valdelio.Grasshopper.Components.Properties {
 
 		protected override void RegisterOutputParams(GH_OutputParamManager pManager) {
 			weightsIndex = pManager.AddNumberParameter("Weights", "W", "Estimated weight per element in kg", GH_ParamAccess.list);
-			totalIndex = pManager.AddNumberParameter("Mass", "M", "Estimated mass per element in kg", GH_ParamAccess.list);
+			massIndex = pManager.AddNumberParameter("Mass", "M", "Estimated mass per element in kg", GH_ParamAccess.list);
 			concreteIndex = pManager.AddNumberParameter("Concrete (met.t)", "Cmt", "Total estimated concrete weight in met.ton", GH_ParamAccess.item);
 			steelIndex = pManager.AddNumberParameter("Steel (met.t)", "Smt", "Total estimated steel weight in met.ton", GH_ParamAccess.item);
 			otherIndex = pManager.AddNumberParameter("Other (met.t)", "Omt", "Total estimated other material weight in met.ton", GH_ParamAccess.item);
@@ -100,7 +100,7 @@ namespace Valdelio.Grasshopper.Components.Properties {
 			}
 
 			da.SetDataList(weightsIndex, weights);
-			da.SetDataList(totalIndex, weights);
+			da.SetDataList(massIndex, weights);
 			da.SetData(concreteIndex, concreteKg / 1000.0);
 			da.SetData(steelIndex, steelKg / 1000.0);
 			da.SetData(otherIndex, otherKg / 1000.0);
