@@ -451,7 +451,7 @@ namespace Valdelio.Grasshopper.Components.Properties
 
             // Build the assignment using the current dropdown selections.
             string nm = string.IsNullOrWhiteSpace(name) ? StringTable.TextValue43() : name;
-            var model = new CurveAssignment(
+            var assignment = new CurveAssignment(
                 new BeamProperty(id ?? string.Empty, nm)
                 {
                     Section = section?.Value,
@@ -474,7 +474,7 @@ namespace Valdelio.Grasshopper.Components.Properties
                 Color = ColorConvert.ToCore(ReadColor(da, color_index))
             };
 
-            var geometry = new GH_GeometryAssignment(model);
+            var geometry = new GH_GeometryAssignment(assignment);
             da.SetData(0, geometry);
 
             // Only build the cross-section Brep when the component is previewed or
@@ -488,10 +488,10 @@ namespace Valdelio.Grasshopper.Components.Properties
 
             // Preview the Brep when there is one, else fall back to the curve.
             GeometryBase previewGeom = (GeometryBase?)beamBrep ?? curve;
-            AddPreview(previewGeom, ColorConvert.ToRhinoOrDefault(model.Color));
+            AddPreview(previewGeom, ColorConvert.ToRhinoOrDefault(assignment.Color));
 
             // GH-only rendering extras: release symbols + load arrows
-            var releaseGeom = ReleaseSymbolBuilder.Build(model.Points, model.Orientation, model.RotationDegrees, start_release, end_release, release_symbol_scale);
+            var releaseGeom = ReleaseSymbolBuilder.Build(assignment.Points, assignment.Orientation, assignment.RotationDegrees, start_release, end_release, release_symbol_scale);
             da.SetDataList(2, (IEnumerable)releaseGeom);
             foreach (var g in releaseGeom)
                 AddPreview(g, release_symbol_color);
@@ -501,7 +501,7 @@ namespace Valdelio.Grasshopper.Components.Properties
                 var arrows = new List<Mesh>();
                 foreach (var load in assignedLoads.OfType<LineLoad>())
                 {
-                    var arrow = LineLoadExtruder.Build(model.Points, model.Orientation, model.RotationDegrees, load, load_arrow_scale);
+                    var arrow = LineLoadExtruder.Build(assignment.Points, assignment.Orientation, assignment.RotationDegrees, load, load_arrow_scale);
                     if (arrow is not null)
                         arrows.Add(arrow);
                 }
