@@ -22,7 +22,7 @@ namespace Valdelio.Grasshopper.Components.Properties
         private int curveIndex;
         private int typeIndex;
         private int releaseModeIndex;
-        private int customReleaseIndex;
+        private int nameIndex;
         private int outIndex;
 
         public GH_Link() : base(StringTable.LookupString716(), StringTable.LookupString716(), StringTable.LookupString717(), StringTable.CachedText456()) { }
@@ -38,10 +38,10 @@ namespace Valdelio.Grasshopper.Components.Properties
             curveIndex = pManager.AddCurveParameter(StringTable.TextValue79(), StringTable.CachedText353(), StringTable.LookupString720(), GH_ParamAccess.item);
             typeIndex = pManager.AddTextParameter(StringTable.LookupString721(), StringTable.CachedText380(), StringTable.LookupString722(), GH_ParamAccess.item, StringTable.LookupString723());
             releaseModeIndex = pManager.AddTextParameter(StringTable.LookupString724(), StringTable.CachedText685(), StringTable.LookupString725(), GH_ParamAccess.item, StringTable.LookupString726());
-            customReleaseIndex = pManager.AddTextParameter(StringTable.TextValue74(), StringTable.TextValue237(), StringTable.LookupString727(), GH_ParamAccess.item, string.Empty);
+            nameIndex = pManager.AddTextParameter(StringTable.TextValue74(), StringTable.TextValue237(), StringTable.LookupString727(), GH_ParamAccess.item, string.Empty);
             pManager[typeIndex].Optional = true;
             pManager[releaseModeIndex].Optional = true;
-            pManager[customReleaseIndex].Optional = true;
+            pManager[nameIndex].Optional = true;
         }
 
         protected override void RegisterOutputParams(GH_OutputParamManager pManager)
@@ -59,7 +59,7 @@ namespace Valdelio.Grasshopper.Components.Properties
             if (!da.GetData(curveIndex, ref curve) || curve is null) return;
             da.GetData(typeIndex, ref type);
             da.GetData(releaseModeIndex, ref release);
-            da.GetData(customReleaseIndex, ref name);
+            da.GetData(nameIndex, ref name);
 
             var points = new List<Vector3>();
             if (curve.TryGetPolyline(out Polyline polyline) && polyline.Count >= 2)
@@ -82,7 +82,7 @@ namespace Valdelio.Grasshopper.Components.Properties
 
             string releaseMode = (release ?? StringTable.LookupString726()).Trim().ToUpperInvariant();
             bool fullyFixed = releaseMode.Length == 0 || releaseMode == StringTable.LookupString730() || releaseMode == StringTable.LookupString731();
-            var ls = new CurveAssignment(new LinkProperty(name!, string.IsNullOrWhiteSpace(name) ? StringTable.LookupString716() : name)
+            var assignment = new CurveAssignment(new LinkProperty(name!, string.IsNullOrWhiteSpace(name) ? StringTable.LookupString716() : name)
             {
                 Kind = (type ?? StringTable.LookupString723()).Trim().ToLowerInvariant().StartsWith(StringTable.LookupString732()) ? LinkKind.Truss : LinkKind.Beam,
                 Dx = fullyFixed || releaseMode.Contains(StringTable.LookupString733()),
@@ -93,7 +93,7 @@ namespace Valdelio.Grasshopper.Components.Properties
                 Rz = fullyFixed || releaseMode.Contains(StringTable.CachedText560()),
             }) { Name = name ?? string.Empty, Points = points };
 
-            da.SetData(outIndex, new GH_GeometryAssignment(ls));
+            da.SetData(outIndex, new GH_GeometryAssignment(assignment));
 
             for (int i = 0; i + 1 < points.Count; i++)
             {

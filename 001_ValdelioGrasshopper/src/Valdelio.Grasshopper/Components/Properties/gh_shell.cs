@@ -105,11 +105,11 @@ namespace Valdelio.Grasshopper.Components.Properties
 
             // Thicknesses come from the shell section.
             var thicknesses = new List<double>();
-            GH_ShellSection? ghThick = null;
-            if (da.GetData(5, ref ghThick))
+            GH_ShellSection? ghSection = null;
+            if (da.GetData(5, ref ghSection))
             {
-                if (ghThick?.Value is not null)
-                    thicknesses.AddRange(ghThick.Value.Thicknesses);
+                if (ghSection?.Value is not null)
+                    thicknesses.AddRange(ghSection.Value.Thicknesses);
             }
             if (thicknesses.Count == 0)
             {
@@ -136,7 +136,7 @@ namespace Valdelio.Grasshopper.Components.Properties
                 Thicknesses = thicknesses,
             };
 
-            var ss = new SurfaceAssignment(prop)
+            var assignment = new SurfaceAssignment(prop)
             {
                 Id = id ?? string.Empty,
                 Name = assignmentName,
@@ -147,10 +147,10 @@ namespace Valdelio.Grasshopper.Components.Properties
                 Color = ColorConvert.ToCore(GH_ValdelioComponent.ReadColor(da, 8)),
             };
 
-            var brep = GH_Convert.ToGeometryBase(goo);
-            AddPreview(brep, ColorConvert.ToRhinoOrDefault(ss.Color));
+            var geometry = GH_Convert.ToGeometryBase(goo);
+            AddPreview(geometry, ColorConvert.ToRhinoOrDefault(assignment.Color));
 
-            da.SetData(0, new GH_GeometryAssignment(ss));
+            da.SetData(0, new GH_GeometryAssignment(assignment));
         }
 
         /// <summary>Index of the currently selected dropdown value.</summary>
@@ -211,7 +211,7 @@ namespace Valdelio.Grasshopper.Components.Properties
                 var nakedEdges = m.GetNakedEdges();
                 if (nakedEdges is not null && nakedEdges.Length > 0)
                 {
-                    foreach (var p in JoinPolylineSegments(nakedEdges))
+                    foreach (var p in LongestPolyline(nakedEdges))
                         pts.Add(new Vector3(p.X, p.Y, p.Z));
                     return pts;
                 }
@@ -242,7 +242,7 @@ namespace Valdelio.Grasshopper.Components.Properties
             return pts;
         }
 
-        private static Polyline JoinPolylineSegments(Polyline[] segments)
+        private static Polyline LongestPolyline(Polyline[] segments)
         {
             Polyline best = segments[0];
             double longest = best.Length;
