@@ -75,8 +75,8 @@ namespace Valdelio.Grasshopper.Components.Properties {
 
 			double symbolSize = symbolScale * 0.5;
 			double pointSymbolSize = symbolScale;
-			double chainSpacing = symbolScale * 0.6;
-			double releaseSize = symbolScale * 0.3;
+			double boxSize = symbolScale * 0.6;
+			double arrowWidth = symbolScale * 0.3;
 			double tolerance = doc != null ? doc.ModelAbsoluteTolerance : 0.001;
 
 			List<GeometryBase> solids = new List<GeometryBase>();
@@ -101,7 +101,7 @@ namespace Valdelio.Grasshopper.Components.Properties {
 						break;
 					}
 					case PointAssignment pointAssign:
-						AddPointAssignment(pointAssign, pointSymbolSize, chainSpacing, loadLength, releaseSize, breps, symbols);
+						AddPointAssignment(pointAssign, pointSymbolSize, boxSize, loadLength, arrowWidth, breps, symbols);
 						break;
 				}
 			}
@@ -167,7 +167,7 @@ namespace Valdelio.Grasshopper.Components.Properties {
 			}
 		}
 
-		private static void AddPointAssignment(PointAssignment assignment, double symbolSize, double chainSpacing, double loadLength, double releaseSize, List<Brep> breps, List<GeometryBase> symbols) {
+		private static void AddPointAssignment(PointAssignment assignment, double symbolSize, double boxSize, double loadLength, double arrowWidth, List<Brep> breps, List<GeometryBase> symbols) {
 			Core.Geometry.Vector3 p = assignment.Point;
 			var point = new Point3d(p.X, p.Y, p.Z);
 			switch (assignment.Property) {
@@ -182,13 +182,13 @@ namespace Valdelio.Grasshopper.Components.Properties {
 						support.Ry,
 						support.Rz
 					};
-					breps.AddRange(SupportSymbolBuilder.Build(point, Plane.WorldXY, restraints, rotations, symbolSize, chainSpacing));
+					breps.AddRange(SupportSymbolBuilder.Build(point, Plane.WorldXY, restraints, rotations, symbolSize, boxSize));
 					break;
 				}
 				case LoadProperty load when loadLength > 0: {
 					var force = new Vector3d(load.Force.X, load.Force.Y, load.Force.Z);
 					var moment = new Vector3d(load.Moment.X, load.Moment.Y, load.Moment.Z);
-					symbols.AddRange(LoadSymbolBuilder.Build(point, force, moment, loadLength, releaseSize));
+					symbols.AddRange(LoadSymbolBuilder.Build(point, force, moment, loadLength, arrowWidth));
 					break;
 				}
 			}
