@@ -53,9 +53,9 @@ namespace Valdelio.Grasshopper.Components.Properties
         bool lcaShowPie = true;
         LcaGrouping lcaGrouping = LcaGrouping.Stage;
         LcaGrouping lcaPieGrouping = LcaGrouping.Stage;
-        bool lcaShowMemberPlanes = false;
-        bool lcaShowSubfaces = false;
-        bool lcaShowDistances = false;
+        bool lcaPerFloorArea = false;
+        bool lcaShowRefs = false;
+        bool lcaShowRefsNearby = false;
         double lcaChartMaxWidth = 600.0;
         double lcaChartHeight = 160.0;
         double lcaBarMax = 0.0;
@@ -160,7 +160,7 @@ namespace Valdelio.Grasshopper.Components.Properties
         /// Header text drawn at the top of the chart; reports the grouping and whether
         /// the total is a net or gross figure.
         /// </summary>
-        public string ChartTitle => $"{StringTable.CachedText628()}{GroupingLabel(lcaGrouping).ToLowerInvariant()}{StringTable.CachedText629()}{(lcaShowMemberPlanes ? StringTable.CachedText630() : StringTable.TextValue62())}{StringTable.TextValue278()}";
+        public string ChartTitle => $"{StringTable.CachedText628()}{GroupingLabel(lcaGrouping).ToLowerInvariant()}{StringTable.CachedText629()}{(lcaPerFloorArea ? StringTable.CachedText630() : StringTable.TextValue62())}{StringTable.TextValue278()}";
 
         /// <summary>
         /// Fixed module color legend.
@@ -209,14 +209,14 @@ namespace Valdelio.Grasshopper.Components.Properties
             get
             {
                 var refs = new List<(string name, double value, Color color)>();
-                if (!lcaShowMemberPlanes) return refs;
+                if (!lcaPerFloorArea) return refs;
 
-                if (lcaShowSubfaces)
+                if (lcaShowRefs)
                 {
                     foreach (var r in lcaRefs)
                         refs.Add((r.name, r.value, lcaRefGrayColor));
                 }
-                if (lcaShowDistances)
+                if (lcaShowRefsNearby)
                 {
                     foreach (var r in lcaRefsNearby)
                         refs.Add((r.name, r.value, lcaRefColor));
@@ -249,9 +249,9 @@ namespace Valdelio.Grasshopper.Components.Properties
             AppendGroupingItems(groupItem.DropDown, StringTable.CachedText636(), LcaGrouping.Property);
             AppendGroupingItems(groupItem.DropDown, StringTable.CachedText410(), LcaGrouping.Level);
 
-            GH_DocumentObject.Menu_AppendItem(menu, StringTable.CachedText640(), OnToggleNetTally, true, lcaShowMemberPlanes);
-            GH_DocumentObject.Menu_AppendItem(menu, StringTable.CachedText641(), OnToggleShowSubfaces, true, lcaShowSubfaces);
-            GH_DocumentObject.Menu_AppendItem(menu, StringTable.CachedText642(), OnToggleShowDistances, true, lcaShowDistances);
+            GH_DocumentObject.Menu_AppendItem(menu, StringTable.CachedText640(), OnTogglePerFloorArea, true, lcaPerFloorArea);
+            GH_DocumentObject.Menu_AppendItem(menu, StringTable.CachedText641(), OnToggleShowRefs, true, lcaShowRefs);
+            GH_DocumentObject.Menu_AppendItem(menu, StringTable.CachedText642(), OnToggleShowRefsNearby, true, lcaShowRefsNearby);
             GH_DocumentObject.Menu_AppendSeparator(menu);
             GH_DocumentObject.Menu_AppendItem(menu, StringTable.CachedText643(), OnTogglePie, true, lcaShowPie);
             var pieGroupItem = GH_DocumentObject.Menu_AppendItem(menu, StringTable.CachedText644());
@@ -317,11 +317,11 @@ namespace Valdelio.Grasshopper.Components.Properties
             }
         }
 
-        void OnToggleShowSubfaces(object sender, System.EventArgs e) => ApplyBoolChange(StringTable.LookupString714(), ref lcaShowSubfaces);
+        void OnToggleShowRefs(object sender, System.EventArgs e) => ApplyBoolChange(StringTable.LookupString714(), ref lcaShowRefs);
 
-        void OnToggleShowDistances(object sender, System.EventArgs e) => ApplyBoolChange(StringTable.LookupString715(), ref lcaShowDistances);
+        void OnToggleShowRefsNearby(object sender, System.EventArgs e) => ApplyBoolChange(StringTable.LookupString715(), ref lcaShowRefsNearby);
 
-        void OnToggleNetTally(object sender, System.EventArgs e) => ApplyBoolChange(StringTable.LookupString713(), ref lcaShowMemberPlanes);
+        void OnTogglePerFloorArea(object sender, System.EventArgs e) => ApplyBoolChange(StringTable.LookupString713(), ref lcaPerFloorArea);
 
         void OnTogglePie(object sender, System.EventArgs e) => ApplyBoolChange(StringTable.CachedText643(), ref lcaShowPie);
 
@@ -495,7 +495,7 @@ namespace Valdelio.Grasshopper.Components.Properties
                 foreach (var el in elements)
                     for (int i = 0; i < 5; i++) overall[i] += el.impacts[i];
 
-                double footprint0 = lcaShowMemberPlanes && baseAreaDocUnits > 1e-9 ? baseAreaDocUnits : 1.0;
+                double footprint0 = lcaPerFloorArea && baseAreaDocUnits > 1e-9 ? baseAreaDocUnits : 1.0;
                 for (int i = 0; i < 5; i++)
                 {
                     var s = new double[5];
@@ -512,7 +512,7 @@ namespace Valdelio.Grasshopper.Components.Properties
                     double groupBase = lcaGrouping == LcaGrouping.Level && levelAreaDocUnits.TryGetValue(kv.Key, out double levelArea)
                         ? levelArea
                         : baseAreaDocUnits;
-                    double footprint = lcaShowMemberPlanes && groupBase > 1e-9 ? groupBase : 1.0;
+                    double footprint = lcaPerFloorArea && groupBase > 1e-9 ? groupBase : 1.0;
 
                     var s = kv.Value.Select(v => v / footprint).ToArray();
                     AppendBar(kv.Key, s, groupBase, names, values0, values1, values2, values3, values4, rowTotals, footprints);
@@ -533,13 +533,13 @@ namespace Valdelio.Grasshopper.Components.Properties
 
             ComputePies(elements);
 
-            if (lcaShowSubfaces || lcaShowDistances)
+            if (lcaShowRefs || lcaShowRefsNearby)
             {
-                if (!lcaShowMemberPlanes)
+                if (!lcaPerFloorArea)
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Remark, StringTable.CachedText697());
             }
 
-            Message = netTotal != 0.0 ? netTotal.ToString(StringTable.TextValue137()) + StringTable.CachedText698() + (lcaShowMemberPlanes ? StringTable.CachedText630() : StringTable.TextValue62()) : null;
+            Message = netTotal != 0.0 ? netTotal.ToString(StringTable.TextValue137()) + StringTable.CachedText698() + (lcaPerFloorArea ? StringTable.CachedText630() : StringTable.TextValue62()) : null;
             Attributes?.ExpireLayout();
             Instances.RedrawCanvas();
         }
@@ -656,9 +656,9 @@ namespace Valdelio.Grasshopper.Components.Properties
             writer.SetInt32(StringTable.CachedText699(), (int)lcaGrouping);
             writer.SetInt32(StringTable.CachedText700(), (int)lcaPieGrouping);
             writer.SetBoolean(StringTable.LookupString701(), lcaShowPie);
-            writer.SetBoolean(StringTable.LookupString702(), lcaShowMemberPlanes);
-            writer.SetBoolean(StringTable.LookupString703(), lcaShowSubfaces);
-            writer.SetBoolean(StringTable.LookupString704(), lcaShowDistances);
+            writer.SetBoolean(StringTable.LookupString702(), lcaPerFloorArea);
+            writer.SetBoolean(StringTable.LookupString703(), lcaShowRefs);
+            writer.SetBoolean(StringTable.LookupString704(), lcaShowRefsNearby);
             writer.SetDouble(StringTable.LookupString705(), lcaChartMaxWidth);
             writer.SetDouble(StringTable.LookupString706(), lcaChartHeight);
             return base.Write(writer);
@@ -672,12 +672,12 @@ namespace Valdelio.Grasshopper.Components.Properties
             if (reader.TryGetInt32(StringTable.CachedText700(), ref pg)) lcaPieGrouping = (LcaGrouping)pg;
             bool pie = lcaShowPie;
             if (reader.TryGetBoolean(StringTable.LookupString701(), ref pie)) lcaShowPie = pie;
-            bool np = lcaShowMemberPlanes;
-            if (reader.TryGetBoolean(StringTable.LookupString702(), ref np)) lcaShowMemberPlanes = np;
-            bool ss = lcaShowSubfaces;
-            if (reader.TryGetBoolean(StringTable.LookupString703(), ref ss)) lcaShowSubfaces = ss;
-            bool sd = lcaShowDistances;
-            if (reader.TryGetBoolean(StringTable.LookupString704(), ref sd)) lcaShowDistances = sd;
+            bool perFloorArea = lcaPerFloorArea;
+            if (reader.TryGetBoolean(StringTable.LookupString702(), ref perFloorArea)) lcaPerFloorArea = perFloorArea;
+            bool showRefs = lcaShowRefs;
+            if (reader.TryGetBoolean(StringTable.LookupString703(), ref showRefs)) lcaShowRefs = showRefs;
+            bool showRefsNearby = lcaShowRefsNearby;
+            if (reader.TryGetBoolean(StringTable.LookupString704(), ref showRefsNearby)) lcaShowRefsNearby = showRefsNearby;
             double w = lcaChartMaxWidth;
             if (reader.TryGetDouble(StringTable.LookupString705(), ref w)) lcaChartMaxWidth = w;
             double h = lcaChartHeight;
