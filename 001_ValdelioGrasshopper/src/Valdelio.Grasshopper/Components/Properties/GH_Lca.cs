@@ -418,16 +418,16 @@ namespace Valdelio.Grasshopper.Components.Properties
             da.GetData(indexShip, ref ship);
             da.GetData(indexPlane, ref plane);
 
-            double docUnits = Rhino.RhinoDoc.ActiveDoc != null
+            double docToMillimetres = Rhino.RhinoDoc.ActiveDoc != null
                 ? Rhino.RhinoMath.UnitScale(Rhino.RhinoDoc.ActiveDoc.ModelUnitSystem, Rhino.UnitSystem.Millimeters)
                 : 1.0;
-            double millimetresToDoc = docUnits == 0.0 ? 1.0 : 1.0 / docUnits;
-            double areaToM2 = (docUnits / 1000.0) * (docUnits / 1000.0);
+            double millimetresToDoc = docToMillimetres == 0.0 ? 1.0 : 1.0 / docToMillimetres;
+            double areaToM2 = (docToMillimetres / 1000.0) * (docToMillimetres / 1000.0);
             List<GeometryAssignment> expanded = ModelAssignments.Expand(geometry, millimetresToDoc);
 
             var elements = new List<AssignmentImpact>();
-            var levelAreaDocUnits = new Dictionary<string, double>();
-            double baseAreaDocUnits = 0.0;
+            var levelAreaM2 = new Dictionary<string, double>();
+            double baseAreaM2 = 0.0;
 
             foreach (GeometryAssignment g in expanded)
             {
@@ -435,12 +435,12 @@ namespace Valdelio.Grasshopper.Components.Properties
                 {
                     double area = Quantities.PolygonArea(s.BoundaryPoints) * areaToM2;
                     var level = LevelKey(g);
-                    levelAreaDocUnits.TryGetValue(level, out double a);
-                    levelAreaDocUnits[level] = a + area;
-                    baseAreaDocUnits += area;
+                    levelAreaM2.TryGetValue(level, out double a);
+                    levelAreaM2[level] = a + area;
+                    baseAreaM2 += area;
                 }
 
-                if (!Quantities.TryMeasure(g, docUnits, out double volume, out Material material) || material == null) continue;
+                if (!Quantities.TryMeasure(g, docToMillimetres, out double volume, out Material material) || material == null) continue;
 
                 double kg = volume / 1e9 * material.Density;
                 var profile = material.Lca;
@@ -467,11 +467,11 @@ namespace Valdelio.Grasshopper.Components.Properties
                         impact.impacts[ModuleIndex(kv.Key)] += kg * kv.Value;
                 }
 
-                double km = profile != null ? profile.TruckKm : truck;
-                double km2 = profile != null ? profile.TrainKm : train;
-                double km3 = profile != null ? profile.ShipKm : ship;
-                double km4 = profile != null ? profile.PlaneKm : plane;
-                impact.impacts[1] += kg / 1000.0 * (km * TruckFactor + km2 * TrainFactor + km3 * ShipFactor + km4 * PlaneFactor);
+                double truckKm = profile != null ? profile.TruckKm : truck;
+                double trainKm = profile != null ? profile.TrainKm : train;
+                double shipKm = profile != null ? profile.ShipKm : ship;
+                double planeKm = profile != null ? profile.PlaneKm : plane;
+                impact.impacts[1] += kg / 1000.0 * (truckKm * TruckFactor + trainKm * TrainFactor + shipKm * ShipFactor + planeKm * PlaneFactor);
                 elements.Add(impact);
             }
 
@@ -495,12 +495,12 @@ namespace Valdelio.Grasshopper.Components.Properties
                 foreach (var el in elements)
                     for (int i = 0; i < 5; i++) overall[i] += el.impacts[i];
 
-                double footprint0 = lcaPerFloorArea && baseAreaDocUnits > 1e-9 ? baseAreaDocUnits : 1.0;
+                double footprint0 = lcaPerFloorArea && baseAreaM2 > 1e-9 ? baseAreaM2 : 1.0;
                 for (int i = 0; i < 5; i++)
                 {
                     var s = new double[5];
                     s[i] = overall[i] / footprint0;
-                    AppendBar(lcaModuleNames[i], s, baseAreaDocUnits, names, values0, values1, values2, values3, values4, rowTotals, footprints);
+                    AppendBar(lcaModuleNames[i], s, baseAreaM2, names, values0, values1, values2, values3, values4, rowTotals, footprints);
                 }
             }
             else
@@ -509,9 +509,9 @@ namespace Valdelio.Grasshopper.Components.Properties
                     .OrderByDescending(group => group.Value[0] + group.Value[1] + group.Value[2] + group.Value[3]);
                 foreach (var kv in grouped)
                 {
-                    double groupBase = lcaGrouping == LcaGrouping.Level && levelAreaDocUnits.TryGetValue(kv.Key, out double levelArea)
+                    double groupBase = lcaGrouping == LcaGrouping.Level && levelAreaM2.TryGetValue(kv.Key, out double levelArea)
                         ? levelArea
-                        : baseAreaDocUnits;
+                        : baseAreaM2;
                     double footprint = lcaPerFloorArea && groupBase > 1e-9 ? groupBase : 1.0;
 
                     var s = kv.Value.Select(v => v / footprint).ToArray();
