@@ -33,7 +33,7 @@ namespace Valdelio.Grasshopper.Components.Sections
         protected override void SolveInstance(IGH_DataAccess da)
         {
             string name = StringTable.LookupString827();
-            double height = 0.0, top = 0.0, bottom = 0.0, width = 0.0, web = 0.0, topWidth = 0.0, bottomWidth = 0.0;
+            double height = 0.0, top = 0.0, bottom = 0.0, width = 0.0, web = 0.0, bottomWidth = 0.0;
 
             da.GetData(0, ref name);
             if (!da.GetData(1, ref height) || !da.GetData(2, ref top) || !da.GetData(4, ref width) || !da.GetData(5, ref web)) return;
