@@ -28,16 +28,16 @@ namespace Valdelio.Grasshopper.Components.Sections
         {
             string standardName = StringTable.CachedText414();
             double height = 0.0;
+            double width = 0.0;
             double thickness = 0.0;
-            double effectiveWidth = 0.0;
 
             da.GetData(0, ref standardName);
-            if (!da.GetData(1, ref height) || !da.GetData(2, ref thickness) || !da.GetData(3, ref effectiveWidth))
+            if (!da.GetData(1, ref height) || !da.GetData(2, ref width) || !da.GetData(3, ref thickness))
             {
                 return;
             }
 
-            SetSection(da, new AngleSection(standardName, height, thickness, effectiveWidth));
+            SetSection(da, new AngleSection(standardName, height, width, thickness));
         }
     }
 }

@@ -27,26 +27,26 @@ namespace Valdelio.Grasshopper.Components.Sections
 
         protected override void SolveInstance(IGH_DataAccess da)
         {
-            string type = StringTable.BoxSectionDefaultName();
+            string name = StringTable.BoxSectionDefaultName();
+            double height = 0.0;
             double width = 0.0;
-            double depth = 0.0;
             double wallThickness = 0.0;
             double wallThicknessY = 0.0;
 
-            da.GetData(0, ref type);
-            if (!da.GetData(1, ref width) || !da.GetData(2, ref depth)) return;
+            da.GetData(0, ref name);
+            if (!da.GetData(1, ref height) || !da.GetData(2, ref width)) return;
             da.GetData(3, ref wallThickness);
             da.GetData(4, ref wallThicknessY);
 
             if (wallThickness <= 0.0)
             {
-                SetSection(da, new SolidRectangleSection(type, width, depth));
+                SetSection(da, new SolidRectangleSection(name, height, width));
                 return;
             }
 
             if (wallThicknessY <= 0.0) wallThicknessY = wallThickness;
 
-            SetSection(da, new HollowRectangleSection(type, width, depth, wallThickness, wallThicknessY));
+            SetSection(da, new HollowRectangleSection(name, height, width, wallThickness, wallThicknessY));
         }
     }
 }

@@ -25,21 +25,21 @@ namespace Valdelio.Grasshopper.Components.Sections
 
         protected override void SolveInstance(IGH_DataAccess da)
         {
-            string type = StringTable.CircularSectionDefaultName();
+            string name = StringTable.CircularSectionDefaultName();
             double diameter = 0.0;
             double wallThickness = 0.0;
 
-            da.GetData(0, ref type);
+            da.GetData(0, ref name);
             if (!da.GetData(1, ref diameter)) return;
             da.GetData(2, ref wallThickness);
 
             if (wallThickness <= 0.0)
             {
-                SetSection(da, new SolidCircleSection(type, diameter));
+                SetSection(da, new SolidCircleSection(name, diameter));
                 return;
             }
 
-            SetSection(da, new HollowCircleSection(type, diameter, wallThickness));
+            SetSection(da, new HollowCircleSection(name, diameter, wallThickness));
         }
     }
 }

@@ -33,14 +33,14 @@ namespace Valdelio.Grasshopper.Components.Sections
         protected override void SolveInstance(IGH_DataAccess da)
         {
             string name = StringTable.LookupString827();
-            double height = 0.0, top = 0.0, bottom = 0.0, width = 0.0, web = 0.0, bottomWidth = 0.0;
+            double height = 0.0, topWidth = 0.0, bottomWidth = 0.0, webThickness = 0.0, topFlangeThickness = 0.0, bottomFlangeThickness = 0.0;
 
             da.GetData(0, ref name);
-            if (!da.GetData(1, ref height) || !da.GetData(2, ref top) || !da.GetData(4, ref width) || !da.GetData(5, ref web)) return;
-            if (!da.GetData(3, ref bottom)) bottom = top;
-            if (!da.GetData(6, ref bottomWidth)) bottomWidth = web;
+            if (!da.GetData(1, ref height) || !da.GetData(2, ref topWidth) || !da.GetData(4, ref webThickness) || !da.GetData(5, ref topFlangeThickness)) return;
+            if (!da.GetData(3, ref bottomWidth)) bottomWidth = topWidth;
+            if (!da.GetData(6, ref bottomFlangeThickness)) bottomFlangeThickness = topFlangeThickness;
 
-            SetSection(da, new ISection(name, height, top, bottom, width, web, bottomWidth));
+            SetSection(da, new ISection(name, height, topWidth, bottomWidth, webThickness, topFlangeThickness, bottomFlangeThickness));
         }
     }
 }

@@ -37,7 +37,7 @@ namespace Valdelio.Grasshopper.Components.Sections
         protected override void SolveInstance(IGH_DataAccess da)
         {
             string name = StringTable.TextValue61();
-            string material = string.Empty;
+            string id = string.Empty;
             var thicknesses = new List<double>();
 
             da.GetData(0, ref name);
@@ -47,14 +47,14 @@ namespace Valdelio.Grasshopper.Components.Sections
                 return;
             }
 
-            da.GetData(2, ref material);
+            da.GetData(2, ref id);
 
             if (thicknesses.Count < 2)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Remark, StringTable.CachedText452());
             }
 
-            var section = new ShellSection(thicknesses, name, id: material);
+            var section = new ShellSection(thicknesses, name, id: id);
             da.SetData(0, new Types.GH_ShellSection(section));
         }
     }

@@ -28,12 +28,12 @@ namespace Valdelio.Grasshopper.Components.Sections
         protected override void SolveInstance(IGH_DataAccess da)
         {
             string name = StringTable.CachedText401();
-            double height = 0.0, width = 0.0, flange = 0.0, web = 0.0;
+            double height = 0.0, width = 0.0, webThickness = 0.0, flangeThickness = 0.0;
 
             da.GetData(0, ref name);
-            if (!da.GetData(1, ref height) || !da.GetData(2, ref width) || !da.GetData(3, ref flange) || !da.GetData(4, ref web)) return;
+            if (!da.GetData(1, ref height) || !da.GetData(2, ref width) || !da.GetData(3, ref webThickness) || !da.GetData(4, ref flangeThickness)) return;
 
-            SetSection(da, new TSection(name, height, width, flange, web));
+            SetSection(da, new TSection(name, height, width, webThickness, flangeThickness));
         }
     }
 }
