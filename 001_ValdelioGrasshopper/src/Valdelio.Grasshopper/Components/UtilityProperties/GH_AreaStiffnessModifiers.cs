@@ -14,7 +14,7 @@ namespace Valdelio.Grasshopper.Components.UtilityProperties;
 public sealed class GH_AreaStiffnessModifiers : GH_ValdelioComponent
 {
     /// <summary>Numeric inputs; the key is the name under which a factor is stored in <see cref="StiffnessModifierProperties.Factors"/>.</summary>
-    private static readonly (string NickName, string Name, string Description, string Key)[] Inputs =
+    private static readonly (string Name, string NickName, string Description, string Key)[] Inputs =
     {
         ("Exx",        "AMINx",      "Axial stiffness modifier in local x.",         "AMINx"),
         ("Beyy",       "FMINy",      "Flexural stiffness modifier in local y.",      "FMINy"),
@@ -42,9 +42,9 @@ public sealed class GH_AreaStiffnessModifiers : GH_ValdelioComponent
 
     protected override void RegisterInputParams(GH_InputParamManager pManager)
     {
-        foreach ((string nickName, string name, string description, _) in Inputs)
+        foreach ((string name, string nickName, string description, _) in Inputs)
         {
-            int idx = pManager.AddNumberParameter(nickName, name, description, GH_ParamAccess.item, 1.0);
+            int idx = pManager.AddNumberParameter(name, nickName, description, GH_ParamAccess.item, 1.0);
             pManager[idx].Optional = true;
         }
     }

@@ -27,10 +27,10 @@ namespace Valdelio.Grasshopper.Components.UtilityProperties
         }
         protected override void SolveInstance(IGH_DataAccess da)
         {
-            string id = string.Empty;
-            da.GetData(0, ref id);
+            string level = string.Empty;
+            da.GetData(0, ref level);
 
-            da.SetData(0, new GH_AssignmentProperties(new LevelProperties(id)));
+            da.SetData(0, new GH_AssignmentProperties(new LevelProperties(level)));
         }
     }
 }

@@ -37,19 +37,19 @@ namespace Valdelio.Grasshopper.Components.UtilityProperties
         }
         protected override void SolveInstance(IGH_DataAccess da)
         {
-            double sigmaXX = 0.0;
-            double sigmaYY = 0.0;
-            double sigmaZZ = 0.0;
-            double sigmaXY = 0.0;
+            double isotropic = 0.0;
+            double nx = 0.0;
+            double ny = 0.0;
+            double nxy = 0.0;
 
-            da.GetData(0, ref sigmaXX);
-            da.GetData(1, ref sigmaYY);
-            da.GetData(2, ref sigmaZZ);
-            da.GetData(3, ref sigmaXY);
+            da.GetData(0, ref isotropic);
+            da.GetData(1, ref nx);
+            da.GetData(2, ref ny);
+            da.GetData(3, ref nxy);
 
-            MembranePrestress prestress = (sigmaYY != 0.0 || sigmaZZ != 0.0 || sigmaXY != 0.0)
-                ? new MembranePrestress(sigmaYY, sigmaZZ, sigmaXY)
-                : (sigmaXX != 0.0 ? MembranePrestress.Isotropic(sigmaXX) : MembranePrestress.None);
+            MembranePrestress prestress = (nx != 0.0 || ny != 0.0 || nxy != 0.0)
+                ? new MembranePrestress(nx, ny, nxy)
+                : (isotropic != 0.0 ? MembranePrestress.Isotropic(isotropic) : MembranePrestress.None);
 
             da.SetData(0, new GH_AssignmentProperties(new MembranePrestressProperties{ Prestress = prestress }));
         }
