@@ -203,7 +203,7 @@ public sealed class GH_AssembleModel : GH_ValdelioComponent
             }
             else if (surface.Geometry is MeshGeometry mesh)
             {
-                faces.AddRange(mesh.Faces.Select(face => (IReadOnlyList<Vector3>)face.Select(index => mesh.Vertices[index]).ToList()));
+                faces.AddRange(mesh.Faces.Select(face => face.Select(index => mesh.Vertices[index]).ToList()));
             }
 
             if (faces.Count == 0)

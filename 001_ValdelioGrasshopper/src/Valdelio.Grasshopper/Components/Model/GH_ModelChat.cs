@@ -930,7 +930,7 @@ namespace Valdelio.Grasshopper.Components.Model
                 var geoGoo = new List<IGH_GeometricGoo>();
                 da.GetDataList(iGeometry, geoGoo);
                 List<GeometryBase> geoms = geoGoo
-                    .Select(goo => (goo as IGH_Goo)?.ScriptVariable() as GeometryBase)
+                    .Select(goo => goo?.ScriptVariable() as GeometryBase)
                     .Where(gb => gb != null)
                     .ToList();
 

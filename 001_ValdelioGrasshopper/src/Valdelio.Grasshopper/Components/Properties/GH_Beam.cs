@@ -230,7 +230,7 @@ namespace Valdelio.Grasshopper.Components.Properties
             {
                 double captured = s;
                 string label = captured <= 0 ? StringTable.CachedText474() : captured.ToString(System.Globalization.CultureInfo.InvariantCulture);
-                Menu_AppendItem((ToolStrip)arrowScaleRoot.DropDown, label, (_, __) => SetLoadArrowScale(captured), true, Math.Abs(load_arrow_scale - captured) < 1e-9);
+                Menu_AppendItem(arrowScaleRoot.DropDown, label, (_, __) => SetLoadArrowScale(captured), true, Math.Abs(load_arrow_scale - captured) < 1e-9);
             }
 
             var releaseScaleRoot = Menu_AppendItem(menu, StringTable.ReleaseSymbolScaleLabel());
@@ -238,7 +238,7 @@ namespace Valdelio.Grasshopper.Components.Properties
             {
                 double captured = s;
                 string label = captured <= 0 ? StringTable.CachedText474() : captured.ToString(System.Globalization.CultureInfo.InvariantCulture);
-                Menu_AppendItem((ToolStrip)releaseScaleRoot.DropDown, label, (_, __) => SetReleaseSymbolScale(captured), true, Math.Abs(release_symbol_scale - captured) < 1e-9);
+                Menu_AppendItem(releaseScaleRoot.DropDown, label, (_, __) => SetReleaseSymbolScale(captured), true, Math.Abs(release_symbol_scale - captured) < 1e-9);
             }
         }
 
@@ -492,7 +492,7 @@ namespace Valdelio.Grasshopper.Components.Properties
 
             // GH-only rendering extras: release symbols + load arrows
             var releaseGeom = ReleaseSymbolBuilder.Build(assignment.Points, assignment.Orientation, assignment.RotationDegrees, start_release, end_release, release_symbol_scale);
-            da.SetDataList(2, (IEnumerable)releaseGeom);
+            da.SetDataList(2, releaseGeom);
             foreach (var g in releaseGeom)
                 AddPreview(g, release_symbol_color);
 

@@ -125,7 +125,7 @@ namespace Valdelio.Grasshopper.Components.Properties
             da.GetDataList(7, ghLoadList);
             var loads = ghLoadList.Where(p => p?.Value is not null)
                 .Select(p => p.Value is AddedMassLoad added
-                    ? (Load)added.ResolveDistribution(MassDistribution.Surface)
+                    ? added.ResolveDistribution(MassDistribution.Surface)
                     : p.Value!)
                 .ToList();
 

@@ -48,7 +48,7 @@ public sealed class GH_DeconstructStiffnessModifiers : GH_ValdelioComponent
     protected override void SolveInstance(IGH_DataAccess da)
     {
         GH_AssignmentProperties? gh = null;
-        if (!da.GetData(0, ref gh) || (gh?.Value as StiffnessModifierProperties) is not { } stiffness)
+        if (!da.GetData(0, ref gh) || gh?.Value is not StiffnessModifierProperties stiffness)
         {
             AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Input must be Stiffness Modifier Properties.");
             return;
