@@ -230,7 +230,7 @@ namespace Valdelio.Grasshopper.Components.Properties
             {
                 double captured = s;
                 string label = captured <= 0 ? StringTable.CachedText474() : captured.ToString(System.Globalization.CultureInfo.InvariantCulture);
-                Menu_AppendItem((ToolStrip)arrowScaleRoot.DropDown, label, (_, __) => SetLoadArrowScale(captured), true, Math.Abs(load_arrow_scale - captured) < 1e-9);
+                Menu_AppendItem(arrowScaleRoot.DropDown, label, (_, __) => SetLoadArrowScale(captured), true, Math.Abs(load_arrow_scale - captured) < 1e-9);
             }
 
             var releaseScaleRoot = Menu_AppendItem(menu, StringTable.ReleaseSymbolScaleLabel());
@@ -238,7 +238,7 @@ namespace Valdelio.Grasshopper.Components.Properties
             {
                 double captured = s;
                 string label = captured <= 0 ? StringTable.CachedText474() : captured.ToString(System.Globalization.CultureInfo.InvariantCulture);
-                Menu_AppendItem((ToolStrip)releaseScaleRoot.DropDown, label, (_, __) => SetReleaseSymbolScale(captured), true, Math.Abs(release_symbol_scale - captured) < 1e-9);
+                Menu_AppendItem(releaseScaleRoot.DropDown, label, (_, __) => SetReleaseSymbolScale(captured), true, Math.Abs(release_symbol_scale - captured) < 1e-9);
             }
         }
 
@@ -451,7 +451,7 @@ namespace Valdelio.Grasshopper.Components.Properties
 
             // Build the assignment using the current dropdown selections.
             string nm = string.IsNullOrWhiteSpace(name) ? StringTable.TextValue43() : name;
-            var model = new CurveAssignment(
+            var assignment = new CurveAssignment(
                 new BeamProperty(id ?? string.Empty, nm)
                 {
                     Section = section?.Value,
@@ -474,7 +474,7 @@ namespace Valdelio.Grasshopper.Components.Properties
                 Color = ColorConvert.ToCore(ReadColor(da, color_index))
             };
 
-            var geometry = new GH_GeometryAssignment(model);
+            var geometry = new GH_GeometryAssignment(assignment);
             da.SetData(0, geometry);
 
             // Only build the cross-section Brep when the component is previewed or
@@ -488,11 +488,11 @@ namespace Valdelio.Grasshopper.Components.Properties
 
             // Preview the Brep when there is one, else fall back to the curve.
             GeometryBase previewGeom = (GeometryBase?)beamBrep ?? curve;
-            AddPreview(previewGeom, ColorConvert.ToRhinoOrDefault(model.Color));
+            AddPreview(previewGeom, ColorConvert.ToRhinoOrDefault(assignment.Color));
 
             // GH-only rendering extras: release symbols + load arrows
-            var releaseGeom = ReleaseSymbolBuilder.Build(model.Points, model.Orientation, model.RotationDegrees, start_release, end_release, release_symbol_scale);
-            da.SetDataList(2, (IEnumerable)releaseGeom);
+            var releaseGeom = ReleaseSymbolBuilder.Build(assignment.Points, assignment.Orientation, assignment.RotationDegrees, start_release, end_release, release_symbol_scale);
+            da.SetDataList(2, releaseGeom);
             foreach (var g in releaseGeom)
                 AddPreview(g, release_symbol_color);
 
@@ -501,7 +501,7 @@ namespace Valdelio.Grasshopper.Components.Properties
                 var arrows = new List<Mesh>();
                 foreach (var load in assignedLoads.OfType<LineLoad>())
                 {
-                    var arrow = LineLoadExtruder.Build(model.Points, model.Orientation, model.RotationDegrees, load, load_arrow_scale);
+                    var arrow = LineLoadExtruder.Build(assignment.Points, assignment.Orientation, assignment.RotationDegrees, load, load_arrow_scale);
                     if (arrow is not null)
                         arrows.Add(arrow);
                 }
