@@ -24,21 +24,21 @@ namespace Valdelio.Grasshopper.Components.Analysis
     public sealed class GH_BeamDesign : GH_ValdelioComponent, ISampleSource
     {
         private int _analysisParameterIndex;
-        private int _scaleParameterIndex;
-        private int _deformedParameterIndex;
-        private int _labelsParameterIndex;
-        private int _liftPercentParameterIndex;
+        private int _designStrengthParameterIndex;
+        private int _solidsParameterIndex;
+        private int _deflectedParameterIndex;
+        private int _deflectionScaleParameterIndex;
         private int _samplingParameterIndex;
 
         private int _idOutputIndex;
         private int _utilisationOutputIndex;
         private int _governingOutputIndex;
-        private int _unstableIdsOutputIndex;
+        private int _failingIdsOutputIndex;
 
         private bool _hasContent;
-        private bool _drawLift;
+        private bool _anyBucklingGoverns;
 
-        private readonly List<(Rhino.Geometry.Line line, RhinoColor colour, bool unstable)> _visualLines = new List<(Line, RhinoColor, bool)>();
+        private readonly List<(Rhino.Geometry.Line line, RhinoColor colour, bool failing)> _visualLines = new List<(Line, RhinoColor, bool)>();
         private readonly List<Mesh> _visualMeshes = new List<Mesh>();
 
         public GH_BeamDesign()
@@ -72,16 +72,16 @@ namespace Valdelio.Grasshopper.Components.Analysis
         protected override void RegisterInputParams(GH_Component.GH_InputParamManager pManager)
         {
             _analysisParameterIndex = pManager.AddGenericParameter(Localisation.strings.BeamDesign_InputAnalysis, Localisation.strings.BeamDesign_InputAnalysisNickname, Localisation.strings.BeamDesign_InputAnalysisDescription, GH_ParamAccess.list);
-            _scaleParameterIndex = pManager.AddNumberParameter(Localisation.strings.BeamDesign_InputLiftPercent, Localisation.strings.BeamDesign_InputLiftPercentNickname, Localisation.strings.BeamDesign_InputLiftPercentDescription, GH_ParamAccess.item);
-            _deformedParameterIndex = pManager.AddBooleanParameter(Localisation.strings.Common_InputDeformed, Localisation.strings.Common_InputDeformedNickname, Localisation.strings.Common_InputDeformedDescription, GH_ParamAccess.item);
-            _labelsParameterIndex = pManager.AddBooleanParameter(Localisation.strings.BeamDesign_InputLabels, Localisation.strings.BeamDesign_InputLabelsNickname, Localisation.strings.BeamDesign_InputLabelsDescription, GH_ParamAccess.item, false);
-            _liftPercentParameterIndex = pManager.AddNumberParameter(Localisation.strings.BeamDesign_InputLiftPercent, Localisation.strings.BeamDesign_InputLiftPercentNickname, Localisation.strings.BeamDesign_InputLiftPercentDescription, GH_ParamAccess.item);
+            _designStrengthParameterIndex = pManager.AddNumberParameter(Localisation.strings.BeamDesign_InputLiftPercent, Localisation.strings.BeamDesign_InputLiftPercentNickname, Localisation.strings.BeamDesign_InputLiftPercentDescription, GH_ParamAccess.item);
+            _solidsParameterIndex = pManager.AddBooleanParameter(Localisation.strings.Common_InputDeformed, Localisation.strings.Common_InputDeformedNickname, Localisation.strings.Common_InputDeformedDescription, GH_ParamAccess.item);
+            _deflectedParameterIndex = pManager.AddBooleanParameter(Localisation.strings.BeamDesign_InputLabels, Localisation.strings.BeamDesign_InputLabelsNickname, Localisation.strings.BeamDesign_InputLabelsDescription, GH_ParamAccess.item, false);
+            _deflectionScaleParameterIndex = pManager.AddNumberParameter(Localisation.strings.BeamDesign_InputLiftPercent, Localisation.strings.BeamDesign_InputLiftPercentNickname, Localisation.strings.BeamDesign_InputLiftPercentDescription, GH_ParamAccess.item);
             _samplingParameterIndex = pManager.AddIntegerParameter(Localisation.strings.Common_InputSampling, Localisation.strings.Common_InputSamplingNickname, Localisation.strings.Common_InputSamplingDescription, GH_ParamAccess.item, 5);
 
-            pManager[_scaleParameterIndex].Optional = true;
-            pManager[_deformedParameterIndex].Optional = true;
-            pManager[_labelsParameterIndex].Optional = true;
-            pManager[_liftPercentParameterIndex].Optional = true;
+            pManager[_designStrengthParameterIndex].Optional = true;
+            pManager[_solidsParameterIndex].Optional = true;
+            pManager[_deflectedParameterIndex].Optional = true;
+            pManager[_deflectionScaleParameterIndex].Optional = true;
             pManager[_samplingParameterIndex].Optional = true;
         }
 
@@ -90,7 +90,7 @@ namespace Valdelio.Grasshopper.Components.Analysis
             _idOutputIndex = pManager.AddIntegerParameter(Localisation.strings.BeamDesign_OutputId, Localisation.strings.BeamDesign_OutputIdNickname, Localisation.strings.BeamDesign_OutputIdDescription, GH_ParamAccess.list);
             _utilisationOutputIndex = pManager.AddNumberParameter(Localisation.strings.BeamDesign_OutputUtilisation, Localisation.strings.BeamDesign_OutputUtilisationNickname, Localisation.strings.BeamDesign_OutputUtilisationDescription, GH_ParamAccess.list);
             _governingOutputIndex = pManager.AddTextParameter(Localisation.strings.BeamDesign_OutputGoverningCheck, Localisation.strings.BeamDesign_OutputGoverningCheckNickname, Localisation.strings.BeamDesign_OutputGoverningCheckDescription, GH_ParamAccess.list);
-            _unstableIdsOutputIndex = pManager.AddIntegerParameter(Localisation.strings.BeamDesign_OutputUnstableIds, Localisation.strings.BeamDesign_OutputUnstableIdsNickname, Localisation.strings.BeamDesign_OutputUnstableIdsDescription, GH_ParamAccess.list);
+            _failingIdsOutputIndex = pManager.AddIntegerParameter(Localisation.strings.BeamDesign_OutputUnstableIds, Localisation.strings.BeamDesign_OutputUnstableIdsNickname, Localisation.strings.BeamDesign_OutputUnstableIdsDescription, GH_ParamAccess.list);
         }
 
         protected override void SolveInstance(IGH_DataAccess da)
@@ -118,18 +118,18 @@ namespace Valdelio.Grasshopper.Components.Analysis
 
             List<(string, AnalysisResult)> cases = results.Select(result => (result.Value.Label, result.Value.Result)).ToList();
 
-            double liftPercent = 0.0;
-            bool liftEnabled = da.GetData(_scaleParameterIndex, ref liftPercent) && liftPercent > 0.0;
-            Func<Material, double> limitStress = liftEnabled ? material => liftPercent : (Func<Material, double>)null;
+            double designStrength = 0.0;
+            bool designStrengthGiven = da.GetData(_designStrengthParameterIndex, ref designStrength) && designStrength > 0.0;
+            Func<Material, double> limitStress = designStrengthGiven ? material => designStrength : (Func<Material, double>)null;
 
-            bool deformed = true;
-            da.GetData(_deformedParameterIndex, ref deformed);
+            bool solids = true;
+            da.GetData(_solidsParameterIndex, ref solids);
 
-            bool labels = false;
-            da.GetData(_labelsParameterIndex, ref labels);
+            bool deflected = false;
+            da.GetData(_deflectedParameterIndex, ref deflected);
 
-            double liftPercentValue = 0.0;
-            da.GetData(_liftPercentParameterIndex, ref liftPercentValue);
+            double deflectionScaleInput = 0.0;
+            da.GetData(_deflectionScaleParameterIndex, ref deflectionScaleInput);
 
             int sampling = 5;
             da.GetData(_samplingParameterIndex, ref sampling);
@@ -138,23 +138,23 @@ namespace Valdelio.Grasshopper.Components.Analysis
             double metresPerModelUnit = MemberSolids.UnitScale();
 
             // Automatic deformation scale when none is given.
-            double liftAmplification = liftPercentValue;
-            if (labels && liftAmplification <= 0.0)
+            double deflectionScale = deflectionScaleInput;
+            if (deflected && deflectionScale <= 0.0)
             {
                 double maximumMagnitude = reference.Displacements.Count == 0 ? 0.0 : reference.Displacements.Values.Max(values => Math.Sqrt(values[0] * values[0] + values[1] * values[1] + values[2] * values[2]));
                 BoundingBox modelBox = new BoundingBox(model.Nodes.Select(node => PointOf(node.Position)));
                 double diagonal = modelBox.Diagonal.Length;
-                liftAmplification = (maximumMagnitude > 0.0 && diagonal > 0.0) ? (0.05 * diagonal) / maximumMagnitude : 1.0;
+                deflectionScale = (maximumMagnitude > 0.0 && diagonal > 0.0) ? (0.05 * diagonal) / maximumMagnitude : 1.0;
             }
 
             // Governing design per beam-like element.
             Dictionary<int, MemberDesignResult> byElement = BeamDesignReport.Build(model, cases, limitStress, units).Members.ToDictionary(member => member.ElementId);
 
-            _drawLift = false;
+            _anyBucklingGoverns = false;
             List<int> ids = new List<int>();
             List<double> utilisations = new List<double>();
             List<string> governings = new List<string>();
-            List<int> unstable = new List<int>();
+            List<int> failing = new List<int>();
 
             foreach (BeamElement element in model.LineElements.OfType<BeamElement>())
             {
@@ -163,20 +163,20 @@ namespace Valdelio.Grasshopper.Components.Analysis
                 ids.Add(element.Id);
                 utilisations.Add(design.OverallUtilisation);
                 governings.Add(design.OverallGoverning);
-                if (!design.OverallOk) unstable.Add(element.Id);
+                if (!design.OverallOk) failing.Add(element.Id);
 
                 System.Drawing.Color colour;
                 if (!design.OverallOk) colour = System.Drawing.Color.Magenta;
                 else if (design.BucklingGoverns)
                 {
                     colour = ColorScale.accentColor;
-                    _drawLift = true;
+                    _anyBucklingGoverns = true;
                 }
                 else colour = ColorScale.GetGradientColor(design.OverallUtilisation);
 
-                Point3d[] polyline = MemberPolyline(element, reference, labels, liftAmplification, sampling);
+                Point3d[] polyline = MemberPolyline(element, reference, deflected, deflectionScale, sampling);
 
-                bool drawBox = deformed && element.Property is BeamSectionProperty property && property.Section != null;
+                bool drawBox = solids && element.Property is BeamSectionProperty property && property.Section != null;
                 if (drawBox)
                 {
                     CrossSection section = ((BeamSectionProperty)element.Property).Section;
@@ -201,24 +201,24 @@ namespace Valdelio.Grasshopper.Components.Analysis
             da.SetDataList(_idOutputIndex, ids);
             da.SetDataList(_utilisationOutputIndex, utilisations);
             da.SetDataList(_governingOutputIndex, governings);
-            da.SetDataList(_unstableIdsOutputIndex, unstable);
+            da.SetDataList(_failingIdsOutputIndex, failing);
 
-            if (unstable.Count > 0)
-                AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, $"{unstable.Count}{Localisation.strings.BeamDesign_UnstableMembers}");
+            if (failing.Count > 0)
+                AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, $"{failing.Count}{Localisation.strings.BeamDesign_UnstableMembers}");
 
             Attributes?.ExpireLayout();
         }
 
         // The member's display polyline: undeformed ends, or the deflected shape scaled by the given factor.
-        private static Point3d[] MemberPolyline(BeamElement element, AnalysisResult reference, bool deformed, double liftPercent, int sampling)
+        private static Point3d[] MemberPolyline(BeamElement element, AnalysisResult reference, bool deflected, double deflectionScale, int sampling)
         {
-            if (!deformed)
+            if (!deflected)
                 return new[] { PointOf(element.Start.Position), PointOf(element.End.Position) };
 
             double[] startDisplacement = reference.Displacements.TryGetValue(element.Start.Id, out double[] a) ? a : new double[6];
             double[] endDisplacement = reference.Displacements.TryGetValue(element.End.Id, out double[] b) ? b : new double[6];
 
-            return BeamShape.Deflected(element.Start.Position, element.End.Position, element.Orientation, element.RotationDegrees, startDisplacement, endDisplacement, liftPercent, sampling, false).Select(sample => sample.Point).ToArray();
+            return BeamShape.Deflected(element.Start.Position, element.End.Position, element.Orientation, element.RotationDegrees, startDisplacement, endDisplacement, deflectionScale, sampling, false).Select(sample => sample.Point).ToArray();
         }
 
         // Viewport preview: coloured member lines, then the legend.
@@ -227,7 +227,7 @@ namespace Valdelio.Grasshopper.Components.Analysis
             base.DrawViewportWires(args);
 
             foreach (var line in _visualLines)
-                args.Display.DrawLine(line.line, line.colour, line.unstable ? 5 : 3);
+                args.Display.DrawLine(line.line, line.colour, line.failing ? 5 : 3);
 
             DrawLegend(args);
         }
@@ -269,7 +269,7 @@ namespace Valdelio.Grasshopper.Components.Analysis
             args.Display.Draw2dText(Localisation.strings.BeamDesign_OutputUtilisation, text, new Rhino.Geometry.Point2d(x, top - 16), false, 12);
 
             // Members governed by buckling use the accent colour: show its swatch below the bar.
-            if (_drawLift)
+            if (_anyBucklingGoverns)
             {
                 int below = top + height + 18;
                 float labelX = x + 16 + 6;
