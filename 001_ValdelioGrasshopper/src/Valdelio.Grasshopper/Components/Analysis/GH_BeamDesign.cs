@@ -13,7 +13,6 @@ using Valdelio.Grasshopper.Helpers;
 using Valdelio.RhinoShared;
 using Grasshopper.Kernel;
 using Rhino.Geometry;
-using RhinoColor = System.Drawing.Color;
 
 namespace Valdelio.Grasshopper.Components.Analysis
 {
@@ -38,7 +37,7 @@ namespace Valdelio.Grasshopper.Components.Analysis
         private bool _hasContent;
         private bool _anyBucklingGoverns;
 
-        private readonly List<(Rhino.Geometry.Line line, RhinoColor colour, bool failing)> _visualLines = new List<(Line, RhinoColor, bool)>();
+        private readonly List<(Rhino.Geometry.Line line, System.Drawing.Color colour, bool failing)> _visualLines = new List<(Line, System.Drawing.Color, bool)>();
         private readonly List<Mesh> _visualMeshes = new List<Mesh>();
 
         public GH_BeamDesign()
@@ -67,7 +66,7 @@ namespace Valdelio.Grasshopper.Components.Analysis
             }
         }
 
-        RhinoColor ISampleSource.ColorForValue(double value) => ColorScale.GetGradientColor(value);
+        System.Drawing.Color ISampleSource.ColorForValue(double value) => ColorScale.GetGradientColor(value);
 
         protected override void RegisterInputParams(GH_Component.GH_InputParamManager pManager)
         {
