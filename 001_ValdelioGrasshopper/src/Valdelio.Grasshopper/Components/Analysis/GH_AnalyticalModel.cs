@@ -20,8 +20,8 @@ namespace Valdelio.Grasshopper.Components.Analysis;
 /// </summary>
 public sealed class GH_AnalyticalModel : GH_ValdelioComponent
 {
-    int idxModel, idxOffset, idxDeckOffset, idxSkipShear;
-    int oModel, oArea, oArc, oBeam, oSupport, oSurface, oDepth, oLog;
+    int idxModel, idxLevelTolerance, idxPlanTolerance, idxReinforcement;
+    int oModel, oWallAreas, oColumnAxes, oBeam, oNames, oSlabAreas, oThickness, oLog;
 
 
     /// <summary>
@@ -45,21 +45,21 @@ public sealed class GH_AnalyticalModel : GH_ValdelioComponent
                                                 ComponentMetadata.Model.Nickname,
                                                 ComponentMetadata.Model.Description,
                                                 GH_ParamAccess.item);
-        idxOffset = pManager.AddNumberParameter(ComponentMetadata.SearchTolerance.Name,
+        idxLevelTolerance = pManager.AddNumberParameter(ComponentMetadata.SearchTolerance.Name,
                                                 ComponentMetadata.SearchTolerance.Nickname,
                                                 ComponentMetadata.SearchTolerance.Description,
                                                 GH_ParamAccess.item, 500);
-        idxDeckOffset = pManager.AddNumberParameter(ComponentMetadata.Offset.Name,
+        idxPlanTolerance = pManager.AddNumberParameter(ComponentMetadata.Offset.Name,
                                                      ComponentMetadata.Offset.Nickname,
                                                      ComponentMetadata.Offset.Description,
                                                      GH_ParamAccess.item, 500);
-        idxSkipShear = pManager.AddBooleanParameter(ComponentMetadata.BuildReinforcement.Name,
+        idxReinforcement = pManager.AddBooleanParameter(ComponentMetadata.BuildReinforcement.Name,
                                                      ComponentMetadata.BuildReinforcement.Nickname,
                                                      ComponentMetadata.BuildReinforcement.Description,
                                                      GH_ParamAccess.item, false);
-        pManager[idxOffset].Optional = true;
-        pManager[idxDeckOffset].Optional = true;
-        pManager[idxSkipShear].Optional = true;
+        pManager[idxLevelTolerance].Optional = true;
+        pManager[idxPlanTolerance].Optional = true;
+        pManager[idxReinforcement].Optional = true;
     }
 
     protected override void RegisterOutputParams(GH_OutputParamManager pManager)
@@ -68,15 +68,15 @@ public sealed class GH_AnalyticalModel : GH_ValdelioComponent
                                                 ComponentMetadata.Model.Nickname,
                                                 ComponentMetadata.Model.Description,
                                                 GH_ParamAccess.item);
-        oArea = pManager.AddGeometryParameter(ComponentMetadata.AreaGeometry.Name, 
+        oWallAreas = pManager.AddGeometryParameter(ComponentMetadata.AreaGeometry.Name, 
                                                ComponentMetadata.AreaGeometry.Nickname,
                                                ComponentMetadata.AreaGeometry.Description,
                                                GH_ParamAccess.list);
-        oSurface = pManager.AddGeometryParameter(ComponentMetadata.AreaGeometry.Name, 
+        oSlabAreas = pManager.AddGeometryParameter(ComponentMetadata.AreaGeometry.Name, 
                                                ComponentMetadata.AreaGeometry.Nickname,
                                                ComponentMetadata.AreaGeometry.Description,
                                                GH_ParamAccess.list);
-        oArc = pManager.AddCurveParameter(ComponentMetadata.Arc.Name,
+        oColumnAxes = pManager.AddCurveParameter(ComponentMetadata.Arc.Name,
                                            ComponentMetadata.Arc.Nickname,
                                            ComponentMetadata.Arc.Description,
                                            GH_ParamAccess.list);
@@ -84,13 +84,13 @@ public sealed class GH_AnalyticalModel : GH_ValdelioComponent
                                             ComponentMetadata.Beam.Nickname,
                                             ComponentMetadata.Beam.Description,
                                             GH_ParamAccess.list);
-        oDepth = pManager.AddNumberParameter(ComponentMetadata.Depth.Name,
+        oThickness = pManager.AddNumberParameter(ComponentMetadata.Depth.Name,
                                              ComponentMetadata.Depth.Nickname,
                                              ComponentMetadata.Depth.Description,
                                              GH_ParamAccess.list);
         
 
-        oSupport = pManager.AddTextParameter(ComponentMetadata.Support.Name,
+        oNames = pManager.AddTextParameter(ComponentMetadata.Support.Name,
                                               ComponentMetadata.Support.Nickname,
                                               ComponentMetadata.Support.Description,
                                               GH_ParamAccess.list);
@@ -113,16 +113,16 @@ public sealed class GH_AnalyticalModel : GH_ValdelioComponent
             return;
         }
         double levelTolerance = 500.0, planTolerance = 500.0;
-        bool skipReinforcement = false;
-        da.GetData(idxOffset, ref levelTolerance);
-        da.GetData(idxDeckOffset, ref planTolerance);
-        da.GetData(idxSkipShear, ref skipReinforcement);
+        bool countReinforcement = false;
+        da.GetData(idxLevelTolerance, ref levelTolerance);
+        da.GetData(idxPlanTolerance, ref planTolerance);
+        da.GetData(idxReinforcement, ref countReinforcement);
 
         var options = new Valdelio.RhinoShared.AnalyticalModelBuilder.Options
         {
             LevelTolerance = levelTolerance > 0 ? levelTolerance : 500.0,
             PlanTolerance = planTolerance > 0 ? planTolerance : 500.0,
-            SkipReinforcement = !skipReinforcement,
+            SkipReinforcement = !countReinforcement,
             Progress = s => ReportProgress(0.5, s)
         };
 
@@ -145,16 +145,16 @@ public sealed class GH_AnalyticalModel : GH_ValdelioComponent
         slabElements = result.Elements.Where(a => a.Kind == AnalyticalModelBuilder.Kind.Slab && a.HasArea).ToList();
         all = wallElements.Concat(slabElements).ToList();
 
-        da.SetDataList(oArea, wallElements.Select(a => a.AreaGeometry));
-        da.SetDataList(oSurface, slabElements.Select(a => a.AreaGeometry));
-        da.SetDataList(oArc, result.Elements
+        da.SetDataList(oWallAreas, wallElements.Select(a => a.AreaGeometry));
+        da.SetDataList(oSlabAreas, slabElements.Select(a => a.AreaGeometry));
+        da.SetDataList(oColumnAxes, result.Elements
             .Where(a => a.Kind == AnalyticalModelBuilder.Kind.Column && a.Axis is not null)
             .Select(a => a.Axis!));
         da.SetDataList(oBeam, result.Elements
             .Where(a => a.Kind == AnalyticalModelBuilder.Kind.Beam && a.Axis is not null)
             .Select(a => a.Axis!));
-        da.SetDataList(oDepth, all.Select(a => a.Thickness));
-        da.SetDataList(oSupport, all.Select(a => a.Name));
+        da.SetDataList(oThickness, all.Select(a => a.Thickness));
+        da.SetDataList(oNames, all.Select(a => a.Name));
 
 
 
