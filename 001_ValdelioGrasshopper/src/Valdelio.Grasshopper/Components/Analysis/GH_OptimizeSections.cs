@@ -23,18 +23,18 @@ namespace Valdelio.Grasshopper.Components.Analysis
     {
         private int inModel;
         private int inCombos;
-        private int inTargetUtil;
-        private int inMaxIterations;
-        private int inConvergenceLimit;
+        private int inMargin;
+        private int inMaxBeamSections;
+        private int inMaxColumnSections;
         private int inCatalog;
-        private int inGroupSizes;
+        private int inMaxIterations;
         private int inMillimetresPerUnit;
 
         private int outModel;
         private int outResults;
-        private int outChosenSections;
-        private int outBeamChoice;
-        private int outColumnChoice;
+        private int outElementIds;
+        private int outCategory;
+        private int outSection;
         private int outUtilisation;
         private int outBeamSections;
         private int outColumnSections;
@@ -55,19 +55,19 @@ namespace Valdelio.Grasshopper.Components.Analysis
         {
             inModel = pManager.AddGenericParameter(Strings.GH_ModelObjectsParameterName, Strings.FEMModelParameterNickname, Strings.GH_ModelObjectsParameterDescription, GH_ParamAccess.item);
             inCombos = pManager.AddGenericParameter(Strings.GH_LoadCombinationsParameterName, Strings.GH_LoadCombinationsParameterNickname, Strings.GH_LoadCombinationsParameterDescription, GH_ParamAccess.list);
-            inTargetUtil = pManager.AddNumberParameter(Strings.GH_TargetUtilisationName, Strings.GH_TargetUtilisationNickname, Strings.GH_TargetUtilisationDescription, GH_ParamAccess.item, 0.1);
-            inMaxIterations = pManager.AddIntegerParameter(Strings.GH_MaxIterationsName, Strings.GH_MaxIterationsNickname, Strings.GH_MaxIterationsDescription, GH_ParamAccess.item, 1);
-            inConvergenceLimit = pManager.AddIntegerParameter(Strings.GH_ConvergenceLimitName, Strings.GH_ConvergenceLimitNickname, Strings.GH_ConvergenceLimitDescription, GH_ParamAccess.item, 1);
+            inMargin = pManager.AddNumberParameter(Strings.GH_TargetUtilisationName, Strings.GH_TargetUtilisationNickname, Strings.GH_TargetUtilisationDescription, GH_ParamAccess.item, 0.1);
+            inMaxBeamSections = pManager.AddIntegerParameter(Strings.GH_MaxIterationsName, Strings.GH_MaxIterationsNickname, Strings.GH_MaxIterationsDescription, GH_ParamAccess.item, 1);
+            inMaxColumnSections = pManager.AddIntegerParameter(Strings.GH_ConvergenceLimitName, Strings.GH_ConvergenceLimitNickname, Strings.GH_ConvergenceLimitDescription, GH_ParamAccess.item, 1);
             inCatalog = pManager.AddTextParameter(Strings.GH_CatalogName, Strings.GH_CatalogNickname, Strings.GH_CatalogDescription, GH_ParamAccess.list);
-            inGroupSizes = pManager.AddIntegerParameter(Strings.GH_GroupSizesName, Strings.GH_GroupSizesNickname, Strings.GH_GroupSizesDescription, GH_ParamAccess.item, 5);
+            inMaxIterations = pManager.AddIntegerParameter(Strings.GH_GroupSizesName, Strings.GH_GroupSizesNickname, Strings.GH_GroupSizesDescription, GH_ParamAccess.item, 5);
             inMillimetresPerUnit = pManager.AddNumberParameter(Strings.GH_MillimetresPerUnitName, Strings.GH_MillimetresPerUnitNickname, Strings.GH_MillimetresPerUnitDescription, GH_ParamAccess.item);
 
             pManager[1].Optional = true;
-            pManager[inTargetUtil].Optional = true;                        // defaults to 0.1
-            pManager[inMaxIterations].Optional = true;                     // defaults to 1
-            pManager[inConvergenceLimit].Optional = true;                  // defaults to 1
+            pManager[inMargin].Optional = true;                            // defaults to 0.1
+            pManager[inMaxBeamSections].Optional = true;                   // defaults to 1
+            pManager[inMaxColumnSections].Optional = true;                 // defaults to 1
             pManager[inCatalog].Optional = true;
-            pManager[inGroupSizes].Optional = true;                        // defaults to 5
+            pManager[inMaxIterations].Optional = true;                     // defaults to 5
             pManager[inMillimetresPerUnit].Optional = true;                // defaults to the Rhino document unit
         }
 
@@ -75,9 +75,9 @@ namespace Valdelio.Grasshopper.Components.Analysis
         {
             outModel = pManager.AddGenericParameter(Strings.GH_ModelObjectsParameterName, Strings.FEMModelParameterNickname, Strings.ModelOutParameterDescription, GH_ParamAccess.item);
             outResults = pManager.AddGenericParameter(Strings.GH_AnalysisResultsParameterName, Strings.GH_AnalysisResultsParameterNickname, Strings.GH_AnalysisResultsParameterDescription, GH_ParamAccess.list);
-            outChosenSections = pManager.AddIntegerParameter(Strings.GH_OptimizeChosenSectionsName, Strings.FIDs, Strings.GH_OptimizeChosenSectionsDescription, GH_ParamAccess.list);
-            outBeamChoice = pManager.AddTextParameter(Strings.GH_OptimizeBeamChoiceName, Strings.GH_OptimizeBeamChoiceNickname, Strings.GH_OptimizeBeamChoiceDescription, GH_ParamAccess.list);
-            outColumnChoice = pManager.AddTextParameter(Strings.GH_OptimizeColumnChoiceName, Strings.GH_OptimizeColumnChoiceNickname, Strings.GH_OptimizeColumnChoiceDescription, GH_ParamAccess.list);
+            outElementIds = pManager.AddIntegerParameter(Strings.GH_OptimizeChosenSectionsName, Strings.FIDs, Strings.GH_OptimizeChosenSectionsDescription, GH_ParamAccess.list);
+            outCategory = pManager.AddTextParameter(Strings.GH_OptimizeBeamChoiceName, Strings.GH_OptimizeBeamChoiceNickname, Strings.GH_OptimizeBeamChoiceDescription, GH_ParamAccess.list);
+            outSection = pManager.AddTextParameter(Strings.GH_OptimizeColumnChoiceName, Strings.GH_OptimizeColumnChoiceNickname, Strings.GH_OptimizeColumnChoiceDescription, GH_ParamAccess.list);
             outUtilisation = pManager.AddNumberParameter(Strings.GH_OptimizeUtilisationName, Strings.GH_OptimizeUtilisationNickname, Strings.GH_OptimizeUtilisationDescription, GH_ParamAccess.list);
             outBeamSections = pManager.AddTextParameter(Strings.GH_OptimizeBeamSectionsName, Strings.GH_OptimizeBeamSectionsNickname, Strings.GH_OptimizeBeamSectionsDescription, GH_ParamAccess.list);
             outColumnSections = pManager.AddTextParameter(Strings.GH_OptimizeColumnSectionsName, Strings.GH_OptimizeColumnSectionsNickname, Strings.GH_OptimizeColumnSectionsDescription, GH_ParamAccess.list);
@@ -97,12 +97,12 @@ namespace Valdelio.Grasshopper.Components.Analysis
             var comboInputs = new List<IGH_Goo>();
             da.GetDataList(inCombos, comboInputs);
             List<LoadCombination> combos = LoadConverters.CollectLoadCombinations(comboInputs);
-            double targetUtilisation = 0.1;
-            int maxIterations = 1;
-            int groupSizes = 5;
-            da.GetData(inTargetUtil, ref targetUtilisation);
+            double margin = 0.1;
+            int maxBeamSections = 1;
+            int maxIterations = 5;
+            da.GetData(inMargin, ref margin);
+            da.GetData(inMaxBeamSections, ref maxBeamSections);
             da.GetData(inMaxIterations, ref maxIterations);
-            da.GetData(inGroupSizes, ref groupSizes);
             double mpu = 0;
             var units = da.GetData(inMillimetresPerUnit, ref mpu) && mpu > 0
                 ? new SolverUnits(mpu)
@@ -131,12 +131,12 @@ namespace Valdelio.Grasshopper.Components.Analysis
             SectionOptimization optimization;
             try
             {
-                int convergenceLimit = 1;
-                da.GetData(inConvergenceLimit, ref convergenceLimit);
+                int maxColumnSections = 1;
+                da.GetData(inMaxColumnSections, ref maxColumnSections);
                 optimization = SectionOptimizer.OptimizeConverged(
                     structuralModel, units, combos,
                     catalogueSections.Count > 0 ? (IReadOnlyList<CrossSection>)catalogueSections : null,
-                    targetUtilisation, maxIterations, convergenceLimit, groupSizes,
+                    margin, maxBeamSections, maxColumnSections, maxIterations,
                     null, 0.7);
             }
             catch (AnalysisException exception)
@@ -149,9 +149,9 @@ namespace Valdelio.Grasshopper.Components.Analysis
             da.SetData(outModel, new GH_Model(optimizedModel));
             da.SetDataList(outResults, optimization.Results.Select(s =>
                 new GH_AnalysisResult(new AnalysisData(optimizedModel, s.Item2, units, s.Item1))));
-            da.SetDataList(outChosenSections, optimization.Choices.Select(a => a.ElementId));
-            da.SetDataList(outBeamChoice, optimization.Choices.Select(a => a.Category.ToString()));
-            da.SetDataList(outColumnChoice, optimization.Choices.Select(a => a.Section?.StandardName ?? Strings.GH_OptimizeNoSectionChosen));
+            da.SetDataList(outElementIds, optimization.Choices.Select(a => a.ElementId));
+            da.SetDataList(outCategory, optimization.Choices.Select(a => a.Category.ToString()));
+            da.SetDataList(outSection, optimization.Choices.Select(a => a.Section?.StandardName ?? Strings.GH_OptimizeNoSectionChosen));
             da.SetDataList(outUtilisation, optimization.Choices.Select(a => a.Utilisation));
             da.SetDataList(outBeamSections, optimization.BeamSections.Select(a => a.StandardName));
             da.SetDataList(outColumnSections, optimization.ColumnSections.Select(a => a.StandardName));
