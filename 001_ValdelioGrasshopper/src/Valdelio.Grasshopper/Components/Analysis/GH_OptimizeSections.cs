@@ -135,7 +135,7 @@ namespace Valdelio.Grasshopper.Components.Analysis
                 da.GetData(inMaxColumnSections, ref maxColumnSections);
                 optimization = SectionOptimizer.OptimizeConverged(
                     structuralModel, units, combos,
-                    catalogueSections.Count > 0 ? (IReadOnlyList<CrossSection>)catalogueSections : null,
+                    catalogueSections.Count > 0 ? catalogueSections : null,
                     margin, maxBeamSections, maxColumnSections, maxIterations,
                     null, 0.7);
             }
