@@ -62,7 +62,7 @@ namespace Valdelio.Grasshopper.Components.Analysis
             inMaxIterations = pManager.AddIntegerParameter(Strings.GH_GroupSizesName, Strings.GH_GroupSizesNickname, Strings.GH_GroupSizesDescription, GH_ParamAccess.item, 5);
             inMillimetresPerUnit = pManager.AddNumberParameter(Strings.GH_MillimetresPerUnitName, Strings.GH_MillimetresPerUnitNickname, Strings.GH_MillimetresPerUnitDescription, GH_ParamAccess.item);
 
-            pManager[1].Optional = true;
+            pManager[inCombos].Optional = true;
             pManager[inMargin].Optional = true;                            // defaults to 0.1
             pManager[inMaxBeamSections].Optional = true;                   // defaults to 1
             pManager[inMaxColumnSections].Optional = true;                 // defaults to 1
