@@ -94,7 +94,7 @@ public sealed class GH_FormFinding : GH_ValdelioComponent
         }
 
         double unitScale = 0.0;
-        SolverUnits solverUnitsFor = da.GetData(inputUnitScale, ref unitScale) && unitScale > 0.0
+        SolverUnits solverUnits = da.GetData(inputUnitScale, ref unitScale) && unitScale > 0.0
             ? new SolverUnits(unitScale)
             : new SolverUnits(ResolveSolverLengthUnitScale());
 
@@ -118,7 +118,7 @@ public sealed class GH_FormFinding : GH_ValdelioComponent
         AnalysisResult result;
         try
         {
-            result = new FormFinding(options).SolveCase(model, solverUnitsFor, label, 1);
+            result = new FormFinding(options).SolveCase(model, solverUnits, label, 1);
         }
         catch (AnalysisException error)
         {
@@ -126,7 +126,7 @@ public sealed class GH_FormFinding : GH_ValdelioComponent
             return;
         }
 
-        da.SetData(outputResult, new GH_AnalysisResult(new AnalysisData(model, result, solverUnitsFor, label)));
+        da.SetData(outputResult, new GH_AnalysisResult(new AnalysisData(model, result, solverUnits, label)));
         da.SetData(outputModel, new GH_Model(model.WithMovedNodes(result.Displacements, 1.0)));
         WriteOutputs(da, model, result);
     }
