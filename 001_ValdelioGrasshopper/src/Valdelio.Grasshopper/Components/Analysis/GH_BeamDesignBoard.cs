@@ -25,7 +25,7 @@ public sealed class GH_BeamDesignBoard : GH_ValdelioComponent
     private int _outUtilisationsParameter;
     private int _outGoverningParameter;
     private int _outCaseParameter;
-    private int _outClass3ElementsParameter;
+    private int _outFailingElementsParameter;
     private List<int> _elementIds = new();
     private IReadOnlyList<MemberDesignResult> _rows = Array.Empty<MemberDesignResult>();
     private bool _sortByUtilisation = true;
@@ -104,7 +104,7 @@ public sealed class GH_BeamDesignBoard : GH_ValdelioComponent
             RhinoString.OutputNicknameGoverningCase,
             RhinoString.OutputDescriptionBeamDesignBoardGoverningCase,
             GH_ParamAccess.list);
-        _outClass3ElementsParameter = pManager.AddIntegerParameter(
+        _outFailingElementsParameter = pManager.AddIntegerParameter(
             RhinoString.OutputNicknameFailedElements,
             RhinoString.OutputNicknameFailedElements,
             RhinoString.OutputDescriptionBeamDesignBoardFailedElements,
@@ -237,7 +237,7 @@ public sealed class GH_BeamDesignBoard : GH_ValdelioComponent
         da.SetDataList(_outGoverningParameter,
             orderedRows.Select(a => a.OverallGoverning));
         da.SetDataList(_outCaseParameter, orderedRows.Select(a => a.GoverningCase));
-        da.SetDataList(_outClass3ElementsParameter,
+        da.SetDataList(_outFailingElementsParameter,
             orderedRows.Where(a => !a.OverallOk).Select(a => a.ElementId));
         var failing = orderedRows.Count(a => !a.OverallOk);
         if (failing > 0)
