@@ -23,7 +23,7 @@ namespace Valdelio.Grasshopper.Components.Connectors.SAP2000
     /// </summary>
     public sealed class GH_ReadSap2000 : GH_ValdelioComponent
     {
-        private int iFilePathIndex, iReadIndex, iBakeIndex;
+        private int iFilePathIndex, iReadIndex, iIncludeAreasIndex;
         private int oModelIndex, oSummaryIndex, oWarningsIndex, oCombinationsIndex, oShellMeshesIndex, oAreaPropertiesIndex;
         private bool readRequested;
         private bool bakeRequested;
@@ -57,7 +57,7 @@ namespace Valdelio.Grasshopper.Components.Connectors.SAP2000
         {
             iFilePathIndex = pManager.AddTextParameter(StringTable.FilePathInputName(), StringTable.TextValue291(), StringTable.FilePathInputDescription(), GH_ParamAccess.item);
             iReadIndex = pManager.AddBooleanParameter(StringTable.TextValue263(), StringTable.CachedText471(), StringTable.ReadInputDescription(), GH_ParamAccess.item, false);
-            iBakeIndex = pManager.AddBooleanParameter(StringTable.BakeInputName(), StringTable.CachedText392(), StringTable.BakeInputDescription(), GH_ParamAccess.item, true);
+            iIncludeAreasIndex = pManager.AddBooleanParameter(StringTable.BakeInputName(), StringTable.CachedText392(), StringTable.BakeInputDescription(), GH_ParamAccess.item, true);
         }
 
         protected override void RegisterOutputParams(GH_OutputParamManager pManager)
@@ -81,11 +81,11 @@ namespace Valdelio.Grasshopper.Components.Connectors.SAP2000
 
             string filePath = string.Empty;
             bool initiated = false;
-            bool shouldAddIrregularGeometry = true;
+            bool includeAreas = true;
 
             if (!da.GetData(iFilePathIndex, ref filePath)) return;
             da.GetData(iReadIndex, ref initiated);
-            da.GetData(iBakeIndex, ref shouldAddIrregularGeometry);
+            da.GetData(iIncludeAreasIndex, ref includeAreas);
 
             if (!initiated && !reading && !baking) return;
 
@@ -101,7 +101,7 @@ namespace Valdelio.Grasshopper.Components.Connectors.SAP2000
 
                 var options = new Sap2000ImportOptions
                 {
-                    IncludeAreas = shouldAddIrregularGeometry,
+                    IncludeAreas = includeAreas,
                     TargetLengthToMillimetres = GetUnitScaleToMillimetres()
                 };
                 Sap2000ImportResult result = Sap2000Importer.ImportFile(filePath, options);
@@ -111,8 +111,8 @@ namespace Valdelio.Grasshopper.Components.Connectors.SAP2000
                 da.SetDataList(oWarningsIndex, result.Warnings);
                 da.SetData(oCombinationsIndex, result.LoadCombinations.ToCsv());
 
-                List<Mesh> tokenizedShells = ShellMeshes.PerProperty(result.Model, out List<string> propertyNames);
-                da.SetDataList(oShellMeshesIndex, tokenizedShells);
+                List<Mesh> shellMeshes = ShellMeshes.PerProperty(result.Model, out List<string> propertyNames);
+                da.SetDataList(oShellMeshesIndex, shellMeshes);
                 da.SetDataList(oAreaPropertiesIndex, propertyNames);
 
                 foreach (string warning in result.Warnings)
@@ -121,7 +121,7 @@ namespace Valdelio.Grasshopper.Components.Connectors.SAP2000
                 if (baking)
                 {
                     var bakeOptions = new BakeOptions { Prefix = StringTable.ReadComponentNickname() };
-                    BakeResult baked = ModelBaker.Bake(RhinoDoc.ActiveDoc, result.Model, bakeOptions, SolidConvert.ToRhino, ReportSaveProgress);
+                    BakeResult baked = ModelBaker.Bake(RhinoDoc.ActiveDoc, result.Model, bakeOptions, SolidConvert.ToRhino, ReportBakeProgress);
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Remark, StringTable.BakedPrefix() + baked.Count + StringTable.BakedSuffix());
                     Message = StringTable.BakedPrefix() + baked.Count;
                 }
@@ -142,7 +142,7 @@ namespace Valdelio.Grasshopper.Components.Connectors.SAP2000
             return doc is null ? 1.0 : RhinoMath.UnitScale(doc.ModelUnitSystem, UnitSystem.Millimeters);
         }
 
-        private void ReportSaveProgress(int position, int total)
+        private void ReportBakeProgress(int position, int total)
         {
             double progress = total > 0 ? (double)position / total : 0.0;
             ReportProgress(progress, StringTable.LookupString785() + (total > 0 ? 100 * position / total : 0) + StringTable.TextValue138());
