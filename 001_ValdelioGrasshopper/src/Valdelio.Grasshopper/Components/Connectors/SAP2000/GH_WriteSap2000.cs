@@ -94,22 +94,22 @@ namespace Valdelio.Grasshopper.Components.Connectors.SAP2000
             if (distinctFreedomCases > 1)
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, $"{StringTable.RestraintCasesWarningPrefix()}{distinctFreedomCases}{StringTable.RestraintCasesWarningSuffix()}");
 
-            if (!ModelHelper.TryGetOutputPath(filePath, model, StringTable.LookupString958(), out string resolvedPath, out string resolvedFolder))
+            if (!ModelHelper.TryGetOutputPath(filePath, model, StringTable.LookupString958(), out string resolvedPath, out string error))
             {
-                AddRuntimeMessage(GH_RuntimeMessageLevel.Error, resolvedFolder);
+                AddRuntimeMessage(GH_RuntimeMessageLevel.Error, error);
                 return;
             }
 
             string mergeReport = string.Empty;
-            int mergedPairs = 0, mergedPoints = 0;
+            int mergedNodes = 0, collapsedElements = 0;
             if (mergeTolerance > 0.0)
             {
-                model = StructuralModel.NodeMerger.Merge(model, mergeTolerance, out mergedPairs, out mergedPoints, PointCullMode.Oldest);
-                if (mergedPairs > 0)
+                model = StructuralModel.NodeMerger.Merge(model, mergeTolerance, out mergedNodes, out collapsedElements, PointCullMode.Oldest);
+                if (mergedNodes > 0)
                 {
-                    string nodesPart = $"{StringTable.MergedNodesPrefix()}{mergedPairs}{StringTable.MergedNodesToleranceText()}{mergeTolerance}";
-                    string pointsPart = mergedPoints <= 0 ? StringTable.TextValue62() : $"{StringTable.MergedPointsPrefix()}{mergedPoints}{StringTable.MergedPointsSuffix()}";
-                    mergeReport = nodesPart + pointsPart + StringTable.SentenceEnd();
+                    string nodesPart = $"{StringTable.MergedNodesPrefix()}{mergedNodes}{StringTable.MergedNodesToleranceText()}{mergeTolerance}";
+                    string collapsedPart = collapsedElements <= 0 ? StringTable.TextValue62() : $"{StringTable.MergedPointsPrefix()}{collapsedElements}{StringTable.MergedPointsSuffix()}";
+                    mergeReport = nodesPart + collapsedPart + StringTable.SentenceEnd();
                 }
             }
 
