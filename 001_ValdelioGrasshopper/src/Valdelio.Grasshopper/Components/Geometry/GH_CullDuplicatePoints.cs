@@ -18,7 +18,7 @@ namespace Valdelio.Grasshopper.Components.Geometry
         private int inIndexPoints;
         private int inIndexTolerance;
         private int outIndexPoints;
-        private int outIndexSourceIndices;
+        private int outIndexCount;
         private int outIndexCullMap;
 
         private static readonly string[] ModeNames =
@@ -103,7 +103,7 @@ namespace Valdelio.Grasshopper.Components.Geometry
                 StringTable.TextValue291(), StringTable.StringAt2141(),
                 GH_ParamAccess.list);
 
-            outIndexSourceIndices = pManager.AddIntegerParameter(StringTable.StringAt2142(),
+            outIndexCount = pManager.AddIntegerParameter(StringTable.StringAt2142(),
                 StringTable.TextValue237(),
                 StringTable.StringAt2143(),
                 GH_ParamAccess.list);
@@ -146,7 +146,7 @@ namespace Valdelio.Grasshopper.Components.Geometry
             }
 
             da.SetDataList(outIndexPoints, culled.Select(v => new Point3d(v.X, v.Y, v.Z)));
-            da.SetDataList(outIndexSourceIndices, cullMap.Select(i => i.Count));
+            da.SetDataList(outIndexCount, cullMap.Select(i => i.Count));
             da.SetDataTree(outIndexCullMap, sourceTree);
 
             Message = $"{culled.Count}{StringTable.GH_CullDuplicatePoints_MsgSeparator()}{inPoints.Count}";
