@@ -13,10 +13,10 @@ public sealed class GH_IntersectCurvesByCurves
     : Valdelio.Grasshopper.Components.ComponentUI.GH_ValdelioComponent
 {
 
-    private int inputVariable;
+    private int inputCurves;
 
-    private int inBNegativeTol;
-    private int inBPositiveTol;
+    private int inTolerance;
+    private int inNodeTolerance;
 
     private int outPolylines;
     private int outIntersectionPoints;
@@ -40,12 +40,12 @@ public sealed class GH_IntersectCurvesByCurves
     protected override void RegisterInputParams(GH_Component.GH_InputParamManager pManager)
     {
 
-        inputVariable = pManager.AddGenericParameter(StringTable.eag(), StringTable.CachedText353(),
+        inputCurves = pManager.AddGenericParameter(StringTable.eag(), StringTable.CachedText353(),
             StringTable.ecd(), GH_ParamAccess.list);
 
-        inBNegativeTol = pManager.AddNumberParameter(StringTable.dyx(), StringTable.ebg(),
+        inTolerance = pManager.AddNumberParameter(StringTable.dyx(), StringTable.ebg(),
             StringTable.ece(), GH_ParamAccess.item, GeometryHelpers.GetTolerance());
-        inBPositiveTol = pManager.AddNumberParameter(StringTable.ecf(), StringTable.ecg(),
+        inNodeTolerance = pManager.AddNumberParameter(StringTable.ecf(), StringTable.ecg(),
             StringTable.ech(), GH_ParamAccess.item, GeometryHelpers.GetTolerance());
     }
 
@@ -66,14 +66,14 @@ public sealed class GH_IntersectCurvesByCurves
     {
 
         List<IGH_Goo> inputProxies = [];
-        if (!da.GetDataList(inputVariable, inputProxies) || inputProxies.Count == 0)
+        if (!da.GetDataList(inputCurves, inputProxies) || inputProxies.Count == 0)
             return;
 
 
         double tolerance = GeometryHelpers.GetTolerance();
         double nodeTolerance = tolerance;
-        da.GetData(inBNegativeTol, ref tolerance);
-        da.GetData(inBPositiveTol, ref nodeTolerance);
+        da.GetData(inTolerance, ref tolerance);
+        da.GetData(inNodeTolerance, ref nodeTolerance);
 
         List<CurveAssignmentTarget> inputs = GeometryHelpers.CreateTargets(inputProxies);
 
@@ -89,7 +89,7 @@ public sealed class GH_IntersectCurvesByCurves
             curveTree.Insert(bb, i);
         }
 
-        List<Rhino.Geometry.Point3d> itPoints = [];
+        List<Rhino.Geometry.Point3d> intersectionPoints = [];
 
         for (int i = 0; i < validProxies.Count; i++)
         {
@@ -120,12 +120,12 @@ public sealed class GH_IntersectCurvesByCurves
                 {
                     validProxies[i].NodePoints.Add(intEvent.PointA);
                     validProxies[id].NodePoints.Add(intEvent.PointB);
-                    itPoints.Add(intEvent.PointA);
+                    intersectionPoints.Add(intEvent.PointA);
                     if (!intEvent.IsPoint)
                     {
                         validProxies[i].NodePoints.Add(intEvent.PointA2);
                         validProxies[id].NodePoints.Add(intEvent.PointB2);
-                        itPoints.Add(intEvent.PointA2);
+                        intersectionPoints.Add(intEvent.PointA2);
                     }
                 }
             }
@@ -136,7 +136,7 @@ public sealed class GH_IntersectCurvesByCurves
 
 
         da.SetDataList(outPolylines, lines);
-        da.SetDataList(outIntersectionPoints, GeometryHelpers.CullPoints(itPoints, nodeTolerance));
+        da.SetDataList(outIntersectionPoints, GeometryHelpers.CullPoints(intersectionPoints, nodeTolerance));
         da.SetDataList(outSplitStatus, inputs.Select(r => r.IsModified()).ToList());
     }
 

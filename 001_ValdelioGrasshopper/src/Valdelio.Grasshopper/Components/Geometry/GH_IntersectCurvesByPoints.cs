@@ -11,11 +11,11 @@ namespace Valdelio.Grasshopper.Components.Geometry;
 public sealed class GH_IntersectCurvesByPoints
    : Valdelio.Grasshopper.Components.ComponentUI.GH_ValdelioComponent
 {
-    private int inputVariable;
+    private int inputCurves;
     private int inputPoints;
 
-    private int inBNegativeTol;
-    private int inBPositiveTol;
+    private int inTolerance;
+    private int inNodeTolerance;
 
     private int outPolylines;
     private int outIntersectionPoints;
@@ -39,14 +39,14 @@ public sealed class GH_IntersectCurvesByPoints
 
     protected override void RegisterInputParams(GH_Component.GH_InputParamManager pManager)
     {
-        inputVariable = pManager.AddGenericParameter(StringTable.eag(), StringTable.CachedText353(),
+        inputCurves = pManager.AddGenericParameter(StringTable.eag(), StringTable.CachedText353(),
            StringTable.ecr(), GH_ParamAccess.list);
         inputPoints = pManager.AddPointParameter(StringTable.ecj(), StringTable.TextValue291(), StringTable.ecs(),
            GH_ParamAccess.list);
 
-        inBNegativeTol = pManager.AddNumberParameter(StringTable.dyx(), StringTable.ebg(),
+        inTolerance = pManager.AddNumberParameter(StringTable.dyx(), StringTable.ebg(),
             StringTable.ect(), GH_ParamAccess.item, GeometryHelpers.GetTolerance());
-        inBPositiveTol = pManager.AddNumberParameter(StringTable.ecf(), StringTable.ecg(),
+        inNodeTolerance = pManager.AddNumberParameter(StringTable.ecf(), StringTable.ecg(),
             StringTable.ech(), GH_ParamAccess.item, GeometryHelpers.GetTolerance());
     }
 
@@ -67,7 +67,7 @@ public sealed class GH_IntersectCurvesByPoints
     {
 
         List<IGH_Goo> inputProxies = [];
-        if (!da.GetDataList(inputVariable, inputProxies) || inputProxies.Count == 0)
+        if (!da.GetDataList(inputCurves, inputProxies) || inputProxies.Count == 0)
             return;
 
         List<Rhino.Geometry.Point3d> helperPoints = [];
@@ -82,8 +82,8 @@ public sealed class GH_IntersectCurvesByPoints
 
         double tolerance = GeometryHelpers.GetTolerance();
         double nodeTolerance = tolerance;
-        da.GetData(inBNegativeTol, ref tolerance);
-        da.GetData(inBPositiveTol, ref nodeTolerance);
+        da.GetData(inTolerance, ref tolerance);
+        da.GetData(inNodeTolerance, ref nodeTolerance);
 
         Rhino.Geometry.RTree helperTree = Rhino.Geometry.RTree.CreateFromPointArray(helperPoints);
 
@@ -91,7 +91,7 @@ public sealed class GH_IntersectCurvesByPoints
         List<CurveAssignmentTarget> inputs = GeometryHelpers.CreateTargets(inputProxies);
 
 
-        List<Rhino.Geometry.Point3d> itPoints = [];
+        List<Rhino.Geometry.Point3d> intersectionPoints = [];
 
         foreach (CurveAssignmentTarget proxy in inputs)
         {
@@ -116,7 +116,7 @@ public sealed class GH_IntersectCurvesByPoints
                     if (pt.DistanceTo(checkPt) <= tolerance)
                     {
                         proxy.NodePoints.Add(pt);
-                        itPoints.Add(pt);
+                        intersectionPoints.Add(pt);
                     }
                 }
             }
@@ -126,7 +126,7 @@ public sealed class GH_IntersectCurvesByPoints
         List<IGH_Goo> lines = [.. inputs.Select(r => r.InsertNodes(nodeTolerance))];
 
         da.SetDataList(outPolylines, lines);
-        da.SetDataList(outIntersectionPoints, GeometryHelpers.CullPoints(itPoints, nodeTolerance));
+        da.SetDataList(outIntersectionPoints, GeometryHelpers.CullPoints(intersectionPoints, nodeTolerance));
         da.SetDataList(outSplitStatus, inputs.Select(r => r.IsModified()).ToList());
     }
 

@@ -12,11 +12,11 @@ namespace Valdelio.Grasshopper.Components.Geometry;
 public sealed class GH_IntersectCurvesByTargets
     : Valdelio.Grasshopper.Components.ComponentUI.GH_ValdelioComponent
 {
-    private int inputVariable;
+    private int inputCurves;
     private int inputTargets;
 
-    private int inBNegativeTol;
-    private int inBPositiveTol;
+    private int inTolerance;
+    private int inNodeTolerance;
 
     private int outPolylines;
     private int outIntersectionPoints;
@@ -40,14 +40,14 @@ public sealed class GH_IntersectCurvesByTargets
     protected override void RegisterInputParams(GH_Component.GH_InputParamManager pManager)
     {
 
-        inputVariable = pManager.AddGenericParameter(StringTable.eag(), StringTable.CachedText353(),
+        inputCurves = pManager.AddGenericParameter(StringTable.eag(), StringTable.CachedText353(),
             StringTable.ecd(), GH_ParamAccess.list);
         inputTargets = pManager.AddGenericParameter(StringTable.ebu(), StringTable.CachedText401(),
             StringTable.edb(), GH_ParamAccess.list);
 
-        inBNegativeTol = pManager.AddNumberParameter(StringTable.dyx(), StringTable.ebg(),
+        inTolerance = pManager.AddNumberParameter(StringTable.dyx(), StringTable.ebg(),
             StringTable.ece(), GH_ParamAccess.item, GeometryHelpers.GetTolerance());
-        inBPositiveTol = pManager.AddNumberParameter(StringTable.ecf(), StringTable.ecg(),
+        inNodeTolerance = pManager.AddNumberParameter(StringTable.ecf(), StringTable.ecg(),
             StringTable.ech(), GH_ParamAccess.item, GeometryHelpers.GetTolerance());
     }
 
@@ -68,7 +68,7 @@ public sealed class GH_IntersectCurvesByTargets
     {
 
         List<IGH_Goo> inputProxies = [];
-        if (!da.GetDataList(inputVariable, inputProxies) || inputProxies.Count == 0)
+        if (!da.GetDataList(inputCurves, inputProxies) || inputProxies.Count == 0)
             return;
 
         List<IGH_Goo> targetProxies = [];
@@ -77,8 +77,8 @@ public sealed class GH_IntersectCurvesByTargets
 
         double tolerance = GeometryHelpers.GetTolerance();
         double nodeTolerance = tolerance;
-        da.GetData(inBNegativeTol, ref tolerance);
-        da.GetData(inBPositiveTol, ref nodeTolerance);
+        da.GetData(inTolerance, ref tolerance);
+        da.GetData(inNodeTolerance, ref nodeTolerance);
 
 
         //Attempt to cast inputs
@@ -97,7 +97,7 @@ public sealed class GH_IntersectCurvesByTargets
         List<CurveAssignmentTarget> inputs = GeometryHelpers.CreateTargets(inputProxies);
 
 
-        List<Rhino.Geometry.Point3d> itPoints = [];
+        List<Rhino.Geometry.Point3d> intersectionPoints = [];
 
         foreach (CurveAssignmentTarget proxy in inputs)
         {
@@ -112,7 +112,7 @@ public sealed class GH_IntersectCurvesByTargets
                 foreach (Rhino.Geometry.Point3d pt in target.IntersectCurve(proxy.Curve, tolerance))
                 {
                     proxy.NodePoints.Add(pt);
-                    itPoints.Add(pt);
+                    intersectionPoints.Add(pt);
                 }
             }
         }
@@ -122,7 +122,7 @@ public sealed class GH_IntersectCurvesByTargets
 
 
         da.SetDataList(outPolylines, lines);
-        da.SetDataList(outIntersectionPoints, GeometryHelpers.CullPoints(itPoints, nodeTolerance));
+        da.SetDataList(outIntersectionPoints, GeometryHelpers.CullPoints(intersectionPoints, nodeTolerance));
         da.SetDataList(outSplitStatus, inputs.Select(r => r.IsModified()).ToList());
     }
 
