@@ -131,20 +131,19 @@ namespace Valdelio.Grasshopper.Components.Geometry
         {
             foreach (IGH_Goo goo in goos)
             {
-                IGH_Goo value = goo;
-                if (value is GH_Number number)
+                if (goo is GH_Number number)
                 {
                     planes.Add(Elevation(number.Value));
                     continue;
                 }
 
-                if (value is GH_Integer integer)
+                if (goo is GH_Integer integer)
                 {
                     planes.Add(Elevation(integer.Value));
                     continue;
                 }
 
-                if (value is GH_Plane plane && plane.Value.IsValid)
+                if (goo is GH_Plane plane && plane.Value.IsValid)
                 {
                     planes.Add(plane.Value);
                     continue;
