@@ -113,37 +113,37 @@ namespace Valdelio.Grasshopper.Components.Geometry
         protected override void RegisterOutputParams(GH_OutputParamManager pManager)
         {
             _oMeshes = pManager.AddMeshParameter(Strings.outputs_Mesh_Name, Strings.outputs_Mesh_NickName, Strings.outputs_Mesh_Description, GH_ParamAccess.list);
-            _oSplit = pManager.AddCurveParameter(Strings.outputs_Objects_Name, Strings.Outputs_Objects_NickName, Strings.Outputs_Objects_Description, GH_ParamAccess.list);
+            _oNakedEdges = pManager.AddCurveParameter(Strings.outputs_Objects_Name, Strings.Outputs_Objects_NickName, Strings.Outputs_Objects_Description, GH_ParamAccess.list);
             _oLog = pManager.AddTextParameter(Strings.outputs_History_Name, Strings.Outputs_History_NickName, Strings.Outputs_History_Description, GH_ParamAccess.list);
         }
 
         private int _iSurfaces, _iPoints, _iPolylines;
         private int _iTargetSize, _iRefinement, _iRegularity, _iGrading, _iQuads, _iRefineBdry, _iMaxAspect, _iTol;
-        private int _oMeshes, _oSplit, _oLog;
+        private int _oMeshes, _oNakedEdges, _oLog;
 
         protected override object? CaptureInputs(IGH_DataAccess da)
         {
             if (!PreviewGuard.EnsureAvailable(this)) return null;
-            double nearSize = 1.0, tol = 0.0, maxAspect = 4.0;
-            da.GetData(_iTargetSize, ref nearSize);
-            bool quads = false, snap = false;
+            double targetSize = 1.0, tol = 0.0, maxAspect = 4.0;
+            da.GetData(_iTargetSize, ref targetSize);
+            bool quads = false, refineBoundary = false;
             da.GetData(_iQuads, ref quads);
-            da.GetData(_iRefineBdry, ref snap);
+            da.GetData(_iRefineBdry, ref refineBoundary);
             da.GetData(_iMaxAspect, ref maxAspect);
             da.GetData(_iTol, ref tol);
-            if (nearSize <= 0.0)
+            if (targetSize <= 0.0)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, Strings.meshsurface_InvalidTargetLength);
                 return null;
             }
-            if (tol <= 0) tol = Math.Max(RhinoDoc.ActiveDoc?.ModelAbsoluteTolerance ?? 0.001, nearSize / 20.0);
+            if (tol <= 0) tol = Math.Max(RhinoDoc.ActiveDoc?.ModelAbsoluteTolerance ?? 0.001, targetSize / 20.0);
 
             // Slider values, overridden by connected inputs.
-            double rate = _refinement, reg = _regularity, strength = _gradeStrength;
-            if (RefinementWired) da.GetData(_iRefinement, ref rate);
+            double refinement = _refinement, reg = _regularity, strength = _gradeStrength;
+            if (RefinementWired) da.GetData(_iRefinement, ref refinement);
             if (RegularityWired) da.GetData(_iRegularity, ref reg);
             if (GradingWired) da.GetData(_iGrading, ref strength);
-            _effectiveRefinement = Math.Max(1.0, rate);
+            _effectiveRefinement = Math.Max(1.0, refinement);
             _effectiveRegularity = Math.Max(0.0, Math.Min(1.0, reg));
             _effectiveGrading = Math.Max(0.05, Math.Min(2.0, strength));
 
@@ -180,12 +180,12 @@ namespace Valdelio.Grasshopper.Components.Geometry
             }
             var options = new MesherOptions
             {
-                TargetSize = nearSize,
+                TargetSize = targetSize,
                 Refinement = _effectiveRefinement,
                 Regularity = _effectiveRegularity,
                 Grading = _effectiveGrading,
                 Quads = quads,
-                RefineBoundary = snap,
+                RefineBoundary = refineBoundary,
                 MaxAspect = Math.Max(1.5, maxAspect),
             };
             return new MeshInputs
@@ -193,7 +193,7 @@ namespace Valdelio.Grasshopper.Components.Geometry
                 Breps = breps,
                 Points = boundaryPts,
                 Curves = polylines,
-                targetSize = nearSize,
+                targetSize = targetSize,
                 tolerance = tol,
                 Options = options
             };
@@ -289,7 +289,7 @@ namespace Valdelio.Grasshopper.Components.Geometry
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, warning);
             }
             da.SetDataList(_oMeshes, (System.Collections.IEnumerable)b.Meshes);
-            da.SetDataList(_oSplit, (System.Collections.IEnumerable)b.nakedEdges);
+            da.SetDataList(_oNakedEdges, (System.Collections.IEnumerable)b.nakedEdges);
             da.SetDataList(_oLog, (System.Collections.IEnumerable)b.stageMessages);
             Message = b.message;
         }
