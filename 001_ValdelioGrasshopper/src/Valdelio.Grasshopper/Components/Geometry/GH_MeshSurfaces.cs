@@ -288,9 +288,9 @@ namespace Valdelio.Grasshopper.Components.Geometry
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, warning);
             }
-            da.SetDataList(_oMeshes, (System.Collections.IEnumerable)b.Meshes);
-            da.SetDataList(_oNakedEdges, (System.Collections.IEnumerable)b.nakedEdges);
-            da.SetDataList(_oLog, (System.Collections.IEnumerable)b.stageMessages);
+            da.SetDataList(_oMeshes, b.Meshes);
+            da.SetDataList(_oNakedEdges, b.nakedEdges);
+            da.SetDataList(_oLog, b.stageMessages);
             Message = b.message;
         }
 
