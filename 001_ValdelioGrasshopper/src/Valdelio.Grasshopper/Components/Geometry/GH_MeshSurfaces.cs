@@ -270,7 +270,7 @@ namespace Valdelio.Grasshopper.Components.Geometry
             report.Add(string.Format(Strings.meshsurface_Report_FindOpenEdges, tNaked));
             report.Add(string.Format(Strings.meshsurface_Report_Total, elapsedMs));
 
-            var result = new MeshOutputs
+            return new MeshOutputs
             {
                 Meshes = split,
                 nakedEdges = naked?.Select(pl => (Curve)new PolylineCurve(pl)).ToList() ?? new List<Curve>(),
@@ -278,7 +278,6 @@ namespace Valdelio.Grasshopper.Components.Geometry
                 stageMessages = report,
                 message = string.Format(Strings.meshsurface_Status_MeshesWithStages, elementCount, elapsedMs)
             };
-            return result;
         }
 
         protected override void EmitResult(IGH_DataAccess da, object result)
