@@ -23,18 +23,18 @@ namespace Valdelio.Grasshopper.Components.Geometry
         private int _curveInputIndex;
         private int _pointInputIndex;
         private int _curveRefinementInputIndex;
-        private int _brepBlendInputIndex;
-        private int _preserveBoundariesInputIndex;
-        private int _minimumPatchSizeInputIndex;
+        private int _gradingInputIndex;
+        private int _refineBoundariesInputIndex;
+        private int _maxAspectInputIndex;
         private int _toleranceInputIndex;
         private int _meshOutputIndex;
         private int _nakedEdgeOutputIndex;
         private int _infoOutputIndex;
         private ComponentSlider[]? _sliders;
         private double _storedCurveRefinement = 3.0;
-        private double _storedBrepBlend = 0.35;
+        private double _storedGrading = 0.35;
         private double _curveRefinement = 3.0;
-        private double _brepBlend = 0.35;
+        private double _grading = 0.35;
 
         public GH_ConstrainMesh()
             : base(
@@ -56,7 +56,7 @@ namespace Valdelio.Grasshopper.Components.Geometry
 
         private bool CurveRefinementInputConnected => Params.Input[_curveRefinementInputIndex].SourceCount > 0;
 
-        private bool BrepBlendInputConnected => Params.Input[_brepBlendInputIndex].SourceCount > 0;
+        private bool GradingInputConnected => Params.Input[_gradingInputIndex].SourceCount > 0;
 
         public IReadOnlyList<ComponentSlider> Sliders => _sliders ??= new ComponentSlider[]
         {
@@ -73,22 +73,22 @@ namespace Valdelio.Grasshopper.Components.Geometry
                 0,
                 2,
                 2,
-                () => BrepBlendInputConnected ? _brepBlend : _storedBrepBlend,
-                v => _storedBrepBlend = v,
-                () => BrepBlendInputConnected)
+                () => GradingInputConnected ? _grading : _storedGrading,
+                v => _storedGrading = v,
+                () => GradingInputConnected)
         };
 
         public override bool Write(GH_IO.Serialization.GH_IWriter writer)
         {
             writer.SetDouble(StringTable.StringAt2090(), _storedCurveRefinement);
-            writer.SetDouble(StringTable.StringAt2091(), _storedBrepBlend);
+            writer.SetDouble(StringTable.StringAt2091(), _storedGrading);
             return base.Write(writer);
         }
 
         public override bool Read(GH_IO.Serialization.GH_IReader reader)
         {
             reader.TryGetDouble(StringTable.StringAt2090(), ref _storedCurveRefinement);
-            reader.TryGetDouble(StringTable.StringAt2091(), ref _storedBrepBlend);
+            reader.TryGetDouble(StringTable.StringAt2091(), ref _storedGrading);
             return base.Read(reader);
         }
 
@@ -121,20 +121,20 @@ namespace Valdelio.Grasshopper.Components.Geometry
                 GH_ParamAccess.item);
             pManager[_curveRefinementInputIndex].Optional = true;
 
-            _brepBlendInputIndex = pManager.AddNumberParameter(
+            _gradingInputIndex = pManager.AddNumberParameter(
                 StringTable.StringAt2100(),
                 StringTable.CachedText675(),
                 StringTable.StringAt2101(),
                 GH_ParamAccess.item);
-            pManager[_brepBlendInputIndex].Optional = true;
+            pManager[_gradingInputIndex].Optional = true;
 
-            _preserveBoundariesInputIndex = pManager.AddBooleanParameter(
+            _refineBoundariesInputIndex = pManager.AddBooleanParameter(
                 StringTable.StringAt2102(),
                 StringTable.StringAt2103(),
                 StringTable.StringAt2104(),
                 GH_ParamAccess.item,
                 false);
-            _minimumPatchSizeInputIndex = pManager.AddNumberParameter(
+            _maxAspectInputIndex = pManager.AddNumberParameter(
                 StringTable.StringAt2105(),
                 StringTable.StringAt2106(),
                 StringTable.StringAt2107(),
@@ -175,11 +175,11 @@ namespace Valdelio.Grasshopper.Components.Geometry
             }
 
             var tolerance = 0.0;
-            var minimumPatchSize = 4.0;
-            var preserveBoundaries = false;
+            var maxAspect = 4.0;
+            var refineBoundaries = false;
             da.GetData(_toleranceInputIndex, ref tolerance);
-            da.GetData(_preserveBoundariesInputIndex, ref preserveBoundaries);
-            da.GetData(_minimumPatchSizeInputIndex, ref minimumPatchSize);
+            da.GetData(_refineBoundariesInputIndex, ref refineBoundaries);
+            da.GetData(_maxAspectInputIndex, ref maxAspect);
 
             if (tolerance <= 0)
             {
@@ -187,17 +187,17 @@ namespace Valdelio.Grasshopper.Components.Geometry
             }
 
             var curveRefinement = _storedCurveRefinement;
-            var brepBlend = _storedBrepBlend;
+            var grading = _storedGrading;
             if (CurveRefinementInputConnected)
             {
                 da.GetData(_curveRefinementInputIndex, ref curveRefinement);
             }
-            if (BrepBlendInputConnected)
+            if (GradingInputConnected)
             {
-                da.GetData(_brepBlendInputIndex, ref brepBlend);
+                da.GetData(_gradingInputIndex, ref grading);
             }
             _curveRefinement = Math.Max(1.0, curveRefinement);
-            _brepBlend = Math.Max(0.05, Math.Min(2.0, brepBlend));
+            _grading = Math.Max(0.05, Math.Min(2.0, grading));
 
             var meshGoos = new List<IGH_Goo?>();
             var curveGoos = new List<IGH_Goo?>();
@@ -289,11 +289,11 @@ namespace Valdelio.Grasshopper.Components.Geometry
                 InputCount = surfaceCount,
                 Curves = featureCurves,
                 Points = points,
-                Density = _curveRefinement,
-                Resolution = _brepBlend,
+                Refinement = _curveRefinement,
+                Grading = _grading,
                 AbsoluteTolerance = tolerance,
-                MinimumPatchSize = Math.Max(1.5, minimumPatchSize),
-                PreserveBoundaries = preserveBoundaries
+                MaxAspect = Math.Max(1.5, maxAspect),
+                RefineBoundaries = refineBoundaries
             };
         }
 
@@ -310,11 +310,11 @@ namespace Valdelio.Grasshopper.Components.Geometry
             {
                 fingerprint.Add(input.Mesh.Vertices.Point3dAt(i));
             }
-            fingerprint.Add(input.Density);
-            fingerprint.Add(input.Resolution);
+            fingerprint.Add(input.Refinement);
+            fingerprint.Add(input.Grading);
             fingerprint.Add(input.AbsoluteTolerance);
-            fingerprint.Add(input.PreserveBoundaries);
-            fingerprint.Add(input.MinimumPatchSize);
+            fingerprint.Add(input.RefineBoundaries);
+            fingerprint.Add(input.MaxAspect);
             fingerprint.Add(input.Curves.Count);
             fingerprint.Add(input.Points.Count);
             foreach (var curve in input.Curves)
@@ -335,11 +335,11 @@ namespace Valdelio.Grasshopper.Components.Geometry
                 input.Mesh,
                 input.Curves,
                 input.Points,
-                input.Density,
-                input.Resolution,
+                input.Refinement,
+                input.Grading,
                 input.AbsoluteTolerance,
-                input.PreserveBoundaries,
-                input.MinimumPatchSize,
+                input.RefineBoundaries,
+                input.MaxAspect,
                 cancel,
                 (progress, text) => ReportBackgroundProgress(progress, text));
 
@@ -383,7 +383,7 @@ namespace Valdelio.Grasshopper.Components.Geometry
             {
                 $"{conforming.PatchesRemeshed}{StringTable.StringAt2118()}{conforming.PatchesUnchanged}{StringTable.StringAt2119()}",
                 $"{conforming.VertexCount}{StringTable.TextValue280()}{featureCurveCount}{StringTable.StringAt2120()}{conforming.QuadCount}{StringTable.StringAt2121()}{conforming.TriangleCount}{StringTable.StringAt2122()}",
-                $"{StringTable.StringAt2123()}{input.Density.ToString(StringTable.TextValue170(), CultureInfo.CurrentCulture)}{StringTable.StringAt2124()}{input.Resolution.ToString(StringTable.TextValue117(), CultureInfo.CurrentCulture)}{StringTable.StringAt2125()}{input.AbsoluteTolerance.ToString(StringTable.StringAt2126(), CultureInfo.CurrentCulture)}",
+                $"{StringTable.StringAt2123()}{input.Refinement.ToString(StringTable.TextValue170(), CultureInfo.CurrentCulture)}{StringTable.StringAt2124()}{input.Grading.ToString(StringTable.TextValue117(), CultureInfo.CurrentCulture)}{StringTable.StringAt2125()}{input.AbsoluteTolerance.ToString(StringTable.StringAt2126(), CultureInfo.CurrentCulture)}",
                 StringTable.StringAt2127(),
             };
             infoLines.AddRange(conforming.StageTimes);
@@ -453,11 +453,11 @@ namespace Valdelio.Grasshopper.Components.Geometry
             public int InputCount;
             public List<Curve> Curves = null!;
             public List<Point3d> Points = null!;
-            public double Density;
-            public double Resolution;
+            public double Refinement;
+            public double Grading;
             public double AbsoluteTolerance;
-            public double MinimumPatchSize;
-            public bool PreserveBoundaries;
+            public double MaxAspect;
+            public bool RefineBoundaries;
         }
 
         private sealed class ConstraintOutput
