@@ -210,7 +210,7 @@ namespace Valdelio.Grasshopper.Components.Geometry
             combined.Vertices.UseDoublePrecisionVertices = true;
             var surfaceIndices = new List<int>();
             var surfaceCount = 0;
-            var contactFaceIndex = -1;
+            var surfaceAssignmentIndex = -1;
 
             foreach (var goo in meshGoos)
             {
@@ -227,11 +227,11 @@ namespace Valdelio.Grasshopper.Components.Geometry
                 int surfaceIndex;
                 if (assignment is SurfaceAssignment)
                 {
-                    if (contactFaceIndex < 0)
+                    if (surfaceAssignmentIndex < 0)
                     {
-                        contactFaceIndex = surfaceCount++;
+                        surfaceAssignmentIndex = surfaceCount++;
                     }
-                    surfaceIndex = contactFaceIndex;
+                    surfaceIndex = surfaceAssignmentIndex;
                 }
                 else
                 {
@@ -351,10 +351,10 @@ namespace Valdelio.Grasshopper.Components.Geometry
             var buildSurfaceMeshStopwatch = Stopwatch.StartNew();
             ReportBackgroundProgress(0.97, StringTable.StringAt2116());
 
-            var contactFaceIndicesBySurface = new List<int>[input.InputCount];
-            for (var i = 0; i < contactFaceIndicesBySurface.Length; i++)
+            var faceIndicesBySurface = new List<int>[input.InputCount];
+            for (var i = 0; i < faceIndicesBySurface.Length; i++)
             {
-                contactFaceIndicesBySurface[i] = new List<int>();
+                faceIndicesBySurface[i] = new List<int>();
             }
 
             for (var newFaceIndex = 0; newFaceIndex < conforming.Mesh.Faces.Count; newFaceIndex++)
@@ -365,10 +365,10 @@ namespace Valdelio.Grasshopper.Components.Geometry
                 var surfaceIndex = sourceFaceIndex >= 0 && sourceFaceIndex < input.FaceOwners.Count
                     ? input.FaceOwners[sourceFaceIndex]
                     : 0;
-                contactFaceIndicesBySurface[surfaceIndex].Add(newFaceIndex);
+                faceIndicesBySurface[surfaceIndex].Add(newFaceIndex);
             }
 
-            var meshesOut = contactFaceIndicesBySurface
+            var meshesOut = faceIndicesBySurface
                 .Select(indices => ExtractSurfaceMesh(conforming.Mesh, indices))
                 .ToList();
 
@@ -377,12 +377,12 @@ namespace Valdelio.Grasshopper.Components.Geometry
             ReportBackgroundProgress(0.99, StringTable.StringAt2117());
             var naked = conforming.Mesh.GetNakedEdges();
             var finalizeMilliseconds = buildSurfaceMeshStopwatch.ElapsedMilliseconds;
-            var featureCurveCount = conforming.TriangleCount + conforming.QuadCount;
+            var elementCount = conforming.TriangleCount + conforming.QuadCount;
             var totalMilliseconds = conforming.Milliseconds + buildSurfaceMeshMilliseconds + finalizeMilliseconds;
             var infoLines = new List<string>
             {
                 $"{conforming.PatchesRemeshed}{StringTable.StringAt2118()}{conforming.PatchesUnchanged}{StringTable.StringAt2119()}",
-                $"{conforming.VertexCount}{StringTable.TextValue280()}{featureCurveCount}{StringTable.StringAt2120()}{conforming.QuadCount}{StringTable.StringAt2121()}{conforming.TriangleCount}{StringTable.StringAt2122()}",
+                $"{conforming.VertexCount}{StringTable.TextValue280()}{elementCount}{StringTable.StringAt2120()}{conforming.QuadCount}{StringTable.StringAt2121()}{conforming.TriangleCount}{StringTable.StringAt2122()}",
                 $"{StringTable.StringAt2123()}{input.Refinement.ToString(StringTable.TextValue170(), CultureInfo.CurrentCulture)}{StringTable.StringAt2124()}{input.Grading.ToString(StringTable.TextValue117(), CultureInfo.CurrentCulture)}{StringTable.StringAt2125()}{input.AbsoluteTolerance.ToString(StringTable.StringAt2126(), CultureInfo.CurrentCulture)}",
                 StringTable.StringAt2127(),
             };
@@ -399,7 +399,7 @@ namespace Valdelio.Grasshopper.Components.Geometry
                     : naked.Select(c => (Curve)new PolylineCurve(c)).ToList(),
                 Warnings = conforming.Warnings.ToList(),
                 StageReport = infoLines,
-                Summary = $"{featureCurveCount.ToString(StringTable.CachedText422(), CultureInfo.CurrentCulture)}{StringTable.StringAt2132()}{totalMilliseconds.ToString(StringTable.TextValue137(), CultureInfo.CurrentCulture)}{StringTable.StringAt2129()}"
+                Summary = $"{elementCount.ToString(StringTable.CachedText422(), CultureInfo.CurrentCulture)}{StringTable.StringAt2132()}{totalMilliseconds.ToString(StringTable.TextValue137(), CultureInfo.CurrentCulture)}{StringTable.StringAt2129()}"
             };
         }
 
