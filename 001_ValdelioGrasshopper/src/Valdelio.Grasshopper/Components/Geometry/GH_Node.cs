@@ -22,9 +22,9 @@ public sealed class GH_Node : GH_ValdelioComponent
         l10n.TextValue86(),
     };
 
-    private bool _pointDotEnabled;
-    private bool _dotEnabled;
     private bool _textEnabled;
+    private bool _hideUnconnected;
+    private bool _textDotEnabled;
 
     public GH_Node() : base(l10n.TextValue45(), l10n.TextValue45(), l10n.NodeDescription(), l10n.GEOMETRY())
     {
@@ -150,16 +150,16 @@ public sealed class GH_Node : GH_ValdelioComponent
     {
         base.AppendAdditionalComponentMenuItems(menu);
 
-        Menu_AppendItem(menu, l10n.ShowAlldataAttributes(), CreateTextToggle, true, _dotEnabled);
+        Menu_AppendItem(menu, l10n.ShowAlldataAttributes(), HideUnconnectedToggle, true, _hideUnconnected);
         Menu_AppendSeparator(menu);
-        Menu_AppendItem(menu, l10n.EnableTextDot(), ShowTextDotToggle, true, _textEnabled);
-        Menu_AppendItem(menu, l10n.EnableText(), ShowTextToggle, true, _pointDotEnabled);
+        Menu_AppendItem(menu, l10n.EnableTextDot(), ShowTextDotToggle, true, _textDotEnabled);
+        Menu_AppendItem(menu, l10n.EnableText(), ShowTextToggle, true, _textEnabled);
     }
 
-    private void CreateTextToggle(object sender, EventArgs e)
+    private void HideUnconnectedToggle(object sender, EventArgs e)
     {
         RecordUndoEvent(l10n.ShowAlldataAttributes());
-        _dotEnabled = !_dotEnabled;
+        _hideUnconnected = !_hideUnconnected;
         UpdateOutputs();
         ExpireSolution(true);
     }
@@ -167,7 +167,7 @@ public sealed class GH_Node : GH_ValdelioComponent
     private void ShowTextDotToggle(object sender, EventArgs e)
     {
         RecordUndoEvent(l10n.ToggleTextDotUndo());
-        _textEnabled = !_textEnabled;
+        _textDotEnabled = !_textDotEnabled;
         UpdateTextOutputs();
         ExpireSolution(true);
     }
@@ -175,15 +175,15 @@ public sealed class GH_Node : GH_ValdelioComponent
     private void ShowTextToggle(object sender, EventArgs e)
     {
         RecordUndoEvent(l10n.ToggleTextUndo());
-        _pointDotEnabled = !_pointDotEnabled;
+        _textEnabled = !_textEnabled;
         UpdateTextOutputs();
         ExpireSolution(true);
     }
 
     private void UpdateTextOutputs()
     {
-        EnsureTextOutput(l10n.NodeDotOutputName(), _textEnabled, l10n.TextDotOutputDescription());
-        EnsureTextOutput(l10n.NodeTextOutputName(), _pointDotEnabled, l10n.TextOutputDescription());
+        EnsureTextOutput(l10n.NodeDotOutputName(), _textDotEnabled, l10n.TextDotOutputDescription());
+        EnsureTextOutput(l10n.NodeTextOutputName(), _textEnabled, l10n.TextOutputDescription());
 
         Params.OnParametersChanged();
         Attributes?.ExpireLayout();
@@ -212,11 +212,11 @@ public sealed class GH_Node : GH_ValdelioComponent
     public override void AddedToDocument(GH_Document document)
     {
         base.AddedToDocument(document);
-        if (document is not null && (_dotEnabled || _pointDotEnabled || _textEnabled))
+        if (document is not null && (_hideUnconnected || _textEnabled || _textDotEnabled))
         {
             document.ScheduleSolution(20, sender =>
             {
-                if (_dotEnabled)
+                if (_hideUnconnected)
                 {
                     UpdateOutputs();
                 }
@@ -244,7 +244,7 @@ public sealed class GH_Node : GH_ValdelioComponent
             var exists = index >= 0;
             var isConnected = exists && (paramSet == 'm' ? Params.Input[index].SourceCount > 0 : Params.Output[index].Recipients.Count > 0);
 
-            var wantsDependentOutput = !_dotEnabled || isConnected;
+            var wantsDependentOutput = !_hideUnconnected || isConnected;
 
             if (wantsDependentOutput && !exists)
             {
@@ -337,23 +337,23 @@ public sealed class GH_Node : GH_ValdelioComponent
 
     public override bool Write(GH_IO.Serialization.GH_IWriter writer)
     {
-        writer.SetBoolean(l10n.NodeGhDotEnabled(), _dotEnabled);
-        writer.SetBoolean(l10n.NodeGhTextDotEnabled(), _textEnabled);
-        writer.SetBoolean(l10n.NodeGhTextDotText(), _pointDotEnabled);
+        writer.SetBoolean(l10n.NodeGhDotEnabled(), _hideUnconnected);
+        writer.SetBoolean(l10n.NodeGhTextDotEnabled(), _textDotEnabled);
+        writer.SetBoolean(l10n.NodeGhTextDotText(), _textEnabled);
         return base.Write(writer);
     }
 
     public override bool Read(GH_IO.Serialization.GH_IReader reader)
     {
-        _dotEnabled = false;
+        _hideUnconnected = false;
 
         if (reader.ItemExists(l10n.NodeGhDotEnabled()))
         {
-            _dotEnabled = reader.GetBoolean(l10n.NodeGhDotEnabled());
+            _hideUnconnected = reader.GetBoolean(l10n.NodeGhDotEnabled());
         }
 
-        _textEnabled = reader.ItemExists(l10n.NodeGhTextDotEnabled()) && reader.GetBoolean(l10n.NodeGhTextDotEnabled());
-        _pointDotEnabled = reader.ItemExists(l10n.NodeGhTextDotText()) && reader.GetBoolean(l10n.NodeGhTextDotText());
+        _textDotEnabled = reader.ItemExists(l10n.NodeGhTextDotEnabled()) && reader.GetBoolean(l10n.NodeGhTextDotEnabled());
+        _textEnabled = reader.ItemExists(l10n.NodeGhTextDotText()) && reader.GetBoolean(l10n.NodeGhTextDotText());
 
         return base.Read(reader);
     }
