@@ -132,7 +132,7 @@ public sealed class GH_Node : GH_ValdelioComponent
         }
     }
 
-    private static TextEntity? CreateTextEntity(string resultNode, Point3d position)
+    private static TextEntity? CreateTextEntity(string text, Point3d position)
     {
         var ds = Rhino.RhinoDoc.ActiveDoc?.DimStyles?.Current;
         if (ds is null)
@@ -143,7 +143,7 @@ public sealed class GH_Node : GH_ValdelioComponent
         var scale = ds.TextHeight > 0 ? ds.TextHeight : 1.0;
         var plane = new Plane(position + new Vector3d(scale * 0.4, scale * 0.4, 0), Vector3d.XAxis, Vector3d.YAxis);
 
-        return TextEntity.Create(resultNode, plane, ds, false, 0, 0);
+        return TextEntity.Create(text, plane, ds, false, 0, 0);
     }
 
     protected override void AppendAdditionalComponentMenuItems(System.Windows.Forms.ToolStripDropDown menu)
@@ -194,14 +194,14 @@ public sealed class GH_Node : GH_ValdelioComponent
         var index = Params.IndexOfOutputParam(paramName);
         if (enable && index < 0)
         {
-            var tag = new Param_Geometry
+            var output = new Param_Geometry
             {
                 Name = paramName,
                 NickName = paramName,
                 Description = description,
                 Access = GH_ParamAccess.item
             };
-            Params.RegisterOutputParam(tag);
+            Params.RegisterOutputParam(output);
         }
         else if (!enable && index >= 0)
         {
