@@ -54,15 +54,15 @@ namespace Valdelio.Grasshopper.Components.Geometry
 
         private int paramInputCurves;
         private int paramInputShells;
-        private int paramInputAdditionalConnectionPoints;
+        private int paramInputExcludePoints;
         private int paramInputMinIndex;
         private int paramInputMaxIndex;
         private int paramInputTolerance;
         private int paramOutputConnectionPoints;
-        private int paramOutputConnectionIndices;
+        private int paramOutputConnectionCounts;
         private int paramOutputColors;
 
-        private bool m_includeEndpointsInCountTwice = true;
+        private bool m_countThroughCurvesTwice = true;
 
         #region public overrides
 
@@ -76,7 +76,7 @@ namespace Valdelio.Grasshopper.Components.Geometry
             paramInputShells = pManager.AddBrepParameter(ComponentLang.ValdelioConnectionCount_ParamInput_Shells_Name,
                 ComponentLang.ValdelioConnectionCount_ParamInput_Shells_NickName,
                 ComponentLang.ValdelioConnectionCount_ParamInput_Shells_Description, GH_ParamAccess.list);
-            paramInputAdditionalConnectionPoints = pManager.AddPointParameter(
+            paramInputExcludePoints = pManager.AddPointParameter(
                 ComponentLang.ValdelioConnectionCount_ParamInput_Points_Name,
                 ComponentLang.ValdelioConnectionCount_ParamInput_Points_NickName,
                 ComponentLang.ValdelioConnectionCount_ParamInput_Points_Description,
@@ -98,7 +98,7 @@ namespace Valdelio.Grasshopper.Components.Geometry
                 GH_ParamAccess.item, 0);
 
             pManager[paramInputShells].Optional = true;
-            pManager[paramInputAdditionalConnectionPoints].Optional = true;
+            pManager[paramInputExcludePoints].Optional = true;
             pManager[paramInputMinIndex].Optional = true;
             pManager[paramInputMaxIndex].Optional = true;
             pManager[paramInputTolerance].Optional = true;
@@ -111,7 +111,7 @@ namespace Valdelio.Grasshopper.Components.Geometry
                 pManager.AddPointParameter(ComponentLang.OutputParam_Point_Name,
                     ComponentLang.OutputParam_Point_NickName, ComponentLang.OutputParam_Geometry_Description,
                     GH_ParamAccess.list);
-            paramOutputConnectionIndices = pManager.AddIntegerParameter(
+            paramOutputConnectionCounts = pManager.AddIntegerParameter(
                 ComponentLang.ValdelioConnectionCount_ParamOutput_Connections_Name,
                 ComponentLang.ValdelioConnectionCount_ParamOutput_Connections_NickName,
                 ComponentLang.ValdelioConnectionCount_ParamOutput_Connections_Description,
@@ -141,8 +141,8 @@ namespace Valdelio.Grasshopper.Components.Geometry
             var shells = new List<Brep>();
             da.GetDataList(paramInputShells, shells);
             shells = shells.Where(a => a is { IsValid: true }).ToList();
-            var columns = new List<Point3d>();
-            da.GetDataList(paramInputAdditionalConnectionPoints, columns);
+            var excludePoints = new List<Point3d>();
+            da.GetDataList(paramInputExcludePoints, excludePoints);
 
             // tolerance default to doc tolerance if not set
             var tolerance = 0.0;
@@ -156,19 +156,19 @@ namespace Valdelio.Grasshopper.Components.Geometry
             var hasMax = da.GetData(paramInputMaxIndex, ref maxVal);
 
             var curvesTree = new RTree();
-            var tCurves = new BoundingBox[curves.Count];
+            var curveBoxes = new BoundingBox[curves.Count];
             for (var i = 0; i < curves.Count; i++)
             {
-                tCurves[i] = curves[i].GetBoundingBox(false);
-                curvesTree.Insert(tCurves[i], i);
+                curveBoxes[i] = curves[i].GetBoundingBox(false);
+                curvesTree.Insert(curveBoxes[i], i);
             }
 
             var shellsTree = new RTree();
-            var bShells = new BoundingBox[shells.Count];
+            var shellBoxes = new BoundingBox[shells.Count];
             for (var i = 0; i < shells.Count; i++)
             {
-                bShells[i] = shells[i].GetBoundingBox(false);
-                shellsTree.Insert(bShells[i], i);
+                shellBoxes[i] = shells[i].GetBoundingBox(false);
+                shellsTree.Insert(shellBoxes[i], i);
             }
 
             var totalCurves = curves.Count;
@@ -177,13 +177,13 @@ namespace Valdelio.Grasshopper.Components.Geometry
 
             for (var i = 0; i < curves.Count; i++)
             {
-                AddEndpointIfFree(curves[i].PointAtStart, i, -1);
-                AddEndpointIfFree(curves[i].PointAtEnd, i, -1);
+                AddConnection(curves[i].PointAtStart, i, -1);
+                AddConnection(curves[i].PointAtEnd, i, -1);
             }
 
             for (var i = 0; i < curves.Count; i++)
             {
-                var bb = tCurves[i];
+                var bb = curveBoxes[i];
                 bb.Inflate(tolerance);
 
                 var neigh = new List<int>();
@@ -200,9 +200,9 @@ namespace Valdelio.Grasshopper.Components.Geometry
 
                     foreach (var rec in isect)
                     {
-                        AddEndpointIfFree(rec.PointA, i, j);
+                        AddConnection(rec.PointA, i, j);
                         if (rec.IsOverlap)
-                            AddEndpointIfFree(rec.PointA2, i, j);
+                            AddConnection(rec.PointA2, i, j);
                     }
                 }
             }
@@ -211,7 +211,7 @@ namespace Valdelio.Grasshopper.Components.Geometry
             {
                 for (var i = 0; i < curves.Count; i++)
                 {
-                    var bb = tCurves[i];
+                    var bb = curveBoxes[i];
                     bb.Inflate(tolerance);
 
                     var neigh = new List<int>();
@@ -223,14 +223,14 @@ namespace Valdelio.Grasshopper.Components.Geometry
                             if (pts != null)
                                 foreach (var pt in pts)
                                 {
-                                    AddEndpointIfFree(pt, i, totalCurves + j);
+                                    AddConnection(pt, i, totalCurves + j);
                                 }
 
                             if (crvs != null)
                                 foreach (var curve in crvs)
                                 {
-                                    AddEndpointIfFree(curve.PointAtStart, i, totalCurves + j);
-                                    AddEndpointIfFree(curve.PointAtEnd, i, totalCurves + j);
+                                    AddConnection(curve.PointAtStart, i, totalCurves + j);
+                                    AddConnection(curve.PointAtEnd, i, totalCurves + j);
                                 }
                         }
                     }
@@ -299,12 +299,12 @@ namespace Valdelio.Grasshopper.Components.Geometry
             }
 
             // drop connection points that lie near one of the given points
-            if (columns.Count > 0)
+            if (excludePoints.Count > 0)
             {
-                var colTree = new RTree();
-                for (var i = 0; i < columns.Count; i++)
+                var excludeTree = new RTree();
+                for (var i = 0; i < excludePoints.Count; i++)
                 {
-                    colTree.Insert(columns[i], i);
+                    excludeTree.Insert(excludePoints[i], i);
                 }
 
                 var filteredPts = new List<Point3d>();
@@ -315,7 +315,7 @@ namespace Valdelio.Grasshopper.Components.Geometry
                     var gp = groupedPoints[gi];
 
                     var hit = false;
-                    colTree.Search(new Sphere(gp, tolerance), (s, a) => { hit = true; });
+                    excludeTree.Search(new Sphere(gp, tolerance), (s, a) => { hit = true; });
 
                     if (hit)
                     {
@@ -335,7 +335,7 @@ namespace Valdelio.Grasshopper.Components.Geometry
             var counts = new List<int>(groupedPoints.Count);
             for (var gi = 0; gi < groupedPoints.Count; gi++)
             {
-                if (!m_includeEndpointsInCountTwice)
+                if (!m_countThroughCurvesTwice)
                 {
                     counts.Add(groupedOwners[gi].Count);
                     continue;
@@ -412,13 +412,13 @@ namespace Valdelio.Grasshopper.Components.Geometry
             }
 
             da.SetDataList(paramOutputConnectionPoints, finalPts);
-            da.SetDataList(paramOutputConnectionIndices, finalCounts);
+            da.SetDataList(paramOutputConnectionCounts, finalCounts);
             da.SetDataList(paramOutputColors, finalColors);
 
             return;
 
             // ReSharper disable once InconsistentNaming
-            void AddEndpointIfFree(Point3d p, int crvA, int crvB)
+            void AddConnection(Point3d p, int crvA, int crvB)
             {
                 connections.connPoints.Add(p);
                 connections.connOwnerA.Add(crvA);
@@ -431,29 +431,29 @@ namespace Valdelio.Grasshopper.Components.Geometry
         {
             base.AppendAdditionalComponentMenuItems(menu);
             Menu_AppendItem(menu, ComponentLang.GH_Connections_MenuEntry, ToggleEndpoints, true,
-                m_includeEndpointsInCountTwice);
+                m_countThroughCurvesTwice);
         }
 
         private void ToggleEndpoints(object a, EventArgs b)
         {
             RecordUndoEvent(ComponentLang.GH_Connections_MenuEntry);
-            m_includeEndpointsInCountTwice = !m_includeEndpointsInCountTwice;
+            m_countThroughCurvesTwice = !m_countThroughCurvesTwice;
             ExpireSolution(true);
         }
 
         /// <inheritdoc />
         public override bool Write(GH_IWriter writer)
         {
-            writer.SetBoolean(ComponentLang.GH_Connections_Write, m_includeEndpointsInCountTwice);
+            writer.SetBoolean(ComponentLang.GH_Connections_Write, m_countThroughCurvesTwice);
             return base.Write(writer);
         }
 
         /// <inheritdoc />
         public override bool Read(GH_IReader reader)
         {
-            m_includeEndpointsInCountTwice = !reader.ItemExists(ComponentLang.GH_Connections_Write) ||
-                                             reader.GetBoolean(
-                                                 ComponentLang.GH_Connections_Write);
+            m_countThroughCurvesTwice = !reader.ItemExists(ComponentLang.GH_Connections_Write) ||
+                                        reader.GetBoolean(
+                                            ComponentLang.GH_Connections_Write);
             return base.Read(reader);
         }
 
