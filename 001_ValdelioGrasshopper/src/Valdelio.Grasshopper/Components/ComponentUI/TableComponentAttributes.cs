@@ -34,8 +34,8 @@ public class TableComponentAttributes : GH_ComponentAttributes
     private static readonly Color BodyFill = Color.White;
     private static readonly Color TextColor = Color.FromArgb(33, 33, 33);
     private static readonly Color EmptyTextColor = Color.FromArgb(158, 158, 158);
-    private static readonly Color HeaderOnHeader = Color.FromArgb(200, 230, 201);
-    private static readonly Color ButtonText = Color.FromArgb(27, 94, 32);
+    private static readonly Color TitleFill = Color.FromArgb(200, 230, 201);
+    private static readonly Color TitleTextColor = Color.FromArgb(27, 94, 32);
     private static readonly Color TrackFill = Color.FromArgb(236, 239, 241);
 
     private static readonly Font BodyFont = GH_FontServer.StandardAdjusted;
@@ -50,15 +50,15 @@ public class TableComponentAttributes : GH_ComponentAttributes
 
     private float _editorLeft, _editorTop, _editorWidth, _editorHeight;
     private float _headerHeight;
-    private float _rightGutterWidth;
+    private float _titleColumnWidth;
     private float _bodyWidth;
     private float _bodyHeight;
     private int _dataFirstColumn;
     private int _dataRows;
     private float _dataWidthTotal;
     private float _dataHeightTotal;
-    private float _viewWidth;
-    private float _viewHeight;
+    private float _maxScrollX;
+    private float _maxScrollY;
     private float _scrollX;
     private float _scrollY;
     private bool _needsVertical;
@@ -123,17 +123,17 @@ public class TableComponentAttributes : GH_ComponentAttributes
             widths[c] = Math.Max(DefaultColumnWidth, measured + 2 * CellPaddingX);
         }
 
-        var headerWidth = 0f;
+        var tableWidth = 0f;
         foreach (var columnWidth in widths)
-            headerWidth += columnWidth;
+            tableWidth += columnWidth;
 
         // --- node footprint: smallest rectangle holding the table; overflow scrolls instead ---
         var availableWidth = Math.Max((float)_table.MaxWidth, bounds.Width);
         var availableHeight = Math.Max((float)_table.MaxHeight,
             _headerHeight + CellHeight + ScrollBarThickness + 2f);
         var contentHeight = _headerHeight + _dataHeightTotal;
-        var minWidth = Math.Max(headerWidth, bounds.Width);
-        _needsHorizontal = headerWidth > availableWidth + 0.5f;
+        var minWidth = Math.Max(tableWidth, bounds.Width);
+        _needsHorizontal = tableWidth > availableWidth + 0.5f;
         _needsVertical = contentHeight > availableHeight + 0.5f;
 
         // each scroll bar takes room from the other direction, so the checks are repeated
@@ -150,9 +150,9 @@ public class TableComponentAttributes : GH_ComponentAttributes
         else
         {
             // a node wider than the table stretches the columns to fill it
-            if (headerWidth > 0 && minWidth > headerWidth)
+            if (tableWidth > 0 && minWidth > tableWidth)
             {
-                var scale = minWidth / headerWidth;
+                var scale = minWidth / tableWidth;
                 for (var c = 0; c < columnCount; c++)
                     widths[c] *= scale;
             }
@@ -160,9 +160,9 @@ public class TableComponentAttributes : GH_ComponentAttributes
         }
 
         _columnWidths = widths;
-        _rightGutterWidth = _hasTitles ? widths[0] : 0f;
+        _titleColumnWidth = _hasTitles ? widths[0] : 0f;
         var height = _needsVertical ? availableHeight : contentHeight + (_needsHorizontal ? ScrollBarThickness : 0f);
-        _bodyWidth = width - _rightGutterWidth - (_needsVertical ? ScrollBarThickness : 0f);
+        _bodyWidth = width - _titleColumnWidth - (_needsVertical ? ScrollBarThickness : 0f);
         _bodyHeight = height - _headerHeight - (_needsHorizontal ? ScrollBarThickness : 0f);
 
         // --- body column offsets: the body is the *data* columns only — the first column is
@@ -176,22 +176,22 @@ public class TableComponentAttributes : GH_ComponentAttributes
         }
         _dataWidthTotal = offset;
 
-        _viewWidth = Math.Max(_dataWidthTotal - _bodyWidth, 0f);
-        _viewHeight = Math.Max(_dataHeightTotal - _bodyHeight, 0f);
-        _scrollX = Clamp(_scrollX, 0f, _viewWidth);
-        _scrollY = Clamp(_scrollY, 0f, _viewHeight);
+        _maxScrollX = Math.Max(_dataWidthTotal - _bodyWidth, 0f);
+        _maxScrollY = Math.Max(_dataHeightTotal - _bodyHeight, 0f);
+        _scrollX = Clamp(_scrollX, 0f, _maxScrollX);
+        _scrollY = Clamp(_scrollY, 0f, _maxScrollY);
 
         // --- rectangles ---
         _editorWidth = width;
         _editorHeight = height;
         _editorBounds = new RectangleF(_editorLeft, _editorTop, width, height);
 
-        var x = _editorLeft + _rightGutterWidth;
+        var x = _editorLeft + _titleColumnWidth;
         var y = _editorTop + _headerHeight;
         _headerRowRect = new RectangleF(x, _editorTop, _bodyWidth, _headerHeight);
-        _titleColumnRect = new RectangleF(_editorLeft, y, _rightGutterWidth, _bodyHeight);
+        _titleColumnRect = new RectangleF(_editorLeft, y, _titleColumnWidth, _bodyHeight);
         _bodyRect = new RectangleF(x, y, _bodyWidth, _bodyHeight);
-        _cornerRect = new RectangleF(_editorLeft, _editorTop, _rightGutterWidth, _headerHeight);
+        _cornerRect = new RectangleF(_editorLeft, _editorTop, _titleColumnWidth, _headerHeight);
 
         // grow the node's own footprint to take in the table
         Bounds = RectangleF.FromLTRB(bounds.Left, bounds.Top,
@@ -207,15 +207,15 @@ public class TableComponentAttributes : GH_ComponentAttributes
         {
             _verticalTrackRect = new RectangleF(_editorLeft + _editorWidth - ScrollBarThickness,
                 _editorTop + _headerHeight, ScrollBarThickness, _bodyHeight);
-            _verticalThumbRect = ThumbRect(_verticalTrackRect, true, _scrollY, _viewHeight, _bodyHeight,
+            _verticalThumbRect = ThumbRect(_verticalTrackRect, true, _scrollY, _maxScrollY, _bodyHeight,
                 _dataHeightTotal);
         }
 
         if (_needsHorizontal)
         {
-            _horizontalTrackRect = new RectangleF(_editorLeft + _rightGutterWidth,
+            _horizontalTrackRect = new RectangleF(_editorLeft + _titleColumnWidth,
                 _editorTop + _editorHeight - ScrollBarThickness, _bodyWidth, ScrollBarThickness);
-            _horizontalThumbRect = ThumbRect(_horizontalTrackRect, false, _scrollX, _viewWidth, _bodyWidth,
+            _horizontalThumbRect = ThumbRect(_horizontalTrackRect, false, _scrollX, _maxScrollX, _bodyWidth,
                 _dataWidthTotal);
         }
     }
@@ -252,11 +252,11 @@ public class TableComponentAttributes : GH_ComponentAttributes
         try
         {
             DrawBody(graphics);
-            if (_hasTitles && _rightGutterWidth > 0)
+            if (_hasTitles && _titleColumnWidth > 0)
                 DrawTitleBar(graphics);
             if (_hasHeaders)
                 DrawHeaderBar(graphics);
-            if (_rightGutterWidth > 0 && _headerHeight > 0)
+            if (_titleColumnWidth > 0 && _headerHeight > 0)
                 DrawCornerTile(graphics);
         }
         finally
@@ -271,9 +271,9 @@ public class TableComponentAttributes : GH_ComponentAttributes
             if (_headerHeight > 0)
                 graphics.DrawLine(line, _editorLeft, _editorTop + _headerHeight,
                     _editorLeft + _editorWidth, _editorTop + _headerHeight);
-            if (_rightGutterWidth > 0)
-                graphics.DrawLine(line, _editorLeft + _rightGutterWidth, _editorTop,
-                    _editorLeft + _rightGutterWidth, _editorTop + _editorHeight);
+            if (_titleColumnWidth > 0)
+                graphics.DrawLine(line, _editorLeft + _titleColumnWidth, _editorTop,
+                    _editorLeft + _titleColumnWidth, _editorTop + _editorHeight);
             graphics.DrawRectangle(line, Rectangle.Round(_editorBounds));
         }
 
@@ -341,7 +341,7 @@ public class TableComponentAttributes : GH_ComponentAttributes
         g.SetClip(_titleColumnRect);
         if (_table.Rows.Count == 0)
         {
-            using (var background = new SolidBrush(HeaderOnHeader))
+            using (var background = new SolidBrush(TitleFill))
                 g.FillRectangle(background, _titleColumnRect);
             return;
         }
@@ -349,14 +349,14 @@ public class TableComponentAttributes : GH_ComponentAttributes
         var firstRow = Math.Max(0, (int)Math.Floor(_scrollY / CellHeight));
         var lastRow = Math.Min(_dataRows - 1, firstRow + (int)Math.Ceiling(_bodyHeight / CellHeight) + 1);
 
-        using var fill = new SolidBrush(HeaderOnHeader);
+        using var fill = new SolidBrush(TitleFill);
         using var separator = new Pen(GridLine, 1f);
         for (var r = firstRow; r <= lastRow; r++)
         {
             var y = _bodyRect.Y + r * CellHeight - _scrollY;
             var rect = new RectangleF(_titleColumnRect.X, y, _titleColumnRect.Width, CellHeight);
             g.FillRectangle(fill, rect);
-            DrawCellText(g, _table.Rows[r][0], rect, HeaderFont, ButtonText, StringAlignment.Near);
+            DrawCellText(g, _table.Rows[r][0], rect, HeaderFont, TitleTextColor, StringAlignment.Near);
             g.DrawLine(separator, _titleColumnRect.X, y, _titleColumnRect.X + _titleColumnRect.Width, y);
         }
     }
@@ -449,7 +449,7 @@ public class TableComponentAttributes : GH_ComponentAttributes
             if (_needsVertical && _verticalTrackRect.Contains(point))
             {
                 _scrollY = Clamp(_scrollY + (point.Y < _verticalThumbRect.Y ? -1 : 1) * _bodyHeight * 0.9f,
-                    0f, _viewHeight);
+                    0f, _maxScrollY);
                 UpdateScrollMetrics();
                 sender.Invalidate();
                 return GH_ObjectResponse.Handled;
@@ -458,7 +458,7 @@ public class TableComponentAttributes : GH_ComponentAttributes
             {
                 _scrollX = Clamp(
                     _scrollX + (point.X < _horizontalThumbRect.X ? -1 : 1) * _bodyRect.Width * 0.9f,
-                    0f, _viewWidth);
+                    0f, _maxScrollX);
                 UpdateScrollMetrics();
                 sender.Invalidate();
                 return GH_ObjectResponse.Handled;
@@ -474,8 +474,8 @@ public class TableComponentAttributes : GH_ComponentAttributes
         {
             var travel = _verticalTrackRect.Height - _verticalThumbRect.Height;
             if (travel > 0)
-                _scrollY = Clamp(_dragOriginScroll + (e.CanvasLocation.Y - _dragOrigin) / travel * _viewHeight,
-                    0f, _viewHeight);
+                _scrollY = Clamp(_dragOriginScroll + (e.CanvasLocation.Y - _dragOrigin) / travel * _maxScrollY,
+                    0f, _maxScrollY);
             UpdateScrollMetrics();
             sender.Invalidate();
             return GH_ObjectResponse.Handled;
@@ -484,8 +484,8 @@ public class TableComponentAttributes : GH_ComponentAttributes
         {
             var travel = _horizontalTrackRect.Width - _horizontalThumbRect.Width;
             if (travel > 0)
-                _scrollX = Clamp(_dragOriginScroll + (e.CanvasLocation.X - _dragOrigin) / travel * _viewWidth,
-                    0f, _viewWidth);
+                _scrollX = Clamp(_dragOriginScroll + (e.CanvasLocation.X - _dragOrigin) / travel * _maxScrollX,
+                    0f, _maxScrollX);
             UpdateScrollMetrics();
             sender.Invalidate();
             return GH_ObjectResponse.Handled;
