@@ -81,7 +81,7 @@ public class BarChartComponentAttributes : GH_ComponentAttributes
     private bool _showZoom;
     private bool _dragSlider;
     private bool _dragZoom;
-    private float _grabX;
+    private float _grabPosition;
     private float _grabScroll;
 
     public BarChartComponentAttributes(GH_Component owner)
@@ -276,7 +276,7 @@ public class BarChartComponentAttributes : GH_ComponentAttributes
             graphics.FillRectangle(thumbBrush, thumb);
     }
 
-    private static void DrawButton(Graphics graphics, RectangleF bounds, bool horizontal)
+    private static void DrawButton(Graphics graphics, RectangleF bounds, bool plus)
     {
         using (var brush = new SolidBrush(PanelFill))
             graphics.FillRectangle(brush, bounds);
@@ -288,7 +288,7 @@ public class BarChartComponentAttributes : GH_ComponentAttributes
         float cy = bounds.Y + bounds.Height / 2;
         float half = bounds.Width * 0.28f;
         graphics.DrawLine(glyphPen, cx - half, cy, cx + half, cy);
-        if (horizontal)
+        if (plus)
             graphics.DrawLine(glyphPen, cx, cy - half, cx, cy + half);
     }
 
@@ -531,7 +531,7 @@ public class BarChartComponentAttributes : GH_ComponentAttributes
         float totalHeight = PlotTop + height + 28 + 18 + 9;
         float plotX = PlotLeft;
         float plotY = PlotTop;
-        float plotH = plotY + height;
+        float plotBottom = plotY + height;
         var references = _source?.References ?? Array.Empty<(string Name, double Value, Color Colour)>();
 
         double maxValue = _source?.BarMax ?? 1;
@@ -547,7 +547,7 @@ public class BarChartComponentAttributes : GH_ComponentAttributes
             range = 1;
         float valueLabelsOverlap = gridMin < 0 ? 14 : 0f;
         float svgPixelHeight = height - 14 - valueLabelsOverlap;
-        float svgBaseY = plotH - valueLabelsOverlap;
+        float svgBaseY = plotBottom - valueLabelsOverlap;
 
         float GetGridY(double value) => svgBaseY - (float)((value - gridMin) / range) * svgPixelHeight;
 
@@ -605,14 +605,14 @@ public class BarChartComponentAttributes : GH_ComponentAttributes
                 if (negative < 0)
                     svg.AppendLine(Text(x + BarWidth / 2, GetGridY(negative) + 9, FormatAxis(negative), 8, StringTable.TextValue161(), "#5F6368", false));
 
-                svg.AppendLine(Text(x + BarWidth / 2, plotH + 12, bar.Label, 8, StringTable.TextValue161(), "#5F6368", false));
+                svg.AppendLine(Text(x + BarWidth / 2, plotBottom + 12, bar.Label, 8, StringTable.TextValue161(), "#5F6368", false));
             }
         }
 
         foreach (var reference in references)
         {
             float y = GetGridY(reference.Value);
-            if (y < plotY - 1 || y > plotH + 1)
+            if (y < plotY - 1 || y > plotBottom + 1)
                 continue;
             svg.AppendLine($"""  <line x1="{Num(plotX)}" y1="{Num(y)}" x2="{Num(plotX + plotWidth)}" y2="{Num(y)}" stroke="{Hex(reference.Colour)}" stroke-width="1.2" stroke-dasharray="4 3" />""");
             svg.AppendLine(Text(plotX + 4, y - 2, reference.Name, 8, StringTable.TextValue146(), Hex(reference.Colour), false));
@@ -677,7 +677,7 @@ public class BarChartComponentAttributes : GH_ComponentAttributes
             if (_showSlider && _thumb.Contains(canvas))
             {
                 _dragSlider = true;
-                _grabX = canvas.X;
+                _grabPosition = canvas.X;
                 _grabScroll = _scroll;
                 return GH_ObjectResponse.Capture;
             }
@@ -685,7 +685,7 @@ public class BarChartComponentAttributes : GH_ComponentAttributes
             if (_showZoom && _zoomThumb.Contains(canvas))
             {
                 _dragZoom = true;
-                _grabX = canvas.Y;
+                _grabPosition = canvas.Y;
                 _grabScroll = _valueScroll;
                 return GH_ObjectResponse.Capture;
             }
@@ -700,7 +700,7 @@ public class BarChartComponentAttributes : GH_ComponentAttributes
         {
             float travel = _slider.Width - _thumb.Width;
             if (travel > 0)
-                _scroll = Clamp(_grabScroll + (e.CanvasLocation.X - _grabX) / travel * _maxScroll, 0, _maxScroll);
+                _scroll = Clamp(_grabScroll + (e.CanvasLocation.X - _grabPosition) / travel * _maxScroll, 0, _maxScroll);
             float ratio = _maxScroll > 0 ? _scroll / _maxScroll : 0;
             _thumb = new RectangleF(_slider.X + ratio * (_slider.Width - _thumb.Width), _thumb.Y, _thumb.Width, _thumb.Height);
             sender.Invalidate();
@@ -711,7 +711,7 @@ public class BarChartComponentAttributes : GH_ComponentAttributes
         {
             float travel = _zoom.Height - _zoomThumb.Height;
             if (travel > 0)
-                _valueScroll = Clamp(_grabScroll + (e.CanvasLocation.Y - _grabX) / travel, 0, 1f);
+                _valueScroll = Clamp(_grabScroll + (e.CanvasLocation.Y - _grabPosition) / travel, 0, 1f);
             _zoomThumb = new RectangleF(_zoomThumb.X, _zoom.Y + _valueScroll * (_zoom.Height - _zoomThumb.Height), _zoomThumb.Width, _zoomThumb.Height);
             sender.Invalidate();
             return GH_ObjectResponse.Handled;
