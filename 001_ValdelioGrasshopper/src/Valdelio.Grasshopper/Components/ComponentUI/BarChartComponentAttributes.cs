@@ -467,9 +467,8 @@ public class BarChartComponentAttributes : GH_ComponentAttributes
     {
         float x = plot.Left;
         float baseline = panel.Bottom - 9 - 18 + 3;
-        foreach ((string Name, Color Colour) in _source.Legend)
+        foreach ((string name, Color colour) in _source.Legend)
         {
-            string name = Name; Color colour = Colour;
             var swatch = new RectangleF(x, baseline, 10, 10);
             using (var brush = new SolidBrush(colour))
                 graphics.FillRectangle(brush, swatch);
@@ -643,12 +642,11 @@ public class BarChartComponentAttributes : GH_ComponentAttributes
 
         float legendX = plotX;
         float legendY = totalHeight - 9 - 4;
-        foreach ((string Name, Color Colour) in _source.Legend)
+        foreach ((string name, Color colour) in _source.Legend)
         {
-            string labelText = Name;
-            svg.AppendLine($"""  <rect x="{Num(legendX)}" y="{Num(legendY - 9)}" width="10" height="10" fill="{Hex(Colour)}" />""");
-            svg.AppendLine(Text(legendX + 13, legendY, labelText, 8, StringTable.TextValue146(), "#5F6368", false));
-            legendX += 13 + labelText.Length * 4.9f + 14;
+            svg.AppendLine($"""  <rect x="{Num(legendX)}" y="{Num(legendY - 9)}" width="10" height="10" fill="{Hex(colour)}" />""");
+            svg.AppendLine(Text(legendX + 13, legendY, name, 8, StringTable.TextValue146(), "#5F6368", false));
+            legendX += 13 + name.Length * 4.9f + 14;
         }
         svg.AppendLine("</svg>");
         return svg.ToString();
