@@ -82,7 +82,7 @@ namespace Valdelio.Grasshopper.Components.ComponentUI
 			graphics.SmoothingMode = SmoothingMode.AntiAlias;
 
 			using (var pen = new Pen(Separator, 1f))
-				graphics.DrawLine(pen, (float)Bounds.Left + Pad, _rows[0].Top - Pad / 2f, (float)Bounds.Right - Pad, _rows[0].Top - Pad / 2f);
+				graphics.DrawLine(pen, Bounds.Left + Pad, _rows[0].Top - Pad / 2f, Bounds.Right - Pad, _rows[0].Top - Pad / 2f);
 
 			var font = GH_FontServer.StandardAdjusted;
 			for (var i = 0; i < _rows.Count && i < sliders.Count; i++)

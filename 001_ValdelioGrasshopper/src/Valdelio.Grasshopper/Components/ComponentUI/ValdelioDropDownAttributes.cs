@@ -101,7 +101,7 @@ namespace Valdelio.Grasshopper.Components.ComponentUI
 			{
 				var separatorY = _tags[0].Top;
 				using (var pen = new Pen(Separator, 1f))
-					graphics.DrawLine(pen, (float)Bounds.Left + Pad, separatorY, (float)Bounds.Right - Pad, separatorY);
+					graphics.DrawLine(pen, Bounds.Left + Pad, separatorY, Bounds.Right - Pad, separatorY);
 			}
 
 			var locked = _component.Locked;
