@@ -136,9 +136,8 @@ namespace Valdelio.Grasshopper.Components.ComponentUI
 				}
 
 				// Chevron centred on the text row's center line.
-				var mGlyph = box.Y + box.Height / 2f;
 				var cx = box.Right - 13f;
-				var cy = mGlyph;
+				var cy = box.Y + box.Height / 2f;
 				using (var chevron = new Pen(System.Drawing.Color.White, 1.4f)
 				{
 					StartCap = System.Drawing.Drawing2D.LineCap.Round,
