@@ -1079,7 +1079,7 @@ namespace Valdelio.Grasshopper.Components.ComponentUI
             private readonly Bitmap sendImage;
             private int lineHeight;
             private int left, width;
-            public int InputTop;
+            public int InputBottom;
             private bool draggingThumb;
             private int dragStartY, dragStartLine;
             public Action<string[]> FilesDropped;
@@ -1178,7 +1178,7 @@ namespace Valdelio.Grasshopper.Components.ComponentUI
             {
                 this.left = left;
                 this.width = width;
-                InputTop = bottom;
+                InputBottom = bottom;
                 Guard(UpdatePlacement);
             }
 
@@ -1259,7 +1259,7 @@ namespace Valdelio.Grasshopper.Components.ComponentUI
             {
                 if (width <= 0) return;
                 int height = HeightForLines(LineCount());
-                var bounds = new Rectangle(left, InputTop - height, width, height);
+                var bounds = new Rectangle(left, InputBottom - height, width, height);
                 if (Bounds != bounds) Bounds = bounds;
                 else
                 {
