@@ -739,7 +739,7 @@ public class BarChartComponentAttributes : GH_ComponentAttributes
             return 0;
 
         float width = GH_FontServer.StringWidth(_source.ChartTitle ?? string.Empty, TitleFont) + 18;
-        float legend = 48 + 9;    // swatch placement at the plot's left edge
+        float legend = PlotLeft + 9;    // swatch placement at the plot's left edge
         IReadOnlyList<(string Name, Color Colour)> entries = _source.Legend;
         if (entries != null)
         {
