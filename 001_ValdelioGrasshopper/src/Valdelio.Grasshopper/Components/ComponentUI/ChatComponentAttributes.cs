@@ -1089,7 +1089,7 @@ namespace Valdelio.Grasshopper.Components.ComponentUI
             private int scrollBarWidth = 20;
             private int iconWidth = 16, iconHeight = 14;
             private float appliedScale = -1f;
-            private float appliedTextSize = 6.75f;
+            private float appliedTextSize = DefaultTextSize;
 
             private static readonly Color Background = Color.FromArgb(234, 236, 239);
             private static readonly Color HintColor = Color.FromArgb(154, 160, 166);
@@ -1112,7 +1112,7 @@ namespace Valdelio.Grasshopper.Components.ComponentUI
                 ResizeRedraw = true;
                 BackColor = Background;
                 Padding = new Padding(6, 3, scrollBarWidth, 3);
-                var font = new Font(ChatFontFamily, 6.75f);
+                var font = new Font(ChatFontFamily, DefaultTextSize);
                 fonts.Add(font);
                 lineHeight = TextRenderer.MeasureText(StringTable.LineMeasureText(), font).Height;
                 textBox = new HookedTextBox
@@ -1505,7 +1505,7 @@ namespace Valdelio.Grasshopper.Components.ComponentUI
             private float scale = -1f;
             private int entryCount = -1;
             private int lastTextLength = -1;
-            private float textSize = 6.75f;
+            private float textSize = DefaultTextSize;
 
             private const TextFormatFlags MeasureFlags = TextFormatFlags.WordBreak | TextFormatFlags.NoPrefix | TextFormatFlags.TextBoxControl;
 
