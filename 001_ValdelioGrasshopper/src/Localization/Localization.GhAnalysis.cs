@@ -2,7 +2,7 @@
 
 namespace Localization
 {
-    // Texts of the model, analysis and design components (issue gh-analysis): deconstruct model,
+    // Texts of the model, analysis and design components: deconstruct model,
     // level placement audit, assemble model, table, and the texts ModelAssignments, LegendAttributes
     // and TableComponentAttributes use.
     internal partial class StringTable

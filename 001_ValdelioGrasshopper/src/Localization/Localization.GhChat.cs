@@ -2,11 +2,11 @@
 
 namespace Localization
 {
-    // Texts of the model chat (issue gh-chat): GH_ModelChat, its canvas panel ChatComponentAttributes,
+    // Texts of the model chat: GH_ModelChat, its canvas panel ChatComponentAttributes,
     // and the canvas builders ModelConverter and CanvasBuilder reached from its menu.
     internal partial class StringTable
     {
-        // Numbered texts shared with components of other issues.
+        // Numbered texts shared with other components.
         public static string TextValue13() => " (";
 
         // GH_ModelChat: component, parameters and settings.

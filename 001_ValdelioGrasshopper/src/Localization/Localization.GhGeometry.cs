@@ -2,11 +2,11 @@
 
 namespace Localization
 {
-    // Texts of the geometry components (issue gh-geometry): nodes, extend, intersect, project, planar surfaces,
+    // Texts of the geometry components: nodes, extend, intersect, project, planar surfaces,
     // centre lines / surfaces / meshes, constrained meshes, and the helpers they share.
     internal partial class StringTable
     {
-        // Numbered texts shared with components of other issues.
+        // Numbered texts shared with other components.
         public static string TextValue86() => "Position";
         public static string TextValue117() => "0.##";
         public static string TextValue127() => "Assignment";

@@ -2,7 +2,7 @@
 
 namespace Localization
 {
-    // Texts of the load components (issue gh-loads): GH_Support, GH_PointLoad, the default load case, the load viewer's legend.
+    // Texts of the load components: GH_Support, GH_PointLoad, the default load case, the load viewer's legend.
     // Those they share with other components (TextValue31/44/62/81/96/142/171/265, CachedText401/471/486/672, LookupString731/743-745)
     // are in Localization.GhProperties.cs and Localization.GhConnectors.cs.
     internal partial class StringTable
