@@ -19,7 +19,7 @@ namespace Valdelio.Grasshopper.Types
 
         public static System.Drawing.Color ToRhino(RgbColor c)
         {
-            return System.Drawing.Color.FromArgb((int)c.A, (int)c.R, (int)c.G, (int)c.B);
+            return System.Drawing.Color.FromArgb(c.A, c.R, c.G, c.B);
         }
 
         public static System.Drawing.Color ToRhinoOrDefault(this RgbColor? c)
