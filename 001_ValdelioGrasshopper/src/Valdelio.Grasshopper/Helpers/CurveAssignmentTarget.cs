@@ -66,9 +66,8 @@ namespace Valdelio.Grasshopper.Helpers
             }
             if (this.geometry != null)
             {
-                List<Point3d> localPoints = null;
-                var result = CurveNodes.Insert(this.geometry, this.NodePoints, radius, out localPoints);
-                this.modified = localPoints != null && localPoints.Count > 0;
+                var result = CurveNodes.Insert(this.geometry, this.NodePoints, radius, out List<Point3d> inserted);
+                this.modified = inserted != null && inserted.Count > 0;
                 return new GH_Curve(result);
             }
             return Source;

@@ -22,12 +22,11 @@ namespace Valdelio.Grasshopper.Helpers
 
         public static List<Point3d> CullPoints(List<Point3d> coordinates, double tolerance)
         {
-            IReadOnlyList<int> keptIndices = null;
             return PointCuller.Cull(
                 coordinates.Select(p => new Vector3(p.X, p.Y, p.Z)).ToList(),
                 tolerance,
                 default,
-                out keptIndices).Select(p => new Point3d(p.X, p.Y, p.Z)).ToList();
+                out IReadOnlyList<int> _).Select(p => new Point3d(p.X, p.Y, p.Z)).ToList();
         }
     }
 }

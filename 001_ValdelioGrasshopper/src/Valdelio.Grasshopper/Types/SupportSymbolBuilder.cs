@@ -85,9 +85,7 @@ public static class SupportSymbolBuilder
             if (hasTranslation && coneSize > 0)
             {
                 // Cone base sits beyond the rotation marker, if any.
-                double capOffset = markerOffset;
-
-                Brep? coneBrep = new Cone(new Plane(origin + worldDir * capOffset, worldDir), coneHeight, coneSize).ToBrep(true);
+                Brep? coneBrep = new Cone(new Plane(origin + worldDir * markerOffset, worldDir), coneHeight, coneSize).ToBrep(true);
                 if (coneBrep != null)
                 {
                     breps.Add(coneBrep);
