@@ -27,7 +27,7 @@ namespace Valdelio.Grasshopper.Helpers
         private readonly System.Collections.Generic.List<RectangleF> caseRowBounds = new();
         private readonly System.Collections.Generic.List<RectangleF> toggleBounds = new();
         private RectangleF headerBounds;
-        private RectangleF lineRepresentationBounds;
+        private RectangleF separatorBounds;
 
         public LoadViewerAttributes(GH_LoadViewer owner)
             : base(owner) => this.owner = owner;
@@ -37,7 +37,7 @@ namespace Valdelio.Grasshopper.Helpers
             base.Layout();
             this.caseRowBounds.Clear();
             this.toggleBounds.Clear();
-            this.lineRepresentationBounds = RectangleF.Empty;
+            this.separatorBounds = RectangleF.Empty;
 
             var bounds = this.Bounds;
             var width = Math.Max(bounds.Width, MinimumWidth);
@@ -68,7 +68,7 @@ namespace Valdelio.Grasshopper.Helpers
             if (hasRows)
             {
                 var separatorY = y + (Gap / 2f);
-                this.lineRepresentationBounds = new RectangleF(
+                this.separatorBounds = new RectangleF(
                     this.headerBounds.X + 2f,
                     separatorY,
                     this.headerBounds.Width - 4f,
@@ -102,7 +102,7 @@ namespace Valdelio.Grasshopper.Helpers
 
                 using (var textBrush = new SolidBrush(TextColor))
                 using (var subBrush = new SolidBrush(MutedTextColor))
-                using (var centerFormat = new StringFormat { Alignment = StringAlignment.Far })
+                using (var rightAligned = new StringFormat { Alignment = StringAlignment.Far })
                 {
                     var legendY = this.headerBounds.Y + Margin;
                     foreach (var (text, minimum, maximum) in this.owner.LegendRows)
@@ -141,33 +141,33 @@ namespace Valdelio.Grasshopper.Helpers
                             Font,
                             textBrush,
                             new RectangleF(barBounds.X, barBounds.Bottom + 1f, barBounds.Width + 3f, 11f),
-                            centerFormat);
+                            rightAligned);
                         legendY += RowHeight;
                     }
 
                     for (var index = 0; index < this.caseRowBounds.Count && index < this.owner.CaseRows.Count; index++)
                     {
                         var (text, active, count) = this.owner.CaseRows[index];
-                        this.DrawToggle(graphics, this.caseRowBounds[index], text, active, count, textBrush, subBrush, centerFormat);
+                        this.DrawToggle(graphics, this.caseRowBounds[index], text, active, count, textBrush, subBrush, rightAligned);
                     }
 
-                    if (this.lineRepresentationBounds.Height > 0)
+                    if (this.separatorBounds.Height > 0)
                     {
                         using (var pen = new Pen(BorderColor, 1f))
                         {
                             graphics.DrawLine(
                                 pen,
                                 this.headerBounds.X + 6f,
-                                this.lineRepresentationBounds.Y,
+                                this.separatorBounds.Y,
                                 this.headerBounds.Right - 6f,
-                                this.lineRepresentationBounds.Y);
+                                this.separatorBounds.Y);
                         }
                     }
 
                     if (this.toggleBounds.Count >= 2)
                     {
-                        this.DrawToggle(graphics, this.toggleBounds[0], StringTable.TextValue124(), this.owner.ShowLine, null, textBrush, subBrush, centerFormat);
-                        this.DrawToggle(graphics, this.toggleBounds[1], StringTable.TextValue125(), this.owner.ShowArea, null, textBrush, subBrush, centerFormat);
+                        this.DrawToggle(graphics, this.toggleBounds[0], StringTable.TextValue124(), this.owner.ShowLine, null, textBrush, subBrush, rightAligned);
+                        this.DrawToggle(graphics, this.toggleBounds[1], StringTable.TextValue125(), this.owner.ShowArea, null, textBrush, subBrush, rightAligned);
                     }
                 }
             }
@@ -185,7 +185,7 @@ namespace Valdelio.Grasshopper.Helpers
             int? count,
             SolidBrush textBrush,
             SolidBrush subBrush,
-            StringFormat centerFormat)
+            StringFormat rightAligned)
         {
             var box = new RectangleF(bounds.X + 4f, bounds.Y + 3f, 10f, 10f);
             using (var path = CreateRoundedPath(box, 2f))
@@ -217,7 +217,7 @@ namespace Valdelio.Grasshopper.Helpers
                     Font,
                     subBrush,
                     new RectangleF(bounds.X, bounds.Y + 1.5f, bounds.Width - 4f, 11f),
-                    centerFormat);
+                    rightAligned);
             }
         }
 
