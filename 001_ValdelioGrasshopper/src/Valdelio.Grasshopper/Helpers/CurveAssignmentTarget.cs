@@ -38,12 +38,12 @@ namespace Valdelio.Grasshopper.Helpers
                 }
                 return result;
             }
-            Curve value2 = null;
-            if (GH_Convert.ToCurve(original, ref value2, GH_Conversion.Both) && value2 != null)
+            Curve curve = null;
+            if (GH_Convert.ToCurve(original, ref curve, GH_Conversion.Both) && curve != null)
             {
-                result.geometry = value2;
-                result.Curve = value2;
-                result.Bounds = value2.GetBoundingBox(false);
+                result.geometry = curve;
+                result.Curve = curve;
+                result.Bounds = curve.GetBoundingBox(false);
             }
             return result;
         }
@@ -56,10 +56,10 @@ namespace Valdelio.Grasshopper.Helpers
             }
             if (this.assignment != null)
             {
-                var localPoints = this.NodePoints.Select(p => new Vector3(p.X, p.Y, p.Z)).ToList();
+                var nodes = this.NodePoints.Select(p => new Vector3(p.X, p.Y, p.Z)).ToList();
                 var points = PolylineNodeInserter.Insert(
                     this.assignment.Points,
-                    localPoints,
+                    nodes,
                     radius);
                 this.modified = points.Count != this.assignment.Points.Count;
                 return new GH_GeometryAssignment(WithPoints(this.assignment, points));

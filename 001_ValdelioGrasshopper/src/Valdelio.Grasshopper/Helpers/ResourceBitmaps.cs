@@ -18,12 +18,12 @@ namespace Valdelio.Grasshopper.Helpers
     		{
     			return result;
     		}
-    		string extString = ValdelioInfoConstants.ICON_FOLDER + iconFilename;
-    		foreach (string text in _sourceAssembly.GetManifestResourceNames())
+    		string resourceSuffix = ValdelioInfoConstants.ICON_FOLDER + iconFilename;
+    		foreach (string resourceName in _sourceAssembly.GetManifestResourceNames())
     		{
-    			if (text.EndsWith(extString, StringComparison.OrdinalIgnoreCase))
+    			if (resourceName.EndsWith(resourceSuffix, StringComparison.OrdinalIgnoreCase))
     			{
-    				using (Stream? manifestResourceStream = _sourceAssembly.GetManifestResourceStream(text))
+    				using (Stream? manifestResourceStream = _sourceAssembly.GetManifestResourceStream(resourceName))
     				{
     					if (manifestResourceStream == null)
     					{
