@@ -86,10 +86,10 @@ namespace Valdelio.Grasshopper.Helpers
             var ifc = new GH_WriteIfc();
             PlaceObject(doc, ifc, x + 600f, y + 420f);
 
-            var shellViewer = new GH_MeshSurfaces();
-            PlaceObject(doc, shellViewer, x + 240f, y + 340f);
+            var meshSurfaces = new GH_MeshSurfaces();
+            PlaceObject(doc, meshSurfaces, x + 240f, y + 340f);
 
-            doc.UndoUtil.RecordAddObjectEvent(StringTable.TextValue67(), new List<IGH_DocumentObject> { curveParam, meshParam, info, chat, viewer, etabs, sap2000, strand7, ifc, shellViewer });
+            doc.UndoUtil.RecordAddObjectEvent(StringTable.TextValue67(), new List<IGH_DocumentObject> { curveParam, meshParam, info, chat, viewer, etabs, sap2000, strand7, ifc, meshSurfaces });
 
             chat.Params.Input[1].AddSource(curveParam);
             chat.Params.Input[1].AddSource(meshParam);
@@ -100,7 +100,7 @@ namespace Valdelio.Grasshopper.Helpers
             sap2000.Params.Input[0].AddSource(modelOutput);
             strand7.Params.Input[0].AddSource(modelOutput);
             ifc.Params.Input[0].AddSource(modelOutput);
-            shellViewer.Params.Input[0].AddSource(meshParam);
+            meshSurfaces.Params.Input[0].AddSource(meshParam);
 
             doc.NewSolution(false);
             Instances.RedrawCanvas();

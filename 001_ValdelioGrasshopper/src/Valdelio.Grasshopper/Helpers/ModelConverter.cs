@@ -281,18 +281,18 @@ namespace Valdelio.Grasshopper.Helpers
 
                     SetParameter(pointLoad, Localization.StringTable.TextValue45(), FindOutput(loadNode, Localization.StringTable.TextValue45()));
 
-                    var caseNumbers = FindInput(pointLoad, Localization.StringTable.TextValue96()) as Param_Integer;
+                    var ids = FindInput(pointLoad, Localization.StringTable.TextValue96()) as Param_Integer;
                     var forces = FindInput(pointLoad, Localization.StringTable.TextValue97()) as Param_Vector;
                     var moments = FindInput(pointLoad, Localization.StringTable.TextValue98()) as Param_Vector;
 
-                    caseNumbers?.PersistentData.Clear();
+                    ids?.PersistentData.Clear();
                     forces?.PersistentData.Clear();
                     moments?.PersistentData.Clear();
 
-                    int caseIndex = 1;
+                    int id = 1;
                     foreach (var load in loadElements)
                     {
-                        caseNumbers?.PersistentData.Append(new GH_Integer(caseIndex++));
+                        ids?.PersistentData.Append(new GH_Integer(id++));
                         forces?.PersistentData.Append(new GH_Vector(new Vector3d(load.Force.X, load.Force.Y, load.Force.Z)));
                         moments?.PersistentData.Append(new GH_Vector(new Vector3d(load.Moment.X, load.Moment.Y, load.Moment.Z)));
                     }
