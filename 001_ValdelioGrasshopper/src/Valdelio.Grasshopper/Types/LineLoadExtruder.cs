@@ -26,15 +26,15 @@ namespace Valdelio.Grasshopper.Types
             if ((load == null) || (points == null) || (points.Count < 2) || (scale <= 0))
                 return null;
 
-            var opm = new List<Point3d>(points.Count);
+            var curvePoints = new List<Point3d>(points.Count);
             foreach (Valdelio.Core.Geometry.Vector3 v in points)
-                opm.Add(new Point3d(v.X, v.Y, v.Z));
+                curvePoints.Add(new Point3d(v.X, v.Y, v.Z));
 
             // Arc length at each curve point; total length to place load extents.
-            var arc = new double[opm.Count];
-            for (int i = 1; i < opm.Count; i++)
+            var arc = new double[curvePoints.Count];
+            for (int i = 1; i < curvePoints.Count; i++)
             {
-                arc[i] = arc[i - 1] + opm[i].DistanceTo(opm[i - 1]);
+                arc[i] = arc[i - 1] + curvePoints[i].DistanceTo(curvePoints[i - 1]);
             }
             double length = arc[arc.Length - 1];
             if (length < 1e-9)
@@ -42,7 +42,7 @@ namespace Valdelio.Grasshopper.Types
 
             // Local frame for Local loads: chord tangent plus the section orientation,
             // rotated about the tangent by the given angle.
-            Vector3d tangent = new Vector3d(opm[opm.Count - 1] - opm[0]);
+            Vector3d tangent = new Vector3d(curvePoints[curvePoints.Count - 1] - curvePoints[0]);
             if (!tangent.Unitize())
                 tangent = Vector3d.XAxis;
             var global = new Vector3d(orientation.X, orientation.Y, orientation.Z);
@@ -68,8 +68,8 @@ namespace Valdelio.Grasshopper.Types
                 sectionRight.Transform(spin);
             }
 
-            double startArc = Frac(load.StartPosition) * length;
-            double endArc = Frac(load.EndPosition) * length;
+            double startArc = Clamp01(load.StartPosition) * length;
+            double endArc = Clamp01(load.EndPosition) * length;
             if (endArc - startArc < 1e-9)
                 return null;
 
@@ -99,7 +99,7 @@ namespace Valdelio.Grasshopper.Types
             var mesh = new Rhino.Geometry.Mesh();
             foreach (double c in sections)
             {
-                Point3d baseline = PointAt(opm, arc, c);
+                Point3d baseline = PointAt(curvePoints, arc, c);
                 double t = (c - startArc) / (endArc - startArc);
                 Valdelio.Core.Geometry.Vector3 f = Lerp(fStart, fEnd, t);
                 Vector3d push = local
@@ -147,7 +147,7 @@ namespace Valdelio.Grasshopper.Types
             return points[points.Count - 1];
         }
 
-        private static double Frac(double x)
+        private static double Clamp01(double x)
         {
             if (x < 0.0)
                 return 0;
