@@ -82,10 +82,10 @@ public static class ReleaseSymbolBuilder
             zAxis.Transform(rotation);
         }
 
-        double symbolScale = Math.Min(scale * 1.5, totalLength * 0.4);
+        double inset = Math.Min(scale * 1.5, totalLength * 0.4);
 
-        AppendEndSymbols(output, rhinoPoints[0] + xAxis * symbolScale, xAxis, yAxis, zAxis, start, scale);
-        AppendEndSymbols(output, rhinoPoints[^1] - xAxis * symbolScale, xAxis, yAxis, zAxis, end, scale);
+        AppendEndSymbols(output, rhinoPoints[0] + xAxis * inset, xAxis, yAxis, zAxis, start, scale);
+        AppendEndSymbols(output, rhinoPoints[^1] - xAxis * inset, xAxis, yAxis, zAxis, end, scale);
 
         return output;
     }
@@ -146,20 +146,20 @@ public static class ReleaseSymbolBuilder
     /// <summary>
     /// Free rotation symbol: a circle in the plane perpendicular to the released axis.
     /// </summary>
-    private static Curve BuildRotationOutline(Point3d center, Vector3d normal, double diameter)
+    private static Curve BuildRotationOutline(Point3d center, Vector3d normal, double radius)
     {
-        Circle circle = new(new Plane(center, normal), diameter);
+        Circle circle = new(new Plane(center, normal), radius);
         return circle.ToNurbsCurve();
     }
 
     /// <summary>
     /// Free translation symbol: a closed square sitting in the plane perpendicular to the released axis.
     /// </summary>
-    private static Curve BuildTranslationOutline(Point3d center, Vector3d normal, double diameter)
+    private static Curve BuildTranslationOutline(Point3d center, Vector3d normal, double halfSize)
     {
         Plane plane = new(center, normal);
-        Vector3d half1 = plane.XAxis * diameter;
-        Vector3d half2 = plane.YAxis * diameter;
+        Vector3d half1 = plane.XAxis * halfSize;
+        Vector3d half2 = plane.YAxis * halfSize;
 
         Point3d[] corners = new[]
         {
