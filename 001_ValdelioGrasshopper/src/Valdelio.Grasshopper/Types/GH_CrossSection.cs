@@ -60,8 +60,8 @@ namespace Valdelio.Grasshopper.Types
                 case CrossSection value:
                     Value = value;
                     return true;
-                case GH_CrossSection samePool:
-                    Value = samePool.Value;
+                case GH_CrossSection wrapped:
+                    Value = wrapped.Value;
                     return true;
                 case string name when !string.IsNullOrWhiteSpace(name) && SectionFactory.TryParse(name.Trim(), out CrossSection parsed):
                     Value = parsed;

@@ -39,8 +39,8 @@ namespace Valdelio.Grasshopper.Types
                 case Load value:
                     Value = value;
                     return true;
-                case GH_Load clone:
-                    Value = clone.Value;
+                case GH_Load wrapped:
+                    Value = wrapped.Value;
                     return true;
                 default:
                 {
