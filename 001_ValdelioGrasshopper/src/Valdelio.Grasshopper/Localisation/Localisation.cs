@@ -14,15 +14,15 @@ namespace Valdelio.Grasshopper.Localisation
         public static string BeamDesign_InputAnalysis => "Analysis";
         public static string BeamDesign_InputAnalysisNickname => "A";
         public static string BeamDesign_InputAnalysisDescription => "Analysis results, one per load case or combination; each member is designed for the one that governs";
-        public static string BeamDesign_InputLiftPercent => "Scale";
-        public static string BeamDesign_InputLiftPercentNickname => "Sc";
-        public static string BeamDesign_InputLiftPercentDescription => "Optional. The first Scale input, when positive, is the design strength (N/mm²) of every member; the second scales the drawn deflection (0: a twentieth of the model size).";
-        public static string BeamDesign_InputLabels => "Deflected";
-        public static string BeamDesign_InputLabelsNickname => "Def";
-        public static string BeamDesign_InputLabelsDescription => "Draw the members in their deflected shape. Default off.";
-        public static string Common_InputDeformed => "Solids";
-        public static string Common_InputDeformedNickname => "Sol";
-        public static string Common_InputDeformedDescription => "Draw the members as boxes of their section's outer size; off draws lines. Default on.";
+        public static string BeamDesign_InputScale => "Scale";
+        public static string BeamDesign_InputScaleNickname => "Sc";
+        public static string BeamDesign_InputScaleDescription => "Optional. The first Scale input, when positive, is the design strength (N/mm²) of every member; the second scales the drawn deflection (0: a twentieth of the model size).";
+        public static string BeamDesign_InputDeflected => "Deflected";
+        public static string BeamDesign_InputDeflectedNickname => "Def";
+        public static string BeamDesign_InputDeflectedDescription => "Draw the members in their deflected shape. Default off.";
+        public static string Common_InputSolids => "Solids";
+        public static string Common_InputSolidsNickname => "Sol";
+        public static string Common_InputSolidsDescription => "Draw the members as boxes of their section's outer size; off draws lines. Default on.";
         public static string Common_InputSampling => "Sampling";
         public static string Common_InputSamplingNickname => "n";
         public static string Common_InputSamplingDescription => "Points along each member for the deflected shape (at least 5)";
@@ -36,15 +36,15 @@ namespace Valdelio.Grasshopper.Localisation
         public static string BeamDesign_OutputGoverningCheck => "Governing Check";
         public static string BeamDesign_OutputGoverningCheckNickname => "Gov";
         public static string BeamDesign_OutputGoverningCheckDescription => "The check that governs each member";
-        public static string BeamDesign_OutputUnstableIds => "Failing Ids";
-        public static string BeamDesign_OutputUnstableIdsNickname => "F";
-        public static string BeamDesign_OutputUnstableIdsDescription => "Ids of the members whose utilisation is above 1.0";
+        public static string BeamDesign_OutputFailingIds => "Failing Ids";
+        public static string BeamDesign_OutputFailingIdsNickname => "F";
+        public static string BeamDesign_OutputFailingIdsDescription => "Ids of the members whose utilisation is above 1.0";
 
         public static string BeamDesign_LegendOverstressed => "1.0 (magenta: above)";
-        public static string BeamDesign_LegendFullyStressed => "0.5";
+        public static string BeamDesign_LegendHalfStressed => "0.5";
         public static string BeamDesign_LegendUnstressed => "0.0";
         public static string BeamDesign_LegendLTB => "Buckling governs";
-        public static string BeamDesign_UnstableMembers => " member(s) exceed utilisation 1.0.";
+        public static string BeamDesign_FailingMembers => " member(s) exceed utilisation 1.0.";
         public static string Error_NoResultInputPlural => "No analysis results in the input.";
     }
 }

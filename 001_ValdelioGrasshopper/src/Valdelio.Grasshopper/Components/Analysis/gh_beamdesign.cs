@@ -72,10 +72,10 @@ namespace Valdelio.Grasshopper.Components.Analysis
         protected override void RegisterInputParams(GH_Component.GH_InputParamManager pManager)
         {
             _analysisParameterIndex = pManager.AddGenericParameter(Localisation.strings.BeamDesign_InputAnalysis, Localisation.strings.BeamDesign_InputAnalysisNickname, Localisation.strings.BeamDesign_InputAnalysisDescription, GH_ParamAccess.list);
-            _scaleParameterIndex = pManager.AddNumberParameter(Localisation.strings.BeamDesign_InputLiftPercent, Localisation.strings.BeamDesign_InputLiftPercentNickname, Localisation.strings.BeamDesign_InputLiftPercentDescription, GH_ParamAccess.item);
-            _deformedParameterIndex = pManager.AddBooleanParameter(Localisation.strings.Common_InputDeformed, Localisation.strings.Common_InputDeformedNickname, Localisation.strings.Common_InputDeformedDescription, GH_ParamAccess.item);
-            _labelsParameterIndex = pManager.AddBooleanParameter(Localisation.strings.BeamDesign_InputLabels, Localisation.strings.BeamDesign_InputLabelsNickname, Localisation.strings.BeamDesign_InputLabelsDescription, GH_ParamAccess.item, false);
-            _liftPercentParameterIndex = pManager.AddNumberParameter(Localisation.strings.BeamDesign_InputLiftPercent, Localisation.strings.BeamDesign_InputLiftPercentNickname, Localisation.strings.BeamDesign_InputLiftPercentDescription, GH_ParamAccess.item);
+            _scaleParameterIndex = pManager.AddNumberParameter(Localisation.strings.BeamDesign_InputScale, Localisation.strings.BeamDesign_InputScaleNickname, Localisation.strings.BeamDesign_InputScaleDescription, GH_ParamAccess.item);
+            _deformedParameterIndex = pManager.AddBooleanParameter(Localisation.strings.Common_InputSolids, Localisation.strings.Common_InputSolidsNickname, Localisation.strings.Common_InputSolidsDescription, GH_ParamAccess.item);
+            _labelsParameterIndex = pManager.AddBooleanParameter(Localisation.strings.BeamDesign_InputDeflected, Localisation.strings.BeamDesign_InputDeflectedNickname, Localisation.strings.BeamDesign_InputDeflectedDescription, GH_ParamAccess.item, false);
+            _liftPercentParameterIndex = pManager.AddNumberParameter(Localisation.strings.BeamDesign_InputScale, Localisation.strings.BeamDesign_InputScaleNickname, Localisation.strings.BeamDesign_InputScaleDescription, GH_ParamAccess.item);
             _samplingParameterIndex = pManager.AddIntegerParameter(Localisation.strings.Common_InputSampling, Localisation.strings.Common_InputSamplingNickname, Localisation.strings.Common_InputSamplingDescription, GH_ParamAccess.item, 5);
 
             pManager[_scaleParameterIndex].Optional = true;
@@ -90,7 +90,7 @@ namespace Valdelio.Grasshopper.Components.Analysis
             _idOutputIndex = pManager.AddIntegerParameter(Localisation.strings.BeamDesign_OutputId, Localisation.strings.BeamDesign_OutputIdNickname, Localisation.strings.BeamDesign_OutputIdDescription, GH_ParamAccess.list);
             _utilisationOutputIndex = pManager.AddNumberParameter(Localisation.strings.BeamDesign_OutputUtilisation, Localisation.strings.BeamDesign_OutputUtilisationNickname, Localisation.strings.BeamDesign_OutputUtilisationDescription, GH_ParamAccess.list);
             _governingOutputIndex = pManager.AddTextParameter(Localisation.strings.BeamDesign_OutputGoverningCheck, Localisation.strings.BeamDesign_OutputGoverningCheckNickname, Localisation.strings.BeamDesign_OutputGoverningCheckDescription, GH_ParamAccess.list);
-            _unstableIdsOutputIndex = pManager.AddIntegerParameter(Localisation.strings.BeamDesign_OutputUnstableIds, Localisation.strings.BeamDesign_OutputUnstableIdsNickname, Localisation.strings.BeamDesign_OutputUnstableIdsDescription, GH_ParamAccess.list);
+            _unstableIdsOutputIndex = pManager.AddIntegerParameter(Localisation.strings.BeamDesign_OutputFailingIds, Localisation.strings.BeamDesign_OutputFailingIdsNickname, Localisation.strings.BeamDesign_OutputFailingIdsDescription, GH_ParamAccess.list);
         }
 
         protected override void SolveInstance(IGH_DataAccess da)
@@ -204,7 +204,7 @@ namespace Valdelio.Grasshopper.Components.Analysis
             da.SetDataList(_unstableIdsOutputIndex, unstable);
 
             if (unstable.Count > 0)
-                AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, $"{unstable.Count}{Localisation.strings.BeamDesign_UnstableMembers}");
+                AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, $"{unstable.Count}{Localisation.strings.BeamDesign_FailingMembers}");
 
             Attributes?.ExpireLayout();
         }
@@ -264,7 +264,7 @@ namespace Valdelio.Grasshopper.Components.Analysis
 
             System.Drawing.Color text = System.Drawing.Color.Black;
             args.Display.Draw2dText(Localisation.strings.BeamDesign_LegendOverstressed, text, new Rhino.Geometry.Point2d(x + 16 + 6, top), false, 12);
-            args.Display.Draw2dText(Localisation.strings.BeamDesign_LegendFullyStressed, text, new Rhino.Geometry.Point2d(x + 16 + 6, top + height / 2.0), false, 12);
+            args.Display.Draw2dText(Localisation.strings.BeamDesign_LegendHalfStressed, text, new Rhino.Geometry.Point2d(x + 16 + 6, top + height / 2.0), false, 12);
             args.Display.Draw2dText(Localisation.strings.BeamDesign_LegendUnstressed, text, new Rhino.Geometry.Point2d(x + 16 + 6, top + height), false, 12);
             args.Display.Draw2dText(Localisation.strings.BeamDesign_OutputUtilisation, text, new Rhino.Geometry.Point2d(x, top - 16), false, 12);
 
