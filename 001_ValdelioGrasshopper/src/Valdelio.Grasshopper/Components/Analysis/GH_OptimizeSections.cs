@@ -55,11 +55,11 @@ namespace Valdelio.Grasshopper.Components.Analysis
         {
             inModel = pManager.AddGenericParameter(Strings.GH_ModelObjectsParameterName, Strings.FEMModelParameterNickname, Strings.GH_ModelObjectsParameterDescription, GH_ParamAccess.item);
             inCombos = pManager.AddGenericParameter(Strings.GH_LoadCombinationsParameterName, Strings.GH_LoadCombinationsParameterNickname, Strings.GH_LoadCombinationsParameterDescription, GH_ParamAccess.list);
-            inTargetUtil = pManager.AddNumberParameter(Strings.GH_TargetUtilisationName, Strings.GH_TargetUtilisationNickname, Strings.GH_TargetUtilisationDescription, GH_ParamAccess.item, 0.1);
-            inMaxIterations = pManager.AddIntegerParameter(Strings.GH_MaxIterationsName, Strings.GH_MaxIterationsNickname, Strings.GH_MaxIterationsDescription, GH_ParamAccess.item, 1);
-            inConvergenceLimit = pManager.AddIntegerParameter(Strings.GH_ConvergenceLimitName, Strings.GH_ConvergenceLimitNickname, Strings.GH_ConvergenceLimitDescription, GH_ParamAccess.item, 1);
+            inTargetUtil = pManager.AddNumberParameter(Strings.GH_UtilisationMarginName, Strings.GH_UtilisationMarginNickname, Strings.GH_UtilisationMarginDescription, GH_ParamAccess.item, 0.1);
+            inMaxIterations = pManager.AddIntegerParameter(Strings.GH_BeamSectionCountName, Strings.GH_BeamSectionCountNickname, Strings.GH_BeamSectionCountDescription, GH_ParamAccess.item, 1);
+            inConvergenceLimit = pManager.AddIntegerParameter(Strings.GH_ColumnSectionCountName, Strings.GH_ColumnSectionCountNickname, Strings.GH_ColumnSectionCountDescription, GH_ParamAccess.item, 1);
             inCatalog = pManager.AddTextParameter(Strings.GH_CatalogName, Strings.GH_CatalogNickname, Strings.GH_CatalogDescription, GH_ParamAccess.list);
-            inGroupSizes = pManager.AddIntegerParameter(Strings.GH_GroupSizesName, Strings.GH_GroupSizesNickname, Strings.GH_GroupSizesDescription, GH_ParamAccess.item, 5);
+            inGroupSizes = pManager.AddIntegerParameter(Strings.GH_MaxIterationsName, Strings.GH_MaxIterationsNickname, Strings.GH_MaxIterationsDescription, GH_ParamAccess.item, 5);
             inMillimetresPerUnit = pManager.AddNumberParameter(Strings.GH_MillimetresPerUnitName, Strings.GH_MillimetresPerUnitNickname, Strings.GH_MillimetresPerUnitDescription, GH_ParamAccess.item);
 
             pManager[1].Optional = true;
@@ -75,9 +75,9 @@ namespace Valdelio.Grasshopper.Components.Analysis
         {
             outModel = pManager.AddGenericParameter(Strings.GH_ModelObjectsParameterName, Strings.FEMModelParameterNickname, Strings.ModelOutParameterDescription, GH_ParamAccess.item);
             outResults = pManager.AddGenericParameter(Strings.GH_AnalysisResultsParameterName, Strings.GH_AnalysisResultsParameterNickname, Strings.GH_AnalysisResultsParameterDescription, GH_ParamAccess.list);
-            outChosenSections = pManager.AddIntegerParameter(Strings.GH_OptimizeChosenSectionsName, Strings.FIDs, Strings.GH_OptimizeChosenSectionsDescription, GH_ParamAccess.list);
-            outBeamChoice = pManager.AddTextParameter(Strings.GH_OptimizeBeamChoiceName, Strings.GH_OptimizeBeamChoiceNickname, Strings.GH_OptimizeBeamChoiceDescription, GH_ParamAccess.list);
-            outColumnChoice = pManager.AddTextParameter(Strings.GH_OptimizeColumnChoiceName, Strings.GH_OptimizeColumnChoiceNickname, Strings.GH_OptimizeColumnChoiceDescription, GH_ParamAccess.list);
+            outChosenSections = pManager.AddIntegerParameter(Strings.GH_OptimizeElementIdsName, Strings.GH_OptimizeElementIdsNickname, Strings.GH_OptimizeElementIdsDescription, GH_ParamAccess.list);
+            outBeamChoice = pManager.AddTextParameter(Strings.GH_OptimizeMemberCategoryName, Strings.GH_OptimizeMemberCategoryNickname, Strings.GH_OptimizeMemberCategoryDescription, GH_ParamAccess.list);
+            outColumnChoice = pManager.AddTextParameter(Strings.GH_OptimizeChosenSectionName, Strings.GH_OptimizeChosenSectionNickname, Strings.GH_OptimizeChosenSectionDescription, GH_ParamAccess.list);
             outUtilisation = pManager.AddNumberParameter(Strings.GH_OptimizeUtilisationName, Strings.GH_OptimizeUtilisationNickname, Strings.GH_OptimizeUtilisationDescription, GH_ParamAccess.list);
             outBeamSections = pManager.AddTextParameter(Strings.GH_OptimizeBeamSectionsName, Strings.GH_OptimizeBeamSectionsNickname, Strings.GH_OptimizeBeamSectionsDescription, GH_ParamAccess.list);
             outColumnSections = pManager.AddTextParameter(Strings.GH_OptimizeColumnSectionsName, Strings.GH_OptimizeColumnSectionsNickname, Strings.GH_OptimizeColumnSectionsDescription, GH_ParamAccess.list);
