@@ -57,7 +57,7 @@ namespace Valdelio.Grasshopper.Components.Geometry
         public IReadOnlyList<ComponentSlider> Sliders => _sliders ??= new ComponentSlider[]
         {
             new ComponentSlider(
-                Strings.inputs_GradeRate_NickName, 0, 20, 1,
+                Strings.inputs_Refinement_NickName, 0, 20, 1,
                 () => RefinementWired ? _effectiveRefinement : _refinement,
                 v => _refinement = v,
                 () => RefinementWired),
@@ -97,24 +97,24 @@ namespace Valdelio.Grasshopper.Components.Geometry
             pManager[_iPoints].Optional = true;
             _iPolylines = pManager.AddGenericParameter(Strings.shared_Curves_Name, Strings.shared_Curves_NickName, Strings.shared_Curves_Description, GH_ParamAccess.list);
             pManager[_iPolylines].Optional = true;
-            _iTargetSize = pManager.AddNumberParameter(Strings.inputs_NearSize_Name, Strings.inputs_NearSize_NickName, Strings.inputs_NearSize_Description, GH_ParamAccess.item, 1.0);
-            _iRefinement = pManager.AddNumberParameter(Strings.inputs_GradeRate_Name, Strings.inputs_GradeRate_NickName, Strings.inputs_GradeRate_Description, GH_ParamAccess.item);
+            _iTargetSize = pManager.AddNumberParameter(Strings.inputs_TargetSize_Name, Strings.inputs_TargetSize_NickName, Strings.inputs_TargetSize_Description, GH_ParamAccess.item, 1.0);
+            _iRefinement = pManager.AddNumberParameter(Strings.inputs_Refinement_Name, Strings.inputs_Refinement_NickName, Strings.inputs_Refinement_Description, GH_ParamAccess.item);
             pManager[_iRefinement].Optional = true;
             _iRegularity = pManager.AddNumberParameter(Strings.inputs_Regularity_Name, Strings.Inputs_Regularity_NickName, Strings.Inputs_Regularity_Description, GH_ParamAccess.item);
             pManager[_iRegularity].Optional = true;
             _iGrading = pManager.AddNumberParameter(Strings.inputs_GradeStrength_Name, Strings.Inputs_GradeStrength_NickName, Strings.Inputs_GradeStrength_Description, GH_ParamAccess.item);
             pManager[_iGrading].Optional = true;
             _iQuads = pManager.AddBooleanParameter(Strings.inputs_Quads_Name, Strings.inputs_Quads_NickName, Strings.inputs_Quads_Description, GH_ParamAccess.item, false);
-            _iRefineBdry = pManager.AddBooleanParameter(Strings.inputs_Snap_Name, Strings.inputs_Snap_NickName, Strings.inputs_Snap_Description, GH_ParamAccess.item, false);
-            _iMaxAspect = pManager.AddNumberParameter(Strings.inputs_GradeMode_Name, Strings.inputs_GradeMode_NickName, Strings.inputs_GradeMode_Description, GH_ParamAccess.item, 4.0);
+            _iRefineBdry = pManager.AddBooleanParameter(Strings.inputs_RefineBoundary_Name, Strings.inputs_RefineBoundary_NickName, Strings.inputs_RefineBoundary_Description, GH_ParamAccess.item, false);
+            _iMaxAspect = pManager.AddNumberParameter(Strings.inputs_MaxAspect_Name, Strings.inputs_MaxAspect_NickName, Strings.inputs_MaxAspect_Description, GH_ParamAccess.item, 4.0);
             _iTol = pManager.AddNumberParameter(Strings.inputs_Tolerance_Name, Strings.inputs_Tolerance_NickName, Strings.inputs_Tolerance_Description, GH_ParamAccess.item, 0);
         }
 
         protected override void RegisterOutputParams(GH_OutputParamManager pManager)
         {
             _oMeshes = pManager.AddMeshParameter(Strings.outputs_Mesh_Name, Strings.outputs_Mesh_NickName, Strings.outputs_Mesh_Description, GH_ParamAccess.list);
-            _oSplit = pManager.AddCurveParameter(Strings.outputs_Objects_Name, Strings.Outputs_Objects_NickName, Strings.Outputs_Objects_Description, GH_ParamAccess.list);
-            _oLog = pManager.AddTextParameter(Strings.outputs_History_Name, Strings.Outputs_History_NickName, Strings.Outputs_History_Description, GH_ParamAccess.list);
+            _oSplit = pManager.AddCurveParameter(Strings.outputs_NakedEdges_Name, Strings.Outputs_NakedEdges_NickName, Strings.Outputs_NakedEdges_Description, GH_ParamAccess.list);
+            _oLog = pManager.AddTextParameter(Strings.outputs_Report_Name, Strings.Outputs_Report_NickName, Strings.Outputs_Report_Description, GH_ParamAccess.list);
         }
 
         private int _iSurfaces, _iPoints, _iPolylines;
@@ -266,7 +266,7 @@ namespace Valdelio.Grasshopper.Components.Geometry
                 Strings.MeshSurfaces_BackgroundResult5,
             };
             report.AddRange(build.StageTimes);
-            report.Add(string.Format(Strings.meshsurface_Report_MatchMeshToFaceGaps, tSplit));
+            report.Add(string.Format(Strings.meshsurface_Report_SplitBySurface, tSplit));
             report.Add(string.Format(Strings.meshsurface_Report_FindOpenEdges, tNaked));
             report.Add(string.Format(Strings.meshsurface_Report_Total, elapsedMs));
 
