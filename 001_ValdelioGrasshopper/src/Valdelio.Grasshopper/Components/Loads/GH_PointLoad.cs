@@ -19,7 +19,7 @@ namespace Valdelio.Grasshopper.Components.Loads
         private int idxId, idxNode, idxForce, idxMoment, idxScale, idxSymbolSize, idxColor;
         private int outIdxGeom, outIdxForce, outIdxMoment, outIdxSymbol;
 
-        public GH_PointLoad() : base(Strings.GH_PointLoad_CompName, StringTable.TextValue31(), Strings.GH_PointLoad_CompNick1, StringTable.LookupString996()) { }
+        public GH_PointLoad() : base(Strings.GH_PointLoad_CompName, StringTable.TextValue31(), Strings.GH_PointLoad_Description, StringTable.LookupString996()) { }
 
         public override Guid ComponentGuid => new Guid("4C0B0F2A-2F0A-4E24-B1C0-5E7A9BAA77D1");
         protected override System.Drawing.Bitmap Icon => ResourceBitmaps.LoadBitmap(StringTable.LookupString999());
@@ -27,22 +27,22 @@ namespace Valdelio.Grasshopper.Components.Loads
 
         protected override void RegisterInputParams(GH_InputParamManager pManager)
         {
-            idxId = pManager.AddIntegerParameter(Strings.GH_ID_CompName, Strings.GH_ID_CompName, Strings.GH_PointLoad_Desc1, GH_ParamAccess.item);
-            idxNode = pManager.AddGenericParameter(Strings.GH_Node_CompName, Strings.GH_Node_CompName, Strings.GH_Node_Desc1, GH_ParamAccess.item);
-            idxForce = pManager.AddVectorParameter(Strings.GH_Force_CompName, Strings.GH_Force_CompName_Singular, Strings.GH_PointLoad_Desc2, GH_ParamAccess.item, Vector3d.Zero);
-            idxMoment = pManager.AddVectorParameter(Strings.GH_Moment_CompName, Strings.GH_Moment_CompName_Singular, Strings.GH_PointLoad_Desc3, GH_ParamAccess.item, Vector3d.Zero);
-            idxScale = pManager.AddNumberParameter(Strings.GH_Scale_CompName, Strings.GH_Scale_CompNick_Viz, Strings.GH_PointLoad_Desc4, GH_ParamAccess.item, 1.0);
-            idxSymbolSize = pManager.AddNumberParameter(Strings.GH_SymbolSize_CompName, "Size", Strings.GH_PointLoad_Desc5, GH_ParamAccess.item, 0.3);
-            idxColor = pManager.AddColourParameter(Strings.GH_Color_CompName, Strings.GH_Color_CompName, Strings.GH_Color_Desc1, GH_ParamAccess.item);
+            idxId = pManager.AddIntegerParameter(Strings.GH_ID_CompName, Strings.GH_ID_CompName, Strings.GH_PointLoad_LoadDescription, GH_ParamAccess.item);
+            idxNode = pManager.AddGenericParameter(Strings.GH_Node_CompName, Strings.GH_Node_CompName, Strings.GH_Node_Description, GH_ParamAccess.item);
+            idxForce = pManager.AddVectorParameter(Strings.GH_Force_CompName, Strings.GH_Force_Nickname, Strings.GH_PointLoad_ForceDescription, GH_ParamAccess.item, Vector3d.Zero);
+            idxMoment = pManager.AddVectorParameter(Strings.GH_Moment_CompName, Strings.GH_Moment_Nickname, Strings.GH_PointLoad_MomentDescription, GH_ParamAccess.item, Vector3d.Zero);
+            idxScale = pManager.AddNumberParameter(Strings.GH_Scale_CompName, Strings.GH_Scale_Nickname, Strings.GH_PointLoad_ScaleDescription, GH_ParamAccess.item, 1.0);
+            idxSymbolSize = pManager.AddNumberParameter(Strings.GH_SymbolSize_CompName, "Size", Strings.GH_PointLoad_SymbolSizeDescription, GH_ParamAccess.item, 0.3);
+            idxColor = pManager.AddColourParameter(Strings.GH_Color_CompName, Strings.GH_Color_CompName, Strings.GH_Color_Description, GH_ParamAccess.item);
             pManager[idxColor].Optional = true;
         }
 
         protected override void RegisterOutputParams(GH_OutputParamManager pManager)
         {
-            outIdxGeom = pManager.AddGenericParameter(StringTable.TextValue31(), StringTable.CachedText486(), Strings.GH_PointLoad_Desc1, GH_ParamAccess.item);
-            outIdxForce = pManager.AddVectorParameter(StringTable.TextValue97(), StringTable.TextValue265(), Strings.GH_PointLoad_Desc2, GH_ParamAccess.item);
-            outIdxMoment = pManager.AddVectorParameter(StringTable.TextValue98(), StringTable.TextValue171(), Strings.GH_PointLoad_Desc3, GH_ParamAccess.item);
-            outIdxSymbol = pManager.AddBrepParameter(StringTable.TextValue81(), Strings.GH_SymbolBrep_CompName, Strings.GH_SymbolGeom_Desc1, GH_ParamAccess.list);
+            outIdxGeom = pManager.AddGenericParameter(StringTable.TextValue31(), StringTable.CachedText486(), Strings.GH_PointLoad_LoadDescription, GH_ParamAccess.item);
+            outIdxForce = pManager.AddVectorParameter(StringTable.TextValue97(), StringTable.TextValue265(), Strings.GH_PointLoad_ForceDescription, GH_ParamAccess.item);
+            outIdxMoment = pManager.AddVectorParameter(StringTable.TextValue98(), StringTable.TextValue171(), Strings.GH_PointLoad_MomentDescription, GH_ParamAccess.item);
+            outIdxSymbol = pManager.AddBrepParameter(StringTable.TextValue81(), Strings.GH_Symbol_Nickname, Strings.GH_Symbol_Description, GH_ParamAccess.list);
         }
 
         protected override void SolveInstance(IGH_DataAccess da)
