@@ -7,7 +7,7 @@ namespace Valdelio.Grasshopper.Properties
         public const string GH_ConnectionCount_NickName = "ConnCount";
         public const string GH_ConnectionCount_Description = "Finds the points where curves meet each other or shells, and counts the members connected at each point. A curve running through a point counts twice and a curve ending there once; a shell counts once.";
         public const string GH_ConnectionCount_Category = "Geometry";
-        public const string GH_ConnectionCount_MenuId = "0b7e4c2a-6d91-4f38-a5e3-9c1d8b6f2a47";
+        public const string GH_ConnectionCount_Guid = "0b7e4c2a-6d91-4f38-a5e3-9c1d8b6f2a47";
 
         public const string ValdelioConnectionCount_ParamInput_Curves_Name = "Curves";
         public const string ValdelioConnectionCount_ParamInput_Curves_NickName = "C";
@@ -30,7 +30,7 @@ namespace Valdelio.Grasshopper.Properties
 
         public const string OutputParam_Point_Name = "Points";
         public const string OutputParam_Point_NickName = "P";
-        public const string OutputParam_Geometry_Description = "Connection points";
+        public const string OutputParam_Point_Description = "Connection points";
         public const string ValdelioConnectionCount_ParamOutput_Connections_Name = "Connections";
         public const string ValdelioConnectionCount_ParamOutput_Connections_NickName = "N";
         public const string ValdelioConnectionCount_ParamOutput_Connections_Description = "Number of connections at each point";
@@ -39,6 +39,6 @@ namespace Valdelio.Grasshopper.Properties
         public const string OutputParam_Colour_Description = "Colour of each point by its count: blue for few connections, through green, to red for many";
 
         public const string GH_Connections_MenuEntry = "Count curves through a point twice";
-        public const string GH_Connections_Write = "IncludeEndpointsInCountTwice";
+        public const string GH_Connections_IncludeEndpointsTwiceKey = "IncludeEndpointsInCountTwice";
     }
 }

@@ -44,7 +44,7 @@ namespace Valdelio.Grasshopper.Components.Geometry
         }
 
         /// <inheritdoc />
-        public override Guid ComponentGuid => new(ComponentLang.GH_ConnectionCount_MenuId);
+        public override Guid ComponentGuid => new(ComponentLang.GH_ConnectionCount_Guid);
 
         /// <inheritdoc />
         public override GH_Exposure Exposure => GH_Exposure.primary;
@@ -109,7 +109,7 @@ namespace Valdelio.Grasshopper.Components.Geometry
         {
             paramOutputConnectionPoints =
                 pManager.AddPointParameter(ComponentLang.OutputParam_Point_Name,
-                    ComponentLang.OutputParam_Point_NickName, ComponentLang.OutputParam_Geometry_Description,
+                    ComponentLang.OutputParam_Point_NickName, ComponentLang.OutputParam_Point_Description,
                     GH_ParamAccess.list);
             paramOutputConnectionIndices = pManager.AddIntegerParameter(
                 ComponentLang.ValdelioConnectionCount_ParamOutput_Connections_Name,
@@ -444,16 +444,16 @@ namespace Valdelio.Grasshopper.Components.Geometry
         /// <inheritdoc />
         public override bool Write(GH_IWriter writer)
         {
-            writer.SetBoolean(ComponentLang.GH_Connections_Write, m_includeEndpointsInCountTwice);
+            writer.SetBoolean(ComponentLang.GH_Connections_IncludeEndpointsTwiceKey, m_includeEndpointsInCountTwice);
             return base.Write(writer);
         }
 
         /// <inheritdoc />
         public override bool Read(GH_IReader reader)
         {
-            m_includeEndpointsInCountTwice = !reader.ItemExists(ComponentLang.GH_Connections_Write) ||
+            m_includeEndpointsInCountTwice = !reader.ItemExists(ComponentLang.GH_Connections_IncludeEndpointsTwiceKey) ||
                                              reader.GetBoolean(
-                                                 ComponentLang.GH_Connections_Write);
+                                                 ComponentLang.GH_Connections_IncludeEndpointsTwiceKey);
             return base.Read(reader);
         }
 
