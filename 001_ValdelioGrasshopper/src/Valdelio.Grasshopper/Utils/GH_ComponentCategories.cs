@@ -6,5 +6,5 @@ namespace Valdelio.Grasshopper.Utils;
 internal static class GH_ComponentCategories
 {
     /// <summary>The loads panel: loads, load cases and combinations, supports.</summary>
-    public const string CoSelection = "Loads";
+    public const string Loads = "Loads";
 }

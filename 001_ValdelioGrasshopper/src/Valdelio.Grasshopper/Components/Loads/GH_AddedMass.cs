@@ -15,7 +15,7 @@ namespace Valdelio.Grasshopper.Components.Loads
         private const int FactorIndex = 1;
         private const int AxisIndex = 2;
 
-        public GH_AddedMass() : base(StringLiterals.AddedMass, StringLiterals.AddedMassAcronym, StringLiterals.AddedMassDescription, GH_ComponentCategories.CoSelection) { }
+        public GH_AddedMass() : base(StringLiterals.AddedMass, StringLiterals.AddedMassAcronym, StringLiterals.AddedMassDescription, GH_ComponentCategories.Loads) { }
 
         public override Guid ComponentGuid => new("5343C44E-CDAF-458D-8E1B-B1B846CBA5E6");
 

@@ -9,7 +9,7 @@ namespace Valdelio.Grasshopper.Components.Loads
 {
     public sealed class GH_AreaPressureLoad : GH_ValdelioComponent
     {
-        public GH_AreaPressureLoad() : base(StringLiterals.AreaPressureLoad, StringLiterals.AreaPressureLoadAcronym, StringLiterals.AreaPressureLoadDescription, GH_ComponentCategories.CoSelection) { }
+        public GH_AreaPressureLoad() : base(StringLiterals.AreaPressureLoad, StringLiterals.AreaPressureLoadAcronym, StringLiterals.AreaPressureLoadDescription, GH_ComponentCategories.Loads) { }
 
         public override Guid ComponentGuid => new("FB0CCC55-A29C-4D39-B6B9-2AB9EFC3C395");
 

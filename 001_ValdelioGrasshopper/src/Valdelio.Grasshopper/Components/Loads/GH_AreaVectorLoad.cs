@@ -11,7 +11,7 @@ namespace Valdelio.Grasshopper.Components.Loads
 {
     public sealed class GH_AreaVectorLoad : GH_ValdelioComponent
     {
-        public GH_AreaVectorLoad() : base(StringLiterals.AreaVectorLoad, StringLiterals.AreaVectorLoadAcronym, StringLiterals.AreaVectorLoadDescription, GH_ComponentCategories.CoSelection) { }
+        public GH_AreaVectorLoad() : base(StringLiterals.AreaVectorLoad, StringLiterals.AreaVectorLoadAcronym, StringLiterals.AreaVectorLoadDescription, GH_ComponentCategories.Loads) { }
 
         public override Guid ComponentGuid => new("A2D65638-F33A-49C9-A9D8-C3839C4BD4B3");
 

@@ -25,7 +25,7 @@ namespace Valdelio.Grasshopper.Components.Loads
             StringLiterals.CodePresetSection9_5
         ];
 
-        public GH_CodeLoadCombinations() : base(StringLiterals.CodeLoadCombinations, StringLiterals.CodeLoadCombinationsAcronym, StringLiterals.CodeLoadCombinationsDescription, GH_ComponentCategories.CoSelection) { }
+        public GH_CodeLoadCombinations() : base(StringLiterals.CodeLoadCombinations, StringLiterals.CodeLoadCombinationsAcronym, StringLiterals.CodeLoadCombinationsDescription, GH_ComponentCategories.Loads) { }
 
         public override Guid ComponentGuid => new("F31B90E7-5177-44BB-82F2-1716ADE803D2");
         protected override System.Drawing.Bitmap Icon => ResourceBitmaps.LoadBitmap(StringLiterals.CodeLoadCombinationsIconName)!;

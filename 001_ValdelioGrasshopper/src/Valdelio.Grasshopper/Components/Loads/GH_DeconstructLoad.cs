@@ -17,7 +17,7 @@ namespace Valdelio.Grasshopper.Components.Loads
         private int forceIndex;
         private int momentIndex;
 
-        public GH_DeconstructLoad() : base(StringLiterals.DeconstructLoadName, StringLiterals.DeconstructLoadAcronym, StringLiterals.DeconstructLoadDescription, GH_ComponentCategories.CoSelection) { }
+        public GH_DeconstructLoad() : base(StringLiterals.DeconstructLoadName, StringLiterals.DeconstructLoadAcronym, StringLiterals.DeconstructLoadDescription, GH_ComponentCategories.Loads) { }
 
         public override Guid ComponentGuid => new("26E8A841-5216-4A00-BB2E-7AC2C5F020C7");
         protected override System.Drawing.Bitmap Icon => ResourceBitmaps.LoadBitmap(StringLiterals.DeconstructLoadIconName)!;

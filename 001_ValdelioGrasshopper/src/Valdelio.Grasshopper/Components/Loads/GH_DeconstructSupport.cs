@@ -28,7 +28,7 @@ namespace Valdelio.Grasshopper.Components.Loads
         private int kryIndex;
         private int krzIndex;
 
-        public GH_DeconstructSupport() : base(StringLiterals.DeconstructSupportName, StringLiterals.DeconstructSupportAcronym, StringLiterals.DeconstructSupportDescription, GH_ComponentCategories.CoSelection) { }
+        public GH_DeconstructSupport() : base(StringLiterals.DeconstructSupportName, StringLiterals.DeconstructSupportAcronym, StringLiterals.DeconstructSupportDescription, GH_ComponentCategories.Loads) { }
 
         public override Guid ComponentGuid => new("DA4079AC-8715-43D9-B147-042418056B0E");
         protected override System.Drawing.Bitmap Icon => ResourceBitmaps.LoadBitmap(StringLiterals.DeconstructSupportIconName)!;
