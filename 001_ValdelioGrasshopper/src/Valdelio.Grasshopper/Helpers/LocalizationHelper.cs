@@ -7,10 +7,10 @@ namespace Valdelio.Grasshopper.Helpers
         public static string GetCategoryName() => "Analysis";
 
         /// <summary>The component's name for a label; the label itself when it has no other name.</summary>
-        public static string GetComponentNameOrPrefixLabel(string label) => label;
+        public static string GetComponentName(string label) => label;
 
         /// <summary>The component's menu text (its description) for a label; the label itself when it has none.</summary>
-        public static string GetComponentMenuNameOrLeafLabel(string label) => label switch
+        public static string GetComponentDescription(string label) => label switch
         {
             "Analyze" => "Linear static analysis of a structural model: nodal displacements, support reactions and element end forces for each load combination, or for the model's own loads when none is given.",
             _ => label

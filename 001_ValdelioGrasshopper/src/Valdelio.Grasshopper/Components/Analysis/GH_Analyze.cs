@@ -29,7 +29,7 @@ public sealed class GH_Analyze : GH_ValdelioComponent
     private int _oWarnings;
 
     public GH_Analyze()
-        : base(LocalizationHelper.GetComponentNameOrPrefixLabel("Analyze"), LocalizationHelper.GetComponentNameOrPrefixLabel("Analyze"), LocalizationHelper.GetComponentMenuNameOrLeafLabel("Analyze"), LocalizationHelper.GetCategoryName())
+        : base(LocalizationHelper.GetComponentName("Analyze"), LocalizationHelper.GetComponentName("Analyze"), LocalizationHelper.GetComponentDescription("Analyze"), LocalizationHelper.GetCategoryName())
     {
     }
 
