@@ -23,7 +23,7 @@ internal static class StringLiterals
     public const string AddedMassFactorDescription = "Mass added to the element, spread over the whole element (kg)";
     public const string Axis = "Axis";
     public const string AxisAcronym = "Ax";
-    public const string AreaLoadApplicationZAxisInputDescription = "Direction the weight of the mass acts in; downward (0, 0, -1) when empty";
+    public const string AddedMassAxisInputDescription = "Direction the weight of the mass acts in; downward (0, 0, -1) when empty";
 
     public const string AreaPressureLoad = "Area Pressure Load";
     public const string AreaPressureLoadAcronym = "Pressure";
@@ -60,9 +60,9 @@ internal static class StringLiterals
     public const string LoadCases = "Load Cases";
     public const string LoadCasesAcronym = "LC";
     public const string LoadCasesInputDescription = "Load cases to combine; a model brings the cases of its loads";
-    public const string StrictResultant = "Include SLS";
-    public const string StrictResultantAcronym = "SLS";
-    public const string StrictResultantInputDescription = "When true, the SLS combinations (characteristic, frequent, quasi-permanent) are formed as well";
+    public const string IncludeSls = "Include SLS";
+    public const string IncludeSlsAcronym = "SLS";
+    public const string IncludeSlsInputDescription = "When true, the SLS combinations (characteristic, frequent, quasi-permanent) are formed as well";
     public const string LoadCombinations = "Load Combinations";
     public const string LoadCombinationsAcronym = "Combos";
     public const string LoadCombinationsOutputDescription = "The load combinations";

@@ -26,7 +26,7 @@ namespace Valdelio.Grasshopper.Components.Loads
         {
             pManager.AddGenericParameter(StringLiterals.LoadCase, StringLiterals.LoadCaseAcronym, StringLiterals.LoadCaseInputDescription, GH_ParamAccess.item);
             pManager.AddNumberParameter(StringLiterals.Factor, StringLiterals.MassFactorAcronym, StringLiterals.AddedMassFactorDescription, GH_ParamAccess.item, 0.0);
-            pManager.AddVectorParameter(StringLiterals.Axis, StringLiterals.AxisAcronym, StringLiterals.AreaLoadApplicationZAxisInputDescription, GH_ParamAccess.item, new Vector3d(0.0, 0.0, -1.0));
+            pManager.AddVectorParameter(StringLiterals.Axis, StringLiterals.AxisAcronym, StringLiterals.AddedMassAxisInputDescription, GH_ParamAccess.item, new Vector3d(0.0, 0.0, -1.0));
             pManager[0]!.Optional = true;
             pManager[2]!.Optional = true;
         }

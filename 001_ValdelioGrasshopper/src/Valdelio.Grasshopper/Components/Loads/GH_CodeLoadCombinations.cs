@@ -75,7 +75,7 @@ namespace Valdelio.Grasshopper.Components.Loads
         protected override void RegisterInputParams(GH_InputParamManager pManager)
         {
             loadCasesIndex = pManager.AddGenericParameter(StringLiterals.LoadCases, StringLiterals.LoadCasesAcronym, StringLiterals.LoadCasesInputDescription, GH_ParamAccess.list);
-            strictResultantIndex = pManager.AddBooleanParameter(StringLiterals.StrictResultant, StringLiterals.StrictResultantAcronym, StringLiterals.StrictResultantInputDescription, GH_ParamAccess.item, false);
+            strictResultantIndex = pManager.AddBooleanParameter(StringLiterals.IncludeSls, StringLiterals.IncludeSlsAcronym, StringLiterals.IncludeSlsInputDescription, GH_ParamAccess.item, false);
         }
 
         protected override void RegisterOutputParams(GH_OutputParamManager pManager)
