@@ -43,12 +43,12 @@ namespace Valdelio.Grasshopper.Helpers
             assignment = null;
             if (goo is GH_GeometryAssignment wrapped)
             {
-                if (wrapped.Value is CurveAssignment made
-                    && made.Points != null
-                    && made.Points.Count >= 2)
+                if (wrapped.Value is CurveAssignment curveAssignment
+                    && curveAssignment.Points != null
+                    && curveAssignment.Points.Count >= 2)
                 {
-                    assignment = made;
-                    curve = new PolylineCurve(made.Points.Select(ToPoint3d));
+                    assignment = curveAssignment;
+                    curve = new PolylineCurve(curveAssignment.Points.Select(ToPoint3d));
                 }
                 return curve != null;
             }
