@@ -15,7 +15,7 @@ namespace Valdelio.Grasshopper.Components.Loads
         private const int FactorIndex = 1;
         private const int AxisIndex = 2;
 
-        public GH_AddedMass() : base(StringLiterals.AddedMass, StringLiterals.AddedMassAcronym, StringLiterals.AddedMassDescription, GH_ComponentCategories.CoSelection) { }
+        public GH_AddedMass() : base(StringLiterals.AddedMass, StringLiterals.AddedMassAcronym, StringLiterals.AddedMassDescription, GH_ComponentCategories.Loads) { }
 
         public override Guid ComponentGuid => new("5343C44E-CDAF-458D-8E1B-B1B846CBA5E6");
 
@@ -26,7 +26,7 @@ namespace Valdelio.Grasshopper.Components.Loads
         {
             pManager.AddGenericParameter(StringLiterals.LoadCase, StringLiterals.LoadCaseAcronym, StringLiterals.LoadCaseInputDescription, GH_ParamAccess.item);
             pManager.AddNumberParameter(StringLiterals.Factor, StringLiterals.MassFactorAcronym, StringLiterals.AddedMassFactorDescription, GH_ParamAccess.item, 0.0);
-            pManager.AddVectorParameter(StringLiterals.Axis, StringLiterals.AxisAcronym, StringLiterals.AreaLoadApplicationZAxisInputDescription, GH_ParamAccess.item, new Vector3d(0.0, 0.0, -1.0));
+            pManager.AddVectorParameter(StringLiterals.Axis, StringLiterals.AxisAcronym, StringLiterals.AddedMassAxisInputDescription, GH_ParamAccess.item, new Vector3d(0.0, 0.0, -1.0));
             pManager[LoadCaseIndex]!.Optional = true;
             pManager[AxisIndex]!.Optional = true;
         }
