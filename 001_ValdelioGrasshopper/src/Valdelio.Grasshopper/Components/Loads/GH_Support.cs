@@ -419,11 +419,10 @@ private void Menu_ToggleDofInputs(object sender, System.EventArgs e)
             if (reader.TryGetBoolean(StringTable.CachedText471() + $"{i}", ref r))  m_rotation[i]    = r;
         }
 
-        bool flag = base.Read(reader);
-
         if (m_hideDofInputs) UpdateDofInputs();
         if (m_hideSymbolInputs) UpdateSymbolInputs();
         if (!m_hideSpringVectorInputs) UpdateSpringVectorInputs();
-        return flag;
+
+        return base.Read(reader);
     }
 }
