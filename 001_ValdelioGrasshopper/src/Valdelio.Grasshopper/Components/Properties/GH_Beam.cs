@@ -664,11 +664,10 @@ namespace Valdelio.Grasshopper.Components.Properties
                 }
             }
 
-            var result = base.Read(reader);
-            // Re-apply the saved (input-name-keyed) hide state.
+            // Apply the saved (input-name-keyed) hide state before the inputs are read by position.
             if (_hidden_inputs.Count > 0)
                 ApplyHiddenInputs();
-            return result;
+            return base.Read(reader);
         }
 
         #endregion
