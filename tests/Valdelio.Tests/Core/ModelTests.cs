@@ -199,12 +199,18 @@ public class ModelTests
     public void ComparerFindsAMovedBeamAndNothingInACopy()
     {
         var a = Cantilever(10);
+        var beam = (BeamElement)a.LineElements.Single();
+        (beam.StartRelease, beam.BeamType, beam.PrestressForce, beam.Orientation) = (BeamRelease.Pinned, BeamType.Cable, 5.0, new Vector3(0, 1, 0));
         Assert.Equal(0, ModelComparer.Compare(a, Cantilever(10), 1e-6).UniqueToFirst);
+        a.AddShell(new[] { new Vector3(0, 0, 0), new Vector3(3, 0, 0), new Vector3(3, 2, 0) }, a.ShellSec("M1", 1, ShellType.Membrane), "L0", "S1");
+        a.AreaElements.Cast<ShellElement>().Single().Prestress = MembranePrestress.Isotropic(2);
         var b = new StructuralModel("moved");
         var sec = b.BeamSec("R300x200", 300, 200);
         b.AddBeam(new Vector3(0, 0, 1), new Vector3(3, 0, 1), sec, "L0", "B1");
         var diff = ModelComparer.Compare(a, b, 1e-6);
-        Assert.Equal(1, diff.UniqueToFirst);
+        Assert.Equal(2, diff.UniqueToFirst);
+        Assert.True(diff.OnlyInFirst.LineElements.Single() is BeamElement { StartRelease.Any: true, BeamType: BeamType.Cable, PrestressForce: 5.0, Orientation.Y: 1.0 });
+        Assert.True(diff.OnlyInFirst.AreaElements.Cast<ShellElement>().Single().Prestress.Any);
         Assert.False(string.IsNullOrWhiteSpace(diff.Summary("a", "b")));
     }
 

@@ -284,11 +284,16 @@ namespace Valdelio.Core.Model
                     {
                         Justification = beam.Justification,
                         RotationDegrees = beam.RotationDegrees,
+                        Orientation = beam.Orientation,
+                        BeamType = beam.BeamType,
+                        StartRelease = beam.StartRelease,
+                        EndRelease = beam.EndRelease,
+                        PrestressForce = beam.PrestressForce,
                         Offset = beam.Offset
                     };
                     break;
                 case ShellElement shell:
-                    clone = new ShellElement(shell.Id, shell.Nodes.ToList(), (ShellSection)shell.Property);
+                    clone = new ShellElement(shell.Id, shell.Nodes.ToList(), (ShellSection)shell.Property) { Prestress = shell.Prestress };
                     break;
                 case LinkElement link:
                     clone = new LinkElement(link.Id, link.Start, link.End, link.Kind)

@@ -417,12 +417,17 @@ namespace Valdelio.Core.StructuralModels
                 {
                     Justification = beam.Justification,
                     RotationDegrees = beam.RotationDegrees,
+                    Orientation = beam.Orientation,
+                    BeamType = beam.BeamType,
+                    StartRelease = beam.StartRelease,
+                    EndRelease = beam.EndRelease,
+                    PrestressForce = beam.PrestressForce,
                     Offset = beam.Offset
                 };
             }
             else if (element is ShellElement area)
             {
-                copy = new ShellElement(area.Id, area.Nodes.ToList(), (ShellSectionProperty)area.Property);
+                copy = new ShellElement(area.Id, area.Nodes.ToList(), (ShellSectionProperty)area.Property) { Prestress = area.Prestress };
             }
             else if (element is LinkElement joint)
             {
