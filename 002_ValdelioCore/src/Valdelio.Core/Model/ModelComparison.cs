@@ -27,17 +27,17 @@ namespace Valdelio.Core.Model
         /// <summary>A compact summary of the matching statistics.</summary>
         public string Summary(string nameA, string nameB)
         {
-            return string.Format("ValdelioCore.comparisonCountLine", nameA, MatchedInFirst + UniqueToFirst, nameB)
-                + string.Format("ValdelioCore.comparisonReverseCountLine", MatchedInSecond + UniqueToSecond, MatchedInFirst)
-                + string.Format("ValdelioCore.comparisonUniqueLine", nameA, UniqueToFirst, DescribeUnique(OnlyInFirst))
-                + string.Format("ValdelioCore.comparisonUniqueLine", nameB, UniqueToSecond, DescribeUnique(OnlyInSecond));
+            return string.Format(Messages.ModelComparisonModelHeader, nameA, MatchedInFirst + UniqueToFirst, nameB)
+                + string.Format(Messages.ModelComparisonSecondModelHeader, MatchedInSecond + UniqueToSecond, MatchedInFirst)
+                + string.Format(Messages.ModelComparisonOnlyInFirst, nameA, UniqueToFirst, DescribeUnique(OnlyInFirst))
+                + string.Format(Messages.ModelComparisonOnlyInSecond, nameB, UniqueToSecond, DescribeUnique(OnlyInSecond));
         }
 
         internal static string DescribeUnique(StructuralModel model)
         {
             int links = model.Elements.Count(e => e.Type == ElementType.Link);
-            return string.Format("ValdelioCore.comparisonUniqueDescription", model.LineElements.Count(), model.AreaElements.Count())
-                + string.Format("ValdelioCore.comparisonUniqueLinkCount", links);
+            return string.Format(Messages.ModelComparisonCount, model.LineElements.Count(), model.AreaElements.Count())
+                + string.Format(Messages.ModelComparisonLinkElements, links);
         }
     }
 }
