@@ -148,6 +148,23 @@ END-ISO-10303-21;
         }
 
         [Fact]
+        public void DrapeOnGround_MovesAnExtrudedFootingOntoTheTerrain()
+        {
+            string text = Storey.Replace("'C1'", "'Footing'").Replace("(#10,#20,#30,#50),#4", "(#10,#20,#30,#50,#80),#4").Replace("ENDSEC;\nEND", @"#80=IFCSLAB('t',$,'Terrain',$,$,#5,#81,$,.BASESLAB.);
+#81=IFCPRODUCTDEFINITIONSHAPE($,$,(#82));
+#82=IFCSHAPEREPRESENTATION($,'Body','Tessellation',(#83));
+#83=IFCTRIANGULATEDFACESET(#84,$,.F.,((1,2,3),(1,3,4)),$);
+#84=IFCCARTESIANPOINTLIST3D(((-5000.,-5000.,-500.),(5000.,-5000.,-500.),(5000.,5000.,-500.),(-5000.,5000.,-500.)));
+ENDSEC;
+END");
+
+            IfcImportResult result = IfcImporter.ImportText(text, new IfcImportOptions { DrapeOnGround = true });
+
+            Assert.Equal(1, result.DrapedElements);
+            Assert.Equal(-500.0, ((ExtrudedGeometry)result.Model.Solids.Single(s => s.Name == "Footing").Geometry).Origin.Z, 6);
+        }
+
+        [Fact]
         public void Write_ThenImport_GivesBackTheSameMembers()
         {
             var model = new StructuralModel("Frame");

@@ -386,6 +386,8 @@ namespace Valdelio.Core.Ifc
                     return MeshCentroid(meshDef.Vertices);
                 case PolyhedralBrepGeometry brepDef:
                     return MeshCentroid(brepDef.Vertices);
+                case ExtrudedGeometry extruded:
+                    return extruded.Origin;
                 case IfcDeferredGeometry deferred:
                     return deferred.Placement.Origin * deferred.Scale - deferred.BaseOffset;
                 default:
@@ -485,6 +487,8 @@ namespace Valdelio.Core.Ifc
                     return new MeshGeometry(meshDef.Vertices.Select(vertex => new Vector3(vertex.X, vertex.Y, vertex.Z + deltaZ)).ToList(), meshDef.Faces, null);
                 case PolyhedralBrepGeometry brepDef:
                     return new PolyhedralBrepGeometry(brepDef.Vertices.Select(vertex => new Vector3(vertex.X, vertex.Y, vertex.Z + deltaZ)).ToList(), brepDef.Faces, null);
+                case ExtrudedGeometry extruded:
+                    return new ExtrudedGeometry(new Vector3(extruded.Origin.X, extruded.Origin.Y, extruded.Origin.Z + deltaZ), extruded.XAxis, extruded.YAxis, extruded.Extrusion, extruded.Loops);
                 case IfcDeferredGeometry deferred:
                     return new IfcDeferredGeometry
                     {
