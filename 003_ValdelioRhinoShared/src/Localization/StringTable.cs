@@ -36,6 +36,7 @@ namespace Localization
         public static string GetString109() => "IFCBOXEDHALFSPACE";
         public static string GetString110() => "T";
         public static string GetString111() => "TRUE";
+        public static string GetString114() => "IFCARCINDEX";
 
         // Bake: default layer/key prefix and the separator between prefix and key.
         public static string GetString112() => "Valdelio";

@@ -962,7 +962,7 @@ public static class IfcBrepBuilder
     {
         if (segment.Kind == global::Valdelio.Core.Connectors.Ifc.IfcArg.K.List)
         {
-            return segment.Items.Count == 3;
+            return segment.Items.Count == 3 && segment.TypeName == global::Localization.StringTable.GetString114();
         }
         return false;
     }

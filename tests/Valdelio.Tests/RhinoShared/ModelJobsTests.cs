@@ -164,6 +164,26 @@ END-ISO-10303-21;
         Assert.Equal(Math.PI * 50 * 50 * quarterTurns * Math.PI * 1000, IfcBrepBuilder.SweptDiskVolume(pipe, 0.001).GetValueOrDefault(), 3);
     }
 
+    [Fact]
+    public void IndexedPolyCurveProfileKeepsThreePointLinesStraight()
+    {
+        IfcFile file = IfcFile.Parse(@"ISO-10303-21;
+HEADER;FILE_DESCRIPTION((''),'2;1');FILE_NAME('t.ifc','',(''),(''),'','','');FILE_SCHEMA(('IFC4'));ENDSEC;
+DATA;
+#1=IFCEXTRUDEDAREASOLID(#2,#5,#7,100.);
+#2=IFCARBITRARYCLOSEDPROFILEDEF(.AREA.,$,#3);
+#3=IFCINDEXEDPOLYCURVE(#4,(IFCLINEINDEX((1,2,3)),IFCLINEINDEX((3,4,1))),.F.);
+#4=IFCCARTESIANPOINTLIST2D(((0.,0.),(1000.,0.),(1000.,1000.),(0.,1000.)));
+#5=IFCAXIS2PLACEMENT3D(#6,$,$);
+#6=IFCCARTESIANPOINT((0.,0.,0.));
+#7=IFCDIRECTION((0.,0.,1.));
+ENDSEC;
+END-ISO-10303-21;
+");
+
+        Assert.Equal(1000 * 1000 * 100, VolumeMassProperties.Compute(IfcBrepBuilder.BuildSingleItem(file, 1, 0.001)).Volume, 0);
+    }
+
     [Theory]
     [InlineData(null, "Valdelio::")]
     [InlineData(" ETABS ", "ETABS::")]

@@ -42,6 +42,8 @@ namespace Valdelio.Core.Connectors.Ifc
         public string? Text { get; private set; }
         /// <summary>When <see cref="Kind"/> is <see cref="K.List"/>, the nested arguments.</summary>
         public IReadOnlyList<IfcArg>? Items { get; private set; }
+        /// <summary>For a list given as a typed value such as <c>IFCARCINDEX((1,2,3))</c>, that type's name; else null.</summary>
+        public string? TypeName { get; private set; }
 
         /// <summary>True for a <c>#n</c> reference.</summary>
         public bool IsRef => Kind == K.Ref;
@@ -144,7 +146,9 @@ namespace Valdelio.Core.Connectors.Ifc
                         // A typed value like IFCLENGTHMEASURE(250.) — collapse to its argument.
                         if (i < n && s[i] == '(')
                         {
+                            string typeName = s.Substring(ts, i - ts);
                             var inner = ParseList(ReadBalancedParen(s, ref i));
+                            if (inner.Count == 1 && inner[0].Kind == K.List) inner[0].TypeName = typeName;
                             return inner.Count == 1 ? inner[0] : new IfcArg { Kind = K.List, Items = inner };
                         }
 
