@@ -440,6 +440,7 @@ public class AnalysisTests : IDisposable
     {
         var (section, assemble) = Cantilever(load);
         var design = Add(new GH_BeamDesign());
+        Assert.Equal(design.Params.Input.Count, design.Params.Input.Select(p => p.Name).Distinct().Count());
         Set(design, "Analysis", Out(Analyze(assemble), "Analysis"));
         design.CreateAttributes();
         design.Attributes.PerformLayout();

@@ -14,9 +14,12 @@ namespace Valdelio.Grasshopper.Localisation
         public static string BeamDesign_InputAnalysis => "Analysis";
         public static string BeamDesign_InputAnalysisNickname => "A";
         public static string BeamDesign_InputAnalysisDescription => "Analysis results, one per load case or combination; each member is designed for the one that governs";
+        public static string BeamDesign_InputDesignStrength => "Design Strength";
+        public static string BeamDesign_InputDesignStrengthNickname => "fy";
+        public static string BeamDesign_InputDesignStrengthDescription => "Optional. When positive, the design strength (N/mm²) of every member; else each member's material gives it.";
         public static string BeamDesign_InputScale => "Scale";
         public static string BeamDesign_InputScaleNickname => "Sc";
-        public static string BeamDesign_InputScaleDescription => "Optional. The first Scale input, when positive, is the design strength (N/mm²) of every member; the second scales the drawn deflection (0: a twentieth of the model size).";
+        public static string BeamDesign_InputScaleDescription => "Optional. Scales the drawn deflection (0: a twentieth of the model size).";
         public static string BeamDesign_InputDeflected => "Deflected";
         public static string BeamDesign_InputDeflectedNickname => "Def";
         public static string BeamDesign_InputDeflectedDescription => "Draw the members in their deflected shape. Default off.";

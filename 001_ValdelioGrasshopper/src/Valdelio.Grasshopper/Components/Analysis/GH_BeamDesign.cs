@@ -71,7 +71,7 @@ namespace Valdelio.Grasshopper.Components.Analysis
         protected override void RegisterInputParams(GH_Component.GH_InputParamManager pManager)
         {
             _analysisParameterIndex = pManager.AddGenericParameter(Localisation.strings.BeamDesign_InputAnalysis, Localisation.strings.BeamDesign_InputAnalysisNickname, Localisation.strings.BeamDesign_InputAnalysisDescription, GH_ParamAccess.list);
-            _designStrengthParameterIndex = pManager.AddNumberParameter(Localisation.strings.BeamDesign_InputScale, Localisation.strings.BeamDesign_InputScaleNickname, Localisation.strings.BeamDesign_InputScaleDescription, GH_ParamAccess.item);
+            _designStrengthParameterIndex = pManager.AddNumberParameter(Localisation.strings.BeamDesign_InputDesignStrength, Localisation.strings.BeamDesign_InputDesignStrengthNickname, Localisation.strings.BeamDesign_InputDesignStrengthDescription, GH_ParamAccess.item);
             _solidsParameterIndex = pManager.AddBooleanParameter(Localisation.strings.Common_InputSolids, Localisation.strings.Common_InputSolidsNickname, Localisation.strings.Common_InputSolidsDescription, GH_ParamAccess.item);
             _deflectedParameterIndex = pManager.AddBooleanParameter(Localisation.strings.BeamDesign_InputDeflected, Localisation.strings.BeamDesign_InputDeflectedNickname, Localisation.strings.BeamDesign_InputDeflectedDescription, GH_ParamAccess.item, false);
             _deflectionScaleParameterIndex = pManager.AddNumberParameter(Localisation.strings.BeamDesign_InputScale, Localisation.strings.BeamDesign_InputScaleNickname, Localisation.strings.BeamDesign_InputScaleDescription, GH_ParamAccess.item);
